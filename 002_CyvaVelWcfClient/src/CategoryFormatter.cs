@@ -1,0 +1,36 @@
+using System;
+using System.Windows.Data;
+
+using CyvaVel.WcfClient.ClientCore;
+using CyvaVel.WcfClient.ClientCore.Caching;
+using CyvaVel.WcfClient.ClientCore.Service;
+using CyvaVel.WcfCommon.DTO;
+
+namespace CyvaVel.WcfClient
+{
+    public class CategoryFormatter : IValueConverter
+    {
+        protected ICooCacheManager idCM;
+        public BusinessServiceFactory bsf;
+
+        /// <summary>
+        /// Maps a category ID to its name using the cached category list. An unknown ID makes Find
+        /// return null, and reading its name then throws.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            idCM = new IsolatedCacheManager();
+            bsf = new BusinessServiceFactory();
+            //获取数据
+            var dataCst = CacheDataService.listCategory();
+            // Convert.ToInt32 turns null into 0 and throws on non-numeric text.
+            int cid = System.Convert.ToInt32(value);
+            var categ = dataCst.Find(x => x.ID == cid);
+            return categ.categoryName;
+        }
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value;
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Reflection;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfClient.ClientCore.Service;
+using CyvaVel.WcfClient.ClientCore;
+using System.Windows.Controls.Primitives;
+using RazorHosting;
+using MahApps.Metro.Controls;
+using Microsoft.Expression.Interactivity.Core;
+using CyvaVel.Core;
+
+
+namespace CyvaVel.WcfClient
+{
+    /// <summary>
+    /// Interaction logic for ListWnd.xaml
+    /// </summary>
+    public partial class ListWnd : MetroWindow, IDisposable
+    {
+
+        public void tagExternal(string s, string ii)
+        {
+            // A non-numeric item id ends the call before any lookup.
+            if (!ii.IsInt())
+            {
+                return;
+            }
+
+            CooItemPatternDTO tp = subpats.Find(x => x.pTypeId == 17);
+            // A column permission level below 2 ends the call without saving.
+            if (CacheDataService.checkColumnAuth(tp.ID, cateId) < 2)
+            {
+                return;
+            }
+
+            List<CooTagNormalDTO> allTags = CacheDataService.listTags();
+
+            int itemId = Convert.ToInt32(ii);
+
+            char[] splitChs = S.G("splitSymbol").ToCharArray(); 
+            string[] splits = s.Split(splitChs);
+
+            ListItemValuePair pair = new ListItemValuePair();
+            pair.categoryId = cateId;
+            pair.itemId = itemId;
+
+
+            CooItemPatternDTO pat = subpats.Where(x => x.pTypeId == 17).ToList()[0];
+            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == 16).ToList()[0];
+
+            // The runtime row type is picked by column count: with 5 patterns it loads
+            // StupidDynamic_8 from CyvaVel.Core, and throws if that type is absent.
+            Type type = Type.GetType("CyvaVel.Core.StupidDynamic_" + (subpats.Count + 3) + ",CyvaVel.Core", true);
+            object tobj = Activator.CreateInstance(type);
+
+            // Rows are matched on the index column (type 16) holding the item id; with no matching
+            // row nothing is saved.
+            List<object> l = Context.C
+                .Where(x => (int)tobj.GetType().GetProperty("v" + patternMapping[indexpat.ID]).GetValue(x, null) == itemId)
+                .ToList();
+
+            if (l.Count == 0)
+            {
+                return;
+            }
+
+            // Tags added below are appended to this list too, so a word repeated in the same input
+            // is skipped on its second occurrence if it matches a known tag.
+            List<CooTagNormalDTO> tagsObj = (List<CooTagNormalDTO>)tobj.GetType().GetProperty("v" + patternMapping[pat.ID]).GetValue(l[0], null); 
+
+            List<ItemValuePair> l1 = new List<ItemValuePair>();
+
+            foreach (string ss in splits)
+            {
+                if (!string.IsNullOrWhiteSpace(ss))
+                {
+                    ItemValuePair vp = new ItemValuePair();
+                    CooTagNormalDTO tdto = new CooTagNormalDTO();
+                    // Known tags match case-insensitively on the stored name only; the typed word
+                    // is compared as typed, so "Foo" never matches a stored "foo" and is sent with
+                    // ID 0.
+                    List<CooTagNormalDTO> ll = allTags.Where(x => x.tagName.ToLower() == ss).ToList();
+                    if (ll.Count > 0)
+                    {
+                        if (tagsObj.Any(x => x.tagName == ss))
+                        {
+                            continue;
+                        }
+                        tdto.ID = ll[0].ID;
+                        tdto.tagName = ss;
+                    }
+                    else
+                    {
+                        // ID 0 marks a tag not found in the cache; the update call receives it
+                        // with only its name.
+                        tdto.ID = 0;
+                        tdto.tagName = ss;
+                    }
+                    vp.ptyeId = (int)PTYPEFLAGS.TAGS;
+                    vp.value = tdto;
+                    vp.patternId = pat.ID;
+                    l1.Add(vp);
+                    tagsObj.Add(tdto);
+                }
+
+            }
+
+            pair.list = l1;
+
+
+            List<CooPageDTO> allPages = CacheDataService.allowPages();
+            List<int> tps = new List<int>();
+            tps.Add((int)PAGETYPE.PAGE_TYPE_LIST);
+            tps.Add((int)PAGETYPE.PAGE_TYPE_CHART1);
+            tps.Add((int)PAGETYPE.PAGE_TYPE_CHART2);
+            tps.Add((int)PAGETYPE.PAGE_TYPE_CHART3);
+            tps.Add((int)PAGETYPE.PAGE_TYPE_CALENDAR);
+            tps.Add((int)PAGETYPE.PAGE_TYPE_FLOW1);
+            // The update uses the first permitted page of a list, chart, calendar or flow type; if
+            // none exists, nothing is sent and no message is shown.
+            CooPageDTO cp = allPages.Find(x => tps.Contains((int)x.pageType));
+            if (cp != null)
+            {
+                cisf.Instance.UpdateCooItem(pair, cp.ID);
+                MessageBox.Show(S.G("updated"));
+                RenderHtml();
+            }
+        }
+
+        private void ContextMenu_Opened(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+    }
+}

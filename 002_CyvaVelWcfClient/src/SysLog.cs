@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using CyvaVel.WcfClient.ClientCore;
+
+namespace CyvaVel.WcfClient
+{
+    public class SysLog
+    {
+        public SysLog() { }
+        public static void LogTxt(string s)
+        {
+            string today = DateTime.Now.ToShortDateString(); 
+            // Keeping only the digits gives one file per day. Their order follows the current
+            // culture's short date pattern.
+            today = Regex.Replace(today, @"\D", "");
+
+            string basedir = S.BaseDirectory()+"errors\\";
+
+            if (!Directory.Exists(basedir))
+                Directory.CreateDirectory(basedir);
+
+            // Opens in append mode, so each call adds a line to the day's file.
+            StreamWriter swTest = new StreamWriter(basedir + today +".txt", true);
+            using (swTest)
+            {
+                swTest.WriteLine(s);
+            }
+
+        }
+    }
+}
