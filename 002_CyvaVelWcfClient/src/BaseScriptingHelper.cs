@@ -7,17 +7,12 @@ using CyvaVel.Core;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfCommon.Contracts;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
-using CyvaVel.WcfClient.ClientCore.CookieHelper;
 using Newtonsoft.Json;
 using System.Windows.Input;
-using CyvaVel.WcfClient.Resources;
 using System.Windows.Controls;
-using CyvaVel.WcfCommon.Tools;
-using ControlLibrary;
-using CyvaVel.WcfClient.GanModule;
+using CyvaVel.WcfCommon.Entities;
 namespace CyvaVel.WcfClient
 {
     [PermissionSet(SecurityAction.Demand, Name = "FullTrust")] 
@@ -85,7 +80,7 @@ namespace CyvaVel.WcfClient
                 { 
                     // Only short-text fields are checked on the server; every other type is
                     // reported unique.
-                    if(list[0].pTypeId != (int)PatternTypes.短字符 || list[0].pTypeId == null)
+                    if(list[0].pTypeId != (int)ConstValue.PatternType.SmallText || list[0].pTypeId == null)
                     {
                         return true;
                     } 
@@ -140,7 +135,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,(int)ViewTypes.选择弹窗列表模式).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,(int)ConstValue.PageType.ListPart).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else
@@ -205,7 +200,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, (int)ViewTypes.选择弹窗列表模式).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, (int)ConstValue.PageType.ListPart).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else
@@ -271,7 +266,7 @@ namespace CyvaVel.WcfClient
             // The field prefix sent to the page is "__j" for ordinary joins and "__c" for
             // project-link patterns, matching the keys that makeClientItem reads back.
             string res = "j";
-            if (cp.pTypeId == (int)PatternTypes.项目关联页面)
+            if (cp.pTypeId == (int)ConstValue.PatternType.RelatedPage)
             {
                 res = "c";
             }
@@ -301,7 +296,7 @@ namespace CyvaVel.WcfClient
             }
             // Only the first pattern of the ID-holding type is used as the record id column; if
             // the selected patterns contain none, ptypek[0] throws.
-            var ptypek = ToJoin.Where(x=>x.pTypeId == (int)PatternTypes.含ID字符).ToList();
+            var ptypek = ToJoin.Where(x=>x.pTypeId == (int)ConstValue.PatternType.Index).ToList();
             var listPair = new List<ComboBoxPairsInt>();
             // When the picked records come from the same category, the id column also serves as
             // the display text; otherwise the text comes from the joined pattern's own column and
@@ -389,8 +384,8 @@ namespace CyvaVel.WcfClient
             {
                 switch (pair.ptyeId)
                 {
-                    case (int)PatternTypes.复选box:
-                    case (int)PatternTypes.带颜色复选框:
+                    case (int)ConstValue.PatternType.CheckBox:
+                    case (int)ConstValue.PatternType.NYearMonth:
                         // Checkboxes post "on" or "true" when ticked; an unticked box adds
                         // nothing, never false.
                         if (pair.value.ToString().ToLower() == "on" || pair.value.ToString().ToLower() == "true")
@@ -402,84 +397,84 @@ namespace CyvaVel.WcfClient
                             res.Add(item1);
                         }
                         break;
-                    case (int)PatternTypes.含ID字符:
+                    case (int)ConstValue.PatternType.Index:
                         // The ID-holding field sets the item id of the whole result instead of
                         // becoming a value pair; it is read before the join items below take
                         // final.itemId. A non-numeric value here throws.
                         final.itemId = Convert.ToInt32(pair.value); break;
-                    case (int)PatternTypes.整数类型:
+                    case (int)ConstValue.PatternType.Number:
                         // Zero is treated as "not set" for integer fields.
                         if ((pair.value.ToString()).IsInt() && Convert.ToInt32(pair.value) != 0)
                         {
                             var item2 = new ItemValuePair();
                             item2.value = Convert.ToInt32(pair.value);
                             item2.patternId = pair.patternId;
-                            item2.ptyeId = (int)PatternTypes.整数类型;
+                            item2.ptyeId = (int)ConstValue.PatternType.Number;
                             res.Add(item2);
                         }
                         break;
-                    case (int)PatternTypes.下拉菜单:
+                    case (int)ConstValue.PatternType.MultiSelect:
                         if ((pair.value.ToString()).IsInt())
                         {
                             var item3 = new ItemValuePair();  
                             item3.value = Convert.ToInt32(pair.value);
                             item3.patternId = pair.patternId;
-                            item3.ptyeId = (int)PatternTypes.下拉菜单;
+                            item3.ptyeId = (int)ConstValue.PatternType.MultiSelect;
                             res.Add(item3);
                         }
                         break;
-                    case (int)PatternTypes.小数类型:
+                    case (int)ConstValue.PatternType.Decimal:
                         if ((pair.value.ToString()).IsDouble())
                         {
                             var item4 = new ItemValuePair();
                             item4.value = Convert.ToDouble(pair.value);
                             item4.patternId = pair.patternId;
-                            item4.ptyeId = (int)PatternTypes.小数类型;
+                            item4.ptyeId = (int)ConstValue.PatternType.Decimal;
                             res.Add(item4);
                         }
                         break;
-                    case (int)PatternTypes.短字符:
+                    case (int)ConstValue.PatternType.SmallText:
                         if (!string.IsNullOrEmpty(pair.value.ToString()))
                         {
                             var item5 = new ItemValuePair();
                             item5.value = pair.value.ToString().ProtectSpecChar();
                             item5.patternId = pair.patternId;
-                            item5.ptyeId = (int)PatternTypes.短字符;
+                            item5.ptyeId = (int)ConstValue.PatternType.SmallText;
                             res.Add(item5);
                         }
                         break;
-                    case (int)PatternTypes.日期类型:
+                    case (int)ConstValue.PatternType.Date:
                         if ((pair.value.ToString()).IsDateTIme())
                         {
                             var item6 = new ItemValuePair();
                             item6.value = Convert.ToDateTime(pair.value);
                             item6.patternId = pair.patternId;
-                            item6.ptyeId = (int)PatternTypes.日期类型;
+                            item6.ptyeId = (int)ConstValue.PatternType.Date;
                             res.Add(item6);
                         }
                         break;
-                    case (int)PatternTypes.长字符:
+                    case (int)ConstValue.PatternType.TextArea:
                         if (!string.IsNullOrEmpty(pair.value.ToString()))
                         {
                             var item7 = new ItemValuePair();
                             item7.value = pair.value.ToString().ProtectSpecChar();
                             item7.patternId = pair.patternId;
-                            item7.ptyeId = (int)PatternTypes.长字符;
+                            item7.ptyeId = (int)ConstValue.PatternType.TextArea;
                             res.Add(item7);
                         }
                         break;
-                    case (int)PatternTypes.多行对应单一关联:
+                    case (int)ConstValue.PatternType.Join:
                         if ((pair.value.ToString()).IsSplitInt())
                         {
 
                             var itemj = new ItemValuePair();
                             itemj.patternId = pair.patternId;
-                            itemj.ptyeId = (int)PatternTypes.多行对应单一关联;
+                            itemj.ptyeId = (int)ConstValue.PatternType.Join;
                             itemj.value = pair.value.ToString();
                             final.list.Add(itemj);
                         };
                         break;
-                    case (int)PatternTypes.多选关联:
+                    case (int)ConstValue.PatternType.JoinMulti:
                        // A join of this kind with value "0" means nothing is selected and is left
                        // out.
                        if ((pair.value.ToString()).IsInt() && pair.value.ToString() != "0")
@@ -487,34 +482,34 @@ namespace CyvaVel.WcfClient
           
                             var itemj = new ItemValuePair();
                             itemj.patternId = pair.patternId;
-                            itemj.ptyeId = (int)PatternTypes.多选关联;
+                            itemj.ptyeId = (int)ConstValue.PatternType.JoinMulti;
                             itemj.value = pair.value.ToString();
                             final.list.Add(itemj);
                         }
                        break;
-                    case (int)PatternTypes.富文本:
+                    case (int)ConstValue.PatternType.HTML:
                         {
                             if (!string.IsNullOrEmpty(pair.value.ToString()))
                             {
                                 var item10 = new ItemValuePair();
                                 item10.value = pair.value.ToString();
                                 item10.patternId = pair.patternId;
-                                item10.ptyeId = (int)PatternTypes.富文本;
+                                item10.ptyeId = (int)ConstValue.PatternType.HTML;
                                 res.Add(item10);
                             }
                         }
                         break;
-                    case (int)PatternTypes.附件类型:
+                    case (int)ConstValue.PatternType.Attachments:
                         if ((pair.value.ToString()).IsInt())
                         {
                             var item11 = new ItemValuePair();
                             item11.value = Convert.ToInt32(pair.value);
                             item11.patternId = pair.patternId;
-                            item11.ptyeId = (int)PatternTypes.附件类型;
+                            item11.ptyeId = (int)ConstValue.PatternType.Attachments;
                             res.Add(item11);
                         }
                         break;
-                    case (int)PatternTypes.项目关联页面:
+                    case (int)ConstValue.PatternType.RelatedPage:
                       {
                         if ((pair.value.ToString()).IsInt())
                         {
@@ -523,14 +518,14 @@ namespace CyvaVel.WcfClient
                       }
 
                         break;
-                    case (int)PatternTypes.下拉树:{
+                    case (int)ConstValue.PatternType.NamePlus:{
                         if (!string.IsNullOrWhiteSpace(pair.value.ToString()))
                         {
                             res.Add(pair);
                         }
                     }
                         break;
-                    case (int)PatternTypes.区域标签:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
                         {
                             if (!string.IsNullOrWhiteSpace(pair.value.ToString()))
                             {
@@ -552,7 +547,7 @@ namespace CyvaVel.WcfClient
                     itemjm.baseCategoryId = cateId;
                     itemjm.baseId = final.itemId;
                     ItemValuePair finItem = new ItemValuePair();
-                    finItem.ptyeId = (int)PatternTypes.多行关联;
+                    finItem.ptyeId = (int)ConstValue.PatternType.JoinMulti;
                     finItem.value = itemjm;
                     final.list.Add(finItem);
                 }

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ClientCore.Status;
 namespace CyvaVel.WcfClient
 {
     /// <summary>

@@ -13,10 +13,8 @@ using CyvaVel.WcfClient;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
 using MahApps.Metro.Controls;
-using Xceed.Wpf.Toolkit.Primitives;
 using System.Threading;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ViewModels;
 
 namespace CyvaVel.WcfClient
 {

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using CyvaVel.Core;
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.UC;
 
 namespace CyvaVel.WcfClient
 {

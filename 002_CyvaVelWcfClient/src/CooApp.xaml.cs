@@ -20,7 +20,6 @@ using CyvaVel.WcfClient.ClientCore.Service;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.AuthoritySetting;
 
 
 namespace CyvaVel.WcfClient

@@ -1,9 +1,8 @@
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.util;
 using CyvaVel.WcfCommon.DTO;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 
 

@@ -13,13 +13,12 @@ using CyvaVel.WcfCommon.DTO;
 using System.ComponentModel;
 using CyvaVel.WcfClient.ClientCore.Service;
 using MahApps.Metro.Controls;
-using CyvaVel.CLogger;
 using System.Windows.Media;
 using System.Windows.Interop;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.Core;
-using CyvaVel.WcfCommon.CooEnum;
 using System.Windows.Threading;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -148,9 +147,9 @@ namespace CyvaVel.WcfClient
             {
                 switch (pattern.pTypeId)
                 {
-                    case (int)EnumPatternType.search:
-                    case (int)EnumPatternType.plainMutilCreate:
-                    case (int)EnumPatternType.productcode:
+                    case (int)ConstValue.PatternType.SmallText:
+                    case (int)ConstValue.PatternType.RelatedPage:
+                    case (int)ConstValue.PatternType.Index:
                         var y = CacheDataService.listStatus(cateId);
                         // Only top-level statuses, those without a parentId, are offered.
                         sts = y.Where((CooStatusDTO x) => x.patternId == pattern.ID && x.parentId.HasValue== false).ToList();
@@ -167,8 +166,8 @@ namespace CyvaVel.WcfClient
                         source.Add("__c" + pattern.ID, pair);
                         break;
 
-                    case (int)EnumPatternType.statusList:
-                    case (int)EnumPatternType.plainStatusList:
+                    case (int)ConstValue.PatternType.MultiSelect:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
                         sts = (from x in stsAll where x.patternId == pattern.ID select x).ToList();
 
                         List<ComboBoxPairs> sourcepair = new List<ComboBoxPairs>();
@@ -194,12 +193,12 @@ namespace CyvaVel.WcfClient
             List<CooViewJoinDTO> viewJoins = CacheDataService.listViewJoins(cateId);
             // A view-join page gets an extra join of the category to itself. This requires a
             // plainCreate pattern in the category, or .ID fails on null.
-            if (subpats.Any(x => x.pTypeId == (int)EnumPatternType.viewJoin))
+            if (subpats.Any(x => x.pTypeId == (int)ConstValue.PatternType.JoinMulti))
             {
                 CooViewJoinDTO selfJoin = new CooViewJoinDTO();
                 selfJoin.joinCategoryId = cateId;
                 selfJoin.categoryId = cateId;
-                selfJoin.joinPatternId = cipdtos.Find(x => x.pTypeId == (int)EnumPatternType.plainCreate).ID;
+                selfJoin.joinPatternId = cipdtos.Find(x => x.pTypeId == (int)ConstValue.PatternType.Index).ID;
                 viewJoins.Add(selfJoin);
             }
 

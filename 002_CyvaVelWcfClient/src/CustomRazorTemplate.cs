@@ -1,6 +1,5 @@
 using RazorHosting;
 using System.Windows;
-using System.Data.Objects;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfCommon.DTO;
 namespace CyvaVel.WcfClient

@@ -11,6 +11,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -98,7 +99,7 @@ namespace CyvaVel.WcfClient
             {
                 switch (item.ptyeId)
                 {
-                    case (int)PNumberMultiType.Staff:
+                    case (int)ConstValue.PatternType.NamePlus:
                         // Staff values that are not a GUID are skipped entirely.
                         if (item.value.ToString().IsGuid()) {
                             stxt = stxt + ";" + item.pName + ":" + CacheDataService.UserName(new Guid(item.value.ToString()));
@@ -106,14 +107,14 @@ namespace CyvaVel.WcfClient
                         break;
                     // Path and Select values are status ids within the category; Convert.ToInt32
                     // throws on non-numeric values.
-                    case (int)PNumberMultiType.Path:
+                    case (int)ConstValue.PatternType.Attachments:
                         stxt = stxt + ";" + item.pName + ":" + CacheDataService.StatusName(Convert.ToInt32(item.value),cateId);
                         break;
-                    case (int)PNumberMultiType.Select:
+                    case (int)ConstValue.PatternType.MultiSelect:
                         stxt = stxt + ";" + item.pName + ":" + CacheDataService.StatusName(Convert.ToInt32(item.value),cateId);
                         break;
-                    case (int)PNumberMultiType.DateTime:
-                    case (int)PNumberMultiType.Htmleditor:
+                    case (int)ConstValue.PatternType.Date:
+                    case (int)ConstValue.PatternType.HTML:
                         stxt = stxt + ";" + item.pName + ":" + P.LN(item.value.ToString());
                         break;
                     default:

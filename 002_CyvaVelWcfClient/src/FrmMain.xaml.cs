@@ -5,25 +5,19 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.Core.Domain;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using CyvaVel.WcfClient.Property;
 
 using RazorHosting;
 
 using System.Dynamic;
 using System.CodeDom.Compiler;
-using CyvaVel.WcfClient.ClientCore.Helper;
 using Window = MahApps.Metro.Controls.MetroWindow;
-using CyvaVel.WcfClient.Paging;
 using System.ComponentModel;
 using CyvaVel.WcfClient.ClientCore;
 using Newtonsoft.Json;
-using mshtml;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 

@@ -12,8 +12,6 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Hardcodet.Wpf.TaskbarNotification;
-using NAppUpdate.Framework;
 using MahApps.Metro.Controls;
 using System.Windows.Navigation;
 
@@ -22,7 +20,6 @@ using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ClientCore.InitTables;
 using CyvaVel.WcfClient.ClientCore.Service;
 
 namespace CyvaVel.WcfClient

@@ -13,13 +13,11 @@ using System.Net.Cache;
 
 using System.IO;
 using System.Text.RegularExpressions;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
 using System.Text;
 using System.Windows.Controls;
 using Newtonsoft.Json.Linq;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.ClientCore.BizServiceRef;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.Core;
 using Newtonsoft.Json;

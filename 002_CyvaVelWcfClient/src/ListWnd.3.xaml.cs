@@ -1,17 +1,12 @@
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.Log;
-using CyvaVel.WcfClient.WcfCooService;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.Item;
 
 using MahApps.Metro.Controls;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using RazorHosting;
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.Dynamic;
 using System.Linq;
 using System.Net.Mail;
@@ -25,7 +20,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Resources;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit;
+using CyvaVel.WcfCommon.Entities;
 
 
 namespace CyvaVel.WcfClient
@@ -41,7 +36,7 @@ namespace CyvaVel.WcfClient
                 CooPageDTO temp = CacheDataService.listCooPageDTOs().Find((x) => { return "__p" + x.ID == keyValuePair.Key; });
                 if (temp != null)
                 {
-                    if (temp.pageType == CooPageType.PartialPage)
+                    if (temp.pageType == ConstValue.PageType.ListPart)
                     {
 
                         SystemContext context = new SystemContext();
@@ -231,7 +226,7 @@ namespace CyvaVel.WcfClient
             Context.queryString = String.Empty;
 
             var peles = (from d in CacheDataService.listCooPageDTOs(this.cateId)
-                         where d.parentId == pageId && d.pageType == CooPageType.RelatedList
+                         where d.parentId == pageId && d.pageType == ConstValue.PageType.ListPart
                          from ele in CacheDataService.listCooPageElementDTOs(cateId)
                          where d.ID == ele.pageId
                          select ele).ToList();
@@ -244,9 +239,9 @@ namespace CyvaVel.WcfClient
 
                 switch (l.pTypeId)
                 {
-                    case (int)PatternType.List_PickOneStatus:
-                    case (int)PatternType.Search_PickOneStatusId:
-                    case (int)PatternType.Edit_PickOneStatus:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case (int)ConstValue.PatternType.SystemStatus:
+                    case (int)ConstValue.PatternType.MultiSelect:
 
                         // Status choices are filtered by the pattern type value itself used as the
                         // status group.
@@ -262,8 +257,8 @@ namespace CyvaVel.WcfClient
                         Context.source.Add("__c" + l.ID, sourcestatus);
                         break;
 
-                    case (int)PatternType.Search_PickOneUserWithRole:
-                    case (int)PatternType.Edit_PickOneUserWithRole:
+                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.NamePlus:
 
                         // User choices come from the element's rtTypeId group: a user is listed
                         // when their RoleIds text contains a status name, ignoring case, and may

@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using RazorHosting;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,7 +12,7 @@ using System.Reflection;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.ClientCore.ModalWindows;
+using CyvaVel.WcfCommon.Entities;
 
 
 namespace CyvaVel.WcfClient
@@ -23,18 +22,8 @@ namespace CyvaVel.WcfClient
     /// </summary>
     public partial class ListWnd : MetroWindow, IDisposable
     {
-        CooItemServiceFactory cisf = new CooItemServiceFactory();
 
-        public int cateId = 0;
-        public List<CooItemPatternDTO> subpats = new List<CooItemPatternDTO>();
-        public Dictionary<int, List<CooItemPatternDTO>> relatedPatterns = null;
-        public int pageId;
-        IcustomPage ip = null;
-        public Dictionary<int, int> patternMapping = null;
-        public int pageNumber = 1;
-        public int pSize = 20;
 
-        public ListContext2 Context = null;
 
         /// <summary>
         /// Loads one page of items into Context and returns the total item count across all pages,
@@ -48,13 +37,13 @@ namespace CyvaVel.WcfClient
             List<CooItemPatternDTO> cips = subpats;
             // Only the first child list page of pageId counts; its id later decides whether
             // statistics are shown.
-            List<CooPageDTO> pss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)PageType.ListPage).ToList();
+            List<CooPageDTO> pss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.ListPart).ToList();
             int preNavId = 0;
             if (pss.Count > 0)
             {
                 preNavId = pss[0].ID;
             }
-            List<CooPageDTO> nss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)PageType.DetailPage).ToList();
+            List<CooPageDTO> nss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.Display).ToList();
             int nextNavId = 0;
             if (nss.Count > 0)
             {
@@ -93,12 +82,12 @@ namespace CyvaVel.WcfClient
 
             // IsTagEditable is only assigned when a tag pattern exists; otherwise it keeps its
             // earlier value.
-            if (subpats.Any(x => x.pTypeId == (short)SimpleObjectType.Tag))
+            if (subpats.Any(x => x.pTypeId == (short)ConstValue.PatternType.Tag))
             {
-                CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)SimpleObjectType.Tag);
+                CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
                 // Tags are editable only when the column auth equals LabelAdd exactly, while
                 // removal below accepts any level at or above it.
-                if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) == (int)ColumnAuthType.LabelAdd)
+                if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) == (int)ConstValue.ColumnAuth.ReadWrite)
                 {
                     Context.IsTagEditable = true;
                 }
@@ -107,7 +96,7 @@ namespace CyvaVel.WcfClient
                     Context.IsTagEditable = false;
                 }
             }
-            if (pss.Count > 0 && CacheDataService.allowPages(cateId, (short)PageType.ListPage).Any(x => x.ID == pss[0].ID))
+            if (pss.Count > 0 && CacheDataService.allowPages(cateId, (short)ConstValue.PageType.ListPart).Any(x => x.ID == pss[0].ID))
             {
                 // Spacing the commas widens the statistics text for display.
                 Context.statisticStr = dp.StatisticsSTR.Replace(",", "   ,   ");
@@ -145,8 +134,8 @@ namespace CyvaVel.WcfClient
 
             // Assumes a tag pattern exists; without one tpatternDTO is null and the next line
             // throws.
-            CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)SimpleObjectType.Tag);
-            if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) < (int)ColumnAuthType.LabelAdd)
+            CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
+            if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) < (int)ConstValue.ColumnAuth.ReadWrite)
             {
                 return;
             }
@@ -157,9 +146,9 @@ namespace CyvaVel.WcfClient
             ListItemValuePair lpair = new ListItemValuePair();
             lpair.categoryId = cateId;
             lpair.itemId = itemId;
-            CooItemPatternDTO gencips = subpats.Where(x => x.pTypeId == (short)SimpleObjectType.Tag).ToList()[0];
+            CooItemPatternDTO gencips = subpats.Where(x => x.pTypeId == (short)ConstValue.PatternType.Tag).ToList()[0];
             // The number pattern holds the item id that matches rows in Context.C to itemId.
-            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == (short)SimpleObjectType.Number).ToList()[0];
+            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == (short)ConstValue.PatternType.Index).ToList()[0];
             // Row objects are StupidDynamic_N types where N is the pattern count plus 3; the type
             // is only used to reach the v-properties by reflection.
             Type type = Type.GetType("CyvaVel.Core.StupidDynamic_" + (subpats.Count + 3).ToString() + ",CyvaVel.Core", true);
@@ -181,7 +170,7 @@ namespace CyvaVel.WcfClient
                 newtag.tagName = t.tagName;
                 // A negated tag id in the update marks the tag for removal.
                 newtag.ID = -t.ID;
-                ipair.ptyeId = (int)SimpleObjectType.Tag;
+                ipair.ptyeId = (int)ConstValue.PatternType.Tag;
                 ipair.patternId = tpatternDTO.ID;
                 ipair.value = newtag;
                 ipairs.Add(ipair);
@@ -198,12 +187,12 @@ namespace CyvaVel.WcfClient
             lpair.list = ipairs;
             List<CooPageDTO> tss = CacheDataService.allowPages();
             List<int> tps = new List<int>();
-            tps.Add((int)PageType.FormAdd);
-            tps.Add((int)PageType.FormEdit);
-            tps.Add((int)PageType.FormView);
-            tps.Add((int)PageType.FormTask);
-            tps.Add((int)PageType.FormQuestion);
-            tps.Add((int)PageType.DynamicForm);
+            tps.Add((int)ConstValue.PageType.CommonRequire);
+            tps.Add((int)ConstValue.PageType.Edit);
+            tps.Add((int)ConstValue.PageType.ComboView);
+            tps.Add((int)ConstValue.PageType.Workflow);
+            tps.Add((int)ConstValue.PageType.StatusEdit);
+            tps.Add((int)ConstValue.PageType.ComboCreate);
             // Any allowed form page is enough to carry the update; when none is allowed nothing is
             // saved and no message appears.
             CooPageDTO tabledtoss = tss.Find(x => tps.Contains(x.pageType.Value));

@@ -9,10 +9,9 @@ using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfClient.ClientCore;
 using System.Windows.Controls.Primitives;
-using RazorHosting;
 using MahApps.Metro.Controls;
-using Microsoft.Expression.Interactivity.Core;
 using CyvaVel.Core;
+using CyvaVel.WcfCommon.Entities;
 
 
 namespace CyvaVel.WcfClient
@@ -101,7 +100,7 @@ namespace CyvaVel.WcfClient
                         tdto.ID = 0;
                         tdto.tagName = ss;
                     }
-                    vp.ptyeId = (int)PTYPEFLAGS.TAGS;
+                    vp.ptyeId = (int)ConstValue.PatternType.Tag;
                     vp.value = tdto;
                     vp.patternId = pat.ID;
                     l1.Add(vp);
@@ -115,12 +114,12 @@ namespace CyvaVel.WcfClient
 
             List<CooPageDTO> allPages = CacheDataService.allowPages();
             List<int> tps = new List<int>();
-            tps.Add((int)PAGETYPE.PAGE_TYPE_LIST);
-            tps.Add((int)PAGETYPE.PAGE_TYPE_CHART1);
-            tps.Add((int)PAGETYPE.PAGE_TYPE_CHART2);
-            tps.Add((int)PAGETYPE.PAGE_TYPE_CHART3);
-            tps.Add((int)PAGETYPE.PAGE_TYPE_CALENDAR);
-            tps.Add((int)PAGETYPE.PAGE_TYPE_FLOW1);
+            tps.Add((int)ConstValue.PageType.ListPart);
+            tps.Add((int)ConstValue.PageType.ListStatistics);
+            tps.Add((int)ConstValue.PageType.ReportGroup);
+            tps.Add((int)ConstValue.PageType.Report);
+            tps.Add((int)ConstValue.PageType.ListSort);
+            tps.Add((int)ConstValue.PageType.Workflow);
             // The update uses the first permitted page of a list, chart, calendar or flow type; if
             // none exists, nothing is sent and no message is shown.
             CooPageDTO cp = allPages.Find(x => tps.Contains((int)x.pageType));

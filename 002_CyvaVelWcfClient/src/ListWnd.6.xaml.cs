@@ -5,15 +5,14 @@ using System.Windows;
 using System.Windows.Controls;
 using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.ClientCore.TWfc;
 using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient {
     /// <summary>
     /// ListWnd.xaml 的交互逻辑
     /// </summary>
     public partial class ListWnd : MetroWindow, IDisposable {
-        public int cateId, pageId;
         protected void ContextMenuInit() {
             // The menu is rebuilt from scratch on every call, so all entries reflect the current
             // cache and roles; clearing first keeps repeated calls from stacking duplicate
@@ -73,7 +72,7 @@ namespace CyvaVel.WcfClient {
                 _sMuCategory.Header = "创建相关子项";
                 var _pageIndex = 0;
                 foreach (var cooCategoryDTO in _cooCategoryDTOs) { //查询每一个子类别
-                    var _pages = CacheDataService.allowPages(cooCategoryDTO.ID, (int) CooEventTypes.相关子项创建);
+                    var _pages = CacheDataService.allowPages(cooCategoryDTO.ID, (int) ConstValue.PageType.ListCreate);
                     foreach (var cooPageDto in _pages) {
                         // Pages with a non-zero parentId are skipped, leaving only top-level pages
                         // of the child category.
@@ -92,7 +91,7 @@ namespace CyvaVel.WcfClient {
                     _cxt.Items.Add(_sMuCategory);
             }
             #endregion
-            var _editPages = CacheDataService.allowPages(cateId, (int) CooEventTypes.编辑);
+            var _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.Edit);
             if (_editPages.Count > 0) {
                 var _sMuEditSelect = new MenuItem();
                 _sMuEditSelect.Header = "编辑选中行数据(_E)";
@@ -108,8 +107,8 @@ namespace CyvaVel.WcfClient {
             // Double-page and combined-page additions share one submenu; the list from allowPages
             // is extended in place with AddRange, and the result goes to MenuEdit_Click2 rather
             // than MenuEdit_Click.
-            _editPages = CacheDataService.allowPages(cateId, (int)CooEventTypes.双页面新增);
-            _editPages.AddRange(CacheDataService.allowPages(cateId, (int)CooEventTypes.组合页面新增));
+            _editPages = CacheDataService.allowPages(cateId, (int)ConstValue.PageType.CommonRequire);
+            _editPages.AddRange(CacheDataService.allowPages(cateId, (int)ConstValue.PageType.ComboCreate));
             if (_editPages.Count>0) {
                 var _sMuEditpageSelect = new MenuItem();
                 _sMuEditpageSelect.Header = "相关组合页面";
@@ -128,7 +127,7 @@ namespace CyvaVel.WcfClient {
             _cxt.Items.Add(msgCom);
             msgCom.Click+=itemMsg_Click;
 
-            _editPages = CacheDataService.allowPages(cateId, (int) CooEventTypes.快速单点编辑);
+            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.StatusEdit);
             if (_editPages.Count>0) {
                 var _sMuSingle = new MenuItem();
                 _sMuSingle.Header = "快速编辑单列数据(_s)";
@@ -203,7 +202,7 @@ namespace CyvaVel.WcfClient {
                 _sPageLog2.Click += workFlowLog_Click;
             }
            
-            _editPages = CacheDataService.allowPages(cateId, (int) CooEventTypes.多数据快速新增);
+            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.QuickCreate);
             if (_editPages.Count > 0) {
                 var _sPageQitem = new MenuItem();
                 _sPageQitem.Header = "快速录入多条数据";
@@ -218,7 +217,7 @@ namespace CyvaVel.WcfClient {
             }
             // Unlike the other groups, every bulk-edit page gets its own top-level "快速编辑多条数据"
             // entry with a single child, so two pages give two same-named entries.
-            _editPages = CacheDataService.allowPages(cateId, (int) CooEventTypes.多数据快速编辑);
+            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.QuickEdit);
             foreach (var item in _editPages) {
                 var _sPageF = new MenuItem();
                 _sPageF.Header = "快速编辑多条数据";
@@ -229,7 +228,7 @@ namespace CyvaVel.WcfClient {
                 _sPageF.Items.Add(_sSub);
                 _sSub.Click += qEditItem_Click;
             }
-            _editPages = CacheDataService.allowPages(cateId, (int) CooEventTypes.数据导出);
+            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.Export);
             // Export follows the same one-entry-per-page layout as bulk edit.
             foreach (var item in _editPages) {
                 var _sPageF = new MenuItem();
@@ -241,7 +240,7 @@ namespace CyvaVel.WcfClient {
                 _sPageF.Items.Add(_sSub);
                 _sSub.Click += qExportItem_Click;
             }
-            _editPages = CacheDataService.allowPages(cateId, (int) CooEventTypes.展示页面);
+            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.Display);
             if (_editPages.Count > 0) {
                 var _sPageQitem = new MenuItem();
                 _sPageQitem.Header = "展示页";

@@ -7,13 +7,10 @@ using System.Windows.Documents;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfClient.ClientCore.Util;
 using System.IO.Compression;
 using MahApps.Metro.Controls;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using Aspose.Words;
-using CyvaVel.WcfClient.Forms;
 using System.Windows.Interop;
 using Newtonsoft.Json.Linq;
 

@@ -1,6 +1,3 @@
-using CyvaVel.WcfClient.ClientCore.MainMenu;
-using CyvaVel.WcfClient.ClientCore.Eventargs;
-using CyvaVel.WcfClient.ClientCore.Property;
 using CyvaVel.WcfCommon;
 using MahApps.Metro.Controls;
 using CyvaVel.WcfCommon.DTO;
@@ -10,19 +7,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows;
-using Xceed.Wpf.Toolkit;
 using System;
 using System.Windows.Threading;
 using CyvaVel.WcfClient.ClientCore;
 using System.Windows.Controls;
-using CyvaVel.WcfClient.ClientCore.Config;
-using CyvaVel.WcfCommon.Utilities;
-using CyvaVel.WcfClient.ProgressUI;
-using CyvaVel.WcfClient.ClientCore.ClientWorkFlow;
-using CyvaVel.WcfClient.ClientCore.NoteBookEntry;
-using CyvaVel.WcfClient.ClientCore.CooCategory;
-using MahApps.Metro.Behaviours;
-using MahApps.Metro;
 using Newtonsoft.Json;
 
 namespace CyvaVel.WcfClient
@@ -32,15 +20,10 @@ namespace CyvaVel.WcfClient
     /// </summary>
     public partial class ListWnd : MetroWindow, IDisposable
     {
-        ClientCore.Service.CooItemServiceFactory cisf = new ClientCore.Service.CooItemServiceFactory();
 
-        public int cateId;
 
-        public List<CooItemPatternDTO> subpats;
 
-        public int pageId;
 
-        private IcustomPage ip;
 
         protected void MenuSingle_click(object sender, RoutedEventArgs e)
         {
@@ -116,8 +99,6 @@ namespace CyvaVel.WcfClient
             RenderHtml();
         }
 
-        public Dictionary<int, int> patternMapping;
 
-        public ListContext2 Context;
     }
 }

@@ -13,9 +13,6 @@ using System.Linq;
 
 using System.Runtime.Serialization.Formatters.Binary;
 
-using Microsoft.Practices.EnterpriseLibrary.Caching;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Configuration;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
 
 using MahApps.Metro.Controls;
 
@@ -28,7 +25,6 @@ using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.ClientCore.WcfService;
 
 namespace CyvaVel.WcfClient
 {

@@ -6,41 +6,15 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Aspose.Words;
-using Aspose.Words.Fields;
-using Aspose.Words.Drawing;
-using CyvaVel.Tool;
-using CyvaVel.Tool.Base;
-using CyvaVel.Tool.DESEncryption;
-using CyvaVel.Tool.EnumLibrary;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.Control;
-using CyvaVel.WcfClient.CooClient.Authority;
-using CyvaVel.WcfClient.CooClient.Frame.AddPatternWnd.OnApplyTemplate;
-using CyvaVel.WcfClient.CooClient.Frame.AddPatternWnd.OnDetailPatternWnd;
-using CyvaVel.WcfClient.CooClient.Frame.Global;
-using CyvaVel.WcfClient.CooClient.Frame.Global.Language;
-using CyvaVel.WcfClient.CooClient.Frame.Global.Language.public_resource;
-using CyvaVel.WcfClient.Frame.AddPatternWnd;
-using CyvaVel.WcfClient.Frame.BaseCustomWnd;
-using CyvaVel.WcfClient.Frame.Global;
 using Microsoft.Win32;
-using NAppUpdate.Framework;
 using RazorHosting;
-using WcfService.CooClient.CooClient.Frame;
-using WcfService.CooClient.CooClient.Frame.AddPatternWnd;
-using WcfService.CooClient.CooClient.Frame.AddPatternWnd.TabItemControl;
-using WcfService.CooClient.CooClient.Frame.Global.PublicWebBrowser;
-using System.Windows.Interactivity;
-using WcfService.Tool;
 using mshtml;
 using CyvaVel.WcfCommon.DTO;
-using NAppUpdate.Framework.Runtime;
-using CyvaVel.WcfClient.CooClient.Frame.SelfDefinWnd;
-using Hardcodet.Wpf.TaskbarNotification;
 using System.Security.Permissions;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -166,6 +140,10 @@ namespace CyvaVel.WcfClient
         /// <summary>
         /// 内容部分初始化（此处为项从属视图顺序）-2017-03-28
         /// </summary>
+        public void Dispose()
+        {
+        }
+
         private void ItemOrderInit()
         {
             // 集合： 16 栏目分类、 3 人员、 4 职务、 6 单位  、 2  时间
@@ -176,7 +154,7 @@ namespace CyvaVel.WcfClient
             // type is 序处理视图. Only the first match is used below. If there is none, no "_order"
             // entry is added to Context.source.
             List<CooPageDTO> page = CyvaVel.WcfClient.ClientCore.CacheDataService.listCooPageDTOs(cateId).Where(x =>
-                                                       x.parentId == pageId && x.pageType == (Int16)EnumPageType.序处理视图).ToList();
+                                                       x.parentId == pageId && x.pageType == (Int16)ConstValue.PageType.ListSort).ToList();
             // An empty page means the category has no ordering view, and no sort choices are
             // built.
             if (page.Count > 0)

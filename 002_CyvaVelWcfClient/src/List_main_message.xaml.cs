@@ -1,11 +1,8 @@
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using Newtonsoft.Json;
-using RazorHosting;
-using RazorHosting.WPF;
 using System;
 using System.CodeDom;
 using System.Collections.Generic;
@@ -23,6 +20,7 @@ using mshtml;
 
 using System.Reflection;
 using System.Reflection.Emit;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient {
     /// <summary>
@@ -76,7 +74,7 @@ namespace CyvaVel.WcfClient {
                 SearchCondition sc = new SearchCondition();
 
                 switch (s.cip.pTypeId) {
-                    case (short)UI.COO_TAG:
+                    case (short)ConstValue.PatternType.Tag:
                         // The dictPM lookup runs only after the value check passes because of &&.
                         // A findex with no entry in the event source then throws. The same holds
                         // for every case below.
@@ -98,7 +96,7 @@ namespace CyvaVel.WcfClient {
                             }
                         }
                         break;
-                    case (short)UI.D_CHECKBOX:
+                    case (short)ConstValue.PatternType.CheckBox:
                         // Only "true" or "false" in any letter case is accepted. Any other text
                         // adds no condition.
                         if (Regex.IsMatch(s.sv.val.ToString(), @"^(true|false)$", RegexOptions.IgnoreCase) && s.cip.ID == dictPM[s.sv.findex]) {
@@ -112,8 +110,8 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)UI.DATE:
-                    case (short)UI.TIMESTAMP:
+                    case (short)ConstValue.PatternType.Date:
+                    case (short)ConstValue.PatternType.DateTime:
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString()) && s.cip.ID == dictPM[s.sv.findex]) {
                             sc.val1 = s.sv.val;
                             sc.patternId = s.cip.ID;
@@ -124,9 +122,9 @@ namespace CyvaVel.WcfClient {
                             listSConditions.Add(sc);
                         }
                         break;
-                    case (short)UI.INT:
-                    case (short)UI.DECIMAL:
-                    case (short)UI.PERCENT:
+                    case (short)ConstValue.PatternType.Number:
+                    case (short)ConstValue.PatternType.Decimal:
+                    case (short)ConstValue.PatternType.Real:
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString()) && s.cip.ID == dictPM[s.sv.findex]
                             ) {
                             sc.val1 = s.sv.val;
@@ -139,8 +137,8 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)UI.DROP://注意枚举的下拉
-                    case (short)UI.U_USER_ID:
+                    case (short)ConstValue.PatternType.MultiSelect://注意枚举的下拉
+                    case (short)ConstValue.PatternType.NamePlus:
                         // "0" counts as no selection here. It matches the "0" value of the
                         // placeholder entries built in logDataPrepare.
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString())
@@ -155,7 +153,7 @@ namespace CyvaVel.WcfClient {
                             listSConditions.Add(sc);
                         }
                         break;
-                    case (short)UI.U_STR://string类的相关操作符
+                    case (short)ConstValue.PatternType.SmallText://string类的相关操作符
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString())
                             && s.cip.ID == dictPM[s.sv.findex]
                             ) {
@@ -169,8 +167,8 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)UI.OR_CATEGORY://根据类别显示相关选项，也需要有有2层的选择结果
-                    case (short)UI.OR_PAGE://根据页面显示相关选项，也需要有有2层的选择结果
+                    case (short)ConstValue.PatternType.Join://根据类别显示相关选项，也需要有有2层的选择结果
+                    case (short)ConstValue.PatternType.RelatedPage://根据页面显示相关选项，也需要有有2层的选择结果
 
                         // Both Guid.Empty and "0" mean no selection. These are the placeholder
                         // values used for the "请选择" entries.
@@ -189,7 +187,7 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)UI.U_GUID://guid类型string类的相关操作符
+                    case (short)ConstValue.PatternType.Guid://guid类型string类的相关操作符
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString())
                             && s.sv.val.ToString() != Guid.Empty.ToString()
                             && s.cip.ID == dictPM[s.sv.findex]

@@ -17,7 +17,6 @@ using MahApps.Metro.Controls;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using MahApps.Metro.Controls.Dialogs;
 
 
 namespace CyvaVel.WcfClient

@@ -9,13 +9,9 @@ using System.ServiceModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using CyvaVel.WcfCommon.Service;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Threading;
-using CyvaVel.WcfClient.ClientCore.Service.BusinessInterface;
 using System.Windows.Controls.Primitives;
 using System.Linq;
 

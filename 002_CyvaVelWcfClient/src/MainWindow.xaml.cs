@@ -1,4 +1,3 @@
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
 using NAppUpdate.Framework;
 using NAppUpdate.Framework.Common;
 using NAppUpdate.Framework.Sources;
@@ -16,11 +15,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ClientCore.Controls;
-using CyvaVel.WcfClient.ClientCore.DTO;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.Items;
-using CyvaVel.WcfClient.Security;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
 

@@ -1,9 +1,5 @@
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.ClientCore.Common;
-using CyvaVel.WcfClient.ClientCore.Debug;
-using CyvaVel.WcfClient.DataService;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfService.Db.Entity;
 using MahApps.Metro.Controls;
 using System;
 using System.Collections.Generic;
@@ -14,6 +10,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -77,32 +74,32 @@ namespace CyvaVel.WcfClient
                       row++; 
                       switch (i.pTypeId)
                       {   
-                          case (int)DicEnums.PType.PT_CheckBox://复选框
+                          case (int)ConstValue.PatternType.CheckBox://复选框
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+"{Coo:checkbox __c"+ i.ID + "}"+"</td>";
                               break;
-                          case (int)DicEnums.PType.PT_AutoComplete://自动提示控件
-                          case (int)DicEnums.PType.PT_CooComboBox://自动下拉框
-                          case (int)DicEnums.PType.PT_ClickPopBox://pop弹出框
-                          case (int)DicEnums.PType.PT_ClickPopBox_page://pop带分页弹出框
-                          case (int)DicEnums.PType.PT_CooComboBoxWithIcon://选项带图标下拉
+                          case (int)ConstValue.PatternType.Join://自动提示控件
+                          case (int)ConstValue.PatternType.JoinMulti://自动下拉框
+                          case (int)ConstValue.PatternType.NamePlus://pop弹出框
+                          case (int)ConstValue.PatternType.RelatedPage://pop带分页弹出框
+                          case (int)ConstValue.PatternType.MultiSelectWord://选项带图标下拉
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>" + "{Coo:multiSelect __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)DicEnums.PType.PT_SelectStatus://状态选择
-                          case (int)DicEnums.PType.PT_ComboBoxSelect://普通下拉控件
+                          case (int)ConstValue.PatternType.MultiSelect://状态选择
+                          case (int)ConstValue.PatternType.NPbxzCheckBox://普通下拉控件
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>" + "{Coo:stext __c" +i.ID + "}"+ "</td>";
                               break;
-                          case (int)DicEnums.PType.PT_TextBoxLike://模糊查询
-                          case (int)DicEnums.PType.PT_TextBox://文本输入框
-                          case (int)DicEnums.PType.PT_TextBox_CataId://层级ID
+                          case (int)ConstValue.PatternType.TextArea://模糊查询
+                          case (int)ConstValue.PatternType.SmallText://文本输入框
+                          case (int)ConstValue.PatternType.Index://层级ID
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:text __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)DicEnums.PType.PT_DateTimeAlp://时间控件
+                          case (int)ConstValue.PatternType.Date://时间控件
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:sdatebox __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)DicEnums.PType.PT_SortNumber://排序字段
+                          case (int)ConstValue.PatternType.Number://排序字段
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:index __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)DicEnums.PType.PT_Parent:////继承字段，如明细表获取单据ID
+                          case (int)ConstValue.PatternType.Inherit:////继承字段，如明细表获取单据ID
                               part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:inherit __c" + i.ID + "}"+ "</td>";
                               break;
                           default:

@@ -12,14 +12,10 @@ using System.Web.Razor;
 using System.Web.Razor.Generator;
 using System.Windows;
 using System.Text.RegularExpressions;
-using CyvaVel.WcfWinCommon.Dialog;
 using System.ServiceModel;
 using System.Text;
 using System.ServiceModel.Channels;
 using System.Windows.Controls;
-using CyvaVel.WcfClient.Common;
-using CyvaVel.WcfWinCommon;
-using CyvaVel.Wcfclient;
 namespace CyvaVel.WcfClient
 {
     /// <summary>

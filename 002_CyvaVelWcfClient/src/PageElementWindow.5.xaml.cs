@@ -5,11 +5,10 @@ using System.Linq;
 using System.Windows;
 using Newtonsoft.Json;
 using MahApps.Metro.Controls;
-using System.Windows.Interactivity;
 using Microsoft.SqlServer.Server;
 using System.Windows.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -99,42 +98,42 @@ namespace CyvaVel.WcfClient
                     {
                         switch (listP[j].pTypeId)
                         {
-                            case (int)PatternTypeENUM.可读跳转型:
-                            case (int)PatternTypeENUM.可读下载型:
+                            case (int)ConstValue.PatternType.Url:
+                            case (int)ConstValue.PatternType.Attachments:
                                 str2 += " @(P.LN(a.__c" + listP[j].patternId + "))";
                                 break;
-                            case (int)PatternTypeENUM.纯文本型:
+                            case (int)ConstValue.PatternType.SmallText:
                                 // This case appends to part2STR, not str2, so its output lands
                                 // after the header row and outside the per-row foreach, and it
                                 // closes a </td> of its own.
                                 part2STR += " @(a.__c" + listP[j].patternId + ")  <input type=\"hidden\"  name=\"__c" + listP[j].patternId + "\" tag=\"edit\" v=\"e\" value=\"@(a.__c" + listP[j].patternId + ")\" /></td>";
                                 break;
-                            case (int)PatternTypeENUM.纯数值型:
-                            case (int)PatternTypeENUM.年月日型:
-                            case (int)PatternTypeENUM.一般选项型:
-                            case (int)PatternTypeENUM.下拉选项型:
+                            case (int)ConstValue.PatternType.Number:
+                            case (int)ConstValue.PatternType.Date:
+                            case (int)ConstValue.PatternType.CheckBox:
+                            case (int)ConstValue.PatternType.MultiSelect:
                                 str2 += " @(a.__c" + listP[j].patternId + ") ";
                                 break;
-                            case (int)PatternTypeENUM.简介型:
+                            case (int)ConstValue.PatternType.TextArea:
                                 // Summary text goes through P.HTMLSUB with a limit of 250.
                                 str2 += " @(P.HTMLSUB(a.__c" + listP[j].patternId + ",250)) ";
                                 break;
-                            case (int)PatternTypeENUM.日期型:
+                            case (int)ConstValue.PatternType.DateTime:
                                 str2 += " @(P.SD(a.__c" + listP[j].patternId + "))";
                                 break;
-                            case (int)PatternTypeENUM.图片型:
+                            case (int)ConstValue.PatternType.Picture:
                                 // The image is first assigned to a variable named from eName and
                                 // then written out; the name must be a valid identifier for the
                                 // template to compile.
                                 str2 += " @{\r\n                                                          var a" + listP[j].eName + " = P.IMG(a.__c" + listP[j].patternId + ");                                          \r\n                                                             @a" + listP[j].eName + "\r\n                                                         }";
                                 break;
-                            case (int)PatternTypeENUM.复合文本型:
+                            case (int)ConstValue.PatternType.HTML:
                                 str2 += " @(P.N(a.__c" + listP[j].patternId + "))<br />";
                                 break;
-                            case (int)PatternTypeENUM.复合文本型2:
+                            case (int)ConstValue.PatternType.CompoundText:
                                 str2 += "@(P.N(a.__c" + listP[j].patternId + "))<br />";
                                 break;
-                            case (int)PatternTypeENUM.姓名性别型:
+                            case (int)ConstValue.PatternType.NamePlus:
                                 str2 += "@(a.__c" + listP[j].patternId + ".XingMing)<br />";
                                 break;
                             // Type ids 17, 14 and 18 are matched as plain numbers, not enum
@@ -163,39 +162,39 @@ namespace CyvaVel.WcfClient
                         switch (listP[j].pTypeId)
                         {
 
-                            case (int)PatternTypeENUM.可读跳转型:
-                            case (int)PatternTypeENUM.可读下载型:
+                            case (int)ConstValue.PatternType.Url:
+                            case (int)ConstValue.PatternType.Attachments:
                                 // This case writes a.__ with no "c", unlike the single-field
                                 // branch and every other case here, so it names a different
                                 // member.
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.LN(a.__" + listP[j].patternId + "))</td></tr>";
 
                                 break;
-                            case (int)PatternTypeENUM.纯文本型:
-                            case (int)PatternTypeENUM.纯数值型:
-                            case (int)PatternTypeENUM.年月日型:
-                            case (int)PatternTypeENUM.一般选项型:
-                            case (int)PatternTypeENUM.下拉选项型:
+                            case (int)ConstValue.PatternType.SmallText:
+                            case (int)ConstValue.PatternType.Number:
+                            case (int)ConstValue.PatternType.Date:
+                            case (int)ConstValue.PatternType.CheckBox:
+                            case (int)ConstValue.PatternType.MultiSelect:
 
 
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(a.__c" + listP[j].patternId + ") </td></tr>";
                                 break;
-                            case (int)PatternTypeENUM.简介型:
+                            case (int)ConstValue.PatternType.TextArea:
                                 str2 += "<tr><td>@(P.HTMLSUB(a.__c" + listP[j].patternId + ",250)) </td></tr>";
                                 break;
-                            case (int)PatternTypeENUM.日期型:
+                            case (int)ConstValue.PatternType.DateTime:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.SD(a.__c" + listP[j].patternId + "))</td></tr>";
                                 break;
-                            case (int)PatternTypeENUM.图片型:
+                            case (int)ConstValue.PatternType.Picture:
                                 str2 += " @{\r\n                                                          var a" + listP[j].eName + " = P.IMG(a.__c" + listP[j].patternId + ");                                          \r\n                                                             <tr><td>@a" + listP[j].eName + "</td></tr>\r\n                                                         }";
                                 break;
-                            case (int)PatternTypeENUM.复合文本型:
+                            case (int)ConstValue.PatternType.HTML:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.N(a.__c" + listP[j].patternId + ")) </td></tr>";
                                 break;
-                            case (int)PatternTypeENUM.复合文本型2:
+                            case (int)ConstValue.PatternType.CompoundText:
                                 str2 += "<tr><td>@(P.N(a.__c" + listP[j].patternId + "))</td></tr>";
                                 break;
-                            case (int)PatternTypeENUM.姓名性别型:
+                            case (int)ConstValue.PatternType.NamePlus:
                                 str2 += "<tr><td>@(a.__c" + listP[j].patternId + ".XingMing)</td></tr>";
                                 break;
                             case 17:

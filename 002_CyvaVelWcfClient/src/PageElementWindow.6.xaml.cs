@@ -7,12 +7,8 @@ using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfCommon.DTO;
-using Aspose.Words;
-using Aspose.Words.Drawing;
-using Aspose.Words.Settings;
-using Aspose.Words.Properties;
-using Aspose.Words.Themes;
 using MahApps.Metro.Controls;
+using CyvaVel.WcfCommon.Entities;
 
 
 
@@ -55,28 +51,28 @@ namespace CyvaVel.WcfClient {
              foreach(var x in el){
                 ix++;
                 switch(x.pTypeId){
-                    case (int)CooItemPattern_PType.Radio:
-                    case (int)CooItemPattern_PType.Complex_CheckBox:
+                    case (int)ConstValue.PatternType.MultiSelect:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
                                 part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:checkbox __c" + x.y1.ID + "} </td>";
                                             break;
-                                        case (int)CooItemPattern_PType.Selective:
+                                        case (int)ConstValue.PatternType.CheckBox:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:eselect __c" + x.y1.ID + "} </td>";
                                             jsSelect += makeSubSelect(x.y1);
                                             break;
-                                        case (int)CooItemPattern_PType.AdminSelectUser:
+                                        case (int)ConstValue.PatternType.NamePlus:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:eselectUser __c" + x.y1.ID + "} " +
                                 "<a href=\"javascript:void(0);\" onclick=\"selectSingleUser('__c"+x.y1.ID+"')\" >选择</a> </td>";
                                             break;
-                                        case (int)CooItemPattern_PType.Text:
-                                        case (int)CooItemPattern_PType.LongText:
+                                        case (int)ConstValue.PatternType.SmallText:
+                                        case (int)ConstValue.PatternType.TextArea:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:etext __c" + x.y1.ID + "} </td>";
 
                                             break;
-                                        case (int)CooItemPattern_PType.Complex_MultiLevel :
+                                        case (int)ConstValue.PatternType.JoinMulti :
                                             // A multi-level field with joins becomes a join
                                             // control; with none it falls back to a plain text box
                                             // with required and unique markers.
@@ -128,12 +124,12 @@ namespace CyvaVel.WcfClient {
                                             }
                                                                    
                                     break;
-                                case (int)CooItemPattern_PType.Date:
+                                case (int)ConstValue.PatternType.Date:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                         "{Coo:edatebox __c" + x.y1.ID + "} </td>";
 
                                     break;
-                                case (int)CooItemPattern_PType.RichText:
+                                case (int)ConstValue.PatternType.HTML:
                                     // Full-width elements close the current row, take their own
                                     // row spanning two columns and reopen a row, which can leave
                                     // an empty row when the previous one was just closed.
@@ -142,17 +138,17 @@ namespace CyvaVel.WcfClient {
 
                                     break;
                                 
-                                case (int)CooItemPattern_PType.MulAttachment:
+                                case (int)ConstValue.PatternType.Attachments:
                                     part2STR += @"</tr><tr><td  colspan=""2"">" + x.y1.pName + @":<br/>" +
                                         "{Coo:mattachment __c" + x.y1.ID + "} </td></tr><tr>";
 
                                     break;
-                                case (int)CooItemPattern_PType.Attachment:
+                                case (int)ConstValue.PatternType.Picture:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                         "{Coo:attachment __c" + x.y1.ID + "} </td>";
 
                                     break;
-                                case (int)CooItemPattern_PType.ServerFile:
+                                case (int)ConstValue.PatternType.Url:
                                     // A server file is shown as its bound value, with a hidden
                                     // input of the same id carrying it back on edit.
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>@M.C.__c" + x.y1.ID + "  </td>" +
@@ -160,16 +156,16 @@ namespace CyvaVel.WcfClient {
 
                                     break;
                                 
-                                case (int)CooItemPattern_PType.Complex_RefParentField:
+                                case (int)ConstValue.PatternType.Inherit:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                         "{Coo:etextParent __j" + x.y1.ID + ",__cc" + cp.categoryId + "} </td>";
                                     break;
-                                case (int)CooItemPattern_PType.AdminSelectUsers:
+                                case (int)ConstValue.PatternType.NRvyxwCheckBox:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:multiSelect __c" + x.y1.ID + "} " +
                                 "<a href=\"javascript:void(0);\" onclick=\"selectUsers('__c" + x.y1.ID + "')\" >选择</a> </td>";
                                     break;
-                                case (int)CooItemPattern_PType.MultiSelectText:
+                                case (int)ConstValue.PatternType.MultiSelectWord:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:multiSelect __c" + x.y1.ID + "} </td>";
                                     jsSelect += makeSubMultiSelect(x.y1);

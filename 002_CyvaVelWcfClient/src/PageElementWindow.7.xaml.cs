@@ -1,5 +1,4 @@
 using CyvaVel.WcfCommon.DTO;
-using Noesis.Javascript;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,11 +9,9 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using XhtmlConform;
 
 using CyvaVel.WcfClient.ClientCore;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 
 namespace CyvaVel.WcfClient
 {

@@ -3,13 +3,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Xceed.Wpf.Toolkit;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
 using System.Linq.Expressions;
 using MahApps.Metro.Controls;
-using CyvaVel.WcfClient.RazorEngine;
-using CyvaVel.Win;
 
 namespace CyvaVel.WcfClient
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Runtime.Serialization.Json;
 using CyvaVel.WcfCommon.DTO;
-using Noesis.Javascript;
 using System.IO.Compression;
 using CyvaVel.WcfClient.ClientCore;
 

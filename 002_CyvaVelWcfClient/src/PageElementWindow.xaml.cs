@@ -9,9 +9,7 @@ using CyvaVel.WcfCommon.DTO;
 using System.Windows.Input;
 using System.IO;
 using System.Xml.Serialization;
-using CyvaVel.WcfClient.ClientCore.Dal;
 using MahApps.Metro.Controls;
-using CyvaVel.WcfClient.ClientCore.dal;
 
 namespace CyvaVel.WcfClient
 {

@@ -1,6 +1,7 @@
-using System.Windows; using CyvaVel.WcfClient.ClientCore.Caching; using System.Collections.Generic; using System.Text; using CyvaVel.WcfClient.ClientCore.Service; using MahApps.Metro.Controls; using WPFToolkit.Controls; using CyvaVel.WcfCommon.DTO; using System.Collections.ObjectModel; using System.Text.RegularExpressions; using System.ServiceModel; using CyvaVel.WcfClient.ClientCore; using CyvaVel.WcfCommon.Intface.SynchroService; using CyvaVel.WcfCommon.Common; using System.ServiceModel.Description; using System.ServiceModel.Dispatcher; using System.Windows.Input; using System.Windows.Controls; using System.Windows.Data; 
+using System.Windows; using CyvaVel.WcfClient.ClientCore.Caching; using System.Collections.Generic; using System.Text; using CyvaVel.WcfClient.ClientCore.Service; using CyvaVel.WcfCommon.DTO; using System.Collections.ObjectModel; using System.Text.RegularExpressions; using System.ServiceModel; using CyvaVel.WcfClient.ClientCore; using System.ServiceModel.Description; using System.ServiceModel.Dispatcher; using System.Windows.Input; using System.Windows.Controls; using System.Windows.Data; 
 using System; 
 using System.Linq;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient {
     /// <summary>
@@ -64,7 +65,7 @@ namespace CyvaVel.WcfClient {
             var tempPage = ClientCore.CacheDataService.listCooPageDTOs(cateId).Find(x => x.ID == pageId);
 
             // Only the first row's script is test-run, with no search conditions.
-            if (tempPage.pageType == (short)ECooPageType.EAttStatistic && pageEventList.Count > 0) {
+            if (tempPage.pageType == (short)ConstValue.PageType.ListStatistics && pageEventList.Count > 0) {
                 bool isok = cisf.Instance.TestListCooItem(new List<SearchCondition>(), cateId, ClientCore.CacheDataService.listPatternDTOs(cateId), new List<CooViewJoinDTO> { }, pageId, pageEventList[0].eventSource);
                 if (!isok) {
                     MessageBox.Show("统计代码未通过测试！");
@@ -72,7 +73,7 @@ namespace CyvaVel.WcfClient {
                 }
             }
 
-            if (tempPage.pageType == (short)ECooPageType.EAttSearch && pageEventList.Count > 0) {
+            if (tempPage.pageType == (short)ConstValue.PageType.ListSearch && pageEventList.Count > 0) {
                 // Matches fragments like "[12] = {0}": group 1 is the pattern id (12), group 3 the
                 // condition index (0).
                 MatchCollection res = Regex.Matches(pageEventList[0].eventSource, @"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
@@ -92,29 +93,29 @@ namespace CyvaVel.WcfClient {
                     scon.patternId = pid.c.ID;
                     scon.pTypeId = pid.c.pTypeId.Value;
                     switch (scon.pTypeId) {
-                        case (short)EPatternType.Bool: scon.val1 = "false";
+                        case (short)ConstValue.PatternType.CheckBox: scon.val1 = "false";
                             break;
-                        case (short)EPatternType.Int32: scon.val1 = 0;
+                        case (short)ConstValue.PatternType.Number: scon.val1 = 0;
                             break;
-                        case (short)EPatternType.Decimal: scon.val1 = 0;
+                        case (short)ConstValue.PatternType.Decimal: scon.val1 = 0;
                             break;
-                        case (short)EPatternType.String: scon.val1 = "0";
+                        case (short)ConstValue.PatternType.SmallText: scon.val1 = "0";
                             break;
-                        case (short)EPatternType.TextEditor: scon.val1 = "";
+                        case (short)ConstValue.PatternType.HTML: scon.val1 = "";
                             break;
-                        case (short)EPatternType.StaffCombobox: scon.val1 = "0";
+                        case (short)ConstValue.PatternType.NamePlus: scon.val1 = "0";
                             break;
-                        case (short)EPatternType.DateTime: scon.val1 = DateTime.Now.AddYears(-30);
+                        case (short)ConstValue.PatternType.Date: scon.val1 = DateTime.Now.AddYears(-30);
                             break;
-                        case (short)EPatternType.ObjectSelect: scon.val1 = Guid.Empty.ToString();
+                        case (short)ConstValue.PatternType.Join: scon.val1 = Guid.Empty.ToString();
                             break;
-                        case (short)EPatternType.SelfDataComb: scon.val1 = Guid.Empty.ToString();
+                        case (short)ConstValue.PatternType.Inherit: scon.val1 = Guid.Empty.ToString();
                             break;
-                        case (short)EPatternType.WfApprove: scon.val1 = "0";
+                        case (short)ConstValue.PatternType.MultiSelectWord: scon.val1 = "0";
                             break;
-                        case (short)EPatternType.WfStart: scon.val1 = "0";
+                        case (short)ConstValue.PatternType.MultiSelect: scon.val1 = "0";
                             break;
-                        case (short)EPatternType.FileUpload: scon.val1 = "";
+                        case (short)ConstValue.PatternType.Attachments: scon.val1 = "";
                             break;
                     }
                     list.Add(scon);

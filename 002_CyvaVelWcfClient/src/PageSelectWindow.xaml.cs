@@ -5,9 +5,7 @@ namespace CyvaVel.WcfClient
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
     using System.Windows.Interop;
-    using MahApps.Metro;
     using MahApps.Metro.Controls;
-    using MahApps.Metro.Controls.Dialogs;
     using System.Windows.Markup;
     using System.Resources;
     using CyvaVel.WcfCommon.DTO;

@@ -10,6 +10,7 @@ using CyvaVel.WcfCommon.DTO;
 using MahApps.Metro.Controls;
 using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -122,8 +123,8 @@ namespace CyvaVel.WcfClient
             // Only content pages and popups can be parents, and pages with no pageType are left
             // out. The page list is not narrowed to the current category.
             var allowedTypes=new List<int>();
-            allowedTypes.Add((int)PageModelType.ContentPage);
-            allowedTypes.Add((int)PageModelType.Popup);
+            allowedTypes.Add((int)ConstValue.PageType.List);
+            allowedTypes.Add((int)ConstValue.PageType.ComboView);
 
             var pages = CacheDataService.listCooPageDTOs();
             var pairsList = new List<ComboBoxPairsInt>();

@@ -17,6 +17,7 @@ using CyvaVel.WcfClient.ClientCore.Service;
 using Microsoft.Windows.Controls;
 using System.Reflection;
 using Newtonsoft.Json;
+using CyvaVel.WcfCommon.Entities;
 using DataGridCheckBoxColumn = Microsoft.Windows.Controls.DataGridCheckBoxColumn;
 using DataGridComboBoxColumn = Microsoft.Windows.Controls.DataGridComboBoxColumn;
 using DataGridTextColumn = Microsoft.Windows.Controls.DataGridTextColumn;
@@ -68,8 +69,8 @@ namespace CyvaVel.WcfClient
             List<SearchCondition> conds = new List<SearchCondition>();
             SearchCondition con3 = new SearchCondition();
             // Find returns null when the category has no ID-type pattern, and .ID then throws.
-            con3.patternId = ps.Find(x => x.categoryId == cateId && x.pTypeId == PatternTYPE.ID).ID;
-            con3.pTypeId = PatternTYPE.ID;
+            con3.patternId = ps.Find(x => x.categoryId == cateId && x.pTypeId == ConstValue.PatternType.Index).ID;
+            con3.pTypeId = ConstValue.PatternType.Index;
             con3.operation = 5;
             // ids must hold at least one entry, because Aggregate without a seed throws on an
             // empty list. For example, ["12", "15"] becomes "12,15".
@@ -104,7 +105,7 @@ namespace CyvaVel.WcfClient
             // cell throws on a.UserId.
             foreach (var h in originalList)
             {
-                foreach (var p in joinPats.Where(x => x.pTypeId == PatternTYPE.ComboBoxWithMultipleSelection).ToList())
+                foreach (var p in joinPats.Where(x => x.pTypeId == ConstValue.PatternType.NPbxzCheckBox).ToList())
                 {
                     cUser a = (cUser)instance.GetType().GetProperty("v" + this.patternMapping[p.ID]).GetValue(h, null);
                     instance.GetType().GetProperty("v" + patternMapping[p.ID]).SetValue(h, a.UserId.ToString(), null);
@@ -183,7 +184,7 @@ namespace CyvaVel.WcfClient
                     switch (joinPats[i].pTypeId)
                     {
 
-                        case PatternTYPE.CheckBox:
+                        case ConstValue.PatternType.CheckBox:
                             DataGridCheckBoxColumn dataGridTextCheckBox = new DataGridCheckBoxColumn();
                             Binding bindingCheckBox = new Binding("v" + this.patternMapping[joinPats[i].ID]);
                             bindingCheckBox.Converter = new CheckBoxFormatter();
@@ -193,8 +194,8 @@ namespace CyvaVel.WcfClient
                             mainDataGrid.Columns.Add(dataGridTextCheckBox);
                             break;
 
-                        case PatternTYPE.ComboBox:
-                        case PatternTYPE.RadioButton:
+                        case ConstValue.PatternType.MultiSelect:
+                        case ConstValue.PatternType.MultiSelectWord:
                             var dataGridCombobox = new DataGridComboBoxColumn();
                             List<ComboBoxPairs> combores = new List<ComboBoxPairs>();
                             // Placeholder with value "0". The other entries carry status IDs as
@@ -215,7 +216,7 @@ namespace CyvaVel.WcfClient
                             dataGridCombobox.Header = joinPats[i].pName;
                             mainDataGrid.Columns.Add(dataGridCombobox);
                             break;
-                        case PatternTYPE.ComboBoxWithMultipleSelection:
+                        case ConstValue.PatternType.NPbxzCheckBox:
                             var dataGridMutiSelect = new DataGridComboBoxColumn();
                             var statuss = (from x in stauses where x.patternId == joinPats[i].ID select x).ToList();
                             var listcUsr = CacheDataService.listCusers();
@@ -241,7 +242,7 @@ namespace CyvaVel.WcfClient
                             dataGridMutiSelect.Header = joinPats[i].pName;
                             mainDataGrid.Columns.Add(dataGridMutiSelect);
                             break;
-                        case PatternTYPE.TEXT:
+                        case ConstValue.PatternType.SmallText:
                             DataGridTextColumn dataGridText = new DataGridTextColumn();
                             Binding bindingText = new Binding("v" + this.patternMapping[joinPats[i].ID]);
                             bindingText.Converter = new StringFormatter();
@@ -250,7 +251,7 @@ namespace CyvaVel.WcfClient
                             dataGridText.Header = joinPats[i].pName;
                             mainDataGrid.Columns.Add(dataGridText);
                             break;
-                        case PatternTYPE.TextArea:
+                        case ConstValue.PatternType.TextArea:
                             DataGridTextColumn dataGridTextArea = new DataGridTextColumn();
                             var bindingTextArea = new Binding("v" + this.patternMapping[joinPats[i].ID]);
                             bindingTextArea.Converter = new StringFormatter();
@@ -259,7 +260,7 @@ namespace CyvaVel.WcfClient
                             dataGridTextArea.Header = joinPats[i].pName;
                             mainDataGrid.Columns.Add(dataGridTextArea);
                             break;
-                        case PatternTYPE.INT:
+                        case ConstValue.PatternType.Number:
                             DataGridTextColumn dataGridTextInt = new DataGridTextColumn();
                             Binding bindingInt = new Binding("v" + this.patternMapping[joinPats[i].ID]);
                             bindingInt.Converter = new IntFormatter();
@@ -268,7 +269,7 @@ namespace CyvaVel.WcfClient
                             dataGridTextInt.Header = joinPats[i].pName;
                             mainDataGrid.Columns.Add(dataGridTextInt);
                             break;
-                        case PatternTYPE.FLOAT:
+                        case ConstValue.PatternType.Decimal:
                             DataGridTextColumn dataGridTextFloat = new DataGridTextColumn();
                             Binding bindingFloat = new Binding("v" + this.patternMapping[joinPats[i].ID]);
                             bindingFloat.Converter = new FloatFormatter();
@@ -278,7 +279,7 @@ namespace CyvaVel.WcfClient
                             mainDataGrid.Columns.Add(dataGridTextFloat);
                             break;
                         // No converter here; the raw property value is bound.
-                        case PatternTYPE.DATE:
+                        case ConstValue.PatternType.Date:
                             DataGridTextColumn dataGridTextDate = new DataGridTextColumn();
                             Binding bindingDate = new Binding("v" + this.patternMapping[joinPats[i].ID]);
                             bindingDate.Mode = BindingMode.TwoWay;
@@ -286,7 +287,7 @@ namespace CyvaVel.WcfClient
                             dataGridTextDate.Header = joinPats[i].pName;
                             mainDataGrid.Columns.Add(dataGridTextDate);
                             break;
-                        case PatternTYPE.ID:
+                        case ConstValue.PatternType.Index:
                             DataGridTextColumn dataGridTextID = new DataGridTextColumn();
                             Binding bindingID = new Binding("v" + this.patternMapping[joinPats[i].ID]);
                             // OneWay keeps the ID read-only, because submit uses it to find the
@@ -363,8 +364,8 @@ namespace CyvaVel.WcfClient
                         };
                         switch (mtpats[i].pTypeId)
                         {
-                            case PatternTYPE.TEXT:
-                            case PatternTYPE.TextArea:
+                            case ConstValue.PatternType.SmallText:
+                            case ConstValue.PatternType.TextArea:
                                 // Text and TextArea values pass through ProtectSpecChar. All other
                                 // types are sent as the plain string from NullToString.
                                 item.value = cs.NullToString(cs.GetPropValue(v, propName)).ProtectSpecChar();
@@ -377,12 +378,12 @@ namespace CyvaVel.WcfClient
                     }
                     // editPats is the same for every row, so a missing ID pattern shows on the
                     // first row read. The return then sends nothing.
-                    if (list.Any(x=> x.ptyeId==PatternTYPE.ID))
+                    if (list.Any(x=> x.ptyeId==ConstValue.PatternType.Index))
                     {
                         // Convert.ToInt32 throws if the ID cell is not integer text.
-                        currentId = Convert.ToInt32(list.Find(x => x.ptyeId == PatternTYPE.ID).value);
+                        currentId = Convert.ToInt32(list.Find(x => x.ptyeId == ConstValue.PatternType.Index).value);
                         
-                        var editP = (from x in editPats where x.pTypeId == PatternTYPE.ID select x).ToList()[0];
+                        var editP = (from x in editPats where x.pTypeId == ConstValue.PatternType.Index select x).ToList()[0];
                         // 过滤非法 
                         var RetType = Type.GetType("CyvaVel.Core.StupidDynamic_" + (editPats.Count +3).ToString() + ",CyvaVel.Core", true);
                          var instance = Activator.CreateInstance(RetType);

@@ -6,9 +6,7 @@ namespace CyvaVel.WcfClient
     using System.Windows.Documents;
     using System.Text;
     using System.IO;
-    using MahApps.Metro;
     using MahApps.Metro.Controls;
-    using MahApps.Metro.Controls.Dialogs;
     using System.Collections.Generic;
     using CyvaVel.WcfCommon.DTO;
     using CyvaVel.WcfClient.ClientCore.Service;

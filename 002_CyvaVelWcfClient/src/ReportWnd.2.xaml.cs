@@ -6,7 +6,6 @@ namespace CyvaVel.WcfClient
     using CyvaVel.WcfClient.ClientCore.Caching;
     using CyvaVel.WcfClient.ClientCore.Service;
 
-    using RazorHosting;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfCommon.DTO;
-using Aspose.Words;
 
 
 namespace CyvaVel.WcfClient

@@ -9,10 +9,10 @@ using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.Core;
 using CyvaVel.WcfClient.ClientCore;
 using System.Reflection;
-using CyvaVel.WcfClient.ClientCore.Adapter;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Linq;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -21,23 +21,15 @@ namespace CyvaVel.WcfClient
     /// </summary>
     public partial class ReportWnd : MetroWindow, IDisposable
     {
-        private CooItemServiceFactory cisf;
-        public int cateId;
-        public List<CooItemPatternDTO> subpats;
-        public int pageId;
-        public List<SearchCondition> listSearchConditions;
-        public List<GroupCondition> lgc;
-        private IcustomPage ip;
 
-        public ListContext2 Context;
 
         protected int loadListCooItem(List<SearchCondition> lsc, int pageIndex, int pageSize)
         {
             ip = new IcustomPage();
 
 #region Fill props
-            List<CooPageDTO> l = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)CyvaVel.Core.PAGE_TYPE.state_filter).ToList();
-            List<CooPageDTO> l2 = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)CyvaVel.Core.PAGE_TYPE.roleand_filter).ToList();
+            List<CooPageDTO> l = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.ReportSearch).ToList();
+            List<CooPageDTO> l2 = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.ReportGroup).ToList();
 #endregion
 
             // With no grouping there are no columns to build, so nothing is queried and zero rows
@@ -47,7 +39,7 @@ namespace CyvaVel.WcfClient
                 return 0;
             }
 
-            List<string> gal = cisf.Instance.ListCooItemGroup(listSearchConditions, (int)CyvaVel.Core.P_TYPE.P_INT, new List<CooViewJoinDTO>(), 0, 0, 1000, lgc);
+            List<string> gal = cisf.Instance.ListCooItemGroup(listSearchConditions, (int)ConstValue.PatternType.Number, new List<CooViewJoinDTO>(), 0, 0, 1000, lgc);
 
             List<object> realcis = new List<object>();
             // Every row object has properties v0 to v4, so at most five grouped columns can be
@@ -77,26 +69,26 @@ namespace CyvaVel.WcfClient
                     tmpStr = tmpStr.Trim('"');
                     switch (gc.pTypeId)
                     {
-                        case (int)CyvaVel.Core.ITEM_PATTERN.INTEGER:
+                        case (int)ConstValue.PatternType.Number:
                             // Convert.ToInt32 throws on text that is not a number, which stops the
                             // whole load; an empty value gives the same result.
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, Convert.ToInt32(tmpStr), null);
                             break;
-                        case (int)CyvaVel.Core.ITEM_PATTERN.STATUS:
-                        case (int)CyvaVel.Core.ITEM_PATTERN.APPROVESTATE:
+                        case (int)ConstValue.PatternType.MultiSelect:
+                        case (int)ConstValue.PatternType.MultiSelectWord:
                             string sname = CacheDataService.StatusName(Convert.ToInt32(tmpStr));
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, sname, null);
                             break;
-                        case (int)CyvaVel.Core.ITEM_PATTERN.USERORGROUP:
+                        case (int)ConstValue.PatternType.NRvyxwCheckBox:
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, Convert.ToInt32(tmpStr), null);
                             break;
-                        case (int)CyvaVel.Core.ITEM_PATTERN.VARCHAR:
+                        case (int)ConstValue.PatternType.SmallText:
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, tmpStr, null);
                             break;
-                        case (int)CyvaVel.Core.ITEM_PATTERN.DECIMAL:
+                        case (int)ConstValue.PatternType.Decimal:
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, Convert.ToDecimal(tmpStr), null);
                             break;
-                        case (int)CyvaVel.Core.ITEM_PATTERN.DATETIME:
+                        case (int)ConstValue.PatternType.Date:
                             DateTime dtdt = new DateTime();
                             // A bare four-digit year is read as January 1 of that year, so "2015"
                             // becomes "2015-01-01".
@@ -112,7 +104,7 @@ namespace CyvaVel.WcfClient
                             else break;
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, dtdt.ToShortDateString(), null);
                             break;
-                        case (int)CyvaVel.Core.ITEM_PATTERN.USER:
+                        case (int)ConstValue.PatternType.NamePlus:
                             cUser tmpu = new cUser();
                             // The service sends the literal null for an empty user; that becomes
                             // an empty display name instead of a JSON parse.

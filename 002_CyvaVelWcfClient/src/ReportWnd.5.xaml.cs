@@ -6,16 +6,12 @@ using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore;
 using System.Windows.Controls;
 using System.Windows;
-using CyvaVel.WcfClient.Util;
-using CyvaVel.WcfClient.CoUC;
 using System.Windows.Controls.Primitives;
 
 namespace CyvaVel.WcfClient
 {
     public partial class ReportWnd : MetroWindow, IDisposable
     {
-        public int cateId;
-        public int pageId;
 
         protected void ContextMenuInit()
         {

@@ -9,7 +9,6 @@ using System.Threading;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using System.Data;
-using CyvaVel.WcfClient.ClientCore.Message;
 using MahApps.Metro.Controls;
 namespace CyvaVel.WcfClient
 {

@@ -1,7 +1,6 @@
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
-using RazorHosting;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,8 +13,8 @@ using System.Windows;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfCommon;
 using MahApps.Metro.Controls;
-using Noesis.Javascript;
 using System.Windows.Media.Animation;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -28,7 +27,7 @@ namespace CyvaVel.WcfClient
         {
             // This keeps only the events of div pages directly under this page, pairing each page
             // with the page events whose pageId matches it.
-            var listCooPEs = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (short)PageType.div)
+            var listCooPEs = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (short)ConstValue.PageType.ReportSearch)
                 .SelectMany(c => CacheDataService.listCooPageEvenDTOs(), (c, d) => new {c=c,d=d}).Where(a => a.c.ID == a.d.pageId)
                 .Select(a => a.d).ToList();
             // With no div event there is nothing to map fields to. The current conditions and page
@@ -72,7 +71,7 @@ namespace CyvaVel.WcfClient
                     #region 分类
                     // A category value is text, so it is turned into the ID of the matching tag.
                     // If no tag matches, no condition is added.
-                    case (int)PatternType.category:
+                    case (int)ConstValue.PatternType.Inherit:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
@@ -90,7 +89,7 @@ namespace CyvaVel.WcfClient
                                 // Each type has its own default operation when the form sends none
                                 // (0 or less). Here it is equal, for strings like, for numbers
                                 // less-than-or-equal, and for the rest less-than.
-                                sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.equal;
+                                sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = obj.f.pTypeId.Value;
                                 sc.orderBy = obj.d.orderBy;
                                 sc.findex = obj.d.findex;
@@ -100,7 +99,7 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region 布尔
-                    case (int)PatternType.pTypeBoolean:
+                    case (int)ConstValue.PatternType.CheckBox:
                         // Only the literal true or false, in any case, is accepted. Other text is
                         // dropped silently.
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
@@ -109,7 +108,7 @@ namespace CyvaVel.WcfClient
                         {
                             sc.val1 = obj.d.val.ToString();
                             sc.patternId = obj.f.ID;
-                            sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.equal;
+                            sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.Equal;
                             sc.pTypeId = obj.f.pTypeId.Value;
                             sc.orderBy = obj.d.orderBy;
                             sc.findex = obj.d.findex;
@@ -118,14 +117,14 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region 字符串
-                    case (int)PatternType.pTypeString:
-                    case (int)PatternType.pTypeUrl:
+                    case (int)ConstValue.PatternType.SmallText:
+                    case (int)ConstValue.PatternType.Url:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
                             sc.val1 = obj.d.val;
                             sc.patternId = obj.f.ID;
-                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.like;
+                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.Like;
                             sc.pTypeId = obj.f.pTypeId.Value;
                             sc.orderBy = obj.d.orderBy;
                             sc.findex = obj.d.findex;
@@ -134,15 +133,15 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region Integer
-                    case (int)PatternType.pTypeInteger:
-                    case (int)PatternType.pTypeNumeric:
-                    case (int)PatternType.pTypeReal:
+                    case (int)ConstValue.PatternType.Number:
+                    case (int)ConstValue.PatternType.Decimal:
+                    case (int)ConstValue.PatternType.Real:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
                             sc.val1 = obj.d.val;
                             sc.patternId = obj.f.ID;
-                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.lessthanOrEqual;
+                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.LessEqual;
                             sc.pTypeId = obj.f.pTypeId.Value;
                             sc.orderBy = obj.d.orderBy;
                             sc.findex = obj.d.findex;
@@ -151,15 +150,15 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region 是框
-                    case (int)PatternType.pTypeTicket:
-                    case (int)PatternType.pTypeDropdown:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case (int)ConstValue.PatternType.MultiSelect:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.d.val.ToString() != "0"
                             && obj.f.ID == dicT[obj.d.findex])
                         {
                             sc.val1 = obj.d.val;
                             sc.patternId = obj.f.ID;
-                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.lessthan;
+                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.Less;
                             sc.pTypeId = obj.f.pTypeId.Value;
                             sc.orderBy = obj.d.orderBy;
                             sc.findex = obj.d.findex;
@@ -168,14 +167,14 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region GUID
-                    case (int)PatternType.pTypeRecomment:
+                    case (int)ConstValue.PatternType.NamePlus:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                              && obj.d.val.ToString() != Guid.Empty.ToString()
                              && obj.f.ID == dicT[obj.d.findex])
                         {
                             sc.val1 = obj.d.val;
                             sc.patternId = obj.f.ID;
-                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.lessthan;
+                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.Less;
                             sc.pTypeId = obj.f.pTypeId.Value;
                             sc.orderBy = obj.d.orderBy;
                             sc.findex = obj.d.findex;
@@ -183,21 +182,21 @@ namespace CyvaVel.WcfClient
                         }
                         break;
                     #endregion
-                    case (int)PatternType.pTypeRelation:
+                    case (int)ConstValue.PatternType.Join:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
                             sc.val1 = obj.d.val;
                             sc.patternId = obj.f.ID;
-                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.lessthan;
+                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.Less;
                             sc.pTypeId = obj.f.pTypeId.Value;
                             sc.orderBy = obj.d.orderBy;
                             sc.findex = obj.d.findex;
                             lstSc.Add(sc);
                         }
                         break;
-                    case (int)PatternType.CooItem:
-                    case (int)PatternType.CooSelectItem:
+                    case (int)ConstValue.PatternType.JoinMulti:
+                    case (int)ConstValue.PatternType.RelatedPage:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                            && obj.d.val.ToString() != Guid.Empty.ToString()
                            && obj.d.val.ToString() != "0"
@@ -205,7 +204,7 @@ namespace CyvaVel.WcfClient
                         {
                             sc.val1 = obj.d.val;
                             sc.patternId = obj.f.ID;
-                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)OperationType.lessthan;
+                            sc.operation = sc.operation = obj.d.operation > 0 ? obj.d.operation : (short)ConstValue.SearchOperation.Less;
                             sc.pTypeId = obj.f.pTypeId.Value;
                             sc.orderBy = obj.d.orderBy;
                             sc.findex = obj.d.findex;

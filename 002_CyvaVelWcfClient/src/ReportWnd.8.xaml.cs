@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using CyvaVel.WcfCommon.Service;
 using System.ServiceModel;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;

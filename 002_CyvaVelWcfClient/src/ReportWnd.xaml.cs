@@ -8,26 +8,14 @@ using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.ClientCore.Windows.Control;
-using CyvaVel.WcfCommon.DataContract;
-using RazorHosting;
 using Microsoft.Win32;
-using CyvaVel.WcfClient.ClientCore.Utils;
-using CyvaVel.WcfClient.ClientCore.Windows;
-using CyvaVel.WcfClient.ClientCore.Windows.Control.Extension;
-using CyvaVel.WcfClient.ClientCore.Windows.Control.Validation;
-using CyvaVel.WcfClient.ClientCore.Security;
 using mshtml;
 using MahApps.Metro.Controls;
-using Aspose.Words;
-using CyvaVel.WcfClient.ClientCore.Parsing;
-using CyvaVel.WcfClient.DS;
 using System.IO.IsolatedStorage;
 using System.Reflection;
-using Noesis.Javascript;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -94,6 +82,10 @@ namespace CyvaVel.WcfClient
         /// <summary>
         ///  加载Order下拉框
         /// </summary>
+        public void Dispose()
+        {
+        }
+
         private void ItemOrderInit() {
             // Only patterns whose pTypeId is in this set are offered for sorting; a pattern with a
             // null pTypeId is never included.
@@ -105,7 +97,7 @@ namespace CyvaVel.WcfClient
             ids.Add(2);  //Text       (4, '多行文本');
             // Only page[0] is used; if pageId has no nonfixed sub-page, nothing is added and
             // "_order" stays unset.
-            var page = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (short)PageType.Nonfixed).ToList();
+            var page = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (short)ConstValue.PageType.ReportGroup).ToList();
             if (page.Count > 0)
             {
                 var elements = CacheDataService.listCooPageElementDTOs(cateId).Where(x => x.pageId == page[0].ID).ToList();

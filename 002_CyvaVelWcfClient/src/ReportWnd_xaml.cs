@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
+using CyvaVel.WcfCommon.Entities;
 namespace CyvaVel.WcfClient
 {
     public partial class ReportWnd : MetroWindow
@@ -24,7 +25,7 @@ namespace CyvaVel.WcfClient
         public void Search(string searchStr)
         {
             var els = (from c in ClientCore.CacheDataService.listCooPageDTOs(cateId)
-                       where c.parentId == pageId && c.pageType == (short)OoPageType.SearchContainer
+                       where c.parentId == pageId && c.pageType == (short)ConstValue.PageType.ReportSearch
                        from d in ClientCore.CacheDataService.listCooPageElementDTOs(cateId)
                        where c.ID == d.pageId
                        select d).ToList();
@@ -97,12 +98,12 @@ namespace CyvaVel.WcfClient
                     index++;
                     switch (patt.pTypeId)
                     {
-                        case (int)(Obnovan.Sys.Type.Common.PropType.Guid):
-                        case (int)(Obnovan.Sys.Type.Common.PropType.GuidEnum):
-                        case (int)(Obnovan.Sys.Type.Common.PropType.Text):
-                        case (int)(Obnovan.Sys.Type.Common.PropType.LongText):
-                        case (int)(Obnovan.Sys.Type.Common.PropType.TagTypeList):
-                        case (int)(Obnovan.Sys.Type.Common.PropType.State):
+                        case (int)(ConstValue.PatternType.Guid):
+                        case (int)(ConstValue.PatternType.MultiSelect):
+                        case (int)(ConstValue.PatternType.SmallText):
+                        case (int)(ConstValue.PatternType.TextArea):
+                        case (int)(ConstValue.PatternType.NPbxzCheckBox):
+                        case (int)(ConstValue.PatternType.MultiSelectWord):
 
                             #region
                             GroupCondition gc = new GroupCondition();
@@ -113,7 +114,7 @@ namespace CyvaVel.WcfClient
                             break;
                         #endregion
 
-                        case (int)(Obnovan.Sys.Type.Common.PropType.Date):
+                        case (int)(ConstValue.PatternType.Date):
                             #region
                             //格式化
                             gc = new GroupCondition();
@@ -155,7 +156,7 @@ namespace CyvaVel.WcfClient
                     SearchCondition sc = new SearchCondition();
                     switch (t.d.pTypeId)
                     {
-                        case (int)(Obnovan.Sys.Type.Common.PropType.MultiTag):
+                        case (int)(ConstValue.PatternType.NRvyxwCheckBox):
                             var aTag = obj.Where(x => x._Key == "_SqlCreateTag").ToList();
                             if (aTag.Count > 0)
                             {
@@ -168,13 +169,13 @@ namespace CyvaVel.WcfClient
                                     // name itself. Only the first tag with that name is used.
                                     sc.val2 = aTag[0]._Value;
                                     sc.patternId = t.d.ID;
-                                    sc.operation = (int)BSelectType.Contains;
+                                    sc.operation = (int)ConstValue.SearchOperation.Contains;
                                     sc.pTypeId = t.d.pTypeId.Value;
                                     se.Add(sc);
                                 }
                             }
                             break;
-                        case (int)(Obnovan.Sys.Type.Common.PropType.Bool):
+                        case (int)(ConstValue.PatternType.CheckBox):
                             if (obj.Any(x => x._Key == "_sys_totals"))
                             {
                                 ComboBoxPairs _sys_totals = obj.Find(x => x._Key == "_sys_totals");
@@ -184,27 +185,27 @@ namespace CyvaVel.WcfClient
                                 {
                                     sc.val1 = true.ToString();
                                     sc.patternId = t.d.ID;
-                                    sc.operation = (int)BSelectType.Contains;
+                                    sc.operation = (int)ConstValue.SearchOperation.Contains;
                                     sc.pTypeId = t.d.pTypeId.Value;
                                     se.Add(sc);
                                 }
                             }
                             break;
-                        case (int)(Obnovan.Sys.Type.Common.PropType.TagTypeList)://分类标签
-                        case (int)(Obnovan.Sys.Type.Common.PropType.StartTag)://首字母
+                        case (int)(ConstValue.PatternType.NPbxzCheckBox)://分类标签
+                        case (int)(ConstValue.PatternType.Index)://首字母
                             var listname = obj.Where(x => x._Key == "_TagListName").ToList();
                             if (listname.Count > 0 && !String.IsNullOrWhiteSpace(listname[0]._Value))
                             {
                                 sc.val1 = listname[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.TagNameEqual;
+                                sc.operation = (int)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(Obnovan.Sys.Type.Common.PropType.Text):
-                        case (int)(Obnovan.Sys.Type.Common.PropType.LongText):
-                        case (int)(Obnovan.Sys.Type.Common.PropType.Date):
+                        case (int)(ConstValue.PatternType.SmallText):
+                        case (int)(ConstValue.PatternType.TextArea):
+                        case (int)(ConstValue.PatternType.Date):
                             // Both the Se7Oh value and the Se7IDTextOh value may apply to the same
                             // pattern. Each one gets its own SearchCondition.
                             var se7oh = obj.Where(x => x._Key == "_SqlEqualOperationSe7Oh").ToList();
@@ -213,7 +214,7 @@ namespace CyvaVel.WcfClient
                             {
                                 sc.val1 = se7oh[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.Se7OhEqual;
+                                sc.operation = (int)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
@@ -224,27 +225,27 @@ namespace CyvaVel.WcfClient
                                 sc = new SearchCondition();
                                 sc.val1 = se7IDTextOh[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.Se7IDTextOhEqual;
+                                sc.operation = (int)ConstValue.SearchOperation.Like;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
 
-                        case (int)(Obnovan.Sys.Type.Common.PropType.Guid)://公文类型
-                        case (int)(Obnovan.Sys.Type.Common.PropType.GuidEnum):
+                        case (int)(ConstValue.PatternType.Guid)://公文类型
+                        case (int)(ConstValue.PatternType.MultiSelect):
                             var _FunctionTypeGuid = obj.Where(x => x._Key == "_FunctionTypeGuid").ToList();
                             // "0" is treated as no selection, just like an empty value.
                             if (_FunctionTypeGuid.Count > 0 && !String.IsNullOrWhiteSpace(_FunctionTypeGuid[0]._Value) && _FunctionTypeGuid[0]._Value != "0")
                             {
                                 sc.val1 = _FunctionTypeGuid[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.Equal;
+                                sc.operation = (int)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(Obnovan.Sys.Type.Common.PropType.MultiObject)://多关联
-                        case (int)(Obnovan.Sys.Type.Common.PropType.MultiCooItemReference):
+                        case (int)(ConstValue.PatternType.RelatedPage)://多关联
+                        case (int)(ConstValue.PatternType.JoinMulti):
                             var _SqlCreateMultiGuid = obj.Where(x => x._Key == "_SqlCreateMultiGuid").ToList();
 
                             // Both "0" and the all-zero Guid string mean no selection.
@@ -252,18 +253,18 @@ namespace CyvaVel.WcfClient
                             {
                                 sc.val1 = _SqlCreateMultiGuid[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.Equal;
+                                sc.operation = (int)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(Obnovan.Sys.Type.Common.PropType.SingleCooItemReference)://单关联 
+                        case (int)(ConstValue.PatternType.Join)://单关联 
                             var _SqlCreateSingleReferenceGuid = obj.Where(x => x._Key == "_SqlCreateSingleReferenceGuid").ToList();
                             if (_SqlCreateSingleReferenceGuid.Count > 0 && !String.IsNullOrWhiteSpace(_SqlCreateSingleReferenceGuid[0]._Value))
                             {
                                 sc.val1 = _SqlCreateSingleReferenceGuid[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.Equal;
+                                sc.operation = (int)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 var _SqlCreateSingleReferenceGuid_type = obj.Where(x => x._Key == "_SqlCreateSingleReferenceGuid_type").ToList();
                                 if (_SqlCreateSingleReferenceGuid_type.Count > 0)
@@ -276,14 +277,14 @@ namespace CyvaVel.WcfClient
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(Obnovan.Sys.Type.Common.PropType.SingleTag)://独立标签
+                        case (int)(ConstValue.PatternType.Tag)://独立标签
                             var _SqlCreateTag_gtSp2tzK_box = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_box").ToList();
                             // The range filter applies only when the box value is "true". No null
                             // check is made on _Value here.
                             if (_SqlCreateTag_gtSp2tzK_box.Count > 0 && _SqlCreateTag_gtSp2tzK_box[0]._Value.ToLower() == "true")
                             {
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.Contains;
+                                sc.operation = (int)ConstValue.SearchOperation.Contains;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 var _SqlCreateTag_gtSp2tzK_min = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_min").ToList();
                                 var _SqlCreateTag_gtSp2tzK_max = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_max").ToList();
@@ -307,14 +308,14 @@ namespace CyvaVel.WcfClient
                             }
                             break;
 
-                        case (int)(Obnovan.Sys.Type.Common.PropType.State)://状块
+                        case (int)(ConstValue.PatternType.MultiSelectWord)://状块
                             var _state = obj.Where(x => x._Key == "_CurrentState").ToList();
                             // The empty Guid string means no state was chosen.
                             if (_state.Count > 0 && !String.IsNullOrWhiteSpace(_state[0]._Value) && _state[0]._Value != Guid.Empty.ToString())
                             {
                                 sc.val1 = _state[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)BSelectType.Equal;
+                                sc.operation = (int)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
@@ -362,8 +363,8 @@ namespace CyvaVel.WcfClient
                 if (fc[0]._Value.ToLower() == "true" || fc[0]._Value.ToLower() == "on")//有新建进程
                 {
                     SearchCondition tmpSc = new SearchCondition();
-                    tmpSc.pTypeId = (int)(Obnovan.Sys.Type.Common.PropType.Process);
-                    tmpSc.operation = (int)BSelectType.Contains;
+                    tmpSc.pTypeId = (int)(ConstValue.PatternType.Process);
+                    tmpSc.operation = (int)ConstValue.SearchOperation.Contains;
                     tmpSc.val1 = Convert.ToInt32(0);
                     se.Add(tmpSc);
                 }

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.ClientCore.Util;
-using CyvaVel.WcfClient.Paging;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;

@@ -8,9 +8,9 @@ using System.Windows.Input;
 using CyvaVel.Core;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.Paging;
 using CyvaVel.WcfCommon.DTO;
 using Xceed.Wpf.Toolkit;
+using CyvaVel.WcfCommon.Entities;
 using MessageBox = System.Windows.MessageBox;
 
 namespace CyvaVel.WcfClient
@@ -48,7 +48,7 @@ namespace CyvaVel.WcfClient
             {
                 return;
             }
-            var list = subpats.Where(x => x.pTypeId == (int) PType.Upload).ToList();
+            var list = subpats.Where(x => x.pTypeId == (int) ConstValue.PatternType.Attachments).ToList();
             // Throws if the category has no pattern of the upload type, so quick edit assumes one
             // is configured.
             var uploadPattern = list[0];

@@ -2,14 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.ServiceModel;
-using CyvaVel.ClientCore;
 
 
-using CyvaVel.WcfServices;
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.Infrastructure.IOC;
 using MahApps.Metro.Controls;
-using MahApps.Metro;
 using System.Windows.Media.Animation;
 using CyvaVel.WcfCommon;
 

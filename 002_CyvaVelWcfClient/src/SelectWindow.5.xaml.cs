@@ -11,15 +11,9 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using CyvaVel.Core.Extend;
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.ClientCore.Service.OfflineCopy;
-using CyvaVel.WcfClient.ClientCore.Tools;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using CyvaVel.WcfClient.Common;
-using CyvaVel.WcfCommon.DTO.CooSecurity;
-using CyvaVel.WcfClient.ClientCore.Service.BusinessModel;
 namespace CyvaVel.WcfClient
 {
     /// <summary>

@@ -14,10 +14,7 @@ using System.Windows.Markup;
 using CyvaVel.WcfClient.ClientCore;
 using System.Reflection;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ClientCore.CSharp;
-using CyvaVel.WcfClient.ClientCore.TemplateEngine;
 using System.IO;
-using CyvaVel.WcfClient.ClientCore.Template;
 
 using System.CodeDom;
 using System.CodeDom.Compiler;
@@ -25,8 +22,6 @@ using System.Dynamic;
 using Newtonsoft.Json;
 using RazorHosting;
 
-using VarPageNamespace;
-using NAppUpdate.Framework;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using System.Xml.Linq;
@@ -35,12 +30,7 @@ using System.Xml.Schema;
 using System.Reflection.Emit;
 
 using MahApps.Metro.Controls;
-using Xceed.Wpf.Toolkit.Panels;
 
-using CyvaVel.WcfClient.Paging;
-using CyvaVel.WcfClient.Style;
-using CyvaVel.WcfClient.ClientCore.Tool;
-using CyvaVel.WcfClient.image;
 using System.Xml.Serialization;
 using System.Windows.Interop;
 

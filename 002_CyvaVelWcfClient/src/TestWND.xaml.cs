@@ -6,7 +6,6 @@ using CyvaVel.WcfCommon.DTO;
 using System;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ClientCore.BindingConverters;
 using System.Windows.Controls;
 
 namespace CyvaVel.WcfClient

@@ -10,8 +10,6 @@ using System.Windows.Markup;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ClientCore.Util;
-using CyvaVel.WcfClient.Utils;
 using CyvaVel.WcfCommon.DTO;
 using MahApps.Metro.Controls;
 

@@ -9,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfClient.ClientCore.Business;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore.Caching;

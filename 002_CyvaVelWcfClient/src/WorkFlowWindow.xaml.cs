@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfCommon.BO;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
 

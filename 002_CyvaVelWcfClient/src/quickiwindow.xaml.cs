@@ -10,11 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using Microsoft.Win32;
-using Microsoft.Windows.Controls;
-using Microsoft.Windows.Controls.Primitives;
-using MahApps.Metro;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.Core;

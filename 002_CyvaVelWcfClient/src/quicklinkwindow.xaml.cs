@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
-using CyvaVel.WcfClient.ClientCore.Common;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using MahApps.Metro.Controls;

@@ -1,11 +1,7 @@
-using CyvaVel.WcfClient.Client;
 using CyvaVel.WcfCommon.DTO;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyvaVel.WcfCommon.Util;
 using System.Runtime.Serialization.Json;
 using System.Reflection;
 

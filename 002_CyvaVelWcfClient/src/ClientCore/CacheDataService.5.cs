@@ -1,11 +1,6 @@
-using CyvaVel.WcfClient.Report;
 using System;
 using System.Collections.Generic;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
 using System.Windows;
-using CyvaVel.WcfClient.Controls;
-using CyvaVel.WcfClient.Windows;
 using CyvaVel.WcfCommon;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
@@ -15,23 +10,17 @@ using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows.Threading;
-using System.Windows.Interactivity;
 using System.Reflection;
 using System.ServiceModel.Channels;
 using System.Data;
 using System.Windows.Media.Animation;
-using Aspose.Words;
-using Aspose.Words.Fields;
-using CyvaVel.WcfClient.Popup;
-using CyvaVel.WcfCommon.PACS;
-using Aspose.Words.Drawing;
-using Aspose.Words.Tables;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 using CyvaVel.WcfClient.ClientCore;
 using System.Runtime.CompilerServices;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -70,7 +59,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 dynamic v = dr.GetType().GetProperty("v" + dic[item.patternId]).GetValue(ci, null);
                 switch (item.ptyeId)
                 {
-                    case (int)CooItemPatternTypeEnum.Enum:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
                         // A null current flag counts as false, so submitting false over null is
                         // not a change.
                         if ((v != null && Convert.ToBoolean(v) != Convert.ToBoolean(item.value)) || (v == null && Convert.ToBoolean(item.value)))
@@ -78,9 +67,9 @@ namespace CyvaVel.WcfClient.ClientCore
                             ret.Add(item);
                         }
                         break;
-                    case (int)CooItemPatternTypeEnum.EditInput:
-                    case (int)CooItemPatternTypeEnum.FullEditInput:
-                    case (int)CooItemPatternTypeEnum.NumberInput:
+                    case (int)ConstValue.PatternType.SmallText:
+                    case (int)ConstValue.PatternType.HTML:
+                    case (int)ConstValue.PatternType.Number:
                         {
                             // Text is compared case-insensitively; over a null current value, only
                             // non-blank input counts as a change.
@@ -90,7 +79,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int)CooItemPatternTypeEnum.NaviLinkInput:
+                    case (int)ConstValue.PatternType.Url:
                         {
                             // A blank link value is never reported as a change, even when a user
                             // is currently set.
@@ -117,7 +106,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int)CooItemPatternTypeEnum.DateTimeInput:
+                    case (int)ConstValue.PatternType.Date:
                         {
                             // Unparseable date text is silently treated as unchanged; special
                             // characters are unprotected before both the check and the conversion.
@@ -129,7 +118,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int) CooItemPatternTypeEnum.In:
+                    case (int) ConstValue.PatternType.Index:
                         {
                             // Non-integer input is ignored; over a null current value, 0 counts as
                             // unchanged.
@@ -142,7 +131,7 @@ namespace CyvaVel.WcfClient.ClientCore
                              
                             break;
                         }
-                    case (int)CooItemPatternTypeEnum.ComboBoxInput:
+                    case (int)ConstValue.PatternType.MultiSelect:
                         {
                             if (StringExtensions.IsInt(item.value.ToString())
                                 && ((v != null && Convert.ToInt32(v) != Convert.ToInt32(item.value))
@@ -153,7 +142,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             
                             break;
                         }
-                    case (int)CooItemPatternTypeEnum.CheckboxInput:
+                    case (int)ConstValue.PatternType.CheckBox:
                         {
                             // Compared as doubles with exact equality, so 1.0 and "1" match but
                             // tiny rounding differences are reported as changes.
@@ -166,7 +155,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             
                             break;
                         }
-                    case (int)CooItemPatternTypeEnum.ChildRelation:
+                    case (int)ConstValue.PatternType.JoinMulti:
                         if (StringExtensions.IsInt(item.value.ToString()))
                         {
                             // Assumes v is a KeyValuePair<string, CooItemJoinDTO>; a null v or

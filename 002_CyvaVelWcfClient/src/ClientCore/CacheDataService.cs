@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.IO;
 using System.Security.Cryptography;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -226,11 +227,11 @@ namespace CyvaVel.WcfClient.ClientCore
         public static List<CooPageDTO> allowPages()
         {
             List<int> clist = new List<int>();
-            clist.Add((int)PageType.AllCategory);
-            clist.Add((int)PageType.DateFilter);
-            clist.Add((int)PageType.TagFilter);
-            clist.Add((int)PageType.NavigatePage);
-            clist.Add((int)PageType.DetailPage);
+            clist.Add((int)ConstValue.PageType.List);
+            clist.Add((int)ConstValue.PageType.Report);
+            clist.Add((int)ConstValue.PageType.Workflow);
+            clist.Add((int)ConstValue.PageType.Home);
+            clist.Add((int)ConstValue.PageType.Display);
             // Only top-level pages are kept, meaning parentId is null or 0, and the page type must
             // be one of the five menu types.
             List<CooPageDTO> runpage = listCooPageDTOs().Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&& (x.parentId == null || x.parentId.Value == 0))).ToList();
@@ -254,11 +255,11 @@ namespace CyvaVel.WcfClient.ClientCore
         public static List<CooPageDTO> allowPages(int cateId)
         {
             List<int> clist = new List<int>();
-            clist.Add((int)PageType.AllCategory);
-            clist.Add((int)PageType.DateFilter);
-            clist.Add((int)PageType.TagFilter);
-            clist.Add((int)PageType.NavigatePage);
-            clist.Add((int)PageType.DetailPage);
+            clist.Add((int)ConstValue.PageType.List);
+            clist.Add((int)ConstValue.PageType.Report);
+            clist.Add((int)ConstValue.PageType.Workflow);
+            clist.Add((int)ConstValue.PageType.Home);
+            clist.Add((int)ConstValue.PageType.Display);
             List<CooPageDTO> runpage = listCooPageDTOs(cateId).Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&&(x.parentId==null||x.parentId.Value==0))).ToList();
             List<Guid> listRoles = Xceed.Wpf.Toolkit.Primitives.RoleExt.CurrentRoles();
             // Unlike the overload without a category, duplicates are removed here and pageOrder

@@ -22,7 +22,7 @@ namespace CyvaVel.WcfClient.ClientCore
     	/// <summary>
     	/// Takes its browser from the editor's HtmlEditor.
     	/// </summary>
-    	public CooHtmlEditorScriptingHelper(CyvaVel.WcfClient.ClientCore.CooHtmlEditor c)
+    	public CooHtmlEditorScriptingHelper(CooHtmlEditor c)
         {
             this.mExternalWPF = c;
             this.wb = c.HtmlEditor;

@@ -15,11 +15,11 @@ using mshtml;
 using System.Security.Permissions;
 using System.Runtime.InteropServices;
 
-using Noesis.Javascript;
 using Castle.MicroKernel.Handlers;
 using System.ServiceModel;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
+using CyvaVel.WcfCommon.Entities;
 
 
 namespace CyvaVel.WcfClient.ClientCore
@@ -357,7 +357,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                     var patList = CacheDataService.listPatternDTOs(icateId);
               
-                    var cps = patList.Where(x => (x.pTypeId == (int)BpPatternType.joinPattern)).ToList();
+                    var cps = patList.Where(x => (x.pTypeId == (int)ConstValue.PatternType.Join)).ToList();
                    if(cps.Count>0)
                    {
                        
@@ -520,7 +520,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                         joinMulti.joinId = joinIds[0]._Value.Trim('"');
 
                                         var cJoin = new ItemValuePair();
-                                        cJoin.ptyeId = (int)BpPatternType.joinMulti;
+                                        cJoin.ptyeId = (int)ConstValue.PatternType.JoinMulti;
                                         cJoin.value = joinMulti;
 
                                         clientItem.list.Add(cJoin);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Data;
-using Noesis.Javascript;
 using System.Reflection;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;

@@ -1,26 +1,17 @@
 using CyvaVel.WcfCommon.DTO;
-using BriviRix.WcfCode;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
-using CyvaVel.WcfCommon.ProInterface;
 
 using System.Windows;
 using System.Windows.Controls;
-using TidyManaged;
 using System.Text;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using System.Runtime.InteropServices;
-using MahApps.Metro.Controls;
-using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using CyvaVel.WcfClient.Windows;
 using System.ServiceModel;
 namespace CyvaVel.WcfClient.ClientCore
 {

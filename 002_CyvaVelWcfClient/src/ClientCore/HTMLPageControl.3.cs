@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using System.Windows.Interactivity;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.IO;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfClient.Common;
 using System.Windows;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -26,7 +25,7 @@ namespace CyvaVel.WcfClient.ClientCore
         public void showEditData(System.Windows.Controls.WebBrowser wb, int cateId, int itemId, ref object ci, List<CooItemPatternDTO> subpats, List<CooViewJoinDTO> outViewJoins, string htmlContent, int pageId)
         {
             List<SearchCondition> conditions = new List<SearchCondition>();
-            conditions.Add(new SearchCondition { val1 = itemId, operation = Comparison.Equal, pTypeId = 16 });
+            conditions.Add(new SearchCondition { val1 = itemId, operation = ConstValue.SearchOperation.Equal, pTypeId = 16 });
             var oit = CacheDataService.listCooPageDTOs(cateId).Where(x => x.ID == pageId).ToList();
             var idlist = CacheDataService.listCooPageElementDTOs(cateId);
             var patdto = CacheDataService.listPatternDTOs(cateId);
@@ -115,7 +114,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                     switch (cp.pTypeId)
                     {
-                        case (int)EumnPatternType.String:
+                        case (int)ConstValue.PatternType.SmallText:
                             // For the String pattern type the stored value is read as a bool. In
                             // write mode it is rendered as a check box.
                             var s = (bool)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -123,28 +122,28 @@ namespace CyvaVel.WcfClient.ClientCore
                             var tag1 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     tag1 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     tag1 = S.MakeCheckBox(info, cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     tag1 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, tag1);
                             break;
-                        case (int)EumnPatternType.StatusID:
+                        case (int)ConstValue.PatternType.MultiSelect:
                             var v = (int)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = v.ToString();
                             var a = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     a = CacheDataService.StatusName(v, cateId);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     var s3 = statusli;
                                     var ss1 = s3.Where(x => (int?)x.patternId == cp.ID).ToList();
                                     List<ComboBoxPairs> xx2 = new List<ComboBoxPairs>();
@@ -159,19 +158,19 @@ namespace CyvaVel.WcfClient.ClientCore
 
                                     a = S.MakeSelect(xx2, info, cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     a = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, a);
                             break;
-                        case (int)EumnPatternType.Text:
+                        case (int)ConstValue.PatternType.HTML:
                             var s1 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s1;
                             var ad = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     String statusNames = string.Empty;
                                     // Split always returns at least one element, so the check
                                     // below always passes. An empty value yields a single "" that
@@ -185,7 +184,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     }
                                     ad = statusNames;
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     // Unlike the single-choice select, the tree select gets no
                                     // "nothing selected" entry. The current comma-separated value
                                     // is passed as it is, for preselection.
@@ -197,31 +196,31 @@ namespace CyvaVel.WcfClient.ClientCore
                                     }
                                     ad = S.MakeTreeSelect(textPairs, info, cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     ad = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ad);
                             break;
-                        case (int)EumnPatternType.Int:
+                        case (int)ConstValue.PatternType.Number:
                             var s2 = (int?)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s2.ToString();
                             var ss2 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     ss2 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     ss2 = S.MakeInput(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     ss2 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss2);
                             break;
-                        case (int)EumnPatternType.Real:
+                        case (int)ConstValue.PatternType.Decimal:
                             // A null value gives an empty string from ToString, so empty fields
                             // render as blank labels or inputs.
                             var sdd = (double?)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -229,38 +228,38 @@ namespace CyvaVel.WcfClient.ClientCore
                             var ss3 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     ss3 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     ss3 = S.MakeInput(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     ss3 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss3);
                             break;
-                        case (int)EumnPatternType.EMail:
+                        case (int)ConstValue.PatternType.Email:
                             var s11 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s11;
                             var ss4 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     ss4 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     ss4 = S.MakeInput(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     ss4 = "";
                                     break;
                             }
 
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss4);
                             break;
-                        case (int)EumnPatternType.Date:
+                        case (int)ConstValue.PatternType.Date:
                             var dd2 = (DateTime?)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             // The date is formatted with the current culture's default DateTime
                             // format, including the time part.
@@ -268,38 +267,38 @@ namespace CyvaVel.WcfClient.ClientCore
                             var ss5 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     ss5 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     ss5 = S.MakeDateInput(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     ss5 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss5);
                             break;
-                        case (int)EumnPatternType.LongString:
+                        case (int)ConstValue.PatternType.TextArea:
                             var s19 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s19;
                             var s10 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     s10 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     s10 = S.MakeTextArea(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     s10 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, s10);
                             break;
 
-                        case (int)EumnPatternType.AttachmentList:
+                        case (int)ConstValue.PatternType.Attachments:
                             List<AttachmentDTO> listAt1 = new List<AttachmentDTO>();
 
                             listAt1 = (List<AttachmentDTO>)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -307,38 +306,38 @@ namespace CyvaVel.WcfClient.ClientCore
                             String hhhh = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     hhhh = S.MakeAttachmentListView(listAt1, cp);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     hhhh = S.MakeAttachmentList(listAt1, cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     hhhh = "";
                                     break;
                             }
 
                             htmlContent = S.HtmlR(htmlContent, cp.eName, hhhh);
                             break;
-                        case (int)EumnPatternType.Attachment:
+                        case (int)ConstValue.PatternType.Picture:
                             AttachmentDTO at = new AttachmentDTO();
                             at = (AttachmentDTO)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             var s8 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     s8 = S.MakeAttachmentView(at, cp);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     s8 = S.MakeAttachment(at, cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     s8 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, s8);
                             break;
-                        case (int)EumnPatternType.User:
+                        case (int)ConstValue.PatternType.NamePlus:
 
                             // A user column holds a cUser object. Read-only display shows its
                             // XingMing.
@@ -346,10 +345,10 @@ namespace CyvaVel.WcfClient.ClientCore
                             var sss = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     sss = S.MakeLabel(cp, mm.XingMing);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
 
                                     var s4 = statusli;
                                     var ss = s4.Where(x => x.patternId == cp.ID).ToList();
@@ -371,19 +370,19 @@ namespace CyvaVel.WcfClient.ClientCore
                                     bbb2.AddRange(sstatus.Select(u => new ComboBoxPairs(u.XingMing, u.UserId)));
                                     sss = S.MakeSelect(bbb2, mm.UserId.ToString(), cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     sss = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, sss);
 
                             break;
-                        case (int)EumnPatternType.Users:
+                        case (int)ConstValue.PatternType.NRvyxwCheckBox:
                             String ahValue1 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             var xxxxx = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     String returnValue = string.Empty;
 
                                     // The value is a comma-separated list of user GUIDs. Each part
@@ -398,7 +397,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     }
                                     xxxxx = S.MakeLabel(cp, returnValue);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     var ss = statusli.Where(x => x.patternId == cp.ID).ToList();
 
                                     var listcUsr = CacheDataService.listCusers();
@@ -414,22 +413,22 @@ namespace CyvaVel.WcfClient.ClientCore
 
                                     xxxxx = S.MakeTreeSelect(bbb2, ahValue1.ToString(), cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     xxxxx = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, xxxxx);
                             break;
-                        case (int)EumnPatternType.StatusIDS:
+                        case (int)ConstValue.PatternType.NPbxzCheckBox:
                             var ahValue = (int)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = ahValue.ToString();
                             var ss6 = string.Empty;
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     ss6 = S.MakeLabel(cp, CacheDataService.StatusName(ahValue, cateId));
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     var s3 = statusli;
                                     var ss1 = s3.Where(x => (int?)x.patternId == cp.ID).ToList();
 
@@ -444,13 +443,13 @@ namespace CyvaVel.WcfClient.ClientCore
                                     // built by MakeSelectAuth.
                                     ss6 = S.MakeSelectAuth(xx2, ahValue.ToString(), cp);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     ss6 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss6);
                             break;
-                        case (int)EumnPatternType.LastModifierName:
+                        case (int)ConstValue.PatternType.LastModifier:
                             // The last modifier is always rendered as a label, whatever the column
                             // right is, even Unvisble.
                             var ajClass = (cUser)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -458,7 +457,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, cp.eName, s9);
                             break;
 
-                        case (int)EumnPatternType.GroupNumber:
+                        case (int)ConstValue.PatternType.Index:
                             // The group number is likewise always a read-only label, regardless of
                             // rights.
                             var s12 = (int)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -467,7 +466,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             break;
 
 
-                        case (int)EumnPatternType.AtParent:
+                        case (int)ConstValue.PatternType.Inherit:
 
                             var tag12 = string.Empty;
 
@@ -478,15 +477,15 @@ namespace CyvaVel.WcfClient.ClientCore
                             info = dd.Value == null ? "" : dd.Value.joinId.ToString();
                             switch (resV)
                             {
-                                case (int)EumnColumnAuth.ReadOnly:
+                                case (int)ConstValue.ColumnAuth.ReadOnly:
                                     tag12 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)EumnColumnAuth.ReadWrite:
+                                case (int)ConstValue.ColumnAuth.ReadWrite:
                                     // The parent input is built with the pattern's own categoryId,
                                     // not the cateId of the page.
                                     tag12 = S.MakeInputParent(cp, info, (int)cp.categoryId);
                                     break;
-                                case (int)EumnColumnAuth.Unvisble:
+                                case (int)ConstValue.ColumnAuth.Invisible:
                                     tag12 = "";
                                     break;
                             }

@@ -1,5 +1,4 @@
 using CyvaVel.WcfClient.ClientCore;
-using CyvaVel.WcfCommon.Global;
 using Noesis.Javascript;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using CyvaVel.Core;
-using CyvaVel.Linq;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using mshtml;
@@ -7,7 +6,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Entity;
 using System.Dynamic;
 using System.Linq;
 using System.Net;

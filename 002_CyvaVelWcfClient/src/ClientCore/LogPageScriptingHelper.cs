@@ -14,25 +14,19 @@ using System.Linq;
 
 using System.Runtime.Serialization.Formatters.Binary;
 
-using Microsoft.Practices.EnterpriseLibrary.Caching;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Configuration;
-using Microsoft.Practices.EnterpriseLibrary.Caching.Expirations;
 
-using MahApps.Metro.Controls;
 
 using Microsoft.CSharp.RuntimeBinder;
 using binder = Microsoft.CSharp.RuntimeBinder.Binder;
 
 using CyvaVel.Core;
 
-using CyvaVel.Core.utils;
 
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
-using CyvaVel.WcfClient.ClientCore.WcfService;
 
 using Newtonsoft.Json;
 

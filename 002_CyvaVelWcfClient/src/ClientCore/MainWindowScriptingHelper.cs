@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using CyvaVel.Core;
-using CyvaVel.WcfClient.Pages;
 using CyvaVel.WcfCommon.DTO;
 
 namespace CyvaVel.WcfClient.ClientCore

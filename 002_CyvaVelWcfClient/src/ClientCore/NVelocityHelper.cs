@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
-using CyvaVel.WcfClient.Service;
-using System.Data.Objects.DataClasses;
-using CyvaVel.WcfCommon.DAO;
-using CyvaVel.WcfClient.ClientServices;
 using System.Text.RegularExpressions;
 
 namespace CyvaVel.WcfClient.ClientCore

@@ -2,21 +2,11 @@ using System;
 using System.Windows;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
-using Aspose.Words.Tables;
-using MahApps.Metro;
-using MahApps.Metro.Controls;
 using CyvaVel.Core;
 
 
 using System.Collections.Generic;
 using System.Windows.Documents;
-using Aspose.Words;
-using CyvaVel.WcfCommon.Service;
-using CyvaVel.WcfCommon.Util;
-using CyvaVel.WcfCommon.Helper;
-using CyvaVel.WcfClient.pages;
-using MahApps.Metro.Controls.Dialogs;
-using ILogger = CyvaVel.Core.ILogger;
 using System.Linq;
 
 namespace CyvaVel.WcfClient.ClientCore 

@@ -1,11 +1,5 @@
-using CyvaVel.Category.Control;
-using CyvaVel.Category.ControlADO;
 using CyvaVel.Core;
-using CyvaVel.WcfClient.CoooWorkService;
-using CyvaVel.WcfClient.IProvider;
-using CyvaVel.WcfClient.WPFControlLib;
 using CyvaVel.WcfCommon.DTO;
-using Microsoft.Practices.EnterpriseLibrary.Caching;
 using RazorHosting;
 using System;
 using System.Collections.Generic;

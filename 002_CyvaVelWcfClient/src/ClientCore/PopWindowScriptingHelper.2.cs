@@ -1,27 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CyvaVel.WcfClient.Client;
-using CyvaVel.WcfClient.ClientUser;
 using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
-using CyvaVel.WcfCommon.DomainService;
 using System.ServiceModel;
-using CyvaVel.WcfClient.ClientWPF;
 using System.Windows;
 using System.Windows.Interop;
 using CyvaVel.WcfCommon;
 using System.Windows.Controls;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
-using CyvaVel.WcfClient.Client.SupportWindows.ContractorManageWindow;
-using Aspose.Words;
-using Aspose.Words.Replacing;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.ServiceModel.Dispatcher;
-using System.Windows.Interactivity;
 using System.Net.Configuration;
 
 namespace CyvaVel.WcfClient.ClientCore

@@ -1,9 +1,4 @@
 using CyvaVel.Core;
-using CyvaVel.CooThing;
-using CyvaVel.CooThing.ScriptingHelper;
-using CyvaVel.NochePanel.Client;
-using CyvaVel.WcfClient.Cache;
-using CyvaVel.WcfClient.ClientCore.Helpers;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
@@ -12,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -51,8 +47,8 @@ namespace CyvaVel.WcfClient.ClientCore
                 // patternMapping turns a pattern id into the property suffix of the dynamic row
                 // type, so every allowed pattern must have an entry there.
                 dynamic v = type.GetProperty("v" + patternMapping[ivp.patternId]).GetValue(currentItem, null);
-                if (ivp.ptyeId == (int)CooElementType.CheckBox ||
-                    ivp.ptyeId == (int)CooElementType.CheckBoxList)
+                if (ivp.ptyeId == (int)ConstValue.PatternType.CheckBox ||
+                    ivp.ptyeId == (int)ConstValue.PatternType.NPbxzCheckBox)
                 {
                     // A stored value that is null or the text "null" counts as unchecked, so only
                     // a change to "true" is recorded for it; otherwise the stored and submitted
@@ -63,8 +59,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.TextBox ||
-                    ivp.ptyeId == (int)CooElementType.MultiLineTextBox)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.SmallText ||
+                    ivp.ptyeId == (int)ConstValue.PatternType.TextArea)
                 {
                     if (v != null && !v.ToString().ToLower().Equals(ivp.value.ToString().ToLower()) ||
                         v == null && !string.IsNullOrWhiteSpace(ivp.value.ToString()))
@@ -81,9 +77,9 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.DateTime ||
-                    ivp.ptyeId == (int)CooElementType.Date ||
-                    ivp.ptyeId == (int)CooElementType.Time)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.DateTime ||
+                    ivp.ptyeId == (int)ConstValue.PatternType.Date ||
+                    ivp.ptyeId == (int)ConstValue.PatternType.Time)
                 {
                     if (v != null && !v.ToString().ToLower().Equals(ivp.value.ToString().ToLower()) ||
                         v == null && !string.IsNullOrWhiteSpace(ivp.value.ToString()))
@@ -96,7 +92,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.Person)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.NamePlus)
                 {
                     if (!string.IsNullOrWhiteSpace(ivp.value.ToString()))
                     {
@@ -114,7 +110,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.Number)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.Number)
                 {
                     if (StringExtensions.IsInt(ivp.value.ToString()) &&
                         (v != null && Convert.ToInt32(v) != Convert.ToInt32(ivp.value) || v == null && ivp.value != null))
@@ -122,7 +118,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.DecimalNumber)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.Decimal)
                 {
                     if (StringExtensions.IsDouble(ivp.value.ToString()) &&
                         (v != null && Convert.ToDouble(v) != Convert.ToDouble(ivp.value) || v == null && ivp.value != null))
@@ -130,7 +126,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.TimePolt)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.IntRange)
                 {
                     if (StringExtensions.IsDateTIme(StringExtensions.UnProtectSpecChar(ivp.value.ToString())) &&
                         (v != null && Convert.ToDateTime(v) != Convert.ToDateTime(StringExtensions.UnProtectSpecChar(ivp.value.ToString())) ||
@@ -139,7 +135,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.Organ)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.MultiSelectWord)
                 {
                     // An organisation id of 0 over an empty stored value means nothing was chosen
                     // and is skipped.
@@ -149,7 +145,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)CooElementType.OrganPerson)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.JoinMulti)
                 {
                     if (StringExtensions.IsInt(ivp.value.ToString()) || string.IsNullOrWhiteSpace(ivp.value.ToString()))
                     {
@@ -175,7 +171,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 {
                     ItemValuePair ivp = new ItemValuePair();
                     ivp.patternId = kv.Key;
-                    ivp.ptyeId = (int)CooElementType.SingleFileUpload;
+                    ivp.ptyeId = (int)ConstValue.PatternType.Picture;
                     ivp.value = kv.Value.ID;
                     listIVP.Add(ivp);
                 }
@@ -194,7 +190,7 @@ namespace CyvaVel.WcfClient.ClientCore
                     itemJoinMultiDTO.baseId = itemId;
 
                     ItemValuePair ivp = new ItemValuePair();
-                    ivp.ptyeId = (int)CooElementType.MulitTreeFieldFill;
+                    ivp.ptyeId = (int)ConstValue.PatternType.NRvyxwCheckBox;
                     ivp.value = itemJoinMultiDTO;
                     listIVP.Add(ivp);
                 }
@@ -238,12 +234,12 @@ namespace CyvaVel.WcfClient.ClientCore
                 {
                     foreach (var vs in fss.list)
                     {
-                        if (vs.ptyeId == (int)CooElementType.MulitTreeFieldFill)
+                        if (vs.ptyeId == (int)ConstValue.PatternType.NRvyxwCheckBox)
                         {
                             string vs1 = vs.value.ToString();
                             vs.value = JsonConvert.DeserializeObject<CooItemJoinMultiDTO>(vs1);
                         }
-                        if (vs.ptyeId == (int)CooElementType.ItemTag)
+                        if (vs.ptyeId == (int)ConstValue.PatternType.Tag)
                         {
                             string vs1 = vs.value.ToString();
                             vs.value = JsonConvert.DeserializeObject<CooTagNormalDTO>(vs1);

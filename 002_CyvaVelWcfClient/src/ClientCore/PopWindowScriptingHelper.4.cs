@@ -1,7 +1,6 @@
 using System.Windows;
 
 
-using System.Data.Entity;
 using System.Drawing.Imaging;
 
 using DocumentFormat.OpenXml.Wordprocessing;
@@ -13,7 +12,6 @@ using System.Net.NetworkInformation;
 using System.ServiceModel;
 
 using Microsoft.Win32;
-using Xceed.Wpf.AvalonDock;
 using System.Windows.Controls;
 using System.Security.Principal;
 using CyvaVel.WcfCommon.DTO;

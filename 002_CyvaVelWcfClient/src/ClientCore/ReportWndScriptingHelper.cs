@@ -14,8 +14,8 @@ using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using System.Timers;
 using CyvaVel.WcfCommon;
-using CyvaVel.WcfClient.ClientCore.Data;
 using System.Data;
+using CyvaVel.WcfCommon.Entities;
 namespace CyvaVel.WcfClient.ClientCore
 {
     /// <summary>
@@ -49,7 +49,7 @@ namespace CyvaVel.WcfClient.ClientCore
         //s中每个checkbox格式为 checkbox_itemId
        public void GetCheckList(string s)
        {
-           var filedList =  mExternalWPF.subpats.Where(x => x.pTypeId == (int)PatternType.Checkbox).ToList();
+           var filedList =  mExternalWPF.subpats.Where(x => x.pTypeId == (int)ConstValue.PatternType.CheckBox).ToList();
            Type type;
            // The type name is built from the pattern count plus 3, so the set of columns decides
            // which class is loaded. Passing true makes a missing type throw here instead of

@@ -17,6 +17,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using CyvaVel.Core;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -149,7 +150,7 @@ namespace CyvaVel.WcfClient.ClientCore
         /// </summary>
         /// <param name="parent"></param>
         /// <returns></returns>
-        public static bool IsValid(DependencyObject parent)
+        public static bool IsValid(this DependencyObject parent)
         { 
             // 验证所有绑定的元素是否通过验证规则
             if (Validation.GetHasError(parent))
@@ -345,9 +346,9 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)Op.CooSelect:
-                    case (int)Op.CooMultiSelect:
-                    case (int)Op.CooRadioButton:
+                    case (int)ConstValue.PatternType.MultiSelect:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
 
@@ -360,8 +361,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add(s.eName, p2);
                         break;
-                    case (int)Op.CooTreeMulti:
-                    case (int)Op.CooTree:
+                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
 
@@ -425,9 +426,9 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)Op.CooSelect:
-                    case (int)Op.CooMultiSelect:
-                    case (int)Op.CooRadioButton:
+                    case (int)ConstValue.PatternType.MultiSelect:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
 
@@ -440,8 +441,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add(s.eName, p2);
                         break;
-                    case (int)Op.CooTreeMulti:
-                    case (int)Op.CooTree:
+                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
 
@@ -506,9 +507,9 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)Op.CooSelect:
-                    case (int)Op.CooMultiSelect:
-                    case (int)Op.CooRadioButton:
+                    case (int)ConstValue.PatternType.MultiSelect:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
 
@@ -521,8 +522,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add("__c" + s.ID, p2);
                         break;
-                    case (int)Op.CooTreeMulti:
-                    case (int)Op.CooTree:
+                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
 
@@ -594,7 +595,7 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)Op.CooSelect:
+                    case (int)ConstValue.PatternType.MultiSelect:
                         //取限制了狀態的ParrentId分類列表
                         var statusList = CacheDataService.listStatus(cateId);
 
@@ -688,8 +689,8 @@ namespace CyvaVel.WcfClient.ClientCore
             var dd = Activator.CreateInstance(t);
             var numslist = new List<int>();
             #region 文本类型允许为空
-            numslist.Add((int)Op.CooInput);
-            numslist.Add((int)Op.CooText);
+            numslist.Add((int)ConstValue.PatternType.SmallText);
+            numslist.Add((int)ConstValue.PatternType.HTML);
             #endregion
             foreach (var p in pats)
             {
@@ -705,36 +706,36 @@ namespace CyvaVel.WcfClient.ClientCore
                 }
                 switch (p.pTypeId)
                 {
-                    case (int)Op.CooCheckData:
+                    case (int)ConstValue.PatternType.CheckBox:
                         var Checkv = (v.ToLower() == "true") ? true : false;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Checkv, null);
                         break;
-                    case (int)Op.CooSelect:
+                    case (int)ConstValue.PatternType.MultiSelect:
                         int Intv = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv, null);
                         break;
-                    case (int)Op.CooDatetime:
+                    case (int)ConstValue.PatternType.Date:
                         DateTime? Datev = null;
                         if (v.IsDateTIme()) Datev = Convert.ToDateTime(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Datev, null);
                         break;
-                    case (int)Op.CooInteger:
+                    case (int)ConstValue.PatternType.Number:
 
                         int? IntegerN = null;
                         if (v.IsInt()) IntegerN = Convert.ToInt32(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, IntegerN, null);
                         break;
-                    case (int)Op.CooNumeric:
+                    case (int)ConstValue.PatternType.Decimal:
                         double? Numericv = null;
                         if (v.IsDouble()) Numericv = Convert.ToDouble(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Numericv, null);
                         break;
-                    case (int)Op.CooInput:
+                    case (int)ConstValue.PatternType.SmallText:
                         v = v.JsonQuote();
                         if (v == "null") v = string.Empty;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, v, null);
                         break;
-                    case (int)Op.CooText:
+                    case (int)ConstValue.PatternType.HTML:
                         v = TidyRepair(v.JsonQuote()); //v = v.JsonQuote();   这里不是去讲字符串转义，而是把json串里面的引号转义成\" //感觉向数据库里存储之前应该讲json串转义，不然会影响express工具的解析，所以这里要反转义
                         //去除空格换行,空白内容
                         v = v.Trim();
@@ -742,30 +743,30 @@ namespace CyvaVel.WcfClient.ClientCore
                             v = string.Empty;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, v, null);
                         break;
-                    case (int)Op.CooAttachment:
+                    case (int)ConstValue.PatternType.Attachments:
                         var alist = new List<AttachmentDTO>();
                         if (v.ToLower() != "null")
                             alist = JsonConvert.DeserializeObject<List<AttachmentDTO>>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, alist, null);
                         break;
-                    case (int)Op.CooAttachmentSingle:
+                    case (int)ConstValue.PatternType.Picture:
                         var a2 = new AttachmentDTO();
 
                         if (v.ToLower() != "null")
                             a2 = JsonConvert.DeserializeObject<AttachmentDTO>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, a2, null);
                         break;
-                    case (int)Op.CooTree://2014-07
+                    case (int)ConstValue.PatternType.NamePlus://2014-07
                         var u = new cUser();
                         if (v.ToLower() != "null")
                             u = JsonConvert.DeserializeObject<cUser>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, u, null);
                         break;
-                    case (int)Op.CooMultiSelect:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
                         int Intv2 = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv2, null);
                         break;
-                    case (int)Op.CooJoin:
+                    case (int)ConstValue.PatternType.Join:
                         var temp = new KeyValuePair<string, CooItemJoinDTO>();
                         if (v.ToLower() != "null")
                         {
@@ -773,21 +774,21 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         dd.GetType().GetProperty("v" + i).SetValue(dd, temp, null);
                         break;
-                    case (int)Op.CooUser:
+                    case (int)ConstValue.PatternType.LastModifier:
                         var temp2 = JsonConvert.DeserializeObject<cUser>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, temp2, null);
                         break;
-                    case (int)Op.CooDataDropDown:
+                    case (int)ConstValue.PatternType.Inherit:
                         int Intv3 = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv3, null);
                         break;
-                    case (int)Op.CooTag:
+                    case (int)ConstValue.PatternType.Tag:
                         var tagList = new List<CooTagNormalDTO>();
                         if (v.ToLower() != "null")
                             tagList = JsonConvert.DeserializeObject<List<CooTagNormalDTO>>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, tagList, null);
                         break;
-                    case (int)Op.EditIdJson:
+                    case (int)ConstValue.PatternType.Index:
                         int? weimaId = null;
                         if (v.ToLower() != "null")
                             weimaId = Convert.ToInt32(v);

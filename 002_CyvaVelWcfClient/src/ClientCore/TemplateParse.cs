@@ -1,5 +1,4 @@
 using CyvaVel.Core;
-using CyvaVel.DomainModel.Coo;
 using CyvaVel.WcfCommon.DTO;
 using System;
 using System.Collections.Generic;
@@ -7,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -120,7 +120,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                     switch (a.Value.pTypeId)
                     {
-                        case (int)MdPatternType.PtpNormalTag:
+                        case (int)ConstValue.PatternType.Tag:
                             // Only the first parameter with this name is used; later duplicates
                             // are ignored.
                             var kvs17 = (from x in parameters
@@ -142,13 +142,13 @@ namespace CyvaVel.WcfClient.ClientCore
                                     s.val1 = taggg[0].ID;
                                     s.val2 = kvs17[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)SearchOperation.Equal;
+                                    s.operation = (int)ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
                             }
                             break;// 简单标签列表
-                        case (int)MdPatternType.PtpIntLogic:
+                        case (int)ConstValue.PatternType.CheckBox:
                             var kvs1 = (from x in parameters
                                         where x.Key.ToLower() == (from b in patterns
                                                                   where b.ID == a.Value.ID
@@ -165,15 +165,15 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = true.ToString();
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)SearchOperation.Equal;
+                                    s.operation = (int)ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
 
                                 }
                             }
                             break;//逻辑值true false 
-                        case (int)MdPatternType.PtpDate:
-                        case (int)MdPatternType.PtpDateTime:
+                        case (int)ConstValue.PatternType.Date:
+                        case (int)ConstValue.PatternType.DateTime:
                             var kvs5 = (from x in parameters
                                         where x.Key.ToLower() == (from b in patterns
                                                                   where b.ID == a.Value.ID
@@ -187,16 +187,16 @@ namespace CyvaVel.WcfClient.ClientCore
                                     s.val1 = kvs5[0].Value;
                                     s.patternId = a.Value.ID;
                                     // A single date value means "later than", not an exact match.
-                                    s.operation = (int)SearchOperation.Greater;
+                                    s.operation = (int)ConstValue.SearchOperation.Greater;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
                             }
 
                             break;//日期 或者日期时间
-                        case (int)MdPatternType.PtpFloat:
-                        case (int)MdPatternType.PtpInt:
-                        case (int)MdPatternType.PtpByte:
+                        case (int)ConstValue.PatternType.Decimal:
+                        case (int)ConstValue.PatternType.Number:
+                        case (int)ConstValue.PatternType.Byte:
                             // Numeric fields read their lower bound from "<eName>1" and their
                             // upper bound from "<eName>2". For example "age1=3&age2=9" gives age
                             // >= 3 and age <= 9. Each bound is optional and becomes its own
@@ -218,7 +218,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = kvsfrom[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)SearchOperation.GreaterEqual;
+                                    s.operation = (int)ConstValue.SearchOperation.GreaterEqual;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
@@ -231,15 +231,15 @@ namespace CyvaVel.WcfClient.ClientCore
                                     SearchCondition sTo = new SearchCondition();
                                     sTo.val1 = kvsto[0].Value;
                                     sTo.patternId = a.Value.ID;
-                                    sTo.operation = (int)SearchOperation.LessEqual;
+                                    sTo.operation = (int)ConstValue.SearchOperation.LessEqual;
                                     sTo.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(sTo);
                                 }
                             }
                             break;//数字
 
-                        case (int)MdPatternType.PtpItemList:
-                        case (int)MdPatternType.PtpString:
+                        case (int)ConstValue.PatternType.JoinMulti:
+                        case (int)ConstValue.PatternType.SmallText:
                             var kvs6 = (from x in parameters
                                         where x.Key.ToLower() == (from b in patterns
                                                                   where b.ID == a.Value.ID
@@ -255,7 +255,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     {
                                         s.val1 = kvs6[0].Value;
                                         s.patternId = a.Value.ID;
-                                        s.operation = (int)SearchOperation.Equal;
+                                        s.operation = (int)ConstValue.SearchOperation.Equal;
                                         s.pTypeId = (int)a.Value.pTypeId;
                                         sc.Add(s);
                                     }
@@ -263,7 +263,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;//id list \ 字符串
 
-                        case (int)MdPatternType.PtpGuid:
+                        case (int)ConstValue.PatternType.Guid:
                             var kvs12 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -273,14 +273,14 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = kvs12[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)SearchOperation.Equal;
+                                    s.operation = (int)ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
                             }
                             break;//guid
 
-                        case (int)MdPatternType.PtpOperation:
+                        case (int)ConstValue.PatternType.Operation:
                             var kvs16 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -290,7 +290,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = kvs16[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)SearchOperation.Like;
+                                    s.operation = (int)ConstValue.SearchOperation.Like;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     //操作方式由参数指定
                                     var kvsOp = (from x in parameters
@@ -309,7 +309,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
 
-                        case (int)MdPatternType.PtpIntRange:
+                        case (int)ConstValue.PatternType.IntRange:
                             var kvs18 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -321,7 +321,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 if (kvs18[0].Value.ToLower() == "true")
                                 {
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)SearchOperation.Equal;
+                                    s.operation = (int)ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     // The bounds are looked up under the lower-cased eName plus
                                     // "1" or "2", compared against the raw key. A key written with
@@ -345,8 +345,8 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;//数字区间
 
-                        case (int)MdPatternType.PtpItemRef:
-                        case (int)MdPatternType.PtpItemRefList:
+                        case (int)ConstValue.PatternType.Join:
+                        case (int)ConstValue.PatternType.RelatedPage:
                             var kvs19 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -358,7 +358,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     {
                                         s.val1 = kvs19[0].Value;
                                         s.patternId = a.Value.ID;
-                                        s.operation = (int)SearchOperation.Equal;
+                                        s.operation = (int)ConstValue.SearchOperation.Equal;
                                         s.pTypeId = (int)a.Value.pTypeId;
                                         sc.Add(s);
                                     }

@@ -1,0 +1,8 @@
+using MahApps.Metro.Controls;
+
+namespace CyvaVel.WcfClient
+{
+    public partial class ComplexWnd : MetroWindow
+    {
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace CyvaVel.WcfCommon.DTO
+{
+    [Serializable]
+    [DataContract]
+    public class CooItemColumnAuthView
+    {
+        [DataMember]
+        public int ID { get; set; }
+
+        [DataMember]
+        public string authName { get; set; }
+
+        [DataMember]
+        public string authStr { get; set; }
+
+        [DataMember]
+        public int categoryId { get; set; }
+
+        [DataMember]
+        public int? companyId { get; set; }
+
+        [DataMember]
+        public bool? isEditable { get; set; }
+
+        [DataMember]
+        public bool? isReadable { get; set; }
+
+        [DataMember]
+        public int? patternId { get; set; }
+    }
+}

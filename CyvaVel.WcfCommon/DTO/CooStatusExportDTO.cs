@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace CyvaVel.WcfCommon.DTO
+{
+    [Serializable]
+    [DataContract]
+    public class CooStatusExportDTO
+    {
+        [DataMember]
+        public int ID { get; set; }
+
+        [DataMember]
+        public int categoryId { get; set; }
+
+        [DataMember]
+        public int? parentId { get; set; }
+
+        [DataMember]
+        public string parentStatusName { get; set; }
+
+        [DataMember]
+        public int? patternId { get; set; }
+
+        [DataMember]
+        public string statusName { get; set; }
+
+        [DataMember]
+        public int? statusOrder { get; set; }
+    }
+}
