@@ -14,13 +14,13 @@ namespace CyvaVel.Core
 {
     public static class cs
     {
-        public static object GetPropValue(object src, string propName)
+        public static object GetPropValue(this object src, string propName)
         {
             // Throws if the property does not exist on the runtime type of src, or if src is null.
             return src.GetType().GetProperty(propName).GetValue(src, null);
         } 
 
-        public static string NullToString(object Value)
+        public static string NullToString(this object Value)
         {
             if (Value != null)
             {

@@ -102,6 +102,8 @@ namespace CyvaVel.WcfClient
         }
 
         private System.Collections.Generic.List<CooCategoryDTO> originalList;
+        private ObservableCollection<CooCategoryDTO> categoryList;
+        private ObservableCollection<CooCategoryAuthDTO> categoryAuthList;
         private System.Collections.Generic.List<CooCategoryAuthDTO> authOriginalList;
 
         private void submit_Click(object sender, RoutedEventArgs e)

@@ -122,7 +122,7 @@ namespace CyvaVel.WcfClient
             var filterList = filterStatus.Select(a => new ComboBoxPairs(a.statusName, a.ID.ToString())).ToList();
             var slist = Newtonsoft.Json.JsonConvert.SerializeObject(filterList);
             // The current value is passed along so the page can mark existing selections.
-            wb.InvokeScript("selectMultiSourceVal", new object[] { name, slist,val.multiString() });
+            wb.InvokeScript("selectMultiSourceVal", new object[] { name, slist,P.multiString(val) });
         }
      
         public void SelectPop(string patternId, string cId, bool isSingle, string filter, string cpageId)

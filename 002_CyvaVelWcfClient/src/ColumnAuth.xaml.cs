@@ -31,6 +31,7 @@ namespace CyvaVel.WcfClient
 
         private BusinessServiceFactory bsf;
         private List<CooItemColumnAuthView> originalList;
+        private ObservableCollection<CooItemColumnAuthView> columnAuthList;
         private CooItemServiceFactory cisf;
 
 
@@ -109,7 +110,7 @@ namespace CyvaVel.WcfClient
                 List<CooItemRoleDTO> listTr = listRole.Where(x => x.RoleId == gr).ToList();
                 if (listTr.Count > 0)
                 {
-                    authName = CyvaVel.WcfClient.Aspect.XHeader(listTr[0].RoleName);
+                    authName = z.XHeader(listTr[0].RoleName);
                 }
             }
 
@@ -231,7 +232,7 @@ namespace CyvaVel.WcfClient
 
             foreach (CooItemRoleDTO r in listRole)
             {
-                ComboBoxPairs cb = new ComboBoxPairs(Aspect.XHeader(r.RoleName), r.RoleId.ToString());
+                ComboBoxPairs cb = new ComboBoxPairs(z.XHeader(r.RoleName), r.RoleId.ToString());
 
                 cbrList.Add(cb);
             }

@@ -32,6 +32,7 @@ namespace CyvaVel.WcfClient
 
         BusinessServiceFactory bsf;
         List<CooAppDTO> originalList;
+        ObservableCollection<CooAppDTO> cList;
 
         public CooApp()
         {

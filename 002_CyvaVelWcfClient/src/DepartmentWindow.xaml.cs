@@ -15,6 +15,7 @@ namespace CyvaVel.WcfClient {
         private BusinessServiceFactory bsf;
         //记住初始数据，这样update和add才能分开，要不然会重复操作
         private List<DepartmentDTO> originalList;
+        private System.Collections.ObjectModel.ObservableCollection<DepartmentDTO> departmentList;
         public DepartmentWindow() {
             InitializeComponent();
             bsf = new BusinessServiceFactory();

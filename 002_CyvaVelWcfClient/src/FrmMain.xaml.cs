@@ -256,6 +256,13 @@ namespace CyvaVel.WcfClient
         }
 
 
+        private void mainBrowser_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            _docEvent = mainBrowser.Document as mshtml.HTMLDocumentEvents2_Event;
+            if (_docEvent != null)
+                _docEvent.oncontextmenu += _docEvent_oncontextmenu;
+        }
+
         private bool _docEvent_oncontextmenu(mshtml.IHTMLEventObj pEvtObj)
         {
             this.mainBrowser.ContextMenu.IsOpen = true;

@@ -28,6 +28,7 @@ namespace CyvaVel.WcfClient {
         CooItemServiceFactory cisf;
 
         List<CooItemAuthView> originalList;
+        System.Collections.ObjectModel.ObservableCollection<CooItemAuthView> authList;
         List<CooItemPatternDTO> listPatterns;
         
         public ListAuth()

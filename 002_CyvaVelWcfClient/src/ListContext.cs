@@ -24,7 +24,7 @@ namespace CyvaVel.WcfClient
         public static string makeHtmlPic(string s)
         {
             //文件服务器根路径 + 附件目录中的路径 = ../Attachment/2015Y01M/12D/213123.jpg
-            string src = ClientService.GetFileServerPath() + s.Replace('\\', '/');
+            string src = S.GetFileServerPath() + s.Replace('\\', '/');
             // Prefixes the last path segment with a 100 folder, so ../Attachment/a/b.jpg becomes
             // ../Attachment/a/100/b.jpg, the thumbnail path.
             src = Regex.Replace(src, @"([^\\\/]+$)", "100/${1}");

@@ -330,15 +330,15 @@ namespace CyvaVel.WcfClient
             if ((_order.Count > 0) && (_order[0]._Value != null) && (_order[0]._Value != "0"))
             {
                 String orderStr = _order[0]._Value;
-                // The sort key is a pattern display name followed by a single trailing 1 or 2; the
-                // greedy first group takes everything before that last digit, so "Due date2" gives
-                // name "Due date" and orderBy 2.
+                // The sort key is a pattern eName followed by a single trailing 1 or 2; the
+                // greedy first group takes everything before that last digit, so "dueDate2" gives
+                // eName "dueDate" and orderBy 2.
                 Regex XQuery = new Regex(@"([\s\S]+)(1|2)$", RegexOptions.IgnoreCase);
                 Match XMatch = XQuery.Match(orderStr);
 
                 // When the key does not end in 1 or 2 the match fails, group 1 is empty and
                 // normally no pattern matches, so no ordering is applied.
-                var orderPattern = patterns.Where(x => (x.displayName == XMatch.Groups[1].Value)).ToList();
+                var orderPattern = patterns.Where(x => (x.eName == XMatch.Groups[1].Value)).ToList();
                 if (orderPattern.Count > 0)
                 {
                     // An ordering on a pattern that already has a filter condition is set on its

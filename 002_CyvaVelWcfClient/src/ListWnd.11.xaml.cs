@@ -186,8 +186,11 @@ namespace CyvaVel.WcfClient
             var contextMenu = new ContextMenu();
             contextMenu.Opened += ContextMenu_Opened;
             ContextMenu = contextMenu;
+            // ContextMenuInit fills the menu under this key; the page's oncontextmenu opens it.
+            Resources["GirdContextMenu"] = contextMenu;
 
             mainBrowser = new WebBrowser();
+            mainBrowser.ContextMenu = contextMenu;
             Content = mainBrowser;
         }
     }

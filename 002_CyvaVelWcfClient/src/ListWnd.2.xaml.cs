@@ -92,8 +92,8 @@ namespace CyvaVel.WcfClient
 
             List<CooItemPatternDTO> itemPatterns = CacheDataService.listPatternDTOs();
 
-            List<SearchCondition> searchConditions = CacheDataService.listViewItems(cateId);
-            List<CooViewDTO> listviews = CacheDataService.ListViews(cateId);
+            List<CooViewItemDTO> searchConditions = CacheDataService.listViewItems(cateId);
+            List<CooViewListDTO> listviews = CacheDataService.ListViews(cateId);
 
             this.listCooCategories = CacheDataService.listCategory();
             this.elements = CacheDataService.listCooPageElementDTOs();

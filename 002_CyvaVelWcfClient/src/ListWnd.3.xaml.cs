@@ -43,8 +43,8 @@ namespace CyvaVel.WcfClient
                         context.allowedCategories = CacheDataService.listCategory();
                         context.allowedPages = CacheDataService.allowPages();
                         context.cacheSecs = 900;
-                        context.currentRoles = CurrentRolesDTO();
-                        context.currentUser = CurrentcUser();
+                        context.currentRoles = z.CurrentRolesDTO();
+                        context.currentUser = z.CurrentcUser();
                         context.queryString = String.Empty;
                         PartialRender pr = new PartialRender(context, temp.ID, Host);
                         // The marker may carry trailing whitespace before the closing brace, e.g.

@@ -59,7 +59,7 @@ namespace CyvaVel.WcfClient {
                 foreach (var item in editStatus) {
                     var muItemStatus = new MenuItem();
                     muItemStatus.Header = item.statusName;
-                    muItemStatus.Tag = new {stausId=item.ID, pTypeId=_patterns[0].pTypeId, patternId = _patterns[0].ID};
+                    muItemStatus.Tag = new {ID=item.ID, pTypeId=_patterns[0].pTypeId, wid = _patterns[0].ID};
                     muStatus.Items.Add(muItemStatus);
                     muItemStatus.Click += MenuStatus_Click;
                 }
@@ -80,7 +80,7 @@ namespace CyvaVel.WcfClient {
                         _pageIndex++;
                         var _sSecPage = new MenuItem();
                         _sSecPage.Header = cooPageDto.UIname;
-                        _sSecPage.Tag = new {secondPageSpId = cooPageDto.ID, secondPageSeId = cooCategoryDTO.ID};
+                        _sSecPage.Tag = new {ID = cooPageDto.ID, cateId = cooCategoryDTO.ID};
                         _sMuCategory.Items.Add(_sSecPage);
                         _sSecPage.Click += muSp_Click;
                     }

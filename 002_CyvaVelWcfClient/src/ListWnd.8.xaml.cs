@@ -29,7 +29,7 @@ namespace CyvaVel.WcfClient
         {
             var checkbox = GetCheckboxList();
 
-            // The menu item's Tag must expose patternId, pTypeId, ID and pageId, read dynamically
+            // The menu item's Tag must expose patternId, pTypeId, stausId and singlePageId, read dynamically
             // at runtime.
             var pageid = (sender as MenuItem).Tag;
 
@@ -44,10 +44,10 @@ namespace CyvaVel.WcfClient
                 {
                     patternId = Convert.ToInt32((pageid as dynamic).patternId),
                     ptyeId = Convert.ToInt32((pageid as dynamic).pTypeId),
-                    value = (pageid as dynamic).ID
+                    value = (pageid as dynamic).stausId
                 };
 
-                var pid = Convert.ToInt32((pageid as dynamic).pageId);
+                var pid = Convert.ToInt32((pageid as dynamic).singlePageId);
 
                 List<ItemValuePair> list = new List<ItemValuePair>();
                 list.Add(itemvaluepair);

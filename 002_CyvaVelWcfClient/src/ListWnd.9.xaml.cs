@@ -93,15 +93,16 @@ namespace CyvaVel.WcfClient
         }
         wk++;
       }
-      // Only ticked ids present in Context.C are updated; other ticked ids are skipped.
-      var tv = Context.C.Where(x => myids.Contains(Convert.ToInt32(x.ID)))
-      .Select(x => new { indexid= Convert.ToInt32(x.ID), wid = Convert.ToInt32( seltag) }).ToList();
+      // Only ticked ids present in Context.C are updated; other ticked ids are skipped. A row's id
+      // is its "v" + k property (the item-id column).
+      var tv = Context.C.Where(x => myids.Contains(Convert.ToInt32(x.GetType().GetProperty("v" + k).GetValue(x, null))))
+      .Select(x => new { indexid= Convert.ToInt32(x.GetType().GetProperty("v" + k).GetValue(x, null)), wid = Convert.ToInt32( seltag.ID) }).ToList();
       var aaids = tv.Select(x => x.wid).ToList();
       int t2 = Convert.ToInt32(seltag.ID);
       List<aspnet_UsersInRolesDTO> roles = CacheDataService.GetCurrentRoles();
       List<CyvaVel.WcfCommon.DTO.CyvaVelFlowDTO> workflows = CacheDataService.listWorkFlow(this.cateId);
       var hids = new HashSet<Guid>(roles.Select(x => x.RoleId));
-      var rff = workflows.Where(x => hids.Contains(x.roleId)).ToList();
+      var rff = workflows.Where(x => hids.Contains(x.roleId.GetValueOrDefault())).ToList();
       // Blocks the change when the records ask for more distinct target statuses than the
       // workflows the user's roles allow.
       if (tv.Select(x => x.wid).Distinct().Count() > rff.Count) {
@@ -140,7 +141,7 @@ namespace CyvaVel.WcfClient
         if (isOk) {
           // Mirrors the saved status into the in-memory row so RenderHtml shows it without
           // reloading.
-          var currents = this.Context.C.Where(x => Int64.Parse((string)x.ID) == p.indexid).ToList();
+          var currents = this.Context.C.Where(x => Convert.ToInt64(x.GetType().GetProperty("v" + k).GetValue(x, null)) == p.indexid).ToList();
           if (currents.Count > 0) {
             currents[0].GetType().GetProperty("v" + wk).SetValue(currents[0], Convert.ToInt32(seltag.ID), null);
           }

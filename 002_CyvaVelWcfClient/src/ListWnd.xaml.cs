@@ -23,7 +23,7 @@ namespace CyvaVel.WcfClient
         /// <summary>
         /// 输出列表缓存
         /// </summary>
-        ICooCacheManager idCM = CacheManagerFactory.Instance.CreateDefault();
+        ICooCacheManager idCM = new IsolatedCacheManager();
         BusinessServiceFactory bsf = new BusinessServiceFactory();
         CooItemServiceFactory cisf = new CooItemServiceFactory();
         /// <summary>
@@ -134,8 +134,9 @@ namespace CyvaVel.WcfClient
         private string logNonBodyPart = String.Empty;
 
         private HTMLDocumentEvents2_Event _docEvent;
+        internal System.Windows.Controls.WebBrowser mainBrowser;
 
-        private EventHandler<LWNEventArgs> notifyHandler;
+        private EventHandler<LWNEventArgs> cgm;
 
         /// <summary>
         /// 内容部分初始化（此处为项从属视图顺序）-2017-03-28

@@ -212,6 +212,13 @@ namespace CyvaVel.WcfClient {
             listSearchConditions = listSConditions;
             pageSearch();
         }
+        private void mainBrowser_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e) {
+            // Each render loads a new document, so the context-menu hook is attached to it here
+            // (when the document exposes the mshtml events interface).
+            _docEvent = mainBrowser.Document as HTMLDocumentEvents2_Event;
+            if (_docEvent != null)
+                _docEvent.oncontextmenu += _docEvent_oncontextmenu;
+        }
         private bool _docEvent_oncontextmenu(IHTMLEventObj pEvtObj) {
             mainBrowser.ContextMenu.IsOpen = true;
             // Opens the WPF context menu instead. Returning false cancels the browser's own menu.

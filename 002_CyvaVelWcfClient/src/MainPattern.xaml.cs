@@ -27,6 +27,7 @@ namespace CyvaVel.WcfClient
         private BusinessServiceFactory bsf;
         private CooItemServiceFactory cisf;
         private List<CooItemPatternDTO> originalList;
+        private System.Collections.ObjectModel.ObservableCollection<CooItemPatternView2> patternList;
 
         private List<ComboBoxPairsInt> typelist;
         int cateId;

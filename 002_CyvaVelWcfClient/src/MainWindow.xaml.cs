@@ -176,6 +176,11 @@ namespace CyvaVel.WcfClient
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            // config.json lists the compiled templates that InitAsm reloads on the next start.
+            if (GlobalAssemblies.Instance.asmList.Count > 0)
+            {
+                File.WriteAllText(S.BaseDirectory() + "asm\\config.json", JsonConvert.SerializeObject(GlobalAssemblies.Instance.asmList.Select(x => new { x.asmName, x.asmDllPath, x.asmPath, x.categoryId, x.pageId, x.lastUpdateTime, x.sysASMid })), System.Text.Encoding.UTF8);
+            }
             if (applyUpdates)
             {
                 try
@@ -383,7 +388,7 @@ namespace CyvaVel.WcfClient
                     break;
 
                 case 15:
-                    CreateWindow cw = new CreateWindow(pageId, cateId);
+                    CreateWindow cw = new CreateWindow(pageId, cateId, null);
                     cw.Show();
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -687,7 +692,7 @@ namespace CyvaVel.WcfClient
             //3app 验证
             List<CooAppDTO> list = bsf.Instance.listApps(String.Empty);
             string appname = Uri.UnescapeDataString(Regex.Match(setupurl, @"[^\/\\]+(?=\.zip$)").Value);
-            if (list.Any(x => x.pName.ToLower() == appname.ToLower()))
+            if (list.Any(a => a.pName.ToLower() == appname.ToLower()))
             {
                 return;
             }
@@ -751,7 +756,7 @@ namespace CyvaVel.WcfClient
            pages = pages.Where(x => x.pageName.EndsWith("_Create")).ToList();
             if (pages.Count > 0)
             {
-                CreateWindow cw = new CreateWindow(pages[0].ID, cateId);
+                CreateWindow cw = new CreateWindow(pages[0].ID, cateId, null);
                 cw.Show();
             }
         }
@@ -764,7 +769,7 @@ namespace CyvaVel.WcfClient
            if( GlobalAssemblies.Instance.asmList.Count>0){
                return ;
            }
-            string appPath = Directory.GetCurrentDirectory()+"\\asm\\";
+            string appPath = S.BaseDirectory() + "asm\\";
             if (!Directory.Exists(appPath))
             {
                 Directory.CreateDirectory(appPath);

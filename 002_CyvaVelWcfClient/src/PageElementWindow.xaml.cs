@@ -26,6 +26,7 @@ namespace CyvaVel.WcfClient
         ClientCore.Service.BusinessServiceFactory bsf = new ClientCore.Service.BusinessServiceFactory();
 
         List<CooPageElementDTO> originalList; //编辑之前的pageElementList  
+        ObservableCollection<CooPageElementDTO> pageElementList;
 
         ClientCore.Service.CooItemServiceFactory cisf;
 
@@ -126,6 +127,39 @@ namespace CyvaVel.WcfClient
             }
             makeTemplate();
             MessageBox.Show("模板完成");
+        }
+
+        /// <summary>
+        /// Generates the template of the chosen page by its page type: 10 list, 16 report,
+        /// 99/100/101 combined pages, 102 system page; the create page (15) and the edit page (2)
+        /// get a copy of CooTemplate\CreateWindow_Base / PopWindow_Base, which CreateWindow and
+        /// PopWindow read as CreateWindow_{pageName} / PopWindow_{pageName}.
+        /// </summary>
+        private void makeTemplate()
+        {
+            CooPageDTO cp = pageList.Find(x => x.ID == this.pageId);
+            switch (cp.pageType)
+            {
+                case 10: makeListTemplate(); break;
+                case 16: makeReportTemplate(); break;
+                case 99: case 100: case 101: makeComplexTemplate(); break;
+                case 102: makeSysTemplate(); break;
+                case 15: copyBaseTemplate(cp, "CreateWindow"); break;
+                case 2: copyBaseTemplate(cp, "PopWindow"); break;
+            }
+        }
+
+        private void copyBaseTemplate(CooPageDTO cp, string prefix)
+        {
+            CooCategoryDTO cd = ClientCore.CacheDataService.listCategory().Find(x => x.ID == this.cateId);
+            string folder = Environment.CurrentDirectory + "\\template\\Views\\" + cd.eName + "\\";
+            Directory.CreateDirectory(folder);
+            string path = folder + prefix + "_" + cp.pageName + ".cshtml";
+            // An existing page template is kept; only a missing one is created from the base.
+            if (!File.Exists(path))
+            {
+                File.Copy(Environment.CurrentDirectory + "\\template\\Views\\CooTemplate\\" + prefix + "_Base.cshtml", path);
+            }
         }
 
         private void makeViewTemplate()

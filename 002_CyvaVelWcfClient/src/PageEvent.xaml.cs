@@ -15,6 +15,7 @@ namespace CyvaVel.WcfClient {
         private ICooCacheManager icCm;
         private BusinessServiceFactory bsf;
         private List<CooPageEventDTO> originalList;
+        private ObservableCollection<CooPageEventDTO> pageEventList;
         private CooItemServiceFactory cisf;
         public PageEvent() {
             bsf = new BusinessServiceFactory();
@@ -120,7 +121,7 @@ namespace CyvaVel.WcfClient {
                     }
                     list.Add(scon);
                 }
-                bool isok = cisf.Instance.TestSearch(new List<SearchCondition>(), cateId, 1, 1, ClientCore.CacheDataService.listPatternDTOs(cateId), new List<CooViewJoinDTO> { }, pageId, pageEventList[0].eventSource);
+                bool isok = cisf.Instance.TestSearch(list, cateId, 1, 1, ClientCore.CacheDataService.listPatternDTOs(cateId), new List<CooViewJoinDTO> { }, pageId, pageEventList[0].eventSource);
                 if (!isok) {
                     MessageBox.Show("代码未通过测试！");
                     return;

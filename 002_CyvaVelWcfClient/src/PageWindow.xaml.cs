@@ -385,7 +385,7 @@ namespace CyvaVel.WcfClient
         {
             // The page combo column in the role grid takes its items from this provider. Its
             // single parameter is replaced with the current category, and Refresh calls
-            // listPageByCategoryID again.
+            // listCooPageDTOs again.
             var provider = (System.Windows.Data.ObjectDataProvider)this.mainGrid.FindResource("pagesDataProvider");
             provider.MethodParameters.Clear();
             provider.MethodParameters.Add(cateId);

@@ -44,6 +44,9 @@ namespace CyvaVel.WcfClient
         /// row property "v" + n, which every column binding and the submit code read.
         /// </summary>
         private Dictionary<int, int> patternMapping;
+        private ObservableCollection<CooItemPatternDTO> pats;
+        private ObservableCollection<ComboBoxPairs> cps;
+        private ObservableCollection<object> cids;
 
         public QuickEditWindow()
         {

@@ -70,7 +70,7 @@ namespace CyvaVel.WcfClient
             mainBrowser.ObjectForScripting = helper;
             List<CooItemPatternDTO> listPatternDTOs = CacheDataService.listPatternDTOs(cateId);
             List<CooViewItemDTO> listViewItems = CacheDataService.listViewItems(cateId);
-            List<CooViewDTO> listViews = CacheDataService.ListViews(cateId);
+            List<CooViewListDTO> listViews = CacheDataService.ListViews(cateId);
             listCooCategories = CacheDataService.listCategory();
             // 16 is the permission value passed to allowPages, and a page it does not return
             // blocks the window.
@@ -82,7 +82,11 @@ namespace CyvaVel.WcfClient
                 return;
             }
             pageName = manageCpage[0].pageName;
-            subpats = new List<CooItemPatternDTO>();
+            // As in ListWnd: the columns are the patterns placed on the page's type-14 child page
+            // that are not marked related.
+            subpats = listPatternDTOs.SelectMany(c => CacheDataService.listCooPageElementDTOs(cateId), (c, d) => new { c = c, d = d }).Where
+                (a => (a.c.ID == a.d.patternId) && CacheDataService.listCooPageDTOs(cateId).Any(x => x.ID == a.d.pageId && x.parentId == pageId && x.pageType == 14) && (a.d.isRelated.HasValue ? (!a.d.isRelated.Value) : true)).
+                Select(a => a.c).ToList();
             subpats = this.subpats.OrderBy<CooItemPatternDTO, int>(x => x.ID).ToList<CooItemPatternDTO>();
             patternMapping = new Dictionary<int, int>();
             for (int i = 0; i < subpats.Count; i++)

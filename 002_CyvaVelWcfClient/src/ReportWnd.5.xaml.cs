@@ -27,7 +27,7 @@ namespace CyvaVel.WcfClient
             List<CooStatusDTO> statusDtos = WcfClient.ClientCore.CacheDataService.listStatus(this.cateId);
             List<CooPageElementDTO> pElements = CacheDataService.listCooPageElementDTOs(this.cateId);
             List<CooItemPatternDTO> patterns = CacheDataService.listPatternDTOs(this.cateId);
-            List<CooPageEvenDTO> pEvens = CacheDataService.listCooPageEvenDTOs();
+            List<CooPageEventDTO> pEvens = CacheDataService.listCooPageEvenDTOs();
             List<aspnet_UsersInRolesDTO> curRoleds = CacheDataService.GetCurrentRoles();
             // These are the current user's role ids, kept in a set for lookup in the join below.
             // Flows whose roleId is null never match, so they offer no status.
@@ -80,7 +80,7 @@ namespace CyvaVel.WcfClient
                     {
                         MenuItem subItem = new MenuItem();
                         subItem.Header = pg.UIname;
-                        subItem.Tag = new { pageId = pg.ID, cateId = cateG.ID };
+                        subItem.Tag = new { ID = pg.ID, cateId = cateG.ID };
                         mcreate.Items.Add(subItem);
                         subItem.Click += new RoutedEventHandler(muSp_Click);
                     }

@@ -220,6 +220,14 @@ namespace CyvaVel.WcfClient
             listSearchConditions = lstSc;
             pageSearch();
         }
+        private void mainBrowser_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            // Each render loads a new document, so the context-menu hook is attached to it here
+            // (when the document exposes the mshtml events interface).
+            _docEvent = mainBrowser.Document as mshtml.HTMLDocumentEvents2_Event;
+            if (_docEvent != null)
+                _docEvent.oncontextmenu += _docEvent_oncontextmenu;
+        }
         private bool _docEvent_oncontextmenu(mshtml.IHTMLEventObj pEvtObj)
         {
             // The WPF context menu is opened in place of the browser's own. Returning false
@@ -242,7 +250,7 @@ namespace CyvaVel.WcfClient
             {
                 return;
             }
-            path = S.BaseDirectory() + @"template\List_main_message.cshtml";
+            path = S.BaseDirectory() + @"template\Views\CooTemplate\List_main_message.cshtml";
             var html = string.Empty;
             using (var sr = new StreamReader(path, Encoding.UTF8))
             {

@@ -160,7 +160,10 @@ namespace CyvaVel.WcfClient
             ContextMenu menu = new ContextMenu();
             menu.Opened += ContextMenu_Opened;
             this.ContextMenu = menu;
+            // ContextMenuInit fills the menu under this key; the page's oncontextmenu opens it.
+            this.Resources["GirdContextMenu"] = menu;
             mainBrowser = new WebBrowser();
+            mainBrowser.ContextMenu = menu;
             Grid root = new Grid();
             root.Children.Add(mainBrowser);
             this.Content = root;

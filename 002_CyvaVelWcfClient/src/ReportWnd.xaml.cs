@@ -24,7 +24,7 @@ namespace CyvaVel.WcfClient
     /// </summary>
     public partial class ReportWnd : MetroWindow, IDisposable
     {
-        ICooCacheManager idCM = ClientCore.Caching.CachingFactory.GetInstance();
+        ICooCacheManager idCM = new ClientCore.Caching.IsolatedCacheManager();
         BusinessServiceFactory bsf = new BusinessServiceFactory();
         CooItemServiceFactory cisf = new CooItemServiceFactory();
         CooFileServiceFactory cfilef = new CooFileServiceFactory();
@@ -73,6 +73,7 @@ namespace CyvaVel.WcfClient
         CooCategoryDTO category;
         HTMLDocumentEvents2_Event _docEvent;
         internal System.Windows.Controls.WebBrowser mainBrowser;
+        bool _contentLoaded;
         string nonBodyPart = string.Empty;
         string logNonBodyPart = string.Empty;
         public ReportWnd()

@@ -329,12 +329,12 @@ namespace CyvaVel.WcfClient
             if (listOrder.Count > 0 && listOrder[0]._Value != null && listOrder[0]._Value != "0")
             {
                 // The last character, 1 or 2, is the sort direction, and the rest is the pattern's
-                // unifiedAuthenticationGuid. For example, "abc2" gives key "abc" and order 2. If
+                // eName (as ItemOrderInit writes it). For example, "abc2" gives key "abc" and order 2. If
                 // the value does not end in 1 or 2, the groups are empty and no pattern matches.
                 Regex reg = new Regex(@"([\s\S]+)(1|2)$", RegexOptions.IgnoreCase);
                 string _val = listOrder[0]._Value;
                 var ret = reg.Match(_val);
-                var i1 = patterns.Where(x => x.unifiedAuthenticationGuid.Equals(ret.Groups[1].Value)).ToList();
+                var i1 = patterns.Where(x => x.eName == ret.Groups[1].Value).ToList();
                 if (i1.Count > 0)
                 {
                     // When a filter condition already exists for the sort pattern, the order is

@@ -22,6 +22,7 @@ namespace CyvaVel.WcfClient
         private BusinessServiceFactory bsf;
         private CooItemServiceFactory cisf;
         private List<CooItemRoleDTO> originalList;
+        private System.Collections.ObjectModel.ObservableCollection<RoleView> roleList;
         public RolesSetting()
         {
             this.bsf = new BusinessServiceFactory();

@@ -28,9 +28,7 @@ namespace CyvaVel.WcfClient
             {
                 return;
             }
-            // Export always starts from an empty condition list, so any filters entered in the
-            // search panel are not passed to the export dialog.
-            listSearchConditions.Clear();
+            // The export dialog gets the current search conditions.
             
             var exportData = new ExportData(listSearchConditions, id, this.cateId,this.pageId, subpats);
             exportData.ShowDialog();
@@ -99,12 +97,195 @@ namespace CyvaVel.WcfClient
 
         public void tagRemoveExternal(string s, string ii)
         {
-            var flag = StringExtensions.IsInt(ii);
+
+            if (ii.IsInt() == false)
+            {
+                return;
+            }
+
+
+            // Assumes a tag pattern exists; without one tpatternDTO is null and the next line
+            // throws.
+            CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
+            if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) < (int)ConstValue.ColumnAuth.ReadWrite)
+            {
+                return;
+            }
+            List<CooTagNormalDTO> lctn = CacheDataService.listTags();
+            int itemId = Convert.ToInt32(ii);
+            char[] splitsymbol = S.G("splitSymbol").ToCharArray();
+            string[] ss = s.Split(splitsymbol);
+            ListItemValuePair lpair = new ListItemValuePair();
+            lpair.categoryId = cateId;
+            lpair.itemId = itemId;
+            CooItemPatternDTO gencips = subpats.Where(x => x.pTypeId == (short)ConstValue.PatternType.Tag).ToList()[0];
+            // The number pattern holds the item id that matches rows in Context.C to itemId.
+            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == (short)ConstValue.PatternType.Index).ToList()[0];
+            // Row objects are StupidDynamic_N types where N is the pattern count plus 3; the type
+            // is only used to reach the v-properties by reflection.
+            Type type = Type.GetType("CyvaVel.Core.StupidDynamic_" + (subpats.Count + 3).ToString() + ",CyvaVel.Core", true);
+            object myobject = Activator.CreateInstance(type);
+            // patternMapping turns a pattern id into the property suffix vN under which the value
+            // is stored in the row.
+            List<dynamic> dl = Context.C.Where(x => (int)myobject.GetType().GetProperty("v" + patternMapping[indexpat.ID].ToString()).GetValue(x, null) == itemId).ToList();
+            if (dl.Count == 0)
+            {
+                return;
+            }
+            var tags = (List<CooTagNormalDTO>)myobject.GetType().GetProperty("v" + patternMapping[gencips.ID].ToString()).GetValue(dl[0], null);
+            List<ItemValuePair> ipairs = new List<ItemValuePair>();
+            List<CooTagNormalDTO> lcdn = tags.Where(x => ss.Contains(x.tagName)).ToList();
+            foreach (var t in lcdn)
+            {
+                ItemValuePair ipair = new ItemValuePair();
+                CooTagNormalDTO newtag = new CooTagNormalDTO();
+                newtag.tagName = t.tagName;
+                // A negated tag id in the update marks the tag for removal.
+                newtag.ID = -t.ID;
+                ipair.ptyeId = (int)ConstValue.PatternType.Tag;
+                ipair.patternId = tpatternDTO.ID;
+                ipair.value = newtag;
+                ipairs.Add(ipair);
+
+                // Also removes the tag from the cached row list so the display matches without
+                // reloading.
+                List<CooTagNormalDTO> related_tags = tags.Where(x => x.ID == t.ID).ToList();
+                if (related_tags.Count > 0)
+                {
+                    tags.Remove(related_tags[0]);
+                }
+
+            }
+            lpair.list = ipairs;
+            List<CooPageDTO> tss = CacheDataService.allowPages();
+            List<int> tps = new List<int>();
+            tps.Add((int)ConstValue.PageType.CommonRequire);
+            tps.Add((int)ConstValue.PageType.Edit);
+            tps.Add((int)ConstValue.PageType.ComboView);
+            tps.Add((int)ConstValue.PageType.Workflow);
+            tps.Add((int)ConstValue.PageType.StatusEdit);
+            tps.Add((int)ConstValue.PageType.ComboCreate);
+            // Any allowed form page is enough to carry the update; when none is allowed nothing is
+            // saved and no message appears.
+            CooPageDTO tabledtoss = tss.Find(x => tps.Contains(x.pageType.Value));
+            if (tabledtoss != null)
+            {
+
+                cisf.Instance.UpdateCooItem(lpair, tabledtoss.ID);
+                System.Windows.MessageBox.Show(S.G("updated"));
+                RenderHtml();
+            }
+
+
         }
 
         public void tagExternal(string s, string ii)
         {
-            var flag = StringExtensions.IsInt(ii);
+            // A non-numeric item id ends the call before any lookup.
+            if (!ii.IsInt())
+            {
+                return;
+            }
+
+            CooItemPatternDTO tp = subpats.Find(x => x.pTypeId == 17);
+            // A column permission level below 2 ends the call without saving.
+            if (CacheDataService.checkColumnAuth(tp.ID, cateId) < 2)
+            {
+                return;
+            }
+
+            List<CooTagNormalDTO> allTags = CacheDataService.listTags();
+
+            int itemId = Convert.ToInt32(ii);
+
+            char[] splitChs = S.G("splitSymbol").ToCharArray(); 
+            string[] splits = s.Split(splitChs);
+
+            ListItemValuePair pair = new ListItemValuePair();
+            pair.categoryId = cateId;
+            pair.itemId = itemId;
+
+
+            CooItemPatternDTO pat = subpats.Where(x => x.pTypeId == 17).ToList()[0];
+            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == 16).ToList()[0];
+
+            // The runtime row type is picked by column count: with 5 patterns it loads
+            // StupidDynamic_8 from CyvaVel.Core, and throws if that type is absent.
+            Type type = Type.GetType("CyvaVel.Core.StupidDynamic_" + (subpats.Count + 3) + ",CyvaVel.Core", true);
+            object tobj = Activator.CreateInstance(type);
+
+            // Rows are matched on the index column (type 16) holding the item id; with no matching
+            // row nothing is saved.
+            List<object> l = Context.C
+                .Where(x => (int)tobj.GetType().GetProperty("v" + patternMapping[indexpat.ID]).GetValue(x, null) == itemId)
+                .ToList();
+
+            if (l.Count == 0)
+            {
+                return;
+            }
+
+            // Tags added below are appended to this list too, so a word repeated in the same input
+            // is skipped on its second occurrence if it matches a known tag.
+            List<CooTagNormalDTO> tagsObj = (List<CooTagNormalDTO>)tobj.GetType().GetProperty("v" + patternMapping[pat.ID]).GetValue(l[0], null); 
+
+            List<ItemValuePair> l1 = new List<ItemValuePair>();
+
+            foreach (string ss in splits)
+            {
+                if (!string.IsNullOrWhiteSpace(ss))
+                {
+                    ItemValuePair vp = new ItemValuePair();
+                    CooTagNormalDTO tdto = new CooTagNormalDTO();
+                    // Known tags match case-insensitively on the stored name only; the typed word
+                    // is compared as typed, so "Foo" never matches a stored "foo" and is sent with
+                    // ID 0.
+                    List<CooTagNormalDTO> ll = allTags.Where(x => x.tagName.ToLower() == ss).ToList();
+                    if (ll.Count > 0)
+                    {
+                        if (tagsObj.Any(x => x.tagName == ss))
+                        {
+                            continue;
+                        }
+                        tdto.ID = ll[0].ID;
+                        tdto.tagName = ss;
+                    }
+                    else
+                    {
+                        // ID 0 marks a tag not found in the cache; the update call receives it
+                        // with only its name.
+                        tdto.ID = 0;
+                        tdto.tagName = ss;
+                    }
+                    vp.ptyeId = (int)ConstValue.PatternType.Tag;
+                    vp.value = tdto;
+                    vp.patternId = pat.ID;
+                    l1.Add(vp);
+                    tagsObj.Add(tdto);
+                }
+
+            }
+
+            pair.list = l1;
+
+
+            List<CooPageDTO> allPages = CacheDataService.allowPages();
+            List<int> tps = new List<int>();
+            tps.Add((int)ConstValue.PageType.ListPart);
+            tps.Add((int)ConstValue.PageType.ListStatistics);
+            tps.Add((int)ConstValue.PageType.ReportGroup);
+            tps.Add((int)ConstValue.PageType.Report);
+            tps.Add((int)ConstValue.PageType.ListSort);
+            tps.Add((int)ConstValue.PageType.Workflow);
+            // The update uses the first permitted page of a list, chart, calendar or flow type; if
+            // none exists, nothing is sent and no message is shown.
+            CooPageDTO cp = allPages.Find(x => tps.Contains((int)x.pageType));
+            if (cp != null)
+            {
+                cisf.Instance.UpdateCooItem(pair, cp.ID);
+                MessageBox.Show(S.G("updated"));
+                RenderHtml();
+            }
         }
 #pragma warning disable 168
 #pragma warning disable 219

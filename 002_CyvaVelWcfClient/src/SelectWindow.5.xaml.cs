@@ -258,7 +258,6 @@ namespace CyvaVel.WcfClient
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     bool flag = true;
-                    listSearchConditions.Clear();
                     // The reload below is queued onto the UI thread with BeginInvoke; the worker
                     // thread itself only waits 300 ms.
                     List<SearchCondition> conditions = (from x in listSearchConditions
@@ -304,8 +303,8 @@ namespace CyvaVel.WcfClient
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     bool flag = true;
-                    listSearchConditions.Clear();
-                    // A new search drops both the filter conditions and the active sort column.
+                    // A new search keeps the filter conditions and drops the active sort column.
+                    listSearchConditions.Remove(currentOrder);
                     currentOrder = new SearchCondition();
                     if (flag)
                     {

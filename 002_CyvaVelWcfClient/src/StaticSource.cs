@@ -137,7 +137,7 @@ namespace CyvaVel.WcfClient
                     // Roles come first, then users with a "(*)" suffix, then permission fields
                     // with "(**)". All values are id strings in one list, so a role id and a user
                     // id that print the same cannot be told apart by value alone.
-                    ComboBoxPairs p = new ComboBoxPairs(Helper.XHeader(item.RoleName), item.RoleId.ToString());
+                    ComboBoxPairs p = new ComboBoxPairs(z.XHeader(item.RoleName), item.RoleId.ToString());
                     l.Add(p);
                 }
 
@@ -206,7 +206,7 @@ namespace CyvaVel.WcfClient
             {
                 // The role id is lower-cased here but not in getUserRoles, so a value from one
                 // list may not string-match the same role in the other.
-                ComboBoxPairs p = new ComboBoxPairs(Helper.XHeader(item.RoleName), item.RoleId.ToString().ToLower());
+                ComboBoxPairs p = new ComboBoxPairs(z.XHeader(item.RoleName), item.RoleId.ToString().ToLower());
                 list.Add(p);
             }
 

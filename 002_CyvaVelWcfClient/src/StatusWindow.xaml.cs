@@ -20,6 +20,7 @@ namespace CyvaVel.WcfClient {
         private BusinessServiceFactory bsf;
         private CooItemServiceFactory cisf;
         private List<CooStatusDTO> originalList;
+        private ObservableCollection<CooStatusDTO> statusList;
         private Int32 cateId;
         private Int32 patternId;
         private Int32 parentId;

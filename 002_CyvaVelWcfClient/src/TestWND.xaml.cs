@@ -21,6 +21,7 @@ namespace CyvaVel.WcfClient
         CooFileServiceFactory cfilef;
 
         List<CooCategoryDTO> originalList; 
+        ObservableCollection<CooCategoryDTO> categoryList;
         
 
         public TestWND()

@@ -16,6 +16,8 @@ namespace CyvaVel.WcfClient
     public partial class UserSelection : MahApps.Metro.Controls.MetroWindow
     {
         private List<cUser> currentUsers;                       //当前用户
+        private ObservableCollection<ComboBoxPairs> leftUsers;
+        private ObservableCollection<ComboBoxPairs> rightUsers;
         private void Initdata()
         {
             leftUsers = new ObservableCollection<ComboBoxPairs>();

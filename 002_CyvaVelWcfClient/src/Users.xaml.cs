@@ -21,6 +21,7 @@ namespace CyvaVel.WcfClient
         private BusinessServiceFactory bsf;
         private CooItemServiceFactory cisf;
         private List<UserViewDTO2> originalList;
+        private ObservableCollection<UserViewDTO2> oblist;
         private List<CooItemRoleDTO> listRs;
         private List<aspnet_UsersInRolesDTO> listUserInRoles;
         private Dictionary<string, Guid> mapping;

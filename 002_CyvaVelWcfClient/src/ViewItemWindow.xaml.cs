@@ -24,6 +24,7 @@ namespace CyvaVel.WcfClient
         private BusinessServiceFactory bsf;
         private CooItemServiceFactory cisf;
         private List<CooViewItemDTO> originalList;
+        private ObservableCollection<CooViewItemDTO> viewitemList;
         private int cateId;
         private int pageId;
         private List<CooViewListDTO> vlist;

@@ -25,6 +25,7 @@ namespace CyvaVel.WcfClient
         ClientCore.Caching.ICooCacheManager icCm;
         CyvaVel.WcfClient.ClientCore.Service.BusinessServiceFactory bsf;
         List<CooViewJoinDTO> originalList;
+        ObservableCollection<CooViewJoinDTO> currentList;
         ClientCore.Service.CooItemServiceFactory cisf;
         public ViewJoins()
         {

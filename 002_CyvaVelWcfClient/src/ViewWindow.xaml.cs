@@ -23,6 +23,7 @@ namespace CyvaVel.WcfClient
         private CyvaVel.WcfClient.ClientCore.Service.CooItemServiceFactory cisf;
 
         private List<CooViewListDTO> originalList;
+        private ObservableCollection<WcfCommon.DTO.CooViewListDTO> viewList;
 
         private int cateId;
 

@@ -24,6 +24,7 @@ namespace CyvaVel.WcfClient
         private BusinessServiceFactory bsf;
         private CooItemServiceFactory cisf;
         private List<CyvaVelFlowDTO> originalList;
+        private ObservableCollection<CyvaVelFlowDTO> workFlowList;
         private List<CooItemPatternDTO> listPatterns;
         private Int32 cateId;
         private Guid currentRole;
@@ -102,7 +103,7 @@ namespace CyvaVel.WcfClient
             listCombo.Add(new ComboBoxPairs("请选择角色", "0"));
             foreach (CooItemRoleDTO c in list)
             {
-                ComboBoxPairs p = new ComboBoxPairs(HeaderHelper.XHeader(c.RoleName), c.RoleId.ToString());
+                ComboBoxPairs p = new ComboBoxPairs(z.XHeader(c.RoleName), c.RoleId.ToString());
                 listCombo.Add(p);
             }
             this.Cb_userAuth.ItemsSource = listCombo;

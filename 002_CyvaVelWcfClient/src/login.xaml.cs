@@ -85,6 +85,12 @@ namespace CyvaVel.WcfClient
                     bool rsp = ware.CreateUser(this.txb_username.Text,
                         this.txb_password.Password,
                         this.txb_email.Text, out ret, this.txb_company.Text);
+                    // A refused registration only shows the server's answer.
+                    if (!rsp)
+                    {
+                        MessageBox.Show(ret);
+                        return;
+                    }
 
                     if (idCM.IsSet("companyName"))
                     {
@@ -367,12 +373,23 @@ namespace CyvaVel.WcfClient
             Dictionary<String, List<String>> dict = new Dictionary<string, List<string>>();
             DynamicPage mydp = this.cisf.Instance.ListCooItem2(this.lsc, this.cateId, 0, 3000, out dict, this.searchPageId, new Dictionary<int, List<SearchCondition>>());
             List<Object> objLists = new List<Object>();
+            // Rows come in the search page's columns (searchPats); each is copied into a row of the
+            // chosen columns (lpats) that the search page holds, and lpats is exported.
+            lpats = lpats.Where(x => this.searchPats.Any(p => p.ID == x.ID)).ToList();
+            Type lt = Type.GetType("CyvaVel.Core.StupidDynamic_" + (lpats.Count + 3).ToString() + ",CyvaVel.Core", true);
             foreach(String x in mydp.listItems){
-                objLists.Add(S.MakeStupid(x, this.searchPats));
+                object full = S.MakeStupid(x, this.searchPats);
+                object line = Activator.CreateInstance(lt);
+                for (int j = 0; j < lpats.Count; j++)
+                {
+                    int k = this.searchPats.FindIndex(p => p.ID == lpats[j].ID);
+                    lt.GetProperty("v" + j).SetValue(line, full.GetType().GetProperty("v" + k).GetValue(full, null), null);
+                }
+                objLists.Add(line);
             }
             if (objLists.Count == 0) return;
             ExcelExport export = new ExcelExport();
-            export.ExportDynamicList(objLists,this.searchPats , this.fname);
+            export.ExportDynamicList(objLists, lpats, this.fname);
             MessageBox.Show("已导出!");
             this.Close();
 

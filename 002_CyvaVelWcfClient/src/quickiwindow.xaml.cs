@@ -38,6 +38,8 @@ namespace CyvaVel.WcfClient
         List<CooItemPatternDTO> currentPatterns;
         CooItemServiceFactory cisf;
         public object cids;
+        System.Collections.ObjectModel.ObservableCollection<CooItemPatternDTO> pats;
+        System.Collections.ObjectModel.ObservableCollection<ComboBoxPairs> cps;
         string submitScripts;
         public int PageId
         {
@@ -322,7 +324,7 @@ namespace CyvaVel.WcfClient
                         var propertyName = "v" + i.ToString();
                         // Every value is sent as a string. The .Value throws if a field has no
                         // pTypeId.
-                        var propertyValue = new ItemValuePair  { patternId = currentPatterns[i].ID, ptyeId = currentPatterns[i].pTypeId.Value, value = item.GetPropValue(propertyName).NullToString() };
+                        var propertyValue = new ItemValuePair  { patternId = currentPatterns[i].ID, ptyeId = currentPatterns[i].pTypeId.Value, value = cs.GetPropValue(item, propertyName).NullToString() };
                         row.Add(propertyValue);
                         
                     }

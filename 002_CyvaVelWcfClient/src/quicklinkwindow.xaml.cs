@@ -21,6 +21,7 @@ namespace CyvaVel.WcfClient {
     public partial class QuickLinkWindow : MetroWindow {
         private BusinessServiceFactory bsf = new BusinessServiceFactory();
         private List<CooNavigateTagDTO> originalList;
+        private ObservableCollection<CooNavigateTagDTO> pageElementList;
         private CooItemServiceFactory cisf = new CooItemServiceFactory();
         private ICooCacheManager icCm = new IsolatedCacheManager();
         private int cateId;
@@ -220,14 +221,18 @@ namespace CyvaVel.WcfClient {
         /// </summary>
         private void del_nav() {
             // Deletes server entries of the current page that are no longer rows in the grid, e.g.
-            // server {4,5,6} and grid {4,6} give [5].
+            // server {4,5,6} and grid {4,6} give [5]; new rows (ID 0) are added and rows changed
+            // since bind are updated in the same call.
             List<CooNavigateTagDTO> newList = bsf.Instance.listNavigate(string.Empty);
             newList = newList.Where(x => x.pageId == pageId).ToList();
             List<int> oldIdList = pageElementList.Select(x => x.ID).Distinct().ToList();
             List<int> newIdList = newList.Select(x => x.ID).Distinct().ToList();
             List<int> idLists = newIdList.Except(oldIdList).ToList();
-            if (idLists.Count > 0) {
-                bsf.Instance.BulkAdapterNavigate(new List<CooNavigateTagDTO>(), new List<CooNavigateTagDTO>(), idLists);
+            var addList = pageElementList.Where(x => x.ID == 0).ToList();
+            addList.ForEach(x => { x.categoryId = cateId; x.UserId = CacheDataService.GetCurrentUser(); });
+            var editList = pageElementList.Where(x => x.ID > 0 && !originalList.Any(o => o.ID == x.ID && o.pageId == x.pageId && o.navigateName == x.navigateName && o.times == x.times)).ToList();
+            if (addList.Count + editList.Count + idLists.Count > 0) {
+                bsf.Instance.BulkAdapterNavigate(addList, editList, idLists);
             }
         }
 

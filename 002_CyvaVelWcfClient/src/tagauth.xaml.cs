@@ -21,6 +21,7 @@ namespace CyvaVel.WcfClient
         private BusinessServiceFactory bsf;
         private CooItemServiceFactory cisf;
         private List<CooTagAuthDTO> originalList;
+        private System.Collections.ObjectModel.ObservableCollection<CooTagAuthDTO> tagAuthList;
         private int cateId;
         public TagAuth()
         {

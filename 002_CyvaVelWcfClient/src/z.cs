@@ -91,7 +91,7 @@ namespace CyvaVel.WcfClient
             return ltRoles;
         }
 
-        public static string XHeader(string s)
+        public static string XHeader(this string s)
         {
             if (string.IsNullOrWhiteSpace(s))
             {

@@ -36,6 +36,9 @@ namespace CyvaVel.WcfCommon.DTO
         public string someValue { get; set; }
 
         [DataMember]
+        public int? rtTypeId { get; set; }
+
+        [DataMember]
         public int typeId { get; set; }
     }
 }

@@ -17,7 +17,11 @@ namespace mshtml
     /// <summary>Type of the windows' _docEvent fields.</summary>
     public interface HTMLDocumentEvents2_Event
     {
+        event HTMLDocumentEvents2_oncontextmenuEventHandler oncontextmenu;
     }
+
+    /// <summary>Handler of the document's oncontextmenu; returning false cancels the browser's menu.</summary>
+    public delegate bool HTMLDocumentEvents2_oncontextmenuEventHandler(IHTMLEventObj pEvtObj);
 
     /// <summary>Parameter of the windows' _docEvent_oncontextmenu handlers.</summary>
     public interface IHTMLEventObj

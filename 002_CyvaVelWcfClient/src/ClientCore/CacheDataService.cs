@@ -235,7 +235,7 @@ namespace CyvaVel.WcfClient.ClientCore
             // Only top-level pages are kept, meaning parentId is null or 0, and the page type must
             // be one of the five menu types.
             List<CooPageDTO> runpage = listCooPageDTOs().Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&& (x.parentId == null || x.parentId.Value == 0))).ToList();
-            List<Guid> listRoles = Xceed.Wpf.Toolkit.Primitives.RoleExt.CurrentRoles();
+            List<Guid> listRoles = z.CurrentRoles();
             List<CooPageAuthDTO> lpa = new List<CooPageAuthDTO>();
             lpa = listCooPageAuthDTOs().Where(x => x.roleId != null && listRoles.Contains(x.roleId.Value)).ToList();
             // The join gives one row per matching permission, so a page that two of the user's
@@ -261,7 +261,7 @@ namespace CyvaVel.WcfClient.ClientCore
             clist.Add((int)ConstValue.PageType.Home);
             clist.Add((int)ConstValue.PageType.Display);
             List<CooPageDTO> runpage = listCooPageDTOs(cateId).Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&&(x.parentId==null||x.parentId.Value==0))).ToList();
-            List<Guid> listRoles = Xceed.Wpf.Toolkit.Primitives.RoleExt.CurrentRoles();
+            List<Guid> listRoles = z.CurrentRoles();
             // Unlike the overload without a category, duplicates are removed here and pageOrder
             // sets no order. A permission whose pageId is null throws when Value is read.
             List<int> allowPages = listCooPageAuthDTOs(cateId).Where(x=>x.roleId!=null && listRoles.Contains( x.roleId.Value)).Select(y=>y.pageId.Value).Distinct().ToList();           
@@ -281,7 +281,7 @@ namespace CyvaVel.WcfClient.ClientCore
             // Matching permissions are not deduplicated, but Contains still returns each page
             // once.
             List<CooPageDTO> runpage = listCooPageDTOs(cateId).Where(x => x.pageType != null && x.pageType == pageType).ToList();
-            List<Guid> listRoles = Xceed.Wpf.Toolkit.Primitives.RoleExt.CurrentRoles();
+            List<Guid> listRoles = z.CurrentRoles();
             List<int> allowPages = listCooPageAuthDTOs(cateId).Where(x => x.roleId != null && listRoles.Contains(x.roleId.Value)).Select(y => y.pageId.Value).ToList();
             List<CooPageDTO> cts = runpage.Where(x => allowPages.Contains(x.ID)).ToList();
             return cts;

@@ -35,6 +35,7 @@ namespace CyvaVel.WcfClient.ClientCore
             : base()
         {
             this.mExternalWPF = w;
+            this.wb = w.mainBrowser;
             this.subpats = this.subpats;
             this.cateId = w.cateId;
             this.pageId = w.pageId;
@@ -346,7 +347,7 @@ namespace CyvaVel.WcfClient.ClientCore
              // A name may be reused on other pages, but not twice on the same page.
              if (naviList.Any(x => x.navigateName == s && x.pageId == this.pageId))
              {
-                 MessageBox.Show("标签名已存在");
+                 System.Windows.MessageBox.Show("标签名已存在");
                  return;
              }
              // The same saved view under a second name is refused, compared without regard to
@@ -354,7 +355,7 @@ namespace CyvaVel.WcfClient.ClientCore
              if (naviList.Any(x => x.MetaData.ToLower() == MetaStr.ToLower() && x.pageId == this.pageId))
              {
 
-                 MessageBox.Show("页面重复");
+                 System.Windows.MessageBox.Show("页面重复");
                  return;
              }
              CooNavigateTagDTO tag = new CooNavigateTagDTO();
@@ -366,7 +367,7 @@ namespace CyvaVel.WcfClient.ClientCore
              tag.UserId = CacheDataService.GetCurrentUser();
              tag.vorder = 0;
              naviList.Add(tag);
-             MessageBox.Show("已保存");
+             System.Windows.MessageBox.Show("已保存");
          }
 
          public void ReadMsg(string id,string b)

@@ -206,7 +206,7 @@ namespace CyvaVel.WcfClient.ClientCore
             // sources alone is enough to save.
             if (listIVP.Count == 0)
             {
-                MessageBox.Show("数据无变化!");
+                System.Windows.MessageBox.Show("数据无变化!");
                 return;
             }
 
@@ -255,14 +255,14 @@ namespace CyvaVel.WcfClient.ClientCore
                 // The original link snapshot is refreshed only after a successful save, so a
                 // failed save keeps comparing against the old state.
                 listJoinsOriginal = listJoins.DeepClone<List<CooItemJoinDTO>>();
-                MessageBox.Show("数据已更新!");
+                System.Windows.MessageBox.Show("数据已更新!");
 
                 mExternalWPF.Close();
                 return;
             }
             else
             {
-                MessageBox.Show("数据更新失败!");
+                System.Windows.MessageBox.Show("数据更新失败!");
                 return;
             }
 

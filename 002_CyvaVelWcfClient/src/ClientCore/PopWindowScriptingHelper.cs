@@ -61,7 +61,7 @@ namespace CyvaVel.WcfClient.ClientCore
                     var dobject = Activator.CreateInstance(type);
                     // The property is looked up by name as "v" plus the mapped index, then read
                     // from currentItem rather than from the fresh instance.
-                    AttachmentDTO tmp = dobject.GetType().GetProperty("v" + patternMapping[subpats[i].ID]).GetValue(currentItem, null);
+                    AttachmentDTO tmp = (AttachmentDTO)dobject.GetType().GetProperty("v" + patternMapping[subpats[i].ID]).GetValue(currentItem, null);
                     // Add throws if two patterns share an ID, so subpats IDs must be distinct.
                     this.listAttD.Add(this.subpats[i].ID, tmp);
                 }
@@ -85,7 +85,7 @@ namespace CyvaVel.WcfClient.ClientCore
         
         public void InvokeMeFromJavascript(string jsscript)
         {
-            MessageBox.Show(jsscript);
+            System.Windows.MessageBox.Show(jsscript);
         }
         public void Html()
         {
@@ -168,7 +168,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             // remaining files are still uploaded.
                             if (fileStream.Length > 200000000)
                             {
-                                MessageBox.Show("文件超出限制");
+                                System.Windows.MessageBox.Show("文件超出限制");
                             }
                             else
                             {
@@ -351,7 +351,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         
                         if (fileStream.Length > 200000000)
                         {
-                            MessageBox.Show("文件超出限制");
+                            System.Windows.MessageBox.Show("文件超出限制");
                         }
                         else
                         {

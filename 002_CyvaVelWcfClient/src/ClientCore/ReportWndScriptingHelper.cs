@@ -30,6 +30,7 @@ namespace CyvaVel.WcfClient.ClientCore
         public ReportWndScriptingHelper(ReportWnd w)
         {
             mExternalWPF = w;
+            wb = w.mainBrowser;
             subpats = subpats;
             cateId = w.cateId;
             pageId = w.pageId;
@@ -70,7 +71,7 @@ namespace CyvaVel.WcfClient.ClientCore
                {
                    // The column read is the first checkbox pattern, so this fails when the page
                    // has no checkbox pattern.
-                   int op = obj.GetType().GetProperty("v" + mExternalWPF.patternMapping[filedList[0].ID]).GetValue(x, null);
+                   int op = (int)obj.GetType().GetProperty("v" + mExternalWPF.patternMapping[filedList[0].ID]).GetValue(x, null);
                    return op;
                }).ToList();
 
@@ -294,10 +295,10 @@ namespace CyvaVel.WcfClient.ClientCore
             // For any other list type the page number is stored but no search runs.
             switch (mExternalWPF.pageT)
             {
-                case ListType.SearchList:
+                case 0: // search list
                     mExternalWPF.pageSearch();
                     break;
-                case ListType.LogSearchList:
+                case 1: // log list
                     mExternalWPF.logPageSearch();
                     break;
             }
@@ -352,7 +353,7 @@ namespace CyvaVel.WcfClient.ClientCore
             // Names must be unique within this page. The comparison is exact on the trimmed name.
             if (Qs.Any(x => x.navigateName == s && x.pageId==pageId))
             {
-                MessageBox.Show("标签名已存在");
+                System.Windows.MessageBox.Show("标签名已存在");
                 return;
             }
             // A second bookmark with the same state, compared case-insensitively, is refused. The
@@ -361,7 +362,7 @@ namespace CyvaVel.WcfClient.ClientCore
             if (Qs.Any(x => x.MetaData.ToLower() == MetaStr.ToLower()
                 &&x.pageId==pageId))
             {
-                MessageBox.Show("页面重复");
+                System.Windows.MessageBox.Show("页面重复");
                 return;
             }
 
@@ -377,7 +378,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
             // The tag is only added to the in-memory navigation list here.
             Qs.Add(navData);
-            MessageBox.Show("已保存");
+            System.Windows.MessageBox.Show("已保存");
         }
         //message read 
         public void ReadMsg(string id, string b)

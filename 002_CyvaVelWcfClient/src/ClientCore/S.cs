@@ -168,7 +168,7 @@ namespace CyvaVel.WcfClient.ClientCore
         /// <summary>
         /// 深度克隆
         /// </summary>
-        public static T DeepClone<T>(T obj)
+        public static T DeepClone<T>(this T obj)
         {
             using (var ms = new MemoryStream())
             {
@@ -681,7 +681,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
             return dst;
         }
-        public static dynamic MakeStupid(string a, List<CooItemPatternDTO> pats)
+        public static dynamic MakeStupid(this string a, List<CooItemPatternDTO> pats)
         {
             var i = 0;
             var num = pats.Count + 3;//10个每个属性+1（0的 1到）2——11  一共12个属性
@@ -1233,7 +1233,7 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 t = "<span>"+ cp.pName + " :</span>" +
                 "<a href=\"#\"   onclick=\"addFilesSingle(" + cp.ID + ")\"   > 添加附件 </a><ul  id=\"" + cp.eName + "\" ><li tag=\"" + a.ID + "\"> <a href=\"#\" onclick=\"showFiles(" + a.ID +
-                ")\"  >" + S.MakeHtmlImg(a) + "(" + JS.fileZise(size) + ")</a> <a href=\"#\" onclick=\"delFileSingle('" + a.ID + "','" + cp.ID + "')\"  >删除</a></li></ul>";
+                ")\"  >" + S.MakeHtmlImg(a) + "(" + cs.fileZise(size) + ")</a> <a href=\"#\" onclick=\"delFileSingle('" + a.ID + "','" + cp.ID + "')\"  >删除</a></li></ul>";
             }
             else
             {
@@ -1250,7 +1250,7 @@ namespace CyvaVel.WcfClient.ClientCore
             var size = a.ContentSize != null ? a.ContentSize.Value : 0;
             if (a.ID > 0)
             {
-                t = "<span>" + cp.pName + " :</span> <ul><li tag=\"" + a.ID + "\"> <a href=\"#\" onclick=\"showFiles(" + a.ID + ")\"  >" + S.MakeHtmlImg(a) + "(" + JS.fileZise(size) +
+                t = "<span>" + cp.pName + " :</span> <ul><li tag=\"" + a.ID + "\"> <a href=\"#\" onclick=\"showFiles(" + a.ID + ")\"  >" + S.MakeHtmlImg(a) + "(" + cs.fileZise(size) +
                     ")</a> </li></ul>";
             }
             else
@@ -1269,7 +1269,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 int size;
                 if (obj.ContentSize == null) size = 0;
                 else size = obj.ContentSize.Value;
-                t += "<li tag=\"" + obj.ID + "\"> <a href=\"#\" onclick=\"showFiles(" + obj.ID + ")\"  >" + S.MakeHtmlImg(obj) + "(" + JS.fileZise(size) +
+                t += "<li tag=\"" + obj.ID + "\"> <a href=\"#\" onclick=\"showFiles(" + obj.ID + ")\"  >" + S.MakeHtmlImg(obj) + "(" + cs.fileZise(size) +
                 ")</a> <a href=\"#\" onclick=\"delFile(" + obj.ID + ")\"  >删除</a></li>";
             }
             t += "</ul></div>";

@@ -20,6 +20,7 @@ namespace CyvaVel.WcfClient.ClientCore {
         private SelectWindow mExternalWPF;
         public SelectWindowScriptingHelper(SelectWindow w) {
 			mExternalWPF = w; 
+			wb = w.mainBrowser;
 			subpats = subpats;
         }
         /// <summary>

@@ -8,6 +8,7 @@ namespace CyvaVel.WcfClient.ClientCore.Caching
         /// </summary>
         void Set(string key, object data, int cacheTime);
         void SetP(string key, object data);
+        T GetP<T>(string key, System.Func<T> load);
         void Flush();
         bool IsSet(string key);
         void Remove(string key);

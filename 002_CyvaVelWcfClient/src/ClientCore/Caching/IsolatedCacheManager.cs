@@ -41,6 +41,20 @@ namespace CyvaVel.WcfClient.ClientCore.Caching
             _objCacheManager.Add(key, data, CacheItemPriority.Normal, null, expire);
         }
 
+        /// <summary>
+        /// Returns the value cached under key; on a miss loads it through load and keeps it with SetP.
+        /// </summary>
+        public T GetP<T>(string key, Func<T> load)
+        {
+            if (IsSet(key))
+            {
+                return Get<T>(key);
+            }
+            var data = load();
+            SetP(key, data);
+            return data;
+        }
+
         public void Set(string key, object data, int cacheTime)
         {
             if (data == null)

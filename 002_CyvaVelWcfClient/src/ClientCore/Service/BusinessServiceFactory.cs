@@ -21,6 +21,7 @@ namespace CyvaVel.WcfClient.ClientCore.Service
                 {
                     // Reads the endpoint named "BusinessService" from the client configuration.
                     _channelFactory = new ChannelFactory<IBusinessService>("BusinessService");
+                    _channelFactory.Endpoint.Behaviors.Add(AppClient.Credentials);
                     _businessService = _channelFactory.CreateChannel();
                     ((IClientChannel)_businessService).Open();
                 }

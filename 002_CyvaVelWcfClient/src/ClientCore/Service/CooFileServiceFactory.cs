@@ -25,6 +25,7 @@ namespace CyvaVel.WcfClient.ClientCore.Service
                 {
                     // This replaces any factory created earlier by Address.
                     _ChannelFactory = new ChannelFactory<ICooFileService>("CooFileService");
+                    _ChannelFactory.Endpoint.Behaviors.Add(AppClient.Credentials);
                     _cooFileService = _ChannelFactory.CreateChannel();
                     ((IClientChannel) _cooFileService).Open();
                 }

@@ -15,6 +15,7 @@ namespace CyvaVel.WcfClient.ClientCore.Service {
             get {
                 if (_cooItemService == null) {
                     _ChannelFactory = new ChannelFactory<ICooItemService>("CooItemService");
+                    _ChannelFactory.Endpoint.Behaviors.Add(AppClient.Credentials);
 	                var binding = _ChannelFactory.Endpoint.Binding;                 
 		            var bindingParameterCollection = new BindingParameterCollection();
 

@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Text;
+using CyvaVel.WcfClient.ClientCore;
+using CyvaVel.WcfClient.ClientCore.Service;
+using CyvaVel.WcfCommon;
+using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfCommon.Entities;
+using Xunit;
+
+namespace BriviRix.Tests
+{
+    /// <summary>
+    /// The jobs' service calls, made through the client's own factories, CacheDataService and S.MakeStupid
+    /// against the server stand-in, over the endpoints of the client's App.config.
+    /// </summary>
+    [Collection("Server")]
+    public class ServiceTests
+    {
+        private readonly ServerFixture f;
+
+        public ServiceTests(ServerFixture fixture)
+        {
+            f = fixture;
+        }
+
+        [Fact]
+        public void Register_then_log_in_gives_the_company()
+        {
+            using (var factory = new ChannelFactory<IAccountService>("AccountService"))
+            {
+                string message;
+                int companyId;
+                Assert.True(factory.CreateChannel().CreateUser("clerk", "pw1", "clerk@localhost", out message, ServerFixture.Company));
+                Assert.True(factory.CreateChannel().Login("clerk", "pw1", ServerFixture.Company, out companyId));
+                Assert.Equal(f.CompanyId, companyId);
+            }
+        }
+
+        [Fact]
+        public void Wrong_password_is_refused()
+        {
+            using (var factory = new ChannelFactory<IAccountService>("AccountService"))
+            {
+                int companyId;
+                Assert.False(factory.CreateChannel().Login(ServerFixture.User, "wrong", ServerFixture.Company, out companyId));
+            }
+        }
+
+        [Fact]
+        public void Taken_user_name_is_refused()
+        {
+            using (var factory = new ChannelFactory<IAccountService>("AccountService"))
+            {
+                string message;
+                Assert.False(factory.CreateChannel().CreateUser(ServerFixture.User, "other", "x@localhost", out message, ServerFixture.Company));
+                Assert.False(string.IsNullOrEmpty(message));
+            }
+        }
+
+        /// <summary>
+        /// The main window's menus: apps, the categories, pages and editable fields the user's role may open.
+        /// </summary>
+        [Fact]
+        public void Main_window_lists_keep_what_the_role_may_open()
+        {
+            IBusinessService bs = f.Business;
+            string role = f.AdminRole.ToString();
+            bs.BulkAdapterApps(new List<CooAppDTO> { new CooAppDTO { pName = "Sales", status = true } }, new List<CooAppDTO>(), new List<int>());
+            int orders = f.Category("Orders", true);
+            int hidden = f.Category("Hidden", false);
+            List<CooItemPatternDTO> pats = f.Patterns(orders, ("Name", ConstValue.PatternType.SmallText), ("Note", ConstValue.PatternType.SmallText));
+            bs.BulkAdapterColumnAuths(new List<CooItemColumnAuthView> { new CooItemColumnAuthView { categoryId = orders, patternId = pats[0].ID, authStr = role, isEditable = true } }, new List<CooItemColumnAuthView>(), new List<int>());
+            bs.BulkAdapterPages(new List<CooPageView>
+            {
+                new CooPageView { categoryId = orders, pageName = "List", pageType = ConstValue.PageType.List, parentId = 0 },
+                new CooPageView { categoryId = orders, pageName = "Report", pageType = ConstValue.PageType.Report, parentId = 0 }
+            }, new List<CooPageView>(), new List<int>(), false);
+            int list = bs.listCooPages(string.Empty).Single(x => x.pageName == "List").ID;
+            bs.BulkAdapterPageAuths(new List<CooPageAuthView> { new CooPageAuthView { categoryId = orders, pageId = list, authStr = role, isReadable = true } }, new List<CooPageAuthView>(), new List<int>());
+            bs.BulkAdapterPageElements(new List<CooPageElementDTO> { new CooPageElementDTO { categoryId = orders, pageId = list, patternId = pats[0].ID } }, new List<CooPageElementDTO>(), new List<int>());
+            f.ClearCache();
+
+            Assert.Contains(CacheDataService.listAppDTOs(), x => x.pName == "Sales");
+            Assert.Equal(new[] { "Orders" }, CacheDataService.listCategory().Where(x => x.ID == orders || x.ID == hidden).Select(x => x.categoryName));
+            Assert.Equal(new[] { "List" }, CacheDataService.allowPages(orders).Select(x => x.pageName));
+            Assert.Equal(new[] { "Name" }, CacheDataService.allowElements(CacheDataService.listPatternDTOs(orders), orders).Select(x => x.pName));
+            Assert.Equal(pats[0].ID, CacheDataService.listCooPageElementDTOs(orders).Single().patternId);
+        }
+
+        /// <summary>
+        /// The field window's save: one Bulk call renames a field and removes another; the lists show it.
+        /// </summary>
+        [Fact]
+        public void Design_save_is_read_back_through_the_cache()
+        {
+            int parts = f.Category("Parts", true);
+            List<CooItemPatternDTO> pats = f.Patterns(parts, ("Code", ConstValue.PatternType.SmallText), ("Colour", ConstValue.PatternType.SmallText));
+            var renamed = new CooItemPatternView { ID = pats[0].ID, categoryId = parts, pName = "Part code", pTypeId = ConstValue.PatternType.SmallText };
+            f.Business.BulkAdapterPatterns(new List<CooItemPatternView>(), new List<CooItemPatternView> { renamed }, new List<CooItemPatternDTO> { pats[1] }, false);
+            f.ClearCache();
+
+            Assert.Equal(new[] { "Part code" }, CacheDataService.listPatternDTOs(parts).Select(x => x.pName));
+        }
+
+        private static ListItemValuePair Item(int cateId, int itemId, List<CooItemPatternDTO> pats, params object[] values)
+        {
+            return new ListItemValuePair { categoryId = cateId, itemId = itemId, list = pats.Select((p, i) => new ItemValuePair { patternId = p.ID, ptyeId = p.pTypeId.Value, value = values[i] }).ToList() };
+        }
+
+        private static List<dynamic> Rows(int cateId, List<CooItemPatternDTO> pats, params SearchCondition[] conditions)
+        {
+            Dictionary<string, List<string>> related;
+            DynamicPage page = new CooItemServiceFactory().Instance.ListCooItem2(conditions.ToList(), cateId, 1, 10, out related, 0, new Dictionary<int, List<SearchCondition>>());
+            return page.listItems.Select(x => S.MakeStupid(x, pats)).ToList();
+        }
+
+        private static SearchCondition NameIs(CooItemPatternDTO pattern, string name)
+        {
+            return new SearchCondition { patternId = pattern.ID, pTypeId = ConstValue.PatternType.SmallText, operation = ConstValue.SearchOperation.Equal, val1 = name };
+        }
+
+        /// <summary>
+        /// A record window's round: create, list, search, edit, delete and restore.
+        /// </summary>
+        [Fact]
+        public void Item_is_created_searched_edited_deleted_and_restored()
+        {
+            int stock = f.Category("Stock", true);
+            List<CooItemPatternDTO> pats = f.Patterns(stock, ("Name", ConstValue.PatternType.SmallText), ("Qty", ConstValue.PatternType.Number));
+            ICooItemService items = new CooItemServiceFactory().Instance;
+            items.updateCreateItem(new List<ListItemValuePair> { Item(stock, 0, pats, "bolt", 5), Item(stock, 0, pats, "nut", 7) }, 0);
+
+            Assert.Equal(2, Rows(stock, pats).Count);
+            dynamic nut = Rows(stock, pats, NameIs(pats[0], "nut")).Single();
+            Assert.Equal(7, (int?)nut.v1);
+            int nutId = (int)nut.v2;
+
+            items.UpdateCooItem(Item(stock, nutId, pats, "nut", 9), 0);
+            Assert.Equal(9, (int?)Rows(stock, pats, NameIs(pats[0], "nut")).Single().v1);
+
+            items.FakeDeleteItemByID(new List<int> { nutId }, stock);
+            Assert.Equal(new[] { "bolt" }, Rows(stock, pats).Select(x => (string)x.v0));
+            items.FindBack(new List<int> { nutId }, stock);
+            Assert.Equal(2, Rows(stock, pats).Count);
+        }
+
+        [Fact]
+        public void Search_without_a_match_gives_no_rows()
+        {
+            int tools = f.Category("Tools", true);
+            List<CooItemPatternDTO> pats = f.Patterns(tools, ("Name", ConstValue.PatternType.SmallText));
+            new CooItemServiceFactory().Instance.updateCreateItem(new List<ListItemValuePair> { Item(tools, 0, pats, "saw") }, 0);
+
+            Assert.Empty(Rows(tools, pats, NameIs(pats[0], "hammer")));
+        }
+
+        [Fact]
+        public void Message_is_sent_and_replied_to()
+        {
+            int board = f.Category("Board", true);
+            ICooItemService items = new CooItemServiceFactory().Instance;
+            items.CreateMSG(new CooMessageRWDTO { categoryId = board, mContent = "Need parts", needFeedBack = 1 }, new List<CooTagAuthListDTO>());
+            CooMessageRWDTO sent = items.ListCooMessage(new List<LogSearchCondition>(), board, 1, 10).listItems.Single();
+            items.ReplyMessage(new CooMessageRWDTO { categoryId = board, parentId = sent.ID, mContent = "Ordered" });
+
+            Assert.Equal(new[] { "Need parts", "Ordered" }, items.SingleMessage(sent.ID, true).Select(x => x.mContent));
+        }
+
+        /// <summary>
+        /// An attachment goes up streamed and comes back by its FilePath; a template goes up and is listed
+        /// with its checksum, as CacheDataService.synFile compares.
+        /// </summary>
+        [Fact]
+        public void File_is_uploaded_listed_and_fetched()
+        {
+            ICooFileService files = new CooFileServiceFactory().Instance;
+            FileUploadMessageReturn put = files.PutFile(new FileUploadMessage { VirtualPath = "note.txt", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("parts list")) });
+            using (var reader = new StreamReader(files.GetFile(put.attach.FilePath)))
+            {
+                Assert.Equal("parts list", reader.ReadToEnd());
+            }
+
+            files.PutTemplateFile(new FileUploadTemplateMessage { VirtualPath = "Views\\list.cshtml", checkSum = "abc", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("<p>list</p>")) });
+            Assert.Contains(f.Business.listTemplates(string.Empty), x => x.filename == "Views\\list.cshtml" && x.checkSum == "abc");
+            using (var reader = new StreamReader(files.GetTemplateFile("Views\\list.cshtml")))
+            {
+                Assert.Equal("<p>list</p>", reader.ReadToEnd());
+            }
+        }
+    }
+}
