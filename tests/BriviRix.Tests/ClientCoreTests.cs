@@ -20,6 +20,12 @@ namespace BriviRix.Tests
     /// The client's non-UI code under the record windows, fed from the cache as the windows are
     /// (CacheDataService reads every list through the cache first, so no server is needed).
     /// </summary>
+    /// <summary>These tests fill the shared client cache, so they run apart from the others.</summary>
+    [CollectionDefinition("ClientCache", DisableParallelization = true)]
+    public class ClientCacheCollection
+    {
+    }
+
     [Collection("ClientCache")]
     public class ClientCoreTests
     {
@@ -171,9 +177,9 @@ namespace BriviRix.Tests
             Assert.Contains("uni=\"true\"", input);
             Assert.Contains("value=\"a&quot;&lt;b\"", input);
 
-            string select = S.MakeSelect(new List<ComboBoxPairs> { new ComboBoxPairs("请选择", "0"), new ComboBoxPairs("Open", "7") }, "7", cp);
+            string select = S.MakeSelect(new List<ComboBoxPairs> { new ComboBoxPairs("None", "0"), new ComboBoxPairs("Open", "7") }, "7", cp);
             Assert.Contains("<option value=\"7\" selected=\"selected\" >Open</option>", select);
-            Assert.Contains("<option value=\"0\" >请选择</option>", select);
+            Assert.Contains("<option value=\"0\" >None</option>", select);
 
             Assert.Contains("class=\"date-pick\"", S.MakeDateInput(cp, "2015-01-02"));
             Assert.Contains("checked=\"checked\"", S.MakeCheckBox("True", cp));

@@ -40,7 +40,7 @@ namespace CyvaVel.WcfClient.ClientCore
         /// <typeparam name="T"></typeparam>
         /// <param name="parent"></param>
         /// <returns></returns>
-        public static T GetVisualChild<T>(Visual parent) where T : Visual
+        public static T GetVisualChild<T>(Visual parent) where T : class
         {
             var child = default(T);
             var numVisuals = VisualTreeHelper.GetChildrenCount(parent);
