@@ -135,7 +135,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,(int)ConstValue.PageType.ListPart).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,(int)ConstValue.PageType.List).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else
@@ -200,7 +200,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, (int)ConstValue.PageType.ListPart).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, (int)ConstValue.PageType.List).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else

@@ -36,7 +36,7 @@ namespace CyvaVel.WcfClient
                 CooPageDTO temp = CacheDataService.listCooPageDTOs().Find((x) => { return "__p" + x.ID == keyValuePair.Key; });
                 if (temp != null)
                 {
-                    if (temp.pageType == ConstValue.PageType.ListPart)
+                    if (temp.pageType == ConstValue.PageType.List)
                     {
 
                         SystemContext context = new SystemContext();
@@ -226,7 +226,7 @@ namespace CyvaVel.WcfClient
             Context.queryString = String.Empty;
 
             var peles = (from d in CacheDataService.listCooPageDTOs(this.cateId)
-                         where d.parentId == pageId && d.pageType == ConstValue.PageType.ListPart
+                         where d.parentId == pageId && d.pageType == ConstValue.PageType.List
                          from ele in CacheDataService.listCooPageElementDTOs(cateId)
                          where d.ID == ele.pageId
                          select ele).ToList();

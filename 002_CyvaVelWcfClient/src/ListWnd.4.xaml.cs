@@ -37,7 +37,7 @@ namespace CyvaVel.WcfClient
             List<CooItemPatternDTO> cips = subpats;
             // Only the first child list page of pageId counts; its id later decides whether
             // statistics are shown.
-            List<CooPageDTO> pss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.ListPart).ToList();
+            List<CooPageDTO> pss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.List).ToList();
             int preNavId = 0;
             if (pss.Count > 0)
             {
@@ -96,7 +96,7 @@ namespace CyvaVel.WcfClient
                     Context.IsTagEditable = false;
                 }
             }
-            if (pss.Count > 0 && CacheDataService.allowPages(cateId, (short)ConstValue.PageType.ListPart).Any(x => x.ID == pss[0].ID))
+            if (pss.Count > 0 && CacheDataService.allowPages(cateId, (short)ConstValue.PageType.List).Any(x => x.ID == pss[0].ID))
             {
                 // Spacing the commas widens the statistics text for display.
                 Context.statisticStr = dp.StatisticsSTR.Replace(",", "   ,   ");

@@ -65,11 +65,11 @@ namespace CyvaVel.WcfCommon.Entities
             public const int Export = 7;
             public const int Display = 8;
             public const int Workflow = 9;
-            public const int List = 10;
+            public const int ListWindow = 10;
             public const int ListSearch = 11;
             public const int ListSort = 12;
             public const int ListStatistics = 13;
-            public const int ListPart = 14;
+            public const int List = 14;            // the list's column page, child of a ListWindow page
             public const int CommonRequire = 15;     // create page
             public const int Report = 16;
             public const int ReportSearch = 17;

@@ -76,7 +76,7 @@ namespace BriviRix.Tests
             bs.BulkAdapterColumnAuths(new List<CooItemColumnAuthView> { new CooItemColumnAuthView { categoryId = orders, patternId = pats[0].ID, authStr = role, isEditable = true } }, new List<CooItemColumnAuthView>(), new List<int>());
             bs.BulkAdapterPages(new List<CooPageView>
             {
-                new CooPageView { categoryId = orders, pageName = "List", pageType = ConstValue.PageType.List, parentId = 0 },
+                new CooPageView { categoryId = orders, pageName = "List", pageType = ConstValue.PageType.ListWindow, parentId = 0 },
                 new CooPageView { categoryId = orders, pageName = "Report", pageType = ConstValue.PageType.Report, parentId = 0 }
             }, new List<CooPageView>(), new List<int>(), false);
             int list = bs.listCooPages(string.Empty).Single(x => x.pageName == "List").ID;

@@ -227,7 +227,7 @@ namespace CyvaVel.WcfClient.ClientCore
         public static List<CooPageDTO> allowPages()
         {
             List<int> clist = new List<int>();
-            clist.Add((int)ConstValue.PageType.List);
+            clist.Add((int)ConstValue.PageType.ListWindow);
             clist.Add((int)ConstValue.PageType.Report);
             clist.Add((int)ConstValue.PageType.Workflow);
             clist.Add((int)ConstValue.PageType.Home);
@@ -255,7 +255,7 @@ namespace CyvaVel.WcfClient.ClientCore
         public static List<CooPageDTO> allowPages(int cateId)
         {
             List<int> clist = new List<int>();
-            clist.Add((int)ConstValue.PageType.List);
+            clist.Add((int)ConstValue.PageType.ListWindow);
             clist.Add((int)ConstValue.PageType.Report);
             clist.Add((int)ConstValue.PageType.Workflow);
             clist.Add((int)ConstValue.PageType.Home);
