@@ -78,7 +78,7 @@ namespace CyvaVel.WcfCommon
         string bulkUpdateItem(Dictionary<int, List<ItemValuePair>> values, int cateId, List<ListItemValuePair> updateList, int pageId);
 
         [OperationContract]
-        void startCache();
+        List<CooCacheTimeDTO> startCache();
 
         [OperationContract]
         bool updateCreateItem(List<ListItemValuePair> items, int pageId);

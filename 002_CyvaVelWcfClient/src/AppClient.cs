@@ -17,6 +17,7 @@ namespace CyvaVel.WcfClient
     /// Added to the endpoint of each service factory. Every request carries the current UserName
     /// and Password as the message headers "UserName" and "Password" in HeaderNamespace, read at
     /// sending time, so a new login or password also reaches the static channels opened before.
+    /// A request made before any login carries neither.
     /// </summary>
     public class AppClientCredentials : IEndpointBehavior, IClientMessageInspector
     {
@@ -28,8 +29,12 @@ namespace CyvaVel.WcfClient
 
         public object BeforeSendRequest(ref Message request, IClientChannel channel)
         {
-            request.Headers.Add(MessageHeader.CreateHeader("UserName", HeaderNamespace, UserName));
-            request.Headers.Add(MessageHeader.CreateHeader("Password", HeaderNamespace, Password));
+            // Before any login there is no one to name: the request goes without the headers.
+            if (UserName != null)
+            {
+                request.Headers.Add(MessageHeader.CreateHeader("UserName", HeaderNamespace, UserName));
+                request.Headers.Add(MessageHeader.CreateHeader("Password", HeaderNamespace, Password ?? string.Empty));
+            }
             return null;
         }
 

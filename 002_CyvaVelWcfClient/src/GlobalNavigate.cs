@@ -9,21 +9,26 @@ namespace CyvaVel.WcfClient
         public List<CooNavigateTagDTO> navList;
 
         private static GlobalNavigate _instance;
+        private System.Guid? user;
         public static GlobalNavigate Instance
         {
             get
             {
-                return _instance ?? (_instance = new GlobalNavigate());
+                // Rebuilt when another user has signed in since it was made.
+                if (_instance == null || _instance.user != CacheDataService.GetCurrentUser())
+                {
+                    _instance = new GlobalNavigate();
+                }
+                return _instance;
             }
         }
 
         /// <summary>
-        /// Runs once, on first access; if nobody is signed in then, navList stays empty and is
-        /// never reloaded.
+        /// Runs on first access and after a change of user; if nobody is signed in, navList stays empty.
         /// </summary>
         GlobalNavigate()
         {
-            var user = CacheDataService.GetCurrentUser();
+            user = CacheDataService.GetCurrentUser();
             // Keeps navList non-null when no user is signed in.
             this.navList = new List<CooNavigateTagDTO>();
             if (user != null)

@@ -453,7 +453,7 @@ namespace CyvaVel.WcfClient
                             CheckForUpdates();
                         }
                         SetupCheck();
-                        cisf.Instance.startCache();
+                        z.checkCacheTime(cisf.Instance.startCache());
                         dataReceive();
                     }
                     
@@ -527,7 +527,7 @@ namespace CyvaVel.WcfClient
                         if (!teminated)
                         {
                             SetupCheck();
-                            cisf.Instance.startCache();
+                            z.checkCacheTime(cisf.Instance.startCache());
                             DateTime t2 = DateTime.Now;
                             t = (t2 - tmp).TotalMilliseconds.ToString();
                             SysLog.LogTxt(t);
@@ -1051,7 +1051,7 @@ namespace CyvaVel.WcfClient
 
         private void menu_reload_Click(object sender, RoutedEventArgs e)
         {
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
         }
 
         private void menu_status_Click(object sender, RoutedEventArgs e)

@@ -28,7 +28,7 @@ namespace CyvaVel.WcfClient
             bsf = new BusinessServiceFactory();
             icCm = new IsolatedCacheManager();
             cisf = new CooItemServiceFactory();
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             InitializeComponent();
             // Both loads are queued on the dispatcher only after each worker's 300 ms pause, so
             // which runs first is not fixed.

@@ -43,8 +43,8 @@ namespace RazorHosting
         public string ErrorMessage { get; private set; }
 
         /// <summary>
-        /// Compiles the template and returns the path of the dll; null, with ErrorMessage set, on
-        /// a Razor or C# error. Referenced assemblies named without a folder are looked up in the
+        /// Compiles the template and returns the path of the dll; null, with ErrorMessage set, when
+        /// the generated C# doesn't compile. Referenced assemblies named without a folder are looked up in the
         /// program's folder.
         /// </summary>
         public string ParseAndCompileTemplate2(string[] referencedAssemblies, TextReader templateSource)
@@ -63,12 +63,11 @@ namespace RazorHosting
             host.NamespaceImports.Add("System.Linq");
             host.NamespaceImports.Add("System.Text");
 
+            // Razor's parser errors (such as an unbraced if, which the client's own template
+            // generator writes) still leave usable code: the C# compile below decides, and the
+            // parser errors are reported with its errors.
             GeneratorResults razor = new RazorTemplateEngine(host).GenerateCode(templateSource);
-            if (!razor.Success)
-            {
-                ErrorMessage = string.Join(Environment.NewLine, razor.ParserErrors.Select(x => x.Location + ": " + x.Message));
-                return null;
-            }
+            string parserErrors = string.Join(Environment.NewLine, razor.ParserErrors.Select(x => x.Location + ": " + x.Message));
 
             string folder = Configuration.TempAssemblyPath;
             if (Path.DirectorySeparatorChar != '\\')
@@ -108,7 +107,7 @@ namespace RazorHosting
                         errors.AppendLine(error.Line + ": " + error.ErrorText);
                     }
                 }
-                ErrorMessage = errors.ToString();
+                ErrorMessage = parserErrors + Environment.NewLine + errors.ToString();
                 return null;
             }
             return parameters.OutputAssembly;

@@ -20,8 +20,6 @@ namespace CyvaVel.Server
             public Guid? sadmin { get; set; }
         }
 
-        public static string CurrentUserName;
-
         public bool CreateUser(string userName, string password, string email, out string message, string companyName)
         {
             lock (Store.Sync)
@@ -47,6 +45,7 @@ namespace CyvaVel.Server
                     company.sadmin = user.UserId;
                 }
                 Store.Table("User").Add(user);
+                Store.Touch("User", company.ID);
                 message = string.Empty;
                 return true;
             }
@@ -63,8 +62,6 @@ namespace CyvaVel.Server
                     return false;
                 }
                 companyId = company.ID;
-                Store.CompanyId = company.ID;
-                CurrentUserName = company.ID + ":" + userName;
                 return true;
             }
         }

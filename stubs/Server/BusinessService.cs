@@ -59,7 +59,7 @@ namespace CyvaVel.Server
         {
             lock (Store.Sync)
             {
-                Users().Where(x => x.UserName == AccountService.CurrentUserName).ToList().ForEach(x => x.Password = newPassword);
+                Users().Where(x => x.UserName == Store.Caller).ToList().ForEach(x => x.Password = newPassword);
             }
         }
 

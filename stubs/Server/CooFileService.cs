@@ -66,6 +66,7 @@ namespace CyvaVel.Server
 
         public void updateTemplateCacheTime()
         {
+            Store.Touch("Template");
         }
 
         private static long Save(string relativePath, Stream data)

@@ -202,8 +202,36 @@ namespace CyvaVel.Server
             return string.Empty;
         }
 
-        public void startCache()
+        /// <summary>
+        /// The cache names z.checkCacheTime refreshes and the Store tables each is read from.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> CacheTables = new Dictionary<string, string[]>
         {
+            { "department", new[] { "Department" } },
+            { "category", new[] { "Category", "CategoryAuth", "App" } },
+            { "pattern", new[] { "Pattern" } },
+            { "status", new[] { "Status" } },
+            { "columnAuth", new[] { "ColumnAuth" } },
+            { "Auth", new[] { "Auth" } },
+            { "roles", new[] { "Role", "User" } },
+            { "ViewList", new[] { "View", "ViewItem", "ViewJoin" } },
+            { "Page", new[] { "Page" } },
+            { "PageAuth", new[] { "PageAuth" } },
+            { "Element", new[] { "PageElement" } },
+            { "Event", new[] { "PageEvent" } },
+            { "Users", new[] { "User" } },
+            { "WorkFlow", new[] { "WorkFlow" } },
+            { "Tag", new[] { "Tag" } },
+            { "TagAuth", new[] { "TagAuth", "WorkFlow" } },
+            { "Template", new[] { "Template" } }
+        };
+
+        /// <summary>
+        /// Each cache's time is the last change of its tables for the caller's company.
+        /// </summary>
+        public List<CooCacheTimeDTO> startCache()
+        {
+            return CacheTables.Select(x => new CooCacheTimeDTO { cacheName = x.Key, cacheTime = x.Value.Max(t => Store.Changed(t)) }).ToList();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.ServiceModel;
 
 namespace CyvaVel.Server
 {
@@ -9,14 +10,59 @@ namespace CyvaVel.Server
     /// The stand-in's whole database: rows kept per table name as the DTOs they arrived in. A row's
     /// key is its "ID" (a fresh number on add) or, for users and roles, its Guid. Rows are read back as
     /// any DTO type by copying the same-named properties, so a *View sent by a Bulk call lists as its *DTO.
-    /// The caller's company is the one of the last login (the binding carries no credentials).
+    /// The caller is named by the request's "UserName" header ("companyId:userName"); a request
+    /// without it is anonymous (company 0). Each Bulk call stamps its table's change time per company.
     /// </summary>
     public static class Store
     {
         public static readonly object Sync = new object();
-        public static int CompanyId;
+        private static readonly DateTime started = DateTime.Now;
         private static int lastId;
         private static readonly Dictionary<string, List<object>> tables = new Dictionary<string, List<object>>();
+        private static readonly Dictionary<string, DateTime> changed = new Dictionary<string, DateTime>();
+        private static readonly Dictionary<object, int> owners = new Dictionary<object, int>();
+
+        /// <summary>
+        /// The caller's "companyId:userName", or null.
+        /// </summary>
+        public static string Caller
+        {
+            get
+            {
+                OperationContext context = OperationContext.Current;
+                int i = context == null ? -1 : context.IncomingMessageHeaders.FindHeader("UserName", "http://CyvaVel.WcfCommon");
+                return i < 0 ? null : context.IncomingMessageHeaders.GetHeader<string>(i);
+            }
+        }
+
+        public static int CompanyId
+        {
+            get
+            {
+                int id;
+                return Caller != null && int.TryParse(Caller.Split(':')[0], out id) ? id : 0;
+            }
+        }
+
+        /// <summary>
+        /// When the caller's company last changed the table (the server's start if never).
+        /// </summary>
+        public static DateTime Changed(string table)
+        {
+            lock (Sync)
+            {
+                DateTime time;
+                return changed.TryGetValue(CompanyId + ":" + table, out time) ? time : started;
+            }
+        }
+
+        public static void Touch(string table, int? companyId = null)
+        {
+            lock (Sync)
+            {
+                changed[(companyId ?? CompanyId) + ":" + table] = DateTime.Now;
+            }
+        }
 
         public static List<object> Table(string name)
         {
@@ -48,17 +94,19 @@ namespace CyvaVel.Server
         {
             lock (Sync)
             {
+                Touch(table);
                 List<object> rows = Table(table);
                 if (deleted != null)
                 {
-                    rows.RemoveAll(x => deleted(x));
+                    rows.RemoveAll(x => Mine(x) && deleted(x));
                 }
                 foreach (T row in updateList ?? new List<T>())
                 {
-                    int i = rows.FindIndex(x => Equals(Key(x), Key(row)));
+                    int i = rows.FindIndex(x => Mine(x) && Equals(Key(x), Key(row)));
                     if (i >= 0)
                     {
                         Set(row, "companyId", Get(rows[i], "companyId"));
+                        owners[row] = CompanyId;
                         rows[i] = row;
                     }
                 }
@@ -77,6 +125,7 @@ namespace CyvaVel.Server
                         }
                     }
                     Set(row, "companyId", CompanyId);
+                    owners[row] = CompanyId;
                     rows.Add(row);
                 }
             }
@@ -98,8 +147,19 @@ namespace CyvaVel.Server
             }
         }
 
+        /// <summary>
+        /// A row stored by a Bulk call is the company's that sent it; another by its companyId.
+        /// </summary>
         public static bool Mine(object row)
         {
+            int owner;
+            lock (Sync)
+            {
+                if (owners.TryGetValue(row, out owner))
+                {
+                    return owner == CompanyId;
+                }
+            }
             object c = Get(row, "companyId");
             return c == null || (int)c == CompanyId;
         }

@@ -47,7 +47,7 @@ namespace BriviRix.Tests
         // An item as the server sends it: v0..v5 the fields, then id, join and a number.
         static readonly string Item = "{\"v0\":\"true\",\"v1\":\"7\",\"v2\":\"42\",\"v3\":\"hello\",\"v4\":\"\",\"v5\":{\"UserId\":\"" + Li + "\",\"XingMing\":\"Li\"},\"v6\":99,\"v7\":null,\"v8\":1.5}";
 
-        /// <summary>Puts the lists the code below reads into the cache, under the company CacheDataService uses.</summary>
+        /// <summary>Puts the lists the code below reads into the cache, under the cached company, as CacheDataService reads it.</summary>
         static void Seed()
         {
             ICooCacheManager cm = new IsolatedCacheManager();
@@ -55,7 +55,7 @@ namespace BriviRix.Tests
             {
                 cm.SetP("company", 1);
             }
-            string c = typeof(CacheDataService).GetField("companyId", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) + ":";
+            string c = cm.Get<int>("company") + ":";
             cm.SetP("username", "h5tester");
             cm.SetP(c + "Users", new List<aspnet_UsersDTO> { new aspnet_UsersDTO { UserId = Li, UserName = "H5Tester", xingming = "Li" } });
             cm.SetP(c + "cUsers", new List<cUser>

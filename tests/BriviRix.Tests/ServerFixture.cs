@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Linq;
 using System.ServiceModel;
 using CyvaVel.Server;
+using CyvaVel.WcfClient;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
@@ -14,8 +15,8 @@ using Xunit;
 namespace BriviRix.Tests
 {
     /// <summary>
-    /// Opens the server stand-in once, registers the company's first user (its admin) and keeps the
-    /// login in the client's cache as the login window does, so CacheDataService reads this company.
+    /// Opens the server stand-in once, registers the company's first user (its admin), logs in and keeps
+    /// the login in the client's cache as the login window does, so CacheDataService reads this company.
     /// </summary>
     public class ServerFixture : IDisposable
     {
@@ -35,7 +36,20 @@ namespace BriviRix.Tests
                 account.CreateUser(User, Password, "admin@localhost", out message, Company);
                 account.Login(User, Password, Company, out CompanyId);
             }
+            LogIn(CompanyId, User, Password);
             ClearCache();
+        }
+
+        /// <summary>
+        /// What the login window does after a good login: every later request names this user.
+        /// </summary>
+        public void LogIn(int companyId, string user, string password)
+        {
+            var cache = new IsolatedCacheManager();
+            cache.SetP("company", companyId);
+            cache.SetP("username", companyId + ":" + user);
+            AppClient.Credentials.UserName = companyId + ":" + user;
+            AppClient.Credentials.Password = password;
         }
 
         public IBusinessService Business

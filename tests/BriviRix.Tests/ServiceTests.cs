@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using System.Text;
+using CyvaVel.WcfClient;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon;
@@ -59,6 +60,50 @@ namespace BriviRix.Tests
                 Assert.False(factory.CreateChannel().CreateUser(ServerFixture.User, "other", "x@localhost", out message, ServerFixture.Company));
                 Assert.False(string.IsNullOrEmpty(message));
             }
+        }
+
+        /// <summary>
+        /// Each request names its caller and the cache keys follow the login, so another company's user
+        /// sees none of this company's data.
+        /// </summary>
+        [Fact]
+        public void Another_company_sees_only_its_own_data()
+        {
+            int other;
+            using (var factory = new ChannelFactory<IAccountService>("AccountService"))
+            {
+                string message;
+                factory.CreateChannel().CreateUser("boss", "pw2", "boss@localhost", out message, "globex");
+                factory.CreateChannel().Login("boss", "pw2", "globex", out other);
+            }
+            f.Category("Acme only", true);
+            f.ClearCache();
+            Assert.Contains(CacheDataService.listRawCategory(), x => x.categoryName == "Acme only");
+            f.LogIn(other, "boss", "pw2");
+            try
+            {
+                Assert.Empty(CacheDataService.listRawCategory());
+            }
+            finally
+            {
+                f.LogIn(f.CompanyId, ServerFixture.User, ServerFixture.Password);
+            }
+        }
+
+        /// <summary>
+        /// The main window's start-up and "刷新缓存": the server's cache times make the client replace a
+        /// cached list that changed on the server.
+        /// </summary>
+        [Fact]
+        public void Refresh_cache_replaces_a_list_changed_on_the_server()
+        {
+            ICooItemService items = new CooItemServiceFactory().Instance;
+            z.checkCacheTime(items.startCache());
+            f.Category("Fresh", true);
+            Assert.DoesNotContain(CacheDataService.listCategory(), x => x.categoryName == "Fresh");
+
+            z.checkCacheTime(items.startCache());
+            Assert.Contains(CacheDataService.listCategory(), x => x.categoryName == "Fresh");
         }
 
         /// <summary>

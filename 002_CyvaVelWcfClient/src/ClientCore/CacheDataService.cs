@@ -22,18 +22,17 @@ namespace CyvaVel.WcfClient.ClientCore
         static ICooCacheManager idCM;
         static BusinessServiceFactory bsf;
         static CooFileServiceFactory cfilef;
-        static int companyId;
-
         /// <summary>
-        /// The company id is read once from the isolated cache, so every cache key below uses the
-        /// company that was set when this class was first touched.
+        /// The company id is read from the isolated cache at each use, so every cache key below uses the
+        /// company of the current login.
         /// </summary>
+        static int companyId { get { return idCM.Get<int>("company"); } }
+
         static CacheDataService()
         {
             idCM = new IsolatedCacheManager();
             bsf = new BusinessServiceFactory();
             cfilef = new CooFileServiceFactory();
-            companyId = idCM.Get<int>("company");
         }
 
         public static string BasePath()
