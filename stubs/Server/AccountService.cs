@@ -1,3 +1,4 @@
+// Part of the business-server stand-in (see Program.cs): not the real server.
 using System;
 using System.Linq;
 using System.ServiceModel;

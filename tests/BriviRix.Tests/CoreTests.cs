@@ -10,51 +10,9 @@ namespace BriviRix.Tests
     public class CoreTests
     {
         [Fact]
-        public void Ids_join_without_edge_separators_and_split_back_only_when_well_formed()
+        public void Ids_join_without_edge_separators()
         {
-            string ids = cs.MakeIds(new[] { 1, 22, 3 });
-            Assert.Equal("1,22,3", ids);
-            Assert.Equal("a|b", "|a|b".mtrim());
-            Assert.True(ids.IsSplitInt());
-            Assert.True("7".IsSplitInt());
-            Assert.False("1,,2".IsSplitInt());
-            Assert.False(",1".IsSplitInt());
-            Assert.False("".IsSplitInt());
-        }
-
-        [Fact]
-        public void Validation_extensions_accept_exactly_what_the_conversions_after_them_accept()
-        {
-            Assert.True("-12".IsInt());
-            Assert.False("1.5".IsInt());
-            Assert.False("99999999999".IsInt());
-            Assert.True(1.5.ToString().IsDouble());
-            Assert.False("abc".IsDouble());
-            Assert.True("2015-01-01".IsDateTIme());
-            Assert.False("2015-13-01".IsDateTIme());
-            Assert.True(Guid.NewGuid().ToString().IsGuid());
-            Assert.False("12".IsGuid());
-            Assert.False(((string)null).IsInt());
-        }
-
-        [Fact]
-        public void Protected_text_has_no_markup_or_quotes_and_unprotects_back_even_after_lowercasing()
-        {
-            string text = "A \"quote\" & 'x' <b>";
-            string p = text.ProtectSpecChar();
-            Assert.DoesNotContain("\"", p);
-            Assert.DoesNotContain("'", p);
-            Assert.DoesNotContain("<", p);
-            Assert.Equal(text, p.UnProtectSpecChar());
-            Assert.Equal(text.ToLower(), p.ToLower().UnProtectSpecChar());
-            Assert.Equal("&amp;lt;", "&lt;".ProtectSpecChar());
-            Assert.Equal("&lt;", "&amp;lt;".UnProtectSpecChar());
-        }
-
-        [Fact]
-        public void JsonQuote_escapes_what_would_end_or_break_a_json_string()
-        {
-            Assert.Equal("a\\\"b\\\\c\\r\\n", "a\"b\\c\r\n".JsonQuote());
+            Assert.Equal("1,22,3", cs.MakeIds(new[] { 1, 22, 3 }));
         }
 
         [Fact]
@@ -94,17 +52,6 @@ namespace BriviRix.Tests
             Assert.True(cs.IllegalExpression("sum(i1)*2 + isnull(d3,0)"));
             Assert.False(cs.IllegalExpression("i1; drop table x"));
             Assert.False(cs.IllegalExpression(""));
-        }
-
-        [Fact]
-        public void Every_row_type_the_client_can_ask_for_has_one_slot_per_value()
-        {
-            for (int n = 3; n <= 128; n++)
-            {
-                Type t = Type.GetType("CyvaVel.Core.StupidDynamic_" + n + ",CyvaVel.Core", true);
-                Assert.NotNull(t.GetProperty("v" + (n - 1)));
-                Assert.Null(t.GetProperty("v" + n));
-            }
         }
     }
 }

@@ -46,6 +46,7 @@ namespace CyvaVel.WcfClient.ClientCore
         public  LogPageScriptingHelper(LogPage w)
         {
             mExternalWPF = w;
+            wb = w.mainBrowser;
 
             this.subpats = subpats;
 
