@@ -41,7 +41,9 @@ namespace CyvaVel.WcfClient
             appImport.AddRange(newCates.Select(x => new KeyValuePair<string, int>(x.eName, x.ID)));
 
             // patterns: (category, eName)
-            var pats = JsonConvert.DeserializeObject<List<CooItemPatternView>>(dic["c4"]);
+            // The export writes the DTOs; their empty (null) values leave the views' defaults.
+            var skipNulls = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
+            var pats = JsonConvert.DeserializeObject<List<CooItemPatternView>>(dic["c4"], skipNulls);
             var oldPats = pats.ToDictionary(x => x.ID, x => new { c = cateMap[x.categoryId.Value], x.eName });
             pats.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId.Value]; });
             bsf.Instance.BulkAdapterPatterns(pats, new List<CooItemPatternView>(), new List<CooItemPatternDTO>(), false);
@@ -49,7 +51,7 @@ namespace CyvaVel.WcfClient
             var patMap = oldPats.ToDictionary(x => x.Key, x => newPats.Find(p => p.categoryId == x.Value.c && p.eName == x.Value.eName).ID);
 
             // pages: (category, pageName); parents relinked afterwards
-            var pages = JsonConvert.DeserializeObject<List<CooPageView>>(dic["c7"]);
+            var pages = JsonConvert.DeserializeObject<List<CooPageView>>(dic["c7"], skipNulls);
             var oldPages = pages.ToDictionary(x => x.ID, x => new { c = cateMap[x.categoryId.Value], x.pageName });
             var parentNames = pages.Where(x => x.parentId.HasValue && oldPages.ContainsKey(x.parentId.Value)).ToDictionary(x => x.ID, x => oldPages[x.parentId.Value].pageName);
             foreach (var p in pages)

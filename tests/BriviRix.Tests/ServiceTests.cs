@@ -10,6 +10,7 @@ using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfCommon.Entities;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace BriviRix.Tests
@@ -235,6 +236,46 @@ namespace BriviRix.Tests
             {
                 Assert.Equal("<p>list</p>", reader.ReadToEnd());
             }
+        }
+    
+
+        /// <summary>
+        /// App import (AppImport, MainWindow's startup.xml set-up): the .json that the app export
+        /// (CooApp) writes creates the app's categories, fields, pages and page elements anew,
+        /// relinked to their new ids.
+        /// </summary>
+        [Fact]
+        public void Exported_app_json_is_imported_with_its_links()
+        {
+            var export = new Dictionary<string, string>
+            {
+                { "c", JsonConvert.SerializeObject(new CooAppDTO { ID = 900, pName = "Imported", status = true }) },
+                { "c1", JsonConvert.SerializeObject(new List<CooCategoryDTO> { new CooCategoryDTO { ID = 901, appId = 900, categoryName = "Parts", eName = "ImpParts", status = true } }) },
+                { "c4", JsonConvert.SerializeObject(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 902, categoryId = 901, eName = "PartNo", pTypeId = ConstValue.PatternType.SmallText } }) },
+                { "c7", JsonConvert.SerializeObject(new List<CooPageDTO>
+                    {
+                        new CooPageDTO { ID = 903, categoryId = 901, pageName = "Parts", pageType = ConstValue.PageType.ListWindow },
+                        new CooPageDTO { ID = 904, categoryId = 901, pageName = "PartsColumns", pageType = ConstValue.PageType.List, parentId = 903 },
+                    }) },
+                { "c9", JsonConvert.SerializeObject(new List<CooPageElementDTO> { new CooPageElementDTO { ID = 905, categoryId = 901, pageId = 904, patternId = 902 } }) },
+                { "c13", "[]" },
+                { "c14", "[]" },
+            };
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            File.WriteAllText(file + ".json", JsonConvert.SerializeObject(export));
+            var apps = new List<KeyValuePair<string, int>>();
+            var joins = new List<CooViewJoinStr>();
+            var pages = new List<CooPageExportDTO>();
+
+            new AsyncWorker().ImportApp(file, ref apps, ref joins, ref pages);
+
+            IBusinessService bs = f.Business;
+            int cate = bs.listCategory(string.Empty).Single(x => x.eName == "ImpParts").ID;
+            List<CooPageDTO> imported = bs.listCooPages(string.Empty).Where(x => x.categoryId == cate).ToList();
+            CooPageDTO columns = imported.Single(x => x.pageName == "PartsColumns");
+            Assert.Equal(imported.Single(x => x.pageName == "Parts").ID, columns.parentId);
+            int pattern = bs.listPattern(string.Empty).Single(x => x.categoryId == cate && x.eName == "PartNo").ID;
+            Assert.Contains(bs.listCooPageElements(string.Empty), x => x.pageId == columns.ID && x.patternId == pattern);
         }
     }
 }
