@@ -135,7 +135,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,(int)ConstValue.PageType.List).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,(int)ConstValue.PageType.ListWindow).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else
@@ -200,7 +200,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, (int)ConstValue.PageType.List).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, (int)ConstValue.PageType.ListWindow).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else
@@ -547,7 +547,7 @@ namespace CyvaVel.WcfClient
                     itemjm.baseCategoryId = cateId;
                     itemjm.baseId = final.itemId;
                     ItemValuePair finItem = new ItemValuePair();
-                    finItem.ptyeId = (int)ConstValue.PatternType.JoinMulti;
+                    finItem.ptyeId = (int)ConstValue.PatternType.Join;
                     finItem.value = itemjm;
                     final.list.Add(finItem);
                 }

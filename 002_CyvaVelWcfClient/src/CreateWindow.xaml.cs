@@ -147,9 +147,9 @@ namespace CyvaVel.WcfClient
             {
                 switch (pattern.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.SmallText:
-                    case (int)ConstValue.PatternType.RelatedPage:
-                    case (int)ConstValue.PatternType.Index:
+                    case (int)ConstValue.PatternType.MultiSelect:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
                         var y = CacheDataService.listStatus(cateId);
                         // Only top-level statuses, those without a parentId, are offered.
                         sts = y.Where((CooStatusDTO x) => x.patternId == pattern.ID && x.parentId.HasValue== false).ToList();
@@ -166,8 +166,8 @@ namespace CyvaVel.WcfClient
                         source.Add("__c" + pattern.ID, pair);
                         break;
 
-                    case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case (int)ConstValue.PatternType.NamePlus:
+                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
                         sts = (from x in stsAll where x.patternId == pattern.ID select x).ToList();
 
                         List<ComboBoxPairs> sourcepair = new List<ComboBoxPairs>();

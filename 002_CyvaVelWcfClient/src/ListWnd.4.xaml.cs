@@ -187,7 +187,7 @@ namespace CyvaVel.WcfClient
             lpair.list = ipairs;
             List<CooPageDTO> tss = CacheDataService.allowPages();
             List<int> tps = new List<int>();
-            tps.Add((int)ConstValue.PageType.CommonRequire);
+            tps.Add((int)ConstValue.PageType.Create);
             tps.Add((int)ConstValue.PageType.Edit);
             tps.Add((int)ConstValue.PageType.ComboView);
             tps.Add((int)ConstValue.PageType.Workflow);

@@ -114,7 +114,7 @@ namespace CyvaVel.WcfClient
 
             List<CooPageDTO> allPages = CacheDataService.allowPages();
             List<int> tps = new List<int>();
-            tps.Add((int)ConstValue.PageType.List);
+            tps.Add((int)ConstValue.PageType.ListWindow);
             tps.Add((int)ConstValue.PageType.ListStatistics);
             tps.Add((int)ConstValue.PageType.ReportGroup);
             tps.Add((int)ConstValue.PageType.Report);

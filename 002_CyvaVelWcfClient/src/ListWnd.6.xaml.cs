@@ -72,7 +72,7 @@ namespace CyvaVel.WcfClient {
                 _sMuCategory.Header = "创建相关子项";
                 var _pageIndex = 0;
                 foreach (var cooCategoryDTO in _cooCategoryDTOs) { //查询每一个子类别
-                    var _pages = CacheDataService.allowPages(cooCategoryDTO.ID, (int) ConstValue.PageType.ListCreate);
+                    var _pages = CacheDataService.allowPages(cooCategoryDTO.ID, (int) ConstValue.PageType.Create);
                     foreach (var cooPageDto in _pages) {
                         // Pages with a non-zero parentId are skipped, leaving only top-level pages
                         // of the child category.
@@ -107,7 +107,7 @@ namespace CyvaVel.WcfClient {
             // Double-page and combined-page additions share one submenu; the list from allowPages
             // is extended in place with AddRange, and the result goes to MenuEdit_Click2 rather
             // than MenuEdit_Click.
-            _editPages = CacheDataService.allowPages(cateId, (int)ConstValue.PageType.CommonRequire);
+            _editPages = CacheDataService.allowPages(cateId, (int)ConstValue.PageType.Create);
             _editPages.AddRange(CacheDataService.allowPages(cateId, (int)ConstValue.PageType.ComboCreate));
             if (_editPages.Count>0) {
                 var _sMuEditpageSelect = new MenuItem();

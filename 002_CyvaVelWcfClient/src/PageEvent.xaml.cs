@@ -74,7 +74,7 @@ namespace CyvaVel.WcfClient {
                 }
             }
 
-            if (tempPage.pageType == (short)ConstValue.PageType.ListSearch && pageEventList.Count > 0) {
+            if (tempPage.pageType == (short)ConstValue.PageType.CommonRequire && pageEventList.Count > 0) {
                 // Matches fragments like "[12] = {0}": group 1 is the pattern id (12), group 3 the
                 // condition index (0).
                 MatchCollection res = Regex.Matches(pageEventList[0].eventSource, @"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");

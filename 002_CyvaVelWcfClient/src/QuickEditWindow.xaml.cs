@@ -108,7 +108,7 @@ namespace CyvaVel.WcfClient
             // cell throws on a.UserId.
             foreach (var h in originalList)
             {
-                foreach (var p in joinPats.Where(x => x.pTypeId == ConstValue.PatternType.NPbxzCheckBox).ToList())
+                foreach (var p in joinPats.Where(x => x.pTypeId == ConstValue.PatternType.NamePlus).ToList())
                 {
                     cUser a = (cUser)instance.GetType().GetProperty("v" + this.patternMapping[p.ID]).GetValue(h, null);
                     instance.GetType().GetProperty("v" + patternMapping[p.ID]).SetValue(h, a.UserId.ToString(), null);
@@ -219,7 +219,7 @@ namespace CyvaVel.WcfClient
                             dataGridCombobox.Header = joinPats[i].pName;
                             mainDataGrid.Columns.Add(dataGridCombobox);
                             break;
-                        case ConstValue.PatternType.NPbxzCheckBox:
+                        case ConstValue.PatternType.NamePlus:
                             var dataGridMutiSelect = new DataGridComboBoxColumn();
                             var statuss = (from x in stauses where x.patternId == joinPats[i].ID select x).ToList();
                             var listcUsr = CacheDataService.listCusers();

@@ -57,7 +57,6 @@ namespace CyvaVel.WcfCommon.Entities
         /// </summary>
         public static class PageType
         {
-            public const int Home = 1;
             public const int Edit = 2;
             public const int StatusEdit = 3;
             public const int QuickCreate = 5;
@@ -66,15 +65,14 @@ namespace CyvaVel.WcfCommon.Entities
             public const int Display = 8;
             public const int Workflow = 9;
             public const int ListWindow = 10;
-            public const int ListSearch = 11;
+            public const int CommonRequire = 11;     // the list's search page, child of a ListWindow page
             public const int ListSort = 12;
             public const int ListStatistics = 13;
             public const int List = 14;            // the list's column page, child of a ListWindow page
-            public const int CommonRequire = 15;     // create page
+            public const int Create = 15;
             public const int Report = 16;
             public const int ReportSearch = 17;
             public const int ReportGroup = 18;
-            public const int ListCreate = 19;
             public const int ComboCreate = 99;
             public const int ComboView = 101;
         }

@@ -123,16 +123,18 @@ namespace BriviRix.Tests
             bs.BulkAdapterPages(new List<CooPageView>
             {
                 new CooPageView { categoryId = orders, pageName = "List", pageType = ConstValue.PageType.ListWindow, parentId = 0 },
-                new CooPageView { categoryId = orders, pageName = "Report", pageType = ConstValue.PageType.Report, parentId = 0 }
+                new CooPageView { categoryId = orders, pageName = "Report", pageType = ConstValue.PageType.Report, parentId = 0 },
+                new CooPageView { categoryId = orders, pageName = "New", pageType = 15, parentId = 0 }
             }, new List<CooPageView>(), new List<int>(), false);
             int list = bs.listCooPages(string.Empty).Single(x => x.pageName == "List").ID;
-            bs.BulkAdapterPageAuths(new List<CooPageAuthView> { new CooPageAuthView { categoryId = orders, pageId = list, authStr = role, isReadable = true } }, new List<CooPageAuthView>(), new List<int>());
+            int create = bs.listCooPages(string.Empty).Single(x => x.pageName == "New").ID;
+            bs.BulkAdapterPageAuths(new List<CooPageAuthView> { new CooPageAuthView { categoryId = orders, pageId = list, authStr = role, isReadable = true }, new CooPageAuthView { categoryId = orders, pageId = create, authStr = role, isReadable = true } }, new List<CooPageAuthView>(), new List<int>());
             bs.BulkAdapterPageElements(new List<CooPageElementDTO> { new CooPageElementDTO { categoryId = orders, pageId = list, patternId = pats[0].ID } }, new List<CooPageElementDTO>(), new List<int>());
             f.ClearCache();
 
             Assert.Contains(CacheDataService.listAppDTOs(), x => x.pName == "Sales");
             Assert.Equal(new[] { "Orders" }, CacheDataService.listCategory().Where(x => x.ID == orders || x.ID == hidden).Select(x => x.categoryName));
-            Assert.Equal(new[] { "List" }, CacheDataService.allowPages(orders).Select(x => x.pageName));
+            Assert.Equal(new[] { "List", "New" }, CacheDataService.allowPages(orders).Select(x => x.pageName));
             Assert.Equal(new[] { "Name" }, CacheDataService.allowElements(CacheDataService.listPatternDTOs(orders), orders).Select(x => x.pName));
             Assert.Equal(pats[0].ID, CacheDataService.listCooPageElementDTOs(orders).Single().patternId);
         }

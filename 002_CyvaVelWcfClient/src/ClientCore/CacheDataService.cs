@@ -228,9 +228,9 @@ namespace CyvaVel.WcfClient.ClientCore
             List<int> clist = new List<int>();
             clist.Add((int)ConstValue.PageType.ListWindow);
             clist.Add((int)ConstValue.PageType.Report);
-            clist.Add((int)ConstValue.PageType.Workflow);
-            clist.Add((int)ConstValue.PageType.Home);
-            clist.Add((int)ConstValue.PageType.Display);
+            clist.Add((int)ConstValue.PageType.QuickCreate);
+            clist.Add((int)ConstValue.PageType.Create);
+            clist.Add((int)ConstValue.PageType.ComboCreate);
             // Only top-level pages are kept, meaning parentId is null or 0, and the page type must
             // be one of the five menu types.
             List<CooPageDTO> runpage = listCooPageDTOs().Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&& (x.parentId == null || x.parentId.Value == 0))).ToList();
@@ -256,9 +256,9 @@ namespace CyvaVel.WcfClient.ClientCore
             List<int> clist = new List<int>();
             clist.Add((int)ConstValue.PageType.ListWindow);
             clist.Add((int)ConstValue.PageType.Report);
-            clist.Add((int)ConstValue.PageType.Workflow);
-            clist.Add((int)ConstValue.PageType.Home);
-            clist.Add((int)ConstValue.PageType.Display);
+            clist.Add((int)ConstValue.PageType.QuickCreate);
+            clist.Add((int)ConstValue.PageType.Create);
+            clist.Add((int)ConstValue.PageType.ComboCreate);
             List<CooPageDTO> runpage = listCooPageDTOs(cateId).Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&&(x.parentId==null||x.parentId.Value==0))).ToList();
             List<Guid> listRoles = z.CurrentRoles();
             // Unlike the overload without a category, duplicates are removed here and pageOrder

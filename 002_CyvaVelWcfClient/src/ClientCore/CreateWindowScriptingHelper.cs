@@ -520,7 +520,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                         joinMulti.joinId = joinIds[0]._Value.Trim('"');
 
                                         var cJoin = new ItemValuePair();
-                                        cJoin.ptyeId = (int)ConstValue.PatternType.JoinMulti;
+                                        cJoin.ptyeId = (int)ConstValue.PatternType.Join;
                                         cJoin.value = joinMulti;
 
                                         clientItem.list.Add(cJoin);
