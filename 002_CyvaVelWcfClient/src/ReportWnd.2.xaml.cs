@@ -305,8 +305,7 @@ namespace CyvaVel.WcfClient
         private void dataChange()
         {
             string UIname = CacheDataService.listCooPageDTOs(cateId).Find(x => x.ID == pageId).UIname;
-            // This sets a window property from the pool thread that pageSearch starts.
-            this.Title = UIname;
+            this.Dispatcher.BeginInvoke(new Action(() => this.Title = UIname));
             pageName =  CacheDataService.listCooPageDTOs(cateId).Find(x => x.ID == pageId).pageName;
             List<CooItemPatternDTO> listPatternDTOs = CacheDataService.listPatternDTOs(cateId);
             CacheDataService.listStatus(cateId);

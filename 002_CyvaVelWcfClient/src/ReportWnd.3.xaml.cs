@@ -26,7 +26,7 @@ namespace CyvaVel.WcfClient
             // Find returns null when pageId is not among this category's pages, and reading UIname
             // then throws.
             string pt = CacheDataService.listCooPageDTOs(cateId).Find(x => x.ID == pageId).UIname;
-            this.Title = pt;
+            this.Dispatcher.BeginInvoke(new Action(() => this.Title = pt));
             pageName = CacheDataService.listCooPageDTOs(cateId).Find(x => x.ID == pageId).pageName;
             var pats = CacheDataService.listPatternDTOs(cateId);
             var status = CacheDataService.listStatus(cateId);
