@@ -41,7 +41,7 @@ namespace CyvaVel.WcfClient
             bsf = new BusinessServiceFactory();
             cisf = new CooItemServiceFactory();
             icCm = new IsolatedCacheManager();
-            this.cisf.Instance.startCache();
+            z.checkCacheTime(this.cisf.Instance.startCache());
             this.listPatterns = CacheDataService.listPatternDTOs();
             userauthStr = string.Empty;
             InitializeComponent();

@@ -223,7 +223,7 @@ namespace CyvaVel.WcfClient
 
                     ItemOrderInit();
 
-                    cisf.Instance.startCache();
+                    z.checkCacheTime(cisf.Instance.startCache());
 
                     LoadingGif.Visibility = Visibility.Hidden;
 

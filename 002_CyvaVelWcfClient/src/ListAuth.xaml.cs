@@ -36,7 +36,7 @@ namespace CyvaVel.WcfClient {
             bsf = new BusinessServiceFactory();
             icCm = new IsolatedCacheManager();
             cisf = new CooItemServiceFactory();
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             listPatterns = CacheDataService.listPatternDTOs();
 
             InitializeComponent();

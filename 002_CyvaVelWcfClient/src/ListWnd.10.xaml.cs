@@ -42,7 +42,7 @@ namespace CyvaVel.WcfClient
                  this.Dispatcher.BeginInvoke(
                    new Action(() =>
                    {
-                       cisf.Instance.startCache();
+                       z.checkCacheTime(cisf.Instance.startCache());
                        dataPrepare();
 
                    })

@@ -185,7 +185,7 @@ namespace CyvaVel.WcfClient
      base.Dispatcher.BeginInvoke(new Action(() =>
      {
      }));          
-     cisf.Instance.startCache();
+     z.checkCacheTime(cisf.Instance.startCache());
      dataPrepare();
      base.Dispatcher.BeginInvoke(new Action(() =>
      {                

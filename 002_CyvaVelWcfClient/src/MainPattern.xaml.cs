@@ -37,7 +37,7 @@ namespace CyvaVel.WcfClient
             this.bsf = new BusinessServiceFactory();
             this.icCm = new IsolatedCacheManager();
             this.cisf = new CooItemServiceFactory();
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             InitializeComponent();
             LoadingComboInit();
             LoadingBind();

@@ -41,7 +41,7 @@ namespace CyvaVel.WcfClient
             pageList = ClientCore.CacheDataService.listCooPageDTOs();
 
             //启动普通COOITEM缓存
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
 
             // Zero means no category or page is chosen yet.
             cateId = 0;

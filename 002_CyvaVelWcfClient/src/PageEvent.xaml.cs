@@ -21,7 +21,7 @@ namespace CyvaVel.WcfClient {
             bsf = new BusinessServiceFactory();
             cisf = new CooItemServiceFactory();
             icCm = new IsolatedCacheManager();
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             cateId = 0;
             pageId = 0;
             InitializeComponent();

@@ -37,7 +37,7 @@ namespace CyvaVel.WcfClient
             icCm = new IsolatedCacheManager();
             cisf = new CooItemServiceFactory();
             userauthStr = string.Empty;
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
 
             // This is read once and used by GetAuthName for every row that bind2 loads.
             listPatterns = CacheDataService.listPatternDTOs();
@@ -73,7 +73,7 @@ namespace CyvaVel.WcfClient
         }
         protected void ComboInit2()
         {
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             cateId = 0;
             var cate = CacheDataService.listRawCategory();//获取所有的企业分类
             var pairsList = new List<ComboBoxPairs>();

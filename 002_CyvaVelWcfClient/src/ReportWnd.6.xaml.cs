@@ -280,7 +280,7 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                this.cisf.Instance.startCache();
+                z.checkCacheTime(this.cisf.Instance.startCache());
                 this.dataPrepare();
 
                 // Window title, menus and browser belong to the UI thread, so this work is

@@ -28,7 +28,7 @@ namespace CyvaVel.WcfClient
             this.bsf = new BusinessServiceFactory();
             this.icCm = new IsolatedCacheManager();
             this.cisf = new CooItemServiceFactory();
-            this.cisf.Instance.startCache();
+            z.checkCacheTime(this.cisf.Instance.startCache());
             InitializeComponent();
             this.RunAsync(bind);
         }

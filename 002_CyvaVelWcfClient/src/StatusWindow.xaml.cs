@@ -29,7 +29,7 @@ namespace CyvaVel.WcfClient {
             bsf = new BusinessServiceFactory();
             icCm = new IsolatedCacheManager();
             cisf = new CooItemServiceFactory();
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             patternId = 0;
             InitializeComponent();
             RunAsync(InitCombo);

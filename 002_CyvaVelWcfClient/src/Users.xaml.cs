@@ -32,7 +32,7 @@ namespace CyvaVel.WcfClient
             this.idCM = new IsolatedCacheManager();
             this.bsf = new BusinessServiceFactory();
             this.cisf = new CooItemServiceFactory();
-            this.cisf.Instance.startCache();
+            z.checkCacheTime(this.cisf.Instance.startCache());
             this.RunAsync(new Action(this.Bind));
         }
 

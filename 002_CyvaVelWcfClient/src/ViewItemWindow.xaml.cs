@@ -33,7 +33,7 @@ namespace CyvaVel.WcfClient
             bsf = new BusinessServiceFactory();
             icCm = new IsolatedCacheManager();
             cisf = new CooItemServiceFactory();
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             // Must come before ComboInit, which uses the combo boxes and grid resources.
             InitializeComponent();
             ComboInit();

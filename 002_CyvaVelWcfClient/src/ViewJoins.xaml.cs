@@ -32,7 +32,7 @@ namespace CyvaVel.WcfClient
             bsf = new CyvaVel.WcfClient.ClientCore.Service.BusinessServiceFactory();
             cisf = new CyvaVel.WcfClient.ClientCore.Service.CooItemServiceFactory();
             icCm = new IsolatedCacheManager();
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             this.cateId = 0;
             this.joinCategoryId = 0;
             InitializeComponent();

@@ -38,7 +38,7 @@ namespace CyvaVel.WcfClient
             cisf = new ClientCore.Service.CooItemServiceFactory();
             cateId = 0;
             pageId = 0;
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             // The combos and grid are filled only after InitializeComponent has created them.
             InitializeComponent();
             ComboInit();

@@ -35,7 +35,7 @@ namespace CyvaVel.WcfClient
             //设置使用缓存管理器
             this.icCm = new IsolatedCacheManager();
             this.cisf = new CooItemServiceFactory();
-            this.cisf.Instance.startCache();
+            z.checkCacheTime(this.cisf.Instance.startCache());
             this.listPatterns = CacheDataService.listPatternDTOs();
             this.currentRole = Guid.Empty;
             InitializeComponent();
@@ -45,7 +45,7 @@ namespace CyvaVel.WcfClient
 
         protected void ComboInit()
         {
-            this.cisf.Instance.startCache();
+            z.checkCacheTime(this.cisf.Instance.startCache());
             this.cateId = 0;
             List<CooCategoryDTO> list = CacheDataService.listCategory();
             List<ComboBoxPairs> listCombo = new List<ComboBoxPairs>();

@@ -28,7 +28,7 @@ namespace CyvaVel.WcfClient {
         private int pageId;
 
         public QuickLinkWindow() {
-            cisf.Instance.startCache();
+            z.checkCacheTime(cisf.Instance.startCache());
             cateId = 0;
             pageId = 0;
 
