@@ -82,8 +82,8 @@ namespace CyvaVel.WcfClient
                     listSearchConditions = JsonConvert.DeserializeObject<List<SearchCondition>>(loadWindowMDDic["listSearchConditions"]);
                 }
                 // Empty Date and DateTime conditions must be removed before display, or they would
-                // act as filters with no value.
-                this.listSearchConditions.RemoveAll(x => x.val1.ToString() == string.Empty && (x.pTypeId == 5 || x.pTypeId == 7));//Date与DateTime类型条件为空时，jsonSearchCondition.val1==new Hashtable(),故删掉
+                // act as filters with no value. A sort-only condition has no val1 and stays.
+                this.listSearchConditions.RemoveAll(x => x.val1 != null && x.val1.ToString() == string.Empty && (x.pTypeId == 5 || x.pTypeId == 7));//Date与DateTime类型条件为空时，jsonSearchCondition.val1==new Hashtable(),故删掉
             }
 
             ListWndScriptingHelper listWndScriptingHelper = new ListWndScriptingHelper(this);

@@ -229,7 +229,7 @@ namespace CyvaVel.WcfClient {
             List<int> newIdList = newList.Select(x => x.ID).Distinct().ToList();
             List<int> idLists = newIdList.Except(oldIdList).ToList();
             var addList = pageElementList.Where(x => x.ID == 0).ToList();
-            addList.ForEach(x => { x.categoryId = cateId; x.UserId = CacheDataService.GetCurrentUser(); });
+            addList.ForEach(x => { x.categoryId = cateId; x.UserId = CacheDataService.GetCurrentUser(); x.MetaData = string.Empty; });
             var editList = pageElementList.Where(x => x.ID > 0 && !originalList.Any(o => o.ID == x.ID && o.pageId == x.pageId && o.navigateName == x.navigateName && o.times == x.times)).ToList();
             if (addList.Count + editList.Count + idLists.Count > 0) {
                 bsf.Instance.BulkAdapterNavigate(addList, editList, idLists);
