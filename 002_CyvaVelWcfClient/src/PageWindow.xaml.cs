@@ -317,6 +317,11 @@ namespace CyvaVel.WcfClient
                 }
             }
             var deleteIdList = existIds.Except(updateList.Select(x => x.ID)).ToList();
+            if (!CheckPageDeletable(deleteIdList))
+            {
+                MessageBox.Show("删除页面对应的权限、元素和事件后，才能删除页面.");
+                return;
+            }
             if (insertList.Count + realUpdateList.Count + deleteIdList.Count > 0)
             {
                 var wrapChangeButton = true;
