@@ -103,7 +103,7 @@ namespace CyvaVel.WcfClient
             // reach property metadata by reflection and is never bound.
             var RetType = Type.GetType("CyvaVel.Core.StupidDynamic_" + (joinPats.Count + 3).ToString() + ",CyvaVel.Core", true);
             var instance = Activator.CreateInstance(RetType);
-            // Multi-select cells arrive as cUser and are replaced by the UserId string, so they
+            // User cells arrive as cUser and are replaced by the UserId string, so they
             // match the combo values built in Bind. The cast throws on any other type, and a null
             // cell throws on a.UserId.
             foreach (var h in originalList)
