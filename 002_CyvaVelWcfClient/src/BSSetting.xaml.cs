@@ -344,8 +344,8 @@ namespace CyvaVel.WcfClient
                         pageType = p.pageType,
                         parentId = p.parentId,
                         UIname = p.UIname,
-                        parentPageName = p.parentId.HasValue ? CacheDataService.listCooPageDTOs().Find(x => x.ID == p.parentId).pageName : string.Empty,
-                        categoryName = CacheDataService.listCategory().Find(x => x.ID == p.categoryId).eName
+                        parentPageName = p.parentId > 0 ? CacheDataService.listCooPageDTOs().Find(x => x.ID == p.parentId).pageName : string.Empty,
+                        categoryName = cateList[0].eName
                     };
                     plistExport.Add(tempP);
                 }
@@ -391,7 +391,7 @@ namespace CyvaVel.WcfClient
                             ID = st.ID,
                             parentId = st.parentId,
                             parentStatusName = st.parentId == null ? string.Empty : stList.Find(x => x.ID == st.parentId).statusName,
-                            patternId = st.parentId,
+                            patternId = st.patternId,
                             statusName = st.statusName,
                             statusOrder = st.statusOrder
                         };
@@ -439,25 +439,26 @@ namespace CyvaVel.WcfClient
                 }
                 string srcPath = AppDomain.CurrentDomain.BaseDirectory + @"template\";
                 string desPath = System.IO.Path.GetDirectoryName(path);
-                DirectoryInfo datInfo = new DirectoryInfo(srcPath + cid.ToString());
-                DirectoryInfo jsInfo = new DirectoryInfo(srcPath + @"js\" + cid.ToString());
+                // The generators write a category's templates to Views\{eName} and its scripts to
+                // js\{eName}; either may be missing.
+                DirectoryInfo datInfo = new DirectoryInfo(srcPath + @"Views\" + cateList[0].eName);
+                DirectoryInfo jsInfo = new DirectoryInfo(srcPath + @"js\" + cateList[0].eName);
                 // Destination folders for the category's templates and scripts, created next to
                 // the exported JSON.
-                Directory.CreateDirectory(desPath + "\\" + cid);
-                Directory.CreateDirectory(desPath + "\\" + cid + "\\view");
-                Directory.CreateDirectory(desPath + @"\js\" + cid.ToString());
+                Directory.CreateDirectory(desPath + @"\Views\" + cateList[0].eName);
+                Directory.CreateDirectory(desPath + @"\js\" + cateList[0].eName);
                 //copy templates
-                foreach (FileInfo file in datInfo.GetFiles("*.*", SearchOption.AllDirectories))
+                foreach (FileInfo file in datInfo.Exists ? datInfo.GetFiles("*.*", SearchOption.AllDirectories) : new FileInfo[0])
                 {
                     // Replacing the template root with one backslash keeps the path relative to
-                    // it. So base\template\12\view\a.html lands at <destination
-                    // folder>\12\view\a.html, and base\template\js\12\b.js at <destination
-                    // folder>\js\12\b.js. This relies on FullName starting with srcPath exactly as
+                    // it. So base\template\Views\Sales\a.cshtml lands at <destination
+                    // folder>\Views\Sales\a.cshtml, and base\template\js\Sales\b.js at <destination
+                    // folder>\js\Sales\b.js. This relies on FullName starting with srcPath exactly as
                     // built above.
                     var des = desPath + file.FullName.Replace(srcPath, "\\");
                     file.CopyTo(des, true);
                 }
-                foreach (FileInfo file in jsInfo.GetFiles("*.*", SearchOption.AllDirectories))
+                foreach (FileInfo file in jsInfo.Exists ? jsInfo.GetFiles("*.*", SearchOption.AllDirectories) : new FileInfo[0])
                 {
                     var des = desPath + file.FullName.Replace(srcPath, "\\");
                     file.CopyTo(des, true);

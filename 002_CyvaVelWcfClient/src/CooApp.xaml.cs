@@ -411,7 +411,7 @@ namespace CyvaVel.WcfClient
             foreach (var c in clists)
             {
                 // Only categories that have a Views template folder export any files. For them,
-                // the js folder is read as well.
+                // the js and udc folders are read as well, where they exist.
                 DirectoryInfo viewsdir = new DirectoryInfo(templatedir + @"Views\" + c.eName + @"\");
                 DirectoryInfo jsdir = new DirectoryInfo(templatedir + @"js\" + c.eName + @"\");
                 DirectoryInfo udcdir = new DirectoryInfo(templatedir + @"system\udc\");
@@ -445,7 +445,7 @@ namespace CyvaVel.WcfClient
                         }
                     }
 
-                    foreach (FileInfo NextFile in jsdir.GetFiles("*.*", SearchOption.AllDirectories))
+                    foreach (FileInfo NextFile in jsdir.Exists ? jsdir.GetFiles("*.*", SearchOption.AllDirectories) : new FileInfo[0])
                     {
                         if (!p.IsMatch(NextFile.Name))
                         {
@@ -468,7 +468,7 @@ namespace CyvaVel.WcfClient
 
                     // udc files are copied byte for byte without the id rewrite. They are copied
                     // again for every category that has views, overwriting the earlier copy.
-                    foreach (FileInfo NextFile in udcdir.GetFiles("*.*", SearchOption.AllDirectories))
+                    foreach (FileInfo NextFile in udcdir.Exists ? udcdir.GetFiles("*.*", SearchOption.AllDirectories) : new FileInfo[0])
                     {
                         var tfname = tardir + NextFile.FullName.Replace(templatedir, @"\");
                         NextFile.CopyTo(tfname, true);
