@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
+using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
@@ -10,9 +13,13 @@ namespace CyvaVel.WcfClient
 {
     /// <summary>
     /// Imports an app exported by CooApp: fileName + ".json" holds the lists "c" (app), "c1"
-    /// (categories), "c4" (patterns), "c7" (pages), "c9" (page elements), "c13" (view joins) and
-    /// "c14" (statuses). Each is created on the server under new IDs, and the new IDs are found
-    /// again by name (category eName, pattern eName, page pageName) to relink the next list.
+    /// (categories), "c2" (category permissions), "c3" (roles), "c4" (patterns), "c5"/"c6" (list and
+    /// column permissions), "c7" (pages), "c8" (page permissions), "c9" (page elements), "c10" (page
+    /// events), "c11"/"c12" (views, view items), "c13" (view joins), "c14" (statuses), "c15" (tag
+    /// permissions), "c16" (tag user roles), "c17" (workflows) and "ddd" (id-to-name maps). Each is
+    /// created on the server under new IDs, and the new IDs are found again by name (category eName,
+    /// pattern eName, page pageName, status statusName, view panelName) to relink the next list.
+    /// Roles are not created: a role is the importing company's role of the same name.
     /// </summary>
     public class AsyncWorker
     {
@@ -65,22 +72,113 @@ namespace CyvaVel.WcfClient
             var relinked = listPageItems.Where(x => x.parentPageName != null).Select(x => new CooPageView { ID = pageMap[x.ID], UIname = x.UIname, categoryId = x.categoryId, isEditable = x.isEditable, pageName = x.pageName, pageOrder = x.pageOrder, pageProperty = x.pageProperty, pageType = x.pageType, parentId = pageMap[x.parentId.Value] }).ToList();
             bsf.Instance.BulkAdapterPages(new List<CooPageView>(), relinked, new List<int>(), false);
 
-            // page elements and statuses
+            // roles by name; a permission names a role or a user field (a pattern)
+            var roles = bsf.Instance.listRolesDTO(string.Empty);
+            var roleMap = JsonConvert.DeserializeObject<List<CooItemRoleDTO>>(dic["c3"])
+                .Where(x => roles.Exists(r => r.RoleName.XHeader() == x.RoleName.XHeader()))
+                .ToDictionary(x => x.RoleId, x => roles.Find(r => r.RoleName.XHeader() == x.RoleName.XHeader()));
+            Func<Guid?, CooItemRoleDTO> role = r => roleMap.ContainsKey(r ?? Guid.Empty) ? roleMap[r.Value] : null;
+            Func<Guid?, int?, string> auth = (r, u) => role(r) != null ? role(r).RoleId.ToString()
+                : patMap.ContainsKey(u ?? 0) ? patMap[u.Value].ToString() : null;
+            var cAuth = JsonConvert.DeserializeObject<List<CooCategoryAuthDTO>>(dic["c2"]).Where(x => role(x.roleId) != null).ToList();
+            cAuth.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId.Value]; x.roleId = role(x.roleId).RoleId; });
+            bsf.Instance.BulkAdapterCategoryAuth(cAuth, new List<CooCategoryAuthDTO>(), new List<int>());
+            // list permissions name the role by its name, as ListAuth sends them
+            var listAuth = JsonConvert.DeserializeObject<List<CooItemAuthDTO>>(dic["c5"]).Select(x => new CooItemAuthView
+            {
+                categoryId = cateMap[x.categoryId], isReadable = x.isReadable, isEditable = x.isEditable,
+                RoleId = role(x.RoleId) != null ? role(x.RoleId).RoleId : Guid.Empty,
+                authStr = role(x.RoleId) != null ? role(x.RoleId).RoleName.XHeader() : auth(null, x.userPatternId)
+            }).Where(x => x.authStr != null).ToList();
+            bsf.Instance.BulkAdapterAuths(listAuth, new List<CooItemAuthView>(), new List<int>());
+            var columnAuth = JsonConvert.DeserializeObject<List<CooItemColumnAuthDTO>>(dic["c6"])
+                .Where(x => patMap.ContainsKey(x.patternId)).Select(x => new CooItemColumnAuthView
+            {
+                categoryId = cateMap[x.categoryId], patternId = patMap[x.patternId], isReadable = x.isReadable,
+                isEditable = x.isEditable, authStr = auth(x.roleId, x.userPatternId)
+            }).Where(x => x.authStr != null).ToList();
+            bsf.Instance.BulkAdapterColumnAuths(columnAuth, new List<CooItemColumnAuthView>(), new List<int>());
+            var pageAuth = JsonConvert.DeserializeObject<List<CooPageAuthDTO>>(dic["c8"])
+                .Where(x => pageMap.ContainsKey(x.pageId ?? 0)).Select(x => new CooPageAuthView
+            {
+                categoryId = cateMap[x.categoryId], pageId = pageMap[x.pageId.Value], isReadable = x.isReadable,
+                isEditable = x.isEditable, authStr = auth(x.roleId, x.userPatternId)
+            }).Where(x => x.authStr != null).ToList();
+            bsf.Instance.BulkAdapterPageAuths(pageAuth, new List<CooPageAuthView>(), new List<int>());
+
+            // page elements and statuses (sub-statuses relinked afterwards)
             var elements = JsonConvert.DeserializeObject<List<CooPageElementDTO>>(dic["c9"]).Where(x => pageMap.ContainsKey(x.pageId ?? 0) && patMap.ContainsKey(x.patternId ?? 0)).ToList();
             elements.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId.Value]; x.pageId = pageMap[x.pageId.Value]; x.patternId = patMap[x.patternId.Value]; });
             bsf.Instance.BulkAdapterPageElements(elements, new List<CooPageElementDTO>(), new List<int>());
             var stats = JsonConvert.DeserializeObject<List<CooStatusDTO>>(dic["c14"]).Where(x => patMap.ContainsKey(x.patternId ?? 0)).ToList();
+            var oldStats = stats.ToDictionary(x => x.ID, x => new { p = patMap[x.patternId.Value], x.statusName, x.parentId });
             stats.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; x.patternId = patMap[x.patternId.Value]; x.parentId = null; });
             bsf.Instance.BulkAdapterStatus(stats, new List<CooStatusDTO>(), new List<int>());
+            var newStats = bsf.Instance.listStatus(string.Empty);
+            var statMap = oldStats.ToDictionary(x => x.Key, x => newStats.Find(s => s.patternId == x.Value.p && s.statusName == x.Value.statusName).ID);
+            var statParents = oldStats.Where(x => statMap.ContainsKey(x.Value.parentId ?? 0)).ToDictionary(x => statMap[x.Key], x => statMap[x.Value.parentId.Value]);
+            var subStats = newStats.Where(x => statParents.ContainsKey(x.ID)).ToList();
+            subStats.ForEach(x => x.parentId = statParents[x.ID]);
+            bsf.Instance.BulkAdapterStatus(new List<CooStatusDTO>(), subStats, new List<int>());
 
-            // view joins, by name, for the caller
+            // The export marks ids in templates and event scripts as "id[name]" (CooApp.appMetaReplace;
+            // a status id can carry its mark twice); "ddd" names the old ids, the maps give the new.
+            var ddd = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(dic["ddd"]);
+            var idMaps = new Dictionary<string, Dictionary<int, int>> { { "category", cateMap }, { "pattern", patMap }, { "page", pageMap }, { "status", statMap } };
+            Func<string, string> relink = s => Regex.Replace(s, @"(\d+)\[([^\[\]]*)\](\[\2\])*", m =>
+            {
+                var map = idMaps.FirstOrDefault(x => ddd[x.Key].ContainsKey(m.Groups[1].Value) && ddd[x.Key][m.Groups[1].Value] == m.Groups[2].Value);
+                return map.Value == null ? m.Value : map.Value[int.Parse(m.Groups[1].Value)].ToString();
+            });
+            string template = S.BaseDirectory() + "template\\";
+            foreach (var dir in newCates.SelectMany(x => new[] { template + "Views\\" + x.eName, template + "js\\" + x.eName }).Where(Directory.Exists))
+            {
+                foreach (var file in Directory.GetFiles(dir, "*.*", SearchOption.AllDirectories))
+                {
+                    File.WriteAllText(file, relink(File.ReadAllText(file, Encoding.UTF8)), Encoding.UTF8);
+                }
+            }
+
+            // page events, views and view items
+            var events = JsonConvert.DeserializeObject<List<CooPageEventDTO>>(dic["c10"]).Where(x => pageMap.ContainsKey(x.pageId ?? 0)).ToList();
+            events.ForEach(x => { x.ID = 0; x.pageId = pageMap[x.pageId.Value]; x.eventSource = relink(x.eventSource); });
+            bsf.Instance.BulkAdapterPageEvents(events, new List<CooPageEventDTO>(), new List<int>());
+            var views = JsonConvert.DeserializeObject<List<CooViewListDTO>>(dic["c11"]).Where(x => pageMap.ContainsKey(x.pageId ?? 0)).ToList();
+            var oldViews = views.ToDictionary(x => x.ID, x => new { p = pageMap[x.pageId.Value], x.panelName });
+            views.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; x.pageId = pageMap[x.pageId.Value]; });
+            bsf.Instance.BulkAdapterViews(views, new List<CooViewListDTO>(), new List<int>());
+            var newViews = bsf.Instance.listViewList(string.Empty);
+            var viewMap = oldViews.ToDictionary(x => x.Key, x => newViews.Find(v => v.pageId == x.Value.p && v.panelName == x.Value.panelName).ID);
+            var viewItems = JsonConvert.DeserializeObject<List<CooViewItemDTO>>(dic["c12"])
+                .Where(x => viewMap.ContainsKey(x.viewId) && patMap.ContainsKey(x.patternId)).ToList();
+            viewItems.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; x.viewId = viewMap[x.viewId]; x.patternId = patMap[x.patternId]; });
+            bsf.Instance.BulkAdapterViewItems(viewItems, new List<CooViewItemDTO>(), new List<int>());
+
+            // view joins inside the app: by name for the caller, and relinked
+            var joins = new List<CooViewJoinDTO>();
             foreach (var j in JsonConvert.DeserializeObject<List<CooViewJoinDTO>>(dic["c13"]))
             {
                 if (oldCates.ContainsKey(j.categoryId ?? 0) && oldCates.ContainsKey(j.joinCategoryId ?? 0))
                 {
                     listJoins.Add(new CooViewJoinStr { categoryName = oldCates[j.categoryId.Value], joinCategoryName = oldCates[j.joinCategoryId.Value], joinEname = oldPats.ContainsKey(j.joinPatternId ?? 0) ? oldPats[j.joinPatternId.Value].eName : null });
+                    joins.Add(j);
                 }
             }
+            joins = joins.Where(x => patMap.ContainsKey(x.joinPatternId ?? 0)).ToList();
+            joins.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId.Value]; x.joinCategoryId = cateMap[x.joinCategoryId.Value]; });
+            joins.ForEach(x => x.joinPatternId = patMap[x.joinPatternId.Value]);
+            bsf.Instance.BulkAdapterViewJoins(joins, new List<CooViewJoinDTO>(), new List<int>());
+
+            // tag permissions and workflows (the workflow's tags are statuses). The tag user roles
+            // (c16) are only read back (listTagAuthUserRole): the service has no call that writes them.
+            var tags = JsonConvert.DeserializeObject<List<CooTagAuthDTO>>(dic["c15"]);
+            tags.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; });
+            bsf.Instance.BulkAdapterTagAuths(tags, new List<CooTagAuthDTO>(), new List<int>());
+            var flows = JsonConvert.DeserializeObject<List<CyvaVelFlowDTO>>(dic["c17"])
+                .Where(x => role(x.roleId) != null && statMap.ContainsKey(x.tagId1) && statMap.ContainsKey(x.tagId2)).ToList();
+            flows.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; x.roleId = role(x.roleId).RoleId; });
+            flows.ForEach(x => { x.tagId1 = statMap[x.tagId1]; x.tagId2 = statMap[x.tagId2]; });
+            bsf.Instance.BulkAdapterWorkFlow(flows, new List<CyvaVelFlowDTO>(), new List<int>());
         }
     }
 }

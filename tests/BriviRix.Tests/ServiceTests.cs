@@ -241,12 +241,14 @@ namespace BriviRix.Tests
 
         /// <summary>
         /// App import (AppImport, MainWindow's startup.xml set-up): the .json that the app export
-        /// (CooApp) writes creates the app's categories, fields, pages and page elements anew,
-        /// relinked to their new ids.
+        /// (CooApp) writes creates the app's categories, fields, pages, page elements and permissions
+        /// anew, relinked to their new ids and to the company's role of the same name; the copied
+        /// templates' "id[name]" marks become the new ids.
         /// </summary>
         [Fact]
         public void Exported_app_json_is_imported_with_its_links()
         {
+            var role = new CooItemRoleDTO { RoleId = Guid.NewGuid(), RoleName = "77:admin" };
             var export = new Dictionary<string, string>
             {
                 { "c", JsonConvert.SerializeObject(new CooAppDTO { ID = 900, pName = "Imported", status = true }) },
@@ -258,11 +260,26 @@ namespace BriviRix.Tests
                         new CooPageDTO { ID = 904, categoryId = 901, pageName = "PartsColumns", pageType = ConstValue.PageType.List, parentId = 903 },
                     }) },
                 { "c9", JsonConvert.SerializeObject(new List<CooPageElementDTO> { new CooPageElementDTO { ID = 905, categoryId = 901, pageId = 904, patternId = 902 } }) },
-                { "c13", "[]" },
-                { "c14", "[]" },
+                { "c2", JsonConvert.SerializeObject(new[] { new CooCategoryAuthDTO { ID = 906, categoryId = 901, roleId = role.RoleId } }) },
+                { "c3", JsonConvert.SerializeObject(new[] { role }) },
+                { "c8", JsonConvert.SerializeObject(new[] { new CooPageAuthDTO { ID = 907, categoryId = 901, pageId = 903, roleId = role.RoleId } }) },
+                { "ddd", JsonConvert.SerializeObject(new Dictionary<string, Dictionary<int, string>>
+                    {
+                        { "category", new Dictionary<int, string> { { 901, "ImpParts" } } },
+                        { "pattern", new Dictionary<int, string> { { 902, "ImpParts.PartNo" } } },
+                        { "page", new Dictionary<int, string> { { 903, "ImpParts.Parts" }, { 904, "ImpParts.PartsColumns" } } },
+                        { "status", new Dictionary<int, string>() },
+                    }) },
             };
+            foreach (string key in new[] { "c5", "c6", "c10", "c11", "c12", "c13", "c14", "c15", "c16", "c17" })
+            {
+                export.Add(key, "[]");
+            }
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             File.WriteAllText(file + ".json", JsonConvert.SerializeObject(export));
+            string template = S.BaseDirectory() + @"template\Views\ImpParts\List_Parts.cshtml";
+            Directory.CreateDirectory(Path.GetDirectoryName(template));
+            File.WriteAllText(template, "{CooPage:__p904[ImpParts.PartsColumns] } @(a.__c902[ImpParts.PartNo])");
             var apps = new List<KeyValuePair<string, int>>();
             var joins = new List<CooViewJoinStr>();
             var pages = new List<CooPageExportDTO>();
@@ -276,6 +293,10 @@ namespace BriviRix.Tests
             Assert.Equal(imported.Single(x => x.pageName == "Parts").ID, columns.parentId);
             int pattern = bs.listPattern(string.Empty).Single(x => x.categoryId == cate && x.eName == "PartNo").ID;
             Assert.Contains(bs.listCooPageElements(string.Empty), x => x.pageId == columns.ID && x.patternId == pattern);
+            Assert.Contains(bs.listCategoryAuth(string.Empty), x => x.categoryId == cate && x.roleId == f.AdminRole);
+            int list = imported.Single(x => x.pageName == "Parts").ID;
+            Assert.Contains(bs.listPageAuth(string.Empty), x => x.pageId == list && x.roleId == f.AdminRole);
+            Assert.Equal("{CooPage:__p" + columns.ID + " } @(a.__c" + pattern + ")", File.ReadAllText(template));
         }
     }
 }
