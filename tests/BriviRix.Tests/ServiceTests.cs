@@ -290,11 +290,11 @@ namespace BriviRix.Tests
             int cate = bs.listCategory(string.Empty).Single(x => x.eName == "ImpParts").ID;
             List<CooPageDTO> imported = bs.listCooPages(string.Empty).Where(x => x.categoryId == cate).ToList();
             CooPageDTO columns = imported.Single(x => x.pageName == "PartsColumns");
-            Assert.Equal(imported.Single(x => x.pageName == "Parts").ID, columns.parentId);
+            int list = imported.Single(x => x.pageName == "Parts").ID;
+            Assert.Equal(list, columns.parentId);
             int pattern = bs.listPattern(string.Empty).Single(x => x.categoryId == cate && x.eName == "PartNo").ID;
             Assert.Contains(bs.listCooPageElements(string.Empty), x => x.pageId == columns.ID && x.patternId == pattern);
             Assert.Contains(bs.listCategoryAuth(string.Empty), x => x.categoryId == cate && x.roleId == f.AdminRole);
-            int list = imported.Single(x => x.pageName == "Parts").ID;
             Assert.Contains(bs.listPageAuth(string.Empty), x => x.pageId == list && x.roleId == f.AdminRole);
             Assert.Equal("{CooPage:__p" + columns.ID + " } @(a.__c" + pattern + ")", File.ReadAllText(template));
         }
