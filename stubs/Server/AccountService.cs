@@ -40,14 +40,14 @@ namespace CyvaVel.Server
                 var user = new UserViewDTO { UserId = Guid.NewGuid(), UserName = fullName, Password = password, IsApproved = true, xingming = userName };
                 if (company.sadmin == null)
                 {
-                    var admin = new CooItemRoleDTO { RoleId = Guid.NewGuid(), RoleName = company.ID + ":admin", companyId = company.ID };
+                    var admin = new CooItemRoleDTO { RoleId = Guid.NewGuid(), RoleName = company.ID + ":admin", Description = string.Empty, companyId = company.ID };
                     Store.Table("Role").Add(admin);
                     user.roleNames = "admin";
                     company.sadmin = user.UserId;
                 }
                 Store.Table("User").Add(user);
                 Store.Touch("User", company.ID);
-                message = string.Empty;
+                message = "注册成功";
                 return true;
             }
         }

@@ -10,7 +10,7 @@ namespace CyvaVel.Server
 {
     /// <summary>
     /// Design data: every Bulk* call goes to one Store table, every list* call reads it back for the
-    /// caller's company. The filter strings are not applied.
+    /// caller's company. The filter strings the client passes ("name = value") are applied.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class BusinessService : IBusinessService
@@ -27,13 +27,26 @@ namespace CyvaVel.Server
         public void BulkAdapterPageEvents(List<CooPageEventDTO> addList, List<CooPageEventDTO> updateList, List<int> deleteIds) { Store.Bulk("PageEvent", addList, updateList, Store.ById(deleteIds)); }
         public void BulkAdapterPages(List<CooPageView> addList, List<CooPageView> updateList, List<int> deleteIds, bool flag) { Store.Bulk("Page", addList, updateList, Store.ById(deleteIds)); }
         public void BulkAdapterPatterns(List<CooItemPatternView> addList, List<CooItemPatternView> updateList, List<CooItemPatternDTO> deleteList, bool flag) { Store.Bulk("Pattern", addList, updateList, Store.ById((deleteList ?? new List<CooItemPatternDTO>()).Select(x => x.ID).ToList())); }
-        public void BulkAdapterRoles(List<CooItemRoleDTO> addList, List<CooItemRoleDTO> updateList, List<string> deleteRoleNames) { Store.Bulk("Role", addList, updateList, x => Store.Mine(x) && deleteRoleNames != null && deleteRoleNames.Any(n => n == ((CooItemRoleDTO)x).RoleName || n == Store.NoHeader(((CooItemRoleDTO)x).RoleName))); }
         public void BulkAdapterStatus(List<CooStatusDTO> addList, List<CooStatusDTO> updateList, List<int> deleteIds) { Store.Bulk("Status", addList, updateList, Store.ById(deleteIds)); }
         public void BulkAdapterTagAuths(List<CooTagAuthDTO> addList, List<CooTagAuthDTO> updateList, List<int> deleteIds) { Store.Bulk("TagAuth", addList, updateList, Store.ById(deleteIds)); }
         public void BulkAdapterViewItems(List<CooViewItemDTO> addList, List<CooViewItemDTO> updateList, List<int> deleteIds) { Store.Bulk("ViewItem", addList, updateList, Store.ById(deleteIds)); }
         public void BulkAdapterViewJoins(List<CooViewJoinDTO> addList, List<CooViewJoinDTO> updateList, List<int> deleteIds) { Store.Bulk("ViewJoin", addList, updateList, Store.ById(deleteIds)); }
         public void BulkAdapterViews(List<CooViewListDTO> addList, List<CooViewListDTO> updateList, List<int> deleteIds) { Store.Bulk("View", addList, updateList, Store.ById(deleteIds)); }
         public void BulkAdapterWorkFlow(List<CyvaVelFlowDTO> addList, List<CyvaVelFlowDTO> updateList, List<int> deleteIds) { Store.Bulk("WorkFlow", addList, updateList, Store.ById(deleteIds)); }
+
+        /// <summary>
+        /// Roles are stored with the company's header and a description that is never null, as
+        /// RolesSetting compares them.
+        /// </summary>
+        public void BulkAdapterRoles(List<CooItemRoleDTO> addList, List<CooItemRoleDTO> updateList, List<string> deleteRoleNames)
+        {
+            foreach (CooItemRoleDTO r in (addList ?? new List<CooItemRoleDTO>()).Concat(updateList ?? new List<CooItemRoleDTO>()))
+            {
+                r.RoleName = Header + Store.NoHeader(r.RoleName);
+                r.Description = r.Description ?? string.Empty;
+            }
+            Store.Bulk("Role", addList, updateList, x => Store.Mine(x) && deleteRoleNames != null && deleteRoleNames.Contains(Store.NoHeader(((CooItemRoleDTO)x).RoleName)));
+        }
 
         /// <summary>
         /// Users are the company's when their name carries its header; a user sent without one gets it.
@@ -78,17 +91,17 @@ namespace CyvaVel.Server
         public List<CooCategoryDTO> listCategory(string filter) { return Store.List<CooCategoryDTO>("Category"); }
         public List<CooCategoryAuthDTO> listCategoryAuth(string filter) { return Store.List<CooCategoryAuthDTO>("CategoryAuth"); }
         public List<CooItemColumnAuthDTO> listColumnAuth(string filter) { return Store.List<CooItemColumnAuthDTO>("ColumnAuth"); }
-        public List<CooPageElementDTO> listCooPageElements(string filter) { return Store.List<CooPageElementDTO>("PageElement"); }
+        public List<CooPageElementDTO> listCooPageElements(string filter) { return Filter(Store.List<CooPageElementDTO>("PageElement"), filter); }
         public List<CooPageEventDTO> listCooPageEvents(string filter) { return Store.List<CooPageEventDTO>("PageEvent"); }
         public List<CooPageDTO> listCooPages(string filter) { return Store.List<CooPageDTO>("Page"); }
         public List<CyvaVelFlowDTO> listCyvaVelFlows(string filter) { return Store.List<CyvaVelFlowDTO>("WorkFlow"); }
         public List<DepartmentDTO> listDepartment(string filter) { return Store.List<DepartmentDTO>("Department"); }
-        public List<CooNavigateTagDTO> listNavigate(string filter) { return Store.List<CooNavigateTagDTO>("Navigate"); }
+        public List<CooNavigateTagDTO> listNavigate(string filter) { return Store.List<CooNavigateTagDTO>("Navigate").Where(x => x.UserId == Store.UserId).ToList(); }
         public List<CooPageAuthDTO> listPageAuth(string filter) { return Store.List<CooPageAuthDTO>("PageAuth"); }
-        public List<CooItemPatternDTO> listPattern(string filter) { return Store.List<CooItemPatternDTO>("Pattern"); }
+        public List<CooItemPatternDTO> listPattern(string filter) { return Filter(Store.List<CooItemPatternDTO>("Pattern"), filter); }
         public List<CooItemRoleDTO> listRolesDTO(string filter) { return Store.List<CooItemRoleDTO>("Role"); }
         public List<CooStatusDTO> listStatus(string filter) { return Store.List<CooStatusDTO>("Status"); }
-        public List<CooStatusDTO> listStatusSplit(int cateId, int patternId) { return listStatus(null).Where(x => x.categoryId == cateId && x.patternId == patternId).ToList(); }
+        public List<CooStatusDTO> listStatusSplit(int cateId, int patternId) { return listStatus(null).Where(x => (cateId == 0 || x.categoryId == cateId) && x.patternId == patternId).ToList(); }
         public List<CooTagAuthDTO> listTagAuth(string filter) { return Store.List<CooTagAuthDTO>("TagAuth"); }
         public List<CooTagNormalDTO> listTags(string filter) { return Store.List<CooTagNormalDTO>("Tag"); }
         public List<CooTemplateFileDTO> listTemplates(string filter) { return Store.List<CooTemplateFileDTO>("Template"); }
@@ -103,7 +116,12 @@ namespace CyvaVel.Server
 
         public List<UserViewDTO> listUserView(string filter) { return Users(); }
         public List<aspnet_UsersDTO> listUsers(string filter) { return Users().Select(Store.Copy<aspnet_UsersDTO>).ToList(); }
-        public List<cUser> listCusers(string filter) { return Users().Select(x => new cUser { UserId = x.UserId, UserName = x.UserName, XingMing = x.xingming, RoleIds = x.roleNames ?? string.Empty, departmentId = x.departmentId ?? 0 }).ToList(); }
+        public List<cUser> listCusers(string filter) { return Users().Select(CUser).ToList(); }
+
+        public static cUser CUser(UserViewDTO x)
+        {
+            return new cUser { UserId = x.UserId, UserName = x.UserName, XingMing = x.xingming, RoleIds = x.roleNames ?? string.Empty, departmentId = x.departmentId ?? 0 };
+        }
 
         /// <summary>
         /// A user is in the roles its roleNames (names without header) or roles (role ids) give.
@@ -115,6 +133,19 @@ namespace CyvaVel.Server
                     from r in roles
                     where ("," + u.roleNames + ",").Contains("," + Store.NoHeader(r.RoleName) + ",") || ("," + u.roles + ",").Contains("," + r.RoleId + ",")
                     select new aspnet_UsersInRolesDTO { UserId = u.UserId, RoleId = r.RoleId }).ToList();
+        }
+
+        /// <summary>
+        /// The rows whose property equals the value of a "name = value" filter; all rows for an empty one.
+        /// </summary>
+        private static List<T> Filter<T>(List<T> rows, string filter)
+        {
+            string[] pair = (filter ?? string.Empty).Split('=');
+            if (pair.Length != 2)
+            {
+                return rows;
+            }
+            return rows.Where(x => Convert.ToString(Store.Get(x, pair[0].Trim())) == pair[1].Trim()).ToList();
         }
 
         private static string Header

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.Text;
+using System.Text.RegularExpressions;
 using CyvaVel.WcfCommon;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfCommon.Entities;
@@ -15,8 +16,9 @@ namespace CyvaVel.Server
 {
     /// <summary>
     /// Records kept per category as the value pairs the client sends, handed back as the JSON rows that
-    /// S.MakeStupid reads: "v0".."v(n-1)" are the category's patterns in ID order, then the record id,
-    /// the join pair (null) and the price (0). Messages are kept as sent; replies hang on parentId.
+    /// S.MakeStupid reads: "v0".."v(n-1)" are the fields the page shows in pattern ID order, then the
+    /// record id, the join pair (null) and the price (0). Tags, users and attachments are kept in the
+    /// form MakeStupid reads them. Messages are kept as sent; replies hang on parentId.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class CooItemService : ICooItemService
@@ -29,6 +31,7 @@ namespace CyvaVel.Server
             public bool deleted { get; set; }
             public Dictionary<int, object> values = new Dictionary<int, object>();
             public List<CooItemLogDTO> logs = new List<CooItemLogDTO>();
+            public List<CyvaVelFlowLogDTO> flows = new List<CyvaVelFlowLogDTO>();
         }
 
         public bool CheckUnique(string value, CooItemPatternDTO pattern, int itemId)
@@ -39,6 +42,7 @@ namespace CyvaVel.Server
         public bool CreateMSG(CooMessageRWDTO message, List<CooTagAuthListDTO> authTags)
         {
             message.parentId = 0;
+            message.status = 1;
             message.tagAuthList = authTags;
             Store.Bulk("Message", new List<CooMessageRWDTO> { Stamp(message) }, null, null);
             return true;
@@ -63,25 +67,28 @@ namespace CyvaVel.Server
             return list;
         }
 
+        /// <summary>
+        /// A message's status is 1 until it is archived and 0 after, as LogPage shows it.
+        /// </summary>
         public void Fileback(int messageId)
         {
-            Store.List<CooMessageRWDTO>("Message").Where(x => x.ID == messageId).ToList().ForEach(x => x.status = 1);
+            Store.List<CooMessageRWDTO>("Message").Where(x => x.ID == messageId).ToList().ForEach(x => x.status = 0);
         }
 
         /// <summary>
-        /// The category's messages (not replies), newest first, with their reply counts; the conditions
-        /// are not applied.
+        /// The category's messages (not replies) that meet the conditions, newest first, with their
+        /// reply counts.
         /// </summary>
         public CooMessageRWListDTO ListCooMessage(List<LogSearchCondition> conditions, int cateId, int pageIndex, int pageSize)
         {
             List<CooMessageRWDTO> all = Store.List<CooMessageRWDTO>("Message");
-            List<CooMessageRWDTO> list = all.Where(x => x.parentId == 0 && (cateId == 0 || x.categoryId == cateId)).OrderByDescending(x => x.ID).ToList();
+            List<CooMessageRWDTO> list = all.Where(x => x.parentId == 0 && (cateId == 0 || x.categoryId == cateId) && Match(x, conditions)).OrderByDescending(x => x.ID).ToList();
             list.ForEach(x => x.mCount = all.Count(y => y.parentId == x.ID));
             return new CooMessageRWListDTO
             {
                 itemCount = list.Count,
                 unreadCount = list.Count(x => x.isRead != true),
-                feedbackCount = list.Count(x => x.needFeedBack == 1 && x.status != 1),
+                feedbackCount = list.Count(x => x.needFeedBack == 1 && x.status > 0),
                 listItems = Page(list, pageIndex, pageSize)
             };
         }
@@ -106,7 +113,7 @@ namespace CyvaVel.Server
             joins = new List<CooItemJoinDTO>();
             actions = new Dictionary<int, List<string>>();
             Item item = Store.Table("Item").Cast<Item>().FirstOrDefault(x => x.ID == itemId && Store.Mine(x));
-            return item == null ? null : Row(item);
+            return item == null ? null : Row(item, PagePatterns(pageId));
         }
 
         public List<CooItemLogDTO> GetLogByItemId(int itemId, int cateId)
@@ -117,33 +124,45 @@ namespace CyvaVel.Server
 
         public List<CyvaVelFlowLogDTO> GetWorkFlowLogByItemId(int itemId, int cateId)
         {
-            return Store.List<CyvaVelFlowLogDTO>("FlowLog");
+            Item item = Items(cateId, true).FirstOrDefault(x => x.ID == itemId);
+            return item == null ? new List<CyvaVelFlowLogDTO>() : item.flows;
         }
 
         public DynamicPage ListCooItem(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, out Dictionary<string, string> joinItems, int statisticPageId, int pageId)
         {
             joinItems = new Dictionary<string, string>();
-            return List(conditions, cateId, pageIndex, pageSize);
+            return List(conditions, cateId, pageIndex, pageSize, patterns);
         }
 
         public DynamicPage ListCooItem2(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, out Dictionary<string, List<string>> dict, int pageId, Dictionary<int, List<SearchCondition>> relatedConditions)
         {
             dict = new Dictionary<string, List<string>>();
-            return List(conditions, cateId, pageIndex, pageSize);
+            return List(conditions, cateId, pageIndex, pageSize, PagePatterns(pageId));
         }
 
         /// <summary>
-        /// The distinct values of the first group field among the matching records.
+        /// One JSON row per group of the matching records that hold every group field: "vj" is the
+        /// j-th group condition in findex order (as ReportWnd reads them), its value for a field and the
+        /// group's record count for the calculated column (pattern 0).
         /// </summary>
         public List<string> ListCooItemGroup(List<SearchCondition> conditions, int pTypeId, List<CooViewJoinDTO> viewJoins, int statisticPageId, int pageIndex, int pageSize, List<GroupCondition> groupConditions)
         {
-            if (groupConditions == null || groupConditions.Count == 0)
+            List<GroupCondition> columns = (groupConditions ?? new List<GroupCondition>()).OrderBy(x => x.findex).ToList();
+            List<int> fields = columns.Where(x => x.patternId != 0).Select(x => x.patternId).ToList();
+            CooItemPatternDTO field = Store.List<CooItemPatternDTO>("Pattern").FirstOrDefault(x => fields.Contains(x.ID));
+            if (field == null)
             {
                 return new List<string>();
             }
-            int patternId = groupConditions[0].patternId;
-            return Store.Table("Item").Cast<Item>().Where(x => Store.Mine(x) && !x.deleted && Match(x, conditions) && x.values.ContainsKey(patternId))
-                .Select(x => Convert.ToString(x.values[patternId], CultureInfo.InvariantCulture)).Distinct().ToList();
+            List<Item> items = Found(conditions, field.categoryId ?? 0).Where(x => fields.All(x.values.ContainsKey)).ToList();
+            var rows = new List<string>();
+            foreach (IGrouping<string, Item> g in items.GroupBy(x => string.Join(",", fields.Select(p => Json(x.values[p])))))
+            {
+                Item first = g.First();
+                IEnumerable<string> values = columns.Select((c, j) => "\"v" + j + "\":" + (c.patternId == 0 ? g.Count().ToString() : Json(first.values[c.patternId])));
+                rows.Add("{" + string.Join(",", values) + "}");
+            }
+            return Page(rows, pageIndex, pageSize);
         }
 
         public int ListCount(int cateId)
@@ -153,12 +172,12 @@ namespace CyvaVel.Server
 
         public bool TestListCooItem(List<SearchCondition> conditions, int cateId, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, int pageId, string eventSource)
         {
-            return true;
+            return EventFits(eventSource, conditions, patterns);
         }
 
         public bool TestSearch(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, int pageId, string eventSource)
         {
-            return true;
+            return EventFits(eventSource, conditions, patterns);
         }
 
         public void UpdateComplexItem(int pageId, ListItemValuePair item, Dictionary<int, int> deletedPages)
@@ -247,6 +266,10 @@ namespace CyvaVel.Server
             return true;
         }
 
+        /// <summary>
+        /// Stores the sent values (see Readable), logs the change as DataLog reads it (the pairs as a
+        /// JSON list) and records a workflow log entry when the status field (MultiSelectWord) changes.
+        /// </summary>
         private static void Save(ListItemValuePair pair)
         {
             lock (Store.Sync)
@@ -263,18 +286,96 @@ namespace CyvaVel.Server
                     Store.Bulk("Item", new List<Item> { item }, null, null);
                 }
                 pair.itemId = item.ID;
-                foreach (ItemValuePair v in pair.list ?? new List<ItemValuePair>())
+                List<ItemValuePair> list = pair.list ?? new List<ItemValuePair>();
+                foreach (ItemValuePair v in list)
                 {
-                    item.values[v.patternId] = v.value;
-                    item.logs.Add(new CooItemLogDTO { LogTime = DateTime.Now, Logpattern = v.patternId, Logtxt = Convert.ToString(v.value, CultureInfo.InvariantCulture) });
+                    object old;
+                    item.values.TryGetValue(v.patternId, out old);
+                    item.values[v.patternId] = Readable(v, old, item.categoryId);
+                    int status;
+                    if (v.ptyeId == ConstValue.PatternType.MultiSelectWord && int.TryParse(Convert.ToString(v.value), out status) && Convert.ToString(old) != Convert.ToString(v.value))
+                    {
+                        item.flows.Add(new CyvaVelFlowLogDTO { logTime = DateTime.Now, logUser = Store.UserId, tagId1 = status });
+                    }
                 }
+                string text = "[" + string.Join(",", list.Select(v => "{\"patternId\":" + v.patternId + ",\"ptyeId\":" + v.ptyeId + ",\"value\":" + Json(v.value) + "}")) + "]";
+                item.logs.Add(new CooItemLogDTO { LogTime = DateTime.Now, Loguser = Store.UserId, Logtxt = text });
             }
         }
 
-        private static DynamicPage List(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize)
+        /// <summary>
+        /// A value as MakeStupid reads it: a user id becomes the cUser, an attachment id its AttachmentDTO
+        /// (added to the field's list for Attachments), a tag is added to the field's tag list (a new one,
+        /// ID 0, is first stored with the category's tags) or, with a negative ID, taken out of it.
+        /// </summary>
+        private static object Readable(ItemValuePair v, object old, int cateId)
         {
-            List<Item> items = Items(cateId).Where(x => Match(x, conditions)).OrderBy(x => x.ID).ToList();
-            return new DynamicPage { itemCount = items.Count, listItems = Page(items, pageIndex, pageSize).Select(Row).ToList(), StatisticsSTR = string.Empty };
+            switch (v.ptyeId)
+            {
+                case ConstValue.PatternType.NamePlus:
+                    UserViewDTO user = Store.Table("User").Cast<UserViewDTO>().FirstOrDefault(x => x.UserId.ToString() == Convert.ToString(v.value));
+                    return user == null ? null : BusinessService.CUser(user);
+                case ConstValue.PatternType.Picture:
+                    return Store.List<AttachmentDTO>("File").FirstOrDefault(x => x.ID == Convert.ToInt32(v.value));
+                case ConstValue.PatternType.Attachments:
+                    var files = new List<AttachmentDTO>(old as List<AttachmentDTO> ?? new List<AttachmentDTO>());
+                    files.AddRange(Store.List<AttachmentDTO>("File").Where(x => x.ID == Convert.ToInt32(v.value) && !files.Any(f => f.ID == x.ID)).ToList());
+                    return files;
+                case ConstValue.PatternType.Tag:
+                    var tags = new List<CooTagNormalDTO>(old as List<CooTagNormalDTO> ?? new List<CooTagNormalDTO>());
+                    var tag = (CooTagNormalDTO)v.value;
+                    if (tag.ID < 0)
+                    {
+                        tags.RemoveAll(x => x.ID == -tag.ID);
+                    }
+                    else if (!tags.Any(x => x.tagName == tag.tagName))
+                    {
+                        if (tag.ID == 0)
+                        {
+                            tag.categoryId = cateId;
+                            tag.patternId = v.patternId;
+                            Store.Bulk("Tag", new List<CooTagNormalDTO> { tag }, null, null);
+                        }
+                        tags.Add(tag);
+                    }
+                    return tags;
+                default:
+                    return v.value;
+            }
+        }
+
+        /// <summary>
+        /// The fields a page shows, in pattern ID order: those on its list column page (PageType.List,
+        /// not related), as ListWnd and ReportWnd read them, else those on the page itself.
+        /// </summary>
+        private static List<CooItemPatternDTO> PagePatterns(int pageId)
+        {
+            CooPageDTO columns = Store.List<CooPageDTO>("Page").FirstOrDefault(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List);
+            IEnumerable<CooPageElementDTO> elements = Store.List<CooPageElementDTO>("PageElement").Where(x => columns == null ? x.pageId == pageId : x.pageId == columns.ID && x.isRelated != true);
+            return elements.Join(Store.List<CooItemPatternDTO>("Pattern").Where(x => x.disabled != true), e => e.patternId, p => p.ID, (e, p) => p).OrderBy(x => x.ID).ToList();
+        }
+
+        private static DynamicPage List(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns)
+        {
+            List<Item> items = Found(conditions, cateId);
+            return new DynamicPage { itemCount = items.Count, listItems = Page(items, pageIndex, pageSize).Select(x => Row(x, patterns)).ToList(), StatisticsSTR = string.Empty };
+        }
+
+        /// <summary>
+        /// The category's records that meet the conditions (the deleted ones when a SystemStatus
+        /// condition asks for the recycle bin), by record id, then by each condition's orderBy
+        /// (1 ascending, 2 descending) with the first condition first.
+        /// </summary>
+        private static List<Item> Found(List<SearchCondition> conditions, int cateId)
+        {
+            conditions = conditions ?? new List<SearchCondition>();
+            IEnumerable<Item> items = Items(cateId, true).Where(x => Match(x, conditions)).OrderBy(x => x.ID);
+            Comparer<string> order = Comparer<string>.Create((a, b) => a == null ? (b == null ? 0 : -1) : b == null ? 1 : Compare(a, b));
+            foreach (SearchCondition c in conditions.Where(x => x.orderBy == 1 || x.orderBy == 2).Reverse())
+            {
+                items = c.orderBy == 2 ? items.OrderByDescending(x => Values(x, c).FirstOrDefault(), order) : items.OrderBy(x => Values(x, c).FirstOrDefault(), order);
+            }
+            return items.ToList();
         }
 
         /// <summary>
@@ -286,23 +387,127 @@ namespace CyvaVel.Server
         }
 
         /// <summary>
-        /// Every condition must hold: the record id for an Index condition, else the field's value
-        /// equal to val1 (contained in it for Contains/Like).
+        /// Every condition with a value must hold for one of the record's values (see Values): equal to
+        /// val1 (ignoring case), containing it (Like, or Contains on text), among its comma list
+        /// (Contains, e.g. ids "12,15"), or above or below it. A condition without a value only orders.
+        /// A record in the recycle bin (status 0) meets only a SystemStatus condition asking for it.
         /// </summary>
         private static bool Match(Item item, List<SearchCondition> conditions)
         {
-            foreach (SearchCondition c in conditions ?? new List<SearchCondition>())
+            if (item.deleted && !conditions.Any(x => x.pTypeId == ConstValue.PatternType.SystemStatus))
+            {
+                return false;
+            }
+            foreach (SearchCondition c in conditions.Where(x => x.val1 != null))
+            {
+                string wanted = Text(c.val1);
+                bool text = c.pTypeId == ConstValue.PatternType.SmallText || c.pTypeId == ConstValue.PatternType.TextArea || c.pTypeId == ConstValue.PatternType.HTML;
+                Func<string, bool> test;
+                switch (c.operation)
+                {
+                    case ConstValue.SearchOperation.Greater: test = h => Compare(h, wanted) > 0; break;
+                    case ConstValue.SearchOperation.GreaterEqual: test = h => Compare(h, wanted) >= 0; break;
+                    case ConstValue.SearchOperation.Less: test = h => Compare(h, wanted) < 0; break;
+                    case ConstValue.SearchOperation.LessEqual: test = h => Compare(h, wanted) <= 0; break;
+                    case ConstValue.SearchOperation.Like: test = h => h.Contains(wanted); break;
+                    case ConstValue.SearchOperation.Contains: test = h => text ? h.Contains(wanted) : wanted.Split(',').Contains(h); break;
+                    default: test = h => string.Equals(h, wanted, StringComparison.OrdinalIgnoreCase); break;
+                }
+                if (!Values(item, c).Any(h => h != null && test(h)))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// What a condition compares: the record id (Index), 0 or 1 for deleted or not (SystemStatus),
+        /// else the field's value, or the id of each tag or attachment and the user's id.
+        /// </summary>
+        private static List<string> Values(Item item, SearchCondition c)
+        {
+            if (c.pTypeId == ConstValue.PatternType.Index || c.pTypeId == ConstValue.PatternType.SystemStatus)
+            {
+                return new List<string> { c.pTypeId == ConstValue.PatternType.Index ? item.ID.ToString() : item.deleted ? "0" : "1" };
+            }
+            object value;
+            item.values.TryGetValue(c.patternId, out value);
+            IEnumerable<object> values = value is System.Collections.IList ? ((System.Collections.IList)value).Cast<object>() : new[] { value };
+            return values.Select(x => Text(x == null ? null : Store.Key(x) ?? x)).ToList();
+        }
+
+        private static string Text(object value)
+        {
+            if (value is DateTime) return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+            return value is IFormattable ? ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture) : value == null ? null : value.ToString();
+        }
+
+        /// <summary>
+        /// Numbers and dates compare by value, other text by its characters.
+        /// </summary>
+        private static int Compare(string a, string b)
+        {
+            double x, y;
+            DateTime s, t;
+            if (double.TryParse(a, NumberStyles.Any, CultureInfo.InvariantCulture, out x) && double.TryParse(b, NumberStyles.Any, CultureInfo.InvariantCulture, out y))
+            {
+                return x.CompareTo(y);
+            }
+            if (DateTime.TryParse(a, CultureInfo.InvariantCulture, DateTimeStyles.None, out s) && DateTime.TryParse(b, CultureInfo.InvariantCulture, DateTimeStyles.None, out t))
+            {
+                return s.CompareTo(t);
+            }
+            return string.CompareOrdinal(a, b);
+        }
+
+        /// <summary>
+        /// Whether a page event's search fits: each "[patternId]" it names is one of the category's
+        /// fields and each "{n}" it binds one of the conditions' findex (PageEvent builds them from it).
+        /// </summary>
+        private static bool EventFits(string source, List<SearchCondition> conditions, List<CooItemPatternDTO> patterns)
+        {
+            foreach (System.Text.RegularExpressions.Match m in Regex.Matches(source ?? string.Empty, @"\[(\d+)\](\s+(=|<|>|in|like)?\s*?\{(\d+)\})?"))
+            {
+                if (!(patterns ?? new List<CooItemPatternDTO>()).Any(x => x.ID.ToString() == m.Groups[1].Value))
+                {
+                    return false;
+                }
+                if (m.Groups[4].Success && !(conditions ?? new List<SearchCondition>()).Any(x => x.findex.ToString() == m.Groups[4].Value))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The conditions LogPage and the list windows build: ID, mContent, mUser (the creator),
+        /// mCategory, tagAuth, and the date ranges mDate (created) and upDate (updated), both ends
+        /// counting whole days.
+        /// </summary>
+        private static bool Match(CooMessageRWDTO message, List<LogSearchCondition> conditions)
+        {
+            foreach (LogSearchCondition c in conditions ?? new List<LogSearchCondition>())
             {
                 string wanted = Convert.ToString(c.val1, CultureInfo.InvariantCulture);
-                if (c.pTypeId == ConstValue.PatternType.Index)
+                DateTime? time = c.pname == "mDate" ? message.createTime : message.updateTime;
+                bool ok;
+                switch (c.pname)
                 {
-                    if (item.ID.ToString() != wanted) return false;
-                    continue;
+                    case "ID": ok = message.ID.ToString() == wanted; break;
+                    case "mContent": ok = message.mContent != null && message.mContent.Contains(wanted); break;
+                    case "mUser": ok = string.Equals(Convert.ToString(message.creator), wanted, StringComparison.OrdinalIgnoreCase); break;
+                    case "mCategory": ok = Convert.ToString(message.categoryId) == wanted; break;
+                    case "tagAuth": ok = message.tagAuthList != null && message.tagAuthList.Any(x => x.tagAuthId.ToString() == wanted); break;
+                    case "mDate":
+                    case "upDate": ok = time != null && (c.val1 == null || time.Value.Date >= Convert.ToDateTime(c.val1).Date) && (c.val2 == null || time.Value.Date <= Convert.ToDateTime(c.val2).Date); break;
+                    default: ok = true; break;
                 }
-                object value;
-                string have = item.values.TryGetValue(c.patternId, out value) ? Convert.ToString(value, CultureInfo.InvariantCulture) : null;
-                bool contains = c.operation == ConstValue.SearchOperation.Contains || c.operation == ConstValue.SearchOperation.Like;
-                if (have == null || (contains ? !have.Contains(wanted) : have != wanted)) return false;
+                if (!ok)
+                {
+                    return false;
+                }
             }
             return true;
         }
@@ -319,18 +524,23 @@ namespace CyvaVel.Server
         {
             message.createTime = message.createTime ?? DateTime.Now;
             message.updateTime = DateTime.Now;
+            message.creator = Store.UserId;
             message.isRead = false;
             return message;
         }
 
-        private static string Row(Item item)
+        /// <summary>
+        /// The record's values of the given fields (the record id for an Index field), then the record
+        /// id, the join pair and the price.
+        /// </summary>
+        private static string Row(Item item, List<CooItemPatternDTO> patterns)
         {
-            List<CooItemPatternDTO> patterns = Store.List<CooItemPatternDTO>("Pattern").Where(x => x.categoryId == item.categoryId && x.disabled != true).OrderBy(x => x.ID).ToList();
             var row = new StringBuilder("{");
             for (int i = 0; i < patterns.Count; i++)
             {
                 object value;
                 item.values.TryGetValue(patterns[i].ID, out value);
+                value = patterns[i].pTypeId == ConstValue.PatternType.Index ? item.ID : value;
                 row.Append("\"v").Append(i).Append("\":").Append(Json(value)).Append(",");
             }
             int n = patterns.Count;

@@ -62,7 +62,7 @@ namespace CyvaVel.Server
         /// </summary>
         public static Binding CreateBinding(TransferMode transferMode)
         {
-            var encoding = new ServerMessageEncodingBindingElement { ContentCompression = ContentCompressionType.GZip, ContentEncryption = ContentEncryptionType.None };
+            var encoding = new ServerMessageEncodingBindingElement { ContentCompression = ContentCompressionType.GZip };
             var transport = new HttpTransportBindingElement { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, MaxBufferPoolSize = int.MaxValue, TransferMode = transferMode };
             var binding = new CustomBinding(encoding, transport);
             binding.SendTimeout = binding.ReceiveTimeout = TimeSpan.FromMinutes(10);

@@ -8,7 +8,7 @@ namespace CyvaVel.Server
 {
     /// <summary>
     /// The server side of the project's message encoder (the client has ClientMessageEncodingBindingElement):
-    /// the same compression and encryption settings must be on both ends.
+    /// the same compression setting must be on both ends. The stand-in is configured without encryption.
     /// </summary>
     public class ServerMessageEncodingBindingElement : CommonMessageEncodingBindingElement
     {
@@ -24,12 +24,12 @@ namespace CyvaVel.Server
 
         public override MessageEncoderFactory CreateMessageEncoderFactory()
         {
-            return new ServerMessageEncoderFactory(new ServerMessageEncoder(innerBindingElement.CreateMessageEncoderFactory().Encoder) { ContentCompression = ContentCompression, ContentEncryption = ContentEncryption });
+            return new ServerMessageEncoderFactory(new ServerMessageEncoder(innerBindingElement.CreateMessageEncoderFactory().Encoder) { ContentCompression = ContentCompression });
         }
 
         public override BindingElement Clone()
         {
-            return new ServerMessageEncodingBindingElement(innerBindingElement) { ContentCompression = ContentCompression, ContentEncryption = ContentEncryption, ContentEncoding = ContentEncoding };
+            return new ServerMessageEncodingBindingElement(innerBindingElement) { ContentCompression = ContentCompression, ContentEncoding = ContentEncoding };
         }
     }
 
@@ -54,7 +54,7 @@ namespace CyvaVel.Server
     }
 
     /// <summary>
-    /// Encrypts then compresses on write, and undoes both in reverse order on read, as ClientMessageEncoder does.
+    /// Compresses on write and decompresses on read, as ClientMessageEncoder does.
     /// </summary>
     public class ServerMessageEncoder : CommonMessageEncoder
     {
@@ -63,14 +63,6 @@ namespace CyvaVel.Server
         public override ArraySegment<byte> WriteMessage(Message message, int maxMessageSize, BufferManager bufferManager, int messageOffset)
         {
             ArraySegment<byte> buffer = innerEncoder.WriteMessage(message, maxMessageSize, bufferManager, messageOffset);
-            if (ContentEncryption == ContentEncryptionType.Element)
-            {
-                buffer = ClientCryptographer.EncryptBuffer(buffer, bufferManager, messageOffset, "s:Envelope");
-            }
-            else if (ContentEncryption == ContentEncryptionType.Body)
-            {
-                buffer = ClientCryptographer.EncryptBuffer(buffer, bufferManager, messageOffset, ContentEncryptionType.Body.ToString());
-            }
             if (ContentCompression != ContentCompressionType.None)
             {
                 buffer = CompressBuffer(buffer, bufferManager, messageOffset);
@@ -83,10 +75,6 @@ namespace CyvaVel.Server
             if (ContentCompression != ContentCompressionType.None)
             {
                 buffer = DecompressBuffer(buffer, bufferManager);
-            }
-            if (ContentEncryption != ContentEncryptionType.None)
-            {
-                buffer = ClientCryptographer.DecryptBuffer(buffer, bufferManager);
             }
             Message message = innerEncoder.ReadMessage(buffer, bufferManager);
             message.Properties.Encoder = this;

@@ -46,6 +46,22 @@ namespace CyvaVel.Server
         }
 
         /// <summary>
+        /// The caller's user id, or null.
+        /// </summary>
+        public static Guid? UserId
+        {
+            get
+            {
+                string caller = Caller;
+                lock (Sync)
+                {
+                    object user = Table("User").FirstOrDefault(x => (string)Get(x, "UserName") == caller);
+                    return user == null ? null : (Guid?)Get(user, "UserId");
+                }
+            }
+        }
+
+        /// <summary>
         /// When the caller's company last changed the table (the server's start if never).
         /// </summary>
         public static DateTime Changed(string table)
