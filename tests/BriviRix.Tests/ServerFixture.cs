@@ -93,6 +93,17 @@ namespace BriviRix.Tests
             return Business.listPattern(string.Empty).Where(x => x.categoryId == cateId).OrderBy(x => x.ID).ToList();
         }
 
+        /// <summary>
+        /// A new page of the category holding the given fields.
+        /// </summary>
+        public int Page(int cateId, string name, int type, int parentId, params CooItemPatternDTO[] shown)
+        {
+            Business.BulkAdapterPages(new List<CooPageView> { new CooPageView { categoryId = cateId, pageName = name, pageType = (short)type, parentId = parentId } }, new List<CooPageView>(), new List<int>(), false);
+            int id = Business.listCooPages(string.Empty).Single(x => x.pageName == name).ID;
+            Business.BulkAdapterPageElements(shown.Select(p => new CooPageElementDTO { categoryId = cateId, pageId = id, patternId = p.ID }).ToList(), new List<CooPageElementDTO>(), new List<int>());
+            return id;
+        }
+
         public Guid AdminRole
         {
             get { return Business.listRolesDTO(string.Empty).Single().RoleId; }

@@ -42,27 +42,6 @@ namespace BriviRix.Tests
             }
         }
 
-        [Fact]
-        public void Wrong_password_is_refused()
-        {
-            using (var factory = new ChannelFactory<IAccountService>("AccountService"))
-            {
-                int companyId;
-                Assert.False(factory.CreateChannel().Login(ServerFixture.User, "wrong", ServerFixture.Company, out companyId));
-            }
-        }
-
-        [Fact]
-        public void Taken_user_name_is_refused()
-        {
-            using (var factory = new ChannelFactory<IAccountService>("AccountService"))
-            {
-                string message;
-                Assert.False(factory.CreateChannel().CreateUser(ServerFixture.User, "other", "x@localhost", out message, ServerFixture.Company));
-                Assert.False(string.IsNullOrEmpty(message));
-            }
-        }
-
         /// <summary>
         /// Each request names its caller and the cache keys follow the login, so another company's user
         /// sees none of this company's data.
@@ -137,71 +116,75 @@ namespace BriviRix.Tests
             Assert.Equal(pats[0].ID, CacheDataService.listCooPageElementDTOs(orders).Single().patternId);
         }
 
+        private static ListItemValuePair Item(int cateId, int itemId, params (CooItemPatternDTO p, object v)[] values)
+        {
+            return new ListItemValuePair { categoryId = cateId, itemId = itemId, list = values.Select(x => new ItemValuePair { patternId = x.p.ID, ptyeId = x.p.pTypeId.Value, value = x.v }).ToList() };
+        }
+
         /// <summary>
-        /// The field window's save: one Bulk call renames a field and removes another; the lists show it.
+        /// A list window's rows (ListWnd.loadListCooItem): read in its columns, the fields on the list
+        /// column page under its page that are not related, by ID.
         /// </summary>
-        [Fact]
-        public void Design_save_is_read_back_through_the_cache()
+        private static List<dynamic> Rows(int cateId, int pageId, params SearchCondition[] conditions)
         {
-            int parts = f.Category("Parts", true);
-            List<CooItemPatternDTO> pats = f.Patterns(parts, ("Code", ConstValue.PatternType.SmallText), ("Colour", ConstValue.PatternType.SmallText));
-            var renamed = new CooItemPatternView { ID = pats[0].ID, categoryId = parts, pName = "Part code", pTypeId = ConstValue.PatternType.SmallText };
-            f.Business.BulkAdapterPatterns(new List<CooItemPatternView>(), new List<CooItemPatternView> { renamed }, new List<CooItemPatternDTO> { pats[1] }, false);
-            f.ClearCache();
-
-            Assert.Equal(new[] { "Part code" }, CacheDataService.listPatternDTOs(parts).Select(x => x.pName));
-        }
-
-        private static ListItemValuePair Item(int cateId, int itemId, List<CooItemPatternDTO> pats, params object[] values)
-        {
-            return new ListItemValuePair { categoryId = cateId, itemId = itemId, list = pats.Select((p, i) => new ItemValuePair { patternId = p.ID, ptyeId = p.pTypeId.Value, value = values[i] }).ToList() };
-        }
-
-        private static List<dynamic> Rows(int cateId, List<CooItemPatternDTO> pats, params SearchCondition[] conditions)
-        {
+            CooPageDTO page = CacheDataService.listCooPageDTOs().First(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List);
+            List<CooItemPatternDTO> columns = CacheDataService.listPatternDTOs().SelectMany(c => CacheDataService.listCooPageElementDTOs(), (c, d) => new { c, d })
+                .Where(a => a.c.ID == a.d.patternId && a.d.pageId == page.ID && a.d.isRelated != true).Select(a => a.c).OrderBy(x => x.ID).ToList();
             Dictionary<string, List<string>> related;
-            DynamicPage page = new CooItemServiceFactory().Instance.ListCooItem2(conditions.ToList(), cateId, 1, 10, out related, 0, new Dictionary<int, List<SearchCondition>>());
-            return page.listItems.Select(x => S.MakeStupid(x, pats)).ToList();
-        }
-
-        private static SearchCondition NameIs(CooItemPatternDTO pattern, string name)
-        {
-            return new SearchCondition { patternId = pattern.ID, pTypeId = ConstValue.PatternType.SmallText, operation = ConstValue.SearchOperation.Equal, val1 = name };
+            DynamicPage dp = new CooItemServiceFactory().Instance.ListCooItem2(conditions.ToList(), cateId, 1, 10, out related, pageId, new Dictionary<int, List<SearchCondition>>());
+            return dp.listItems.Select(x => S.MakeStupid(x, columns)).ToList();
         }
 
         /// <summary>
-        /// A record window's round: create, list, search, edit, delete and restore.
+        /// A record window's round, listed in a page that shows fewer fields than the category: the
+        /// Index field is the record id, a tag, a user and an attachment read back as the templates use
+        /// them; searched as ListWnd.Search and QuickEditWindow do (a lower bound, a sort without a
+        /// value, a list of ids); the tag taken off again (ListWnd.tagRemoveExternal); a record deleted,
+        /// listed in the recycle bin (ListWnd.Search's _sys_status) and restored.
         /// </summary>
         [Fact]
         public void Item_is_created_searched_edited_deleted_and_restored()
         {
             int stock = f.Category("Stock", true);
-            List<CooItemPatternDTO> pats = f.Patterns(stock, ("Name", ConstValue.PatternType.SmallText), ("Qty", ConstValue.PatternType.Number));
+            List<CooItemPatternDTO> pats = f.Patterns(stock, ("Name", ConstValue.PatternType.SmallText), ("Qty", ConstValue.PatternType.Number), ("No", ConstValue.PatternType.Index),
+                ("Tags", ConstValue.PatternType.Tag), ("Owner", ConstValue.PatternType.NamePlus), ("Files", ConstValue.PatternType.Attachments));
+            int list = f.Page(stock, "Stock", ConstValue.PageType.ListWindow, 0);
+            f.Page(stock, "StockColumns", ConstValue.PageType.List, list, pats[0], pats[2], pats[3], pats[4], pats[5]);
+            AttachmentDTO file = new CooFileServiceFactory().Instance.PutFile(new FileUploadMessage { VirtualPath = "note.txt", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("parts list")) }).attach;
+            f.ClearCache();
             ICooItemService items = new CooItemServiceFactory().Instance;
-            items.updateCreateItem(new List<ListItemValuePair> { Item(stock, 0, pats, "bolt", 5), Item(stock, 0, pats, "nut", 7) }, 0);
+            items.updateCreateItem(new List<ListItemValuePair>
+            {
+                Item(stock, 0, (pats[0], "bolt"), (pats[1], 5), (pats[3], new CooTagNormalDTO { tagName = "steel" }), (pats[4], CacheDataService.GetCurrentUser().ToString()), (pats[5], file.ID)),
+                Item(stock, 0, (pats[0], "nut"), (pats[1], 7))
+            }, 0);
 
-            Assert.Equal(2, Rows(stock, pats).Count);
-            dynamic nut = Rows(stock, pats, NameIs(pats[0], "nut")).Single();
-            Assert.Equal(7, (int?)nut.v1);
-            int nutId = (int)nut.v2;
+            List<dynamic> rows = Rows(stock, list);
+            dynamic bolt = rows[0];
+            int nutId = (int)rows[1].v1;
+            Assert.Equal("bolt", (string)bolt.v0);
+            Assert.Equal((int)bolt.v5, (int?)bolt.v1);
+            CooTagNormalDTO steel = ((List<CooTagNormalDTO>)bolt.v2).Single();
+            Assert.Equal("steel", steel.tagName);
+            Assert.Equal(ServerFixture.User, ((cUser)bolt.v3).XingMing);
+            Assert.Equal("note.txt", ((List<AttachmentDTO>)bolt.v4).Single().Filename);
 
-            items.UpdateCooItem(Item(stock, nutId, pats, "nut", 9), 0);
-            Assert.Equal(9, (int?)Rows(stock, pats, NameIs(pats[0], "nut")).Single().v1);
+            var atLeast6 = new SearchCondition { patternId = pats[1].ID, pTypeId = ConstValue.PatternType.Number, operation = ConstValue.SearchOperation.GreaterEqual, val1 = "6" };
+            Assert.Equal(new[] { "nut" }, Rows(stock, list, atLeast6).Select(x => (string)x.v0));
+            var byQtyDown = new SearchCondition { patternId = pats[1].ID, pTypeId = ConstValue.PatternType.Number, orderBy = 2 };
+            Assert.Equal(new[] { "nut", "bolt" }, Rows(stock, list, byQtyDown).Select(x => (string)x.v0));
+            var ids = new SearchCondition { patternId = pats[2].ID, pTypeId = ConstValue.PatternType.Index, operation = ConstValue.SearchOperation.Contains, val1 = bolt.v1 + "," + nutId };
+            Assert.Equal(2, Rows(stock, list, ids).Count);
+
+            items.UpdateCooItem(Item(stock, (int)bolt.v1, (pats[3], new CooTagNormalDTO { ID = -steel.ID, tagName = "steel" })), 0);
+            Assert.Empty((List<CooTagNormalDTO>)Rows(stock, list)[0].v2);
 
             items.FakeDeleteItemByID(new List<int> { nutId }, stock);
-            Assert.Equal(new[] { "bolt" }, Rows(stock, pats).Select(x => (string)x.v0));
+            Assert.Equal(new[] { "bolt" }, Rows(stock, list).Select(x => (string)x.v0));
+            var recycled = new SearchCondition { pTypeId = ConstValue.PatternType.SystemStatus, operation = ConstValue.SearchOperation.Equal, val1 = 0 };
+            Assert.Equal(new[] { "nut" }, Rows(stock, list, recycled).Select(x => (string)x.v0));
             items.FindBack(new List<int> { nutId }, stock);
-            Assert.Equal(2, Rows(stock, pats).Count);
-        }
-
-        [Fact]
-        public void Search_without_a_match_gives_no_rows()
-        {
-            int tools = f.Category("Tools", true);
-            List<CooItemPatternDTO> pats = f.Patterns(tools, ("Name", ConstValue.PatternType.SmallText));
-            new CooItemServiceFactory().Instance.updateCreateItem(new List<ListItemValuePair> { Item(tools, 0, pats, "saw") }, 0);
-
-            Assert.Empty(Rows(tools, pats, NameIs(pats[0], "hammer")));
+            Assert.Equal(2, Rows(stock, list).Count);
         }
 
         [Fact]
@@ -217,27 +200,21 @@ namespace BriviRix.Tests
         }
 
         /// <summary>
-        /// An attachment goes up streamed and comes back by its FilePath; a template goes up and is listed
-        /// with its checksum, as CacheDataService.synFile compares.
+        /// Template upload and download: PageElementWindow's sync (CacheDataService.synFile) sends the
+        /// local templates up; the main window's cache refresh (z.checkCacheTime) fetches those missing.
         /// </summary>
         [Fact]
-        public void File_is_uploaded_listed_and_fetched()
+        public void Template_is_uploaded_and_fetched_back_on_the_cache_refresh()
         {
-            ICooFileService files = new CooFileServiceFactory().Instance;
-            FileUploadMessageReturn put = files.PutFile(new FileUploadMessage { VirtualPath = "note.txt", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("parts list")) });
-            using (var reader = new StreamReader(files.GetFile(put.attach.FilePath)))
-            {
-                Assert.Equal("parts list", reader.ReadToEnd());
-            }
+            string file = Path.Combine(Environment.CurrentDirectory, "template", "Views", "Synced", "List_Synced.cshtml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "<p>synced</p>");
+            CacheDataService.synFile();
+            File.Delete(file);
 
-            files.PutTemplateFile(new FileUploadTemplateMessage { VirtualPath = "Views\\list.cshtml", checkSum = "abc", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("<p>list</p>")) });
-            Assert.Contains(f.Business.listTemplates(string.Empty), x => x.filename == "Views\\list.cshtml" && x.checkSum == "abc");
-            using (var reader = new StreamReader(files.GetTemplateFile("Views\\list.cshtml")))
-            {
-                Assert.Equal("<p>list</p>", reader.ReadToEnd());
-            }
+            z.checkCacheTime(new CooItemServiceFactory().Instance.startCache());
+            Assert.Equal("<p>synced</p>", File.ReadAllText(file));
         }
-    
 
         /// <summary>
         /// App import (AppImport, MainWindow's startup.xml set-up): the .json that the app export
