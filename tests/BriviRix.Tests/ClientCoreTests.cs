@@ -134,7 +134,9 @@ namespace BriviRix.Tests
         public void Exported_rows_read_back_from_the_xlsx_with_status_names()
         {
             Seed();
-            var pats = Pats.Where(x => x.ID == 12 || x.ID == 13 || x.ID == 14).ToList();
+            // The state is a workflow status field here: read as a status id like a drop-down's.
+            var pats = Pats.Where(x => x.ID == 13 || x.ID == 14).ToList();
+            pats.Insert(0, new CooItemPatternDTO { ID = 12, pTypeId = ConstValue.PatternType.MultiSelectWord, pName = "State", eName = "state", categoryId = Cate });
             string item = "{\"v0\":\"7\",\"v1\":\"42\",\"v2\":\"hello\",\"v3\":0,\"v4\":null,\"v5\":0}";
             string file = Path.Combine(Path.GetTempPath(), "h5export_" + Guid.NewGuid().ToString("N") + ".xlsx");
 

@@ -762,7 +762,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             u = JsonConvert.DeserializeObject<cUser>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, u, null);
                         break;
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiSelectWord:
                         int Intv2 = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv2, null);
                         break;
