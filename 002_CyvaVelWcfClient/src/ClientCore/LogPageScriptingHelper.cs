@@ -126,7 +126,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case "mDatex1":
+                    case "mDate1":
                         {
                             if (string.IsNullOrWhiteSpace(x._Value) || !x._Value.IsDateTIme())
                             {
@@ -151,7 +151,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                             break;
                         }
-                    case "mDatex2":
+                    case "mDate2":
                         {
                             if (string.IsNullOrWhiteSpace(x._Value) || !x._Value.IsDateTIme())
                             {
@@ -172,14 +172,14 @@ namespace CyvaVel.WcfClient.ClientCore
 
                             break;
                         }
-                    case "upDatex1":
+                    case "upDate1":
                         {
                             if (string.IsNullOrWhiteSpace(x._Value) || !x._Value.IsDateTIme())
                             {
                                 break;
                             }
 
-                            // Same pairing for "upDate": upDatex1 fills val1 and upDatex2 fills
+                            // Same pairing for "upDate": upDate1 fills val1 and upDate2 fills
                             // val2 on one shared condition.
                             List<LogSearchCondition> e = lcs.Where(_x => _x.pname == "upDate").ToList();
                             if (e.Count > 0)
@@ -195,7 +195,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                             break;
                         }
-                    case "upDatex2":
+                    case "upDate2":
                         {
                             if (string.IsNullOrWhiteSpace(x._Value) || !x._Value.IsDateTIme())
                             {
