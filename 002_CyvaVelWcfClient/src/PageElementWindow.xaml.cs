@@ -131,9 +131,10 @@ namespace CyvaVel.WcfClient
 
         /// <summary>
         /// Generates the template of the chosen page by its page type: 10 list, 16 report,
-        /// 99/100/101 combined pages, 102 system page; the create page (15) and the edit page (2)
-        /// get a copy of CooTemplate\CreateWindow_Base / PopWindow_Base, which CreateWindow and
-        /// PopWindow read as CreateWindow_{pageName} / PopWindow_{pageName}.
+        /// 99/100/101 combined pages, 102 system page; the create page (15), the child create page
+        /// (19) and the edit page (2) get a copy of CooTemplate\CreateWindow_Base / PopWindow_Base,
+        /// which CreateWindow and PopWindow read as CreateWindow_{pageName} / PopWindow_{pageName};
+        /// the display page (8) gets View_{pageName} from CooTemplate\View_Base, which ViewFlow reads.
         /// </summary>
         private void makeTemplate()
         {
@@ -146,6 +147,12 @@ namespace CyvaVel.WcfClient
                 case 102: makeSysTemplate(); break;
                 case 15: copyBaseTemplate(cp, "CreateWindow"); break;
                 case 2: copyBaseTemplate(cp, "PopWindow"); break;
+                case 19:
+                    copyBaseTemplate(cp, "CreateWindow");
+                    break;
+                case 8:
+                    makeViewTemplate();
+                    break;
             }
         }
 
@@ -173,7 +180,7 @@ namespace CyvaVel.WcfClient
             {
                 Directory.CreateDirectory(Environment.CurrentDirectory + "\\template\\Views\\" + cd.eName + "\\");
             }
-            string view = string.Empty;
+            string view = File.ReadAllText(Environment.CurrentDirectory + "\\template\\Views\\CooTemplate\\View_Base.cshtml", Encoding.UTF8);
             string path = Environment.CurrentDirectory + "\\template\\Views\\" + cd.eName + "\\View_" + cp.pageName + ".cshtml";
             if (File.Exists(path))
             {
