@@ -47,6 +47,9 @@ namespace CyvaVel.WcfClient
             var host = RazorEngineFactory<RazorTemplateBase>.CreateRazorHostInAppDomain();
             host.Configuration.CompileToMemory = false;
             host.Configuration.TempAssemblyPath = S.BaseDirectory() + "asm\\";
+            // A combined page's part for page N (from its div id="__pN" to the next page's) takes its
+            // {Coo:..} tags with the views' "M." bound to that page's context __MN.
+            bodypart = Regex.Replace(bodypart, "<div id=\"__p(\\d+)\"[\\s\\S]*?(?=<div id=\"__p\\d+\"|$)", m => S.CooTagRelace(m.Value, Convert.ToInt32(m.Groups[1].Value)));
             bodypart = Stupid.ParseTemplate2(S.CooTagRelace(bodypart), subpats);
             using (StringReader sr = new StringReader(bodypart))
             {

@@ -14,7 +14,8 @@ namespace CyvaVel.WcfClient
     /// <summary>
     /// Display page ("展示页") of one record: renders
     /// template\Views\{category eName}\View_{pageName}.cshtml (PageElementWindow.makeViewTemplate)
-    /// with the ViewContext of the record's detail.
+    /// with the ViewContext of the record's detail; pats and patternMapping let the view read each
+    /// field through SR("__c" + ID).
     /// </summary>
     public partial class ViewFlow : MetroWindow
     {
@@ -41,6 +42,8 @@ namespace CyvaVel.WcfClient
                 var context = S.GetViewContext2(new CooItemServiceFactory().Instance.DetailCooItem(itemId, pageId, out joins, out actions), subpats, cateId);
                 context.pageName = page.UIname;
                 context.indexId = itemId;
+                context.pats = subpats;
+                context.patternMapping = subpats.ToDictionary(x => x.ID, x => subpats.IndexOf(x));
                 mainBrowser.NavigateToString(TemplatePage.Render(asb, context, nonBodyPart));
             }
             catch (Exception ex)

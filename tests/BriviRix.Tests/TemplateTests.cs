@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfClient;
@@ -68,17 +69,21 @@ namespace BriviRix.Tests
         }
 
         /// <summary>
-        /// The client reads the {Coo:..} tag templates at S.BaseDirectory() + "template/system/".
-        /// The program's base folder ends with a separator; the test runner's does not, so that
-        /// path lies beside the output folder: the tag templates are copied there.
+        /// The client reads the {Coo:..} tag templates at S.BaseDirectory() + "template/system/"
+        /// and TemplatePage the layouts under S.BaseDirectory() + "template/Views/". The program's
+        /// base folder ends with a separator; the test runner's does not, so those paths lie
+        /// beside the output folder: the tag templates and layouts are copied there.
         /// </summary>
         static TemplateTests()
         {
-            string system = S.BaseDirectory() + "template/system/";
-            Directory.CreateDirectory(system);
-            foreach (string f in Directory.GetFiles(Path.Combine(Tpl, "system")))
+            foreach (string dir in new[] { "system", "Views/Shared" })
             {
-                File.Copy(f, system + Path.GetFileName(f), true);
+                string target = S.BaseDirectory() + "template/" + dir + "/";
+                Directory.CreateDirectory(target);
+                foreach (string f in Directory.GetFiles(Path.Combine(Tpl, dir)))
+                {
+                    File.Copy(f, target + Path.GetFileName(f), true);
+                }
             }
         }
 
@@ -122,7 +127,7 @@ namespace BriviRix.Tests
                 "{\"v0\":\"6\",\"v1\":\"0\",\"v2\":\"world\",\"v3\":2,\"v4\":null,\"v5\":0}".MakeStupid(Pats),
             };
             context.R = new Dictionary<string, List<object>>();
-            context.pageStr = CustomPager.cpager(new IcustomPage { PageNumber = 1, PageSize = 10, totalCount = 2, TotalPages = 1, StatisticsSTR = "" }, "", "");
+            context.pageStr = CustomPager.cpager(new IcustomPage { PageNumber = 1, PageSize = 10, totalCount = 25, TotalPages = 3, StatisticsSTR = "" }, "", "");
 
             string html = Render(allText, context, b => Regex.Replace(b, Listing, m => Stupid.ParseTemplate2(m.Value, Pats), RegexOptions.IgnoreCase));
 
@@ -131,13 +136,18 @@ namespace BriviRix.Tests
             Assert.Contains("function updateTable(", html);
             Assert.Contains("function getChecked(", html);
             Assert.Contains("function cooChecked(", html);
+            // Paging and searching re-render only what ListWnd.RenderHtml(false) cuts out of the
+            // listing table and hands to updateTable: the page links are in it.
+            string update = Regex.Match(html, @"(?isx)(?<=<table[^>]*class=""listing[^>]*>)(?><table[^>]*>(?<Open>)|</table>(?<-Open>)|(?:(?!</?table\b).)*)*(?(Open)(?!))(?=</table>)").Value;
+            Assert.Contains("onclick=\"pageNumber(2)\"", update);
         }
 
         [Fact]
         public void The_create_form_from_CreateWindow_Base_renders_its_fields_and_callbacks()
         {
             // CreateWindow.dataPrepare: the category's patterns and the choices per field.
-            var context = new CreateContext { pats = Pats, cateId = Cate, pageName = "New order", listViewJoins = new List<CooViewJoinDTO>() };
+            // A child create page gets the parent record's id as rid (ListWnd.muSp_Click).
+            var context = new CreateContext { pats = Pats, cateId = Cate, pageName = "New order", listViewJoins = new List<CooViewJoinDTO>(), rid = 42 };
             context.source = new Dictionary<string, List<ComboBoxPairs>> { { "__c12", new List<ComboBoxPairs> { new ComboBoxPairs("请选择", Guid.Empty.ToString()), new ComboBoxPairs("Li", "u-li") } } };
 
             string html = Render(Base("CreateWindow_Base"), context, b => Stupid.ParseTemplate2(b, Pats));
@@ -145,11 +155,109 @@ namespace BriviRix.Tests
             Assert.Contains("<h3>New order</h3>", html);
             Assert.Matches(@"Title：</td><td>\s*<input type=""text"" name=""__c14"" />", html);
             Assert.Matches(@"<select name=""__c12"">[\s\S]*<option value=""u-li"">Li</option>", html);
-            Assert.Contains("OpenDlg('__c10')", html);
+            Assert.Contains("OpenDlg('__c12')", html);
+            // The parent link CreateUpdate reads; no Index field, whose "" makeClientItem can't convert.
+            Assert.Contains("<input type=\"hidden\" name=\"_sys_rid\" value=\"42\" />", html);
+            Assert.DoesNotContain("__c10", html);
             foreach (string f in new[] { "selectSource", "selectMultiSource", "selectMultiSourceVal", "setVal", "setUsers", "setHtmlContent", "setAttsAppend", "setAttsSingle", "setSelectVal", "setSelectValRegion" })
             {
                 Assert.Contains("function " + f + "(", html);
             }
+        }
+
+        [Fact]
+        public void A_generated_complex_page_and_the_display_base_render_every_field_with_no_Coo_tag_left()
+        {
+            ICooCacheManager cm = new IsolatedCacheManager();
+            if (!cm.IsSet("company"))
+            {
+                cm.SetP("company", 1);
+            }
+            string c = cm.Get<int>("company") + ":";
+            cm.SetP(c + "status", new List<CooStatusDTO> { new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" } });
+            cm.SetP(c + "cUsers", new List<cUser>());
+
+            // The category's fields, ordered by ID, and one record (v0..v9, then id, join, number).
+            var pats = new List<CooItemPatternDTO>
+            {
+                new CooItemPatternDTO { ID = 10, pTypeId = ConstValue.PatternType.Index, pName = "No", eName = "no", categoryId = Cate },
+                new CooItemPatternDTO { ID = 11, pTypeId = ConstValue.PatternType.CheckBox, pName = "Done", eName = "done", categoryId = Cate },
+                new CooItemPatternDTO { ID = 12, pTypeId = ConstValue.PatternType.MultiSelect, pName = "State", eName = "state", categoryId = Cate },
+                new CooItemPatternDTO { ID = 14, pTypeId = ConstValue.PatternType.SmallText, pName = "Title", eName = "title", categoryId = Cate },
+                new CooItemPatternDTO { ID = 15, pTypeId = ConstValue.PatternType.JoinMulti, pName = "Client", eName = "client", categoryId = Cate },
+                new CooItemPatternDTO { ID = 16, pTypeId = ConstValue.PatternType.Date, pName = "Due", eName = "due", categoryId = Cate },
+                new CooItemPatternDTO { ID = 18, pTypeId = ConstValue.PatternType.HTML, pName = "Body", eName = "body", categoryId = Cate },
+                new CooItemPatternDTO { ID = 20, pTypeId = ConstValue.PatternType.Attachments, pName = "Files", eName = "files", categoryId = Cate },
+                new CooItemPatternDTO { ID = 21, pTypeId = ConstValue.PatternType.NamePlus, pName = "Owner", eName = "owner", categoryId = Cate },
+                new CooItemPatternDTO { ID = 22, pTypeId = ConstValue.PatternType.Picture, pName = "Photo", eName = "photo", categoryId = Cate },
+            };
+            var mapping = pats.ToDictionary(x => x.ID, x => pats.IndexOf(x));
+            string item = "{\"v0\":\"5\",\"v1\":\"true\",\"v2\":\"7\",\"v3\":\"hello\",\"v4\":\"0\",\"v5\":\"2020-01-02\",\"v6\":\"x\","
+                + "\"v7\":[{\"ID\":3,\"Filename\":\"a.txt\",\"FilePath\":\"upload/a.txt\"}],\"v8\":{\"UserId\":\"" + Guid.Empty + "\",\"XingMing\":\"Li\"},\"v9\":null,\"v10\":0,\"v11\":null,\"v12\":0}";
+
+            // Complex_Base filled the way PageElementWindow.makeComplexTemplate fills it (window
+            // code, not runnable here) for a create page (99) with the children edit (2) and child
+            // create list (19): the context lines and each page's cells as
+            // ComplexCreateTemplateSingle, ComplexEditTemplateSingle and MakePart4STR write them,
+            // each tag name they emit once. (The edit list (20) is left out: its rows are read
+            // from ListContext2.C, a List<object>, so its own "@a.__cN" cells don't compile.)
+            string part1 = " CreateContext __M31 = __M.ctx(\"__p31\") as CreateContext; EditContext __M32 = __M.ctx(\"__p32\") as EditContext;"
+                + " CreateContext __M33 = __M.ctx(\"__p33\") as CreateContext;";
+            Func<string, string> cells = tags => string.Concat(tags.Split(' ').Select(t => "<td><span>" + t.Split('=')[0] + ":</span>{Coo:" + t.Replace("=", " ") + "} </td>"));
+            string single = "<div id=\"__p{0}\" class=\"page\" tag=\"single\"  meta=\"\" > <table width=\"100%\" class=\"createTable\"><tbody><tr><th colspan=3>@__M{0}.pageName</th></tr><tr>{1}</tr></tbody></table></div>";
+            string rows = "<tr>" + cells("rccheckbox=__c11 rcselect=__c12 rctext=__c14 rctextJoin=__j15,__cc501 rctextMultiJoin=__j15,__cc501 rcdatebox=__c16 rceditor=__c18 cmattachment=__c20 cattachment=__c22 ctextParent=__j15,__cc501 cmultiSelect=__c12")
+                + "<td><a href='javascript:void(0);' onclick='delRow(this)'>删除</a></td></tr>";
+            string part2 = string.Format(single, 31, cells("ccheckbox=__c11 cselect=__c12 ctext=__c14 ctextJoin=__j15,__cc501 cdatebox=__c16 ceditor=__c18 cmattachment=__c20 cattachment=__c22 ctextParent=__j15,__cc501 cmultiSelect=__c12"))
+                + "<input type=\"hidden\"  tag=\"edit\" id=\"_sys_rid\" value=\"@__M.rid\" name=\"_sys_rid\" />"
+                + string.Format(single, 32, cells("checkbox=__c11 eselect=__c12 eselectUser=__c21 etext=__c14 etextMultiJoin=__j15,__cc501 etextJoin=__j15,__cc501 edatebox=__c16 eeditor=__c18 mattachment=__c20 attachment=__c22 etextParent=__j15,__cc501 multiSelect=__c12"))
+                + "<div id=\"__p33\" class=\"page\" meta=\"\" tag=\"list\" ><table id=\"table_33\"><tr><th>New</th></tr>" + rows + "</table></div>";
+            string template = Base("Complex_Base");
+            template = Regex.Replace(template, @"(<\!--part1-->)[\s\n]*?\1", "<!--part1-->" + part1 + "<!--part1-->", RegexOptions.IgnoreCase);
+            template = Regex.Replace(template, @"(<\!--part2-->)[\s\n]*?\1", "<!--part2-->" + part2 + "<!--part2-->", RegexOptions.IgnoreCase);
+            string path = Path.Combine(Tpl, "Complex_T14.cshtml");
+            File.WriteAllText(path, template);
+
+            // ComplexWnd.PageContext (window code): create pages get a CreateContext, edit pages
+            // S.GetEditContext of the record with its joins.
+            var joins = new List<CooItemJoinDTO> { new CooItemJoinDTO { baseId = 5, joinCategoryId = 77, joinId = 9 } };
+            var viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = Cate, joinCategoryId = 77, joinPatternId = 15 } };
+            var ec = S.GetEditContext(item, new Dictionary<int, List<string>>(), pats, Cate, new Dictionary<int, List<CooItemPatternDTO>>());
+            ec.pats = pats;
+            ec.patternMapping = mapping;
+            ec.pageName = "Edit";
+            ec.outJoins = joins;
+            ec.cateId = Cate;
+            ec.indexId = 5;
+            ec.listViewJoins = viewJoins;
+            Func<string, CreateContext> create = name => new CreateContext { pats = pats, patternMapping = mapping, source = new Dictionary<string, List<ComboBoxPairs>>(), listViewJoins = viewJoins, pageName = name, cateId = Cate, rid = 5 };
+            var context = new ComplexContext { ctxList = new Dictionary<string, object> { { "__p31", create("New") }, { "__p32", ec }, { "__p33", create("Lines") } }, pageName = "New", rid = 5 };
+
+            string nonBodyPart;
+            Assembly asb = TemplatePage.Compile(path, Cate, 1431, pats, out nonBodyPart);
+            Assert.NotNull(asb);
+            string html = TemplatePage.Render(asb, context, nonBodyPart);
+
+            Assert.DoesNotContain("{Coo:", html);
+            Assert.Contains("<option value=\"7\" selected=\"selected\">Open</option>", html);
+            Assert.Contains("<input type=\"text\" name=\"__c14\" value=\"hello\" />", html);
+            Assert.Contains("<input type=\"text\" name=\"__j15\" value=\"9\" /> <a href=\"#\" onclick=\"window.external.SelectPop('__j15', '__cc501', true, '', '');return false;\">", html);
+            Assert.Matches(@"<ul id=""att__c20""> <li tag=""3""><img [^>]*/100/a.txt""\s*/> a.txt</li>", html);
+
+            // ViewFlow: the display base with S.GetViewContext2 of the record and the fields.
+            var vc = S.GetViewContext2(item, pats, Cate);
+            vc.pageName = "Order";
+            vc.indexId = 5;
+            vc.pats = pats;
+            vc.patternMapping = mapping;
+            asb = TemplatePage.Compile(Path.Combine(Tpl, "Views", "CooTemplate", "View_Base.cshtml"), Cate, 1432, pats, out nonBodyPart);
+            Assert.NotNull(asb);
+            html = TemplatePage.Render(asb, vc, nonBodyPart);
+
+            Assert.DoesNotContain("{Coo:", html);
+            Assert.Contains("<h3>Order</h3>", html);
+            Assert.Matches(@"State：</td><td>\s*Open\s*</td>[\s\S]*Title：</td><td>\s*hello\s*</td>", html);
+            Assert.Matches(@"Owner：</td><td>\s*Li\s*</td>", html);
+            Assert.Contains("a.txt</span>", html);
         }
 
         [Fact]
