@@ -253,7 +253,7 @@ namespace CyvaVel.WcfClient
 
                     case (int)ConstValue.PatternType.Tag:
                         part2STR = part2STR + "<td >" + c.pName + ":<br/>@{\r\n                                                            " +
-                                                            @"var _" + c.eName + @"_tag = (List<CooTagNormalListDTO>)(__M" + cp.ID + ".C.__c" + c.ID + @");
+                                                            @"var _" + c.eName + @"_tag = (List<CooTagNormalDTO>)(__M" + cp.ID + ".C.__c" + c.ID + @");
                                                             foreach (var b in _" + c.eName + @"_tag)
                                                             {                            
                                                                 <span class=""vtag"">  @b.tagName </span>                          

@@ -137,7 +137,8 @@ namespace BriviRix.Tests
             // The state is a workflow status field here: read as a status id like a drop-down's.
             var pats = Pats.Where(x => x.ID == 13 || x.ID == 14).ToList();
             pats.Insert(0, new CooItemPatternDTO { ID = 12, pTypeId = ConstValue.PatternType.MultiSelectWord, pName = "State", eName = "state", categoryId = Cate });
-            string item = "{\"v0\":\"7\",\"v1\":\"42\",\"v2\":\"hello\",\"v3\":0,\"v4\":null,\"v5\":0}";
+            pats.Add(new CooItemPatternDTO { ID = 17, pTypeId = ConstValue.PatternType.Tag, pName = "Tags", eName = "tags", categoryId = Cate });
+            string item = "{\"v0\":\"7\",\"v1\":\"42\",\"v2\":\"hello\",\"v3\":[{\"ID\":3,\"tagName\":\"red\"},{\"ID\":4,\"tagName\":\"big\"}],\"v4\":0,\"v5\":null,\"v6\":0}";
             string file = Path.Combine(Path.GetTempPath(), "h5export_" + Guid.NewGuid().ToString("N") + ".xlsx");
 
             new ExcelExport().ExportDynamicList(new List<object> { item.MakeStupid(pats) }, pats, file);
@@ -146,8 +147,8 @@ namespace BriviRix.Tests
             {
                 var rows = doc.WorkbookPart.WorksheetParts.First().Worksheet.GetFirstChild<SheetData>().Elements<Row>()
                     .Select(r => r.Elements<Cell>().Select(x => x.CellValue.Text).ToArray()).ToList();
-                Assert.Equal(new[] { "State", "Qty", "Title" }, rows[0]);
-                Assert.Equal(new[] { "Open", "42", "hello" }, rows[1]);
+                Assert.Equal(new[] { "State", "Qty", "Title", "Tags" }, rows[0]);
+                Assert.Equal(new[] { "Open", "42", "hello", "red,big" }, rows[1]);
             }
             File.Delete(file);
         }

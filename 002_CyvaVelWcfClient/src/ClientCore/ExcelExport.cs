@@ -115,7 +115,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 value = tempJoin.Value != null ? tempJoin.Value.joinId.ToString() : "";
                                 break;
                             case 17://标签                               
-                                List<CooTagNormalListDTO> tempTags = (List<CooTagNormalListDTO>)obj.GetType().GetProperty("v" + patIndexs[pats[j].ID]).GetValue(item, null);
+                                List<CooTagNormalDTO> tempTags = (List<CooTagNormalDTO>)obj.GetType().GetProperty("v" + patIndexs[pats[j].ID]).GetValue(item, null);
                                 value = string.Empty;
                                 // A null tag list throws here; an empty list leaves the cell
                                 // empty.

@@ -177,7 +177,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         case 17:
                             // Tag names are joined with commas; Trim drops only the trailing
                             // comma, so an empty list gives an empty string.
-                            var tags = (List<CooTagNormalListDTO>)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
+                            var tags = (List<CooTagNormalDTO>)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             regVal = "";
                             foreach (var t in tags)
                             {
