@@ -138,13 +138,13 @@ namespace CyvaVel.WcfClient
 
         private EventHandler<LWNEventArgs> cgm;
 
-        /// <summary>
-        /// 内容部分初始化（此处为项从属视图顺序）-2017-03-28
-        /// </summary>
         public void Dispose()
         {
         }
 
+        /// <summary>
+        /// 内容部分初始化（此处为项从属视图顺序）-2017-03-28
+        /// </summary>
         private void ItemOrderInit()
         {
             // 集合： 16 栏目分类、 3 人员、 4 职务、 6 单位  、 2  时间

@@ -80,13 +80,13 @@ namespace CyvaVel.WcfClient
         {
 
         }
-        /// <summary>
-        ///  加载Order下拉框
-        /// </summary>
         public void Dispose()
         {
         }
 
+        /// <summary>
+        ///  加载Order下拉框
+        /// </summary>
         private void ItemOrderInit() {
             // Only patterns whose pTypeId is in this set are offered for sorting; a pattern with a
             // null pTypeId is never included.
