@@ -12,9 +12,6 @@ namespace CyvaVel.WcfCommon.DTO
         public int ID { get; set; }
 
         [DataMember]
-        public string IputType { get; set; }
-
-        [DataMember]
         public int? categoryId { get; set; }
 
         [DataMember]
@@ -22,9 +19,6 @@ namespace CyvaVel.WcfCommon.DTO
 
         [DataMember]
         public bool? disabled { get; set; }
-
-        [DataMember]
-        public string displayName { get; set; }
 
         [DataMember]
         public string eName { get; set; }
@@ -49,9 +43,6 @@ namespace CyvaVel.WcfCommon.DTO
 
         [DataMember]
         public bool? required { get; set; }
-
-        [DataMember]
-        public string unifiedAuthenticationGuid { get; set; }
 
         [DataMember]
         public string validator { get; set; }

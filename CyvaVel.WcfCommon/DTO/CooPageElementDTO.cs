@@ -15,9 +15,6 @@ namespace CyvaVel.WcfCommon.DTO
         public int? categoryId { get; set; }
 
         [DataMember]
-        public string className { get; set; }
-
-        [DataMember]
         public string content { get; set; }
 
         [DataMember]
@@ -31,9 +28,6 @@ namespace CyvaVel.WcfCommon.DTO
 
         [DataMember]
         public int? patternId { get; set; }
-
-        [DataMember]
-        public string someValue { get; set; }
 
         [DataMember]
         public int? rtTypeId { get; set; }

@@ -15,9 +15,6 @@ namespace CyvaVel.WcfCommon.DTO
         public int? categoryId { get; set; }
 
         [DataMember]
-        public int? id_CooItem { get; set; }
-
-        [DataMember]
         public int? joinCategoryId { get; set; }
 
         [DataMember]

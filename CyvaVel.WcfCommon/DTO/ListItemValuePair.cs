@@ -12,9 +12,6 @@ namespace CyvaVel.WcfCommon.DTO
         public int categoryId { get; set; }
 
         [DataMember]
-        public string itemID { get; set; }
-
-        [DataMember]
         public int itemId { get; set; }
 
         [DataMember]

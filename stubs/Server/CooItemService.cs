@@ -274,12 +274,7 @@ namespace CyvaVel.Server
         {
             lock (Store.Sync)
             {
-                int id = pair.itemId;
-                if (id == 0 && !string.IsNullOrEmpty(pair.itemID))
-                {
-                    int.TryParse(pair.itemID, out id);
-                }
-                Item item = Store.Table("Item").Cast<Item>().FirstOrDefault(x => x.ID == id && Store.Mine(x));
+                Item item = Store.Table("Item").Cast<Item>().FirstOrDefault(x => x.ID == pair.itemId && Store.Mine(x));
                 if (item == null)
                 {
                     item = new Item { categoryId = pair.categoryId };
