@@ -53,10 +53,6 @@ namespace TidyManaged
 
         public string Save()
         {
-            if (html == null)
-            {
-                CleanAndRepair();
-            }
             HtmlNode body = html.DocumentNode.SelectSingleNode("//body");
             if (OutputBodyOnly == AutoBool.Yes && body != null)
             {
