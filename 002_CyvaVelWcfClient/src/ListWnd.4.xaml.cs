@@ -85,7 +85,7 @@ namespace CyvaVel.WcfClient
             if (subpats.Any(x => x.pTypeId == (short)ConstValue.PatternType.Tag))
             {
                 CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
-                // Tags are editable only when the column auth equals LabelAdd exactly, while
+                // Tags are editable only when the column auth equals ReadWrite exactly, while
                 // removal below accepts any level at or above it.
                 if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) == (int)ConstValue.ColumnAuth.ReadWrite)
                 {

@@ -65,7 +65,8 @@ namespace CyvaVel.WcfClient {
             }
             var tempPage = ClientCore.CacheDataService.listCooPageDTOs(cateId).Find(x => x.ID == pageId);
 
-            // Only the first row's script is test-run, with no search conditions.
+            // Only the first row's script is test-run: a statistics script with no search
+            // conditions, a search script with the conditions its {n} marks name.
             if (tempPage.pageType == (short)ConstValue.PageType.ListStatistics && pageEventList.Count > 0) {
                 bool isok = cisf.Instance.TestListCooItem(new List<SearchCondition>(), cateId, ClientCore.CacheDataService.listPatternDTOs(cateId), new List<CooViewJoinDTO> { }, pageId, pageEventList[0].eventSource);
                 if (!isok) {

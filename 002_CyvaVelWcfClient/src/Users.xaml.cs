@@ -136,7 +136,6 @@ namespace CyvaVel.WcfClient
             List<UserViewDTO> l = this.bsf.Instance.listUserView(string.Empty);
             this.listRs = this.bsf.Instance.listRolesDTO(string.Empty);
             {
-              // The cast throws if a UserId is null.
               var l2 = l.Select(c => new UserViewDTO2 { IsApproved = c.IsApproved, UserId = c.UserId, UserName = c.UserName.XHeader(), xingming=c.xingming, Password = "***", roleNames = this.GetUserRoleNames((Guid)c.UserId), departmentId=c.departmentId }).ToList();
               // The snapshot is a separate copy, so grid edits leave it as it was for submit_Click
               // to compare against.

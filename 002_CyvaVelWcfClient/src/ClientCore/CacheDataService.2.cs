@@ -228,8 +228,6 @@ namespace CyvaVel.WcfClient.ClientCore
         public static CompanyDTO GetCurrentAdmin()
         {
             CompanyDTO cd;
-            // The cache key uses Idcompany() rather than the companyId field used by every other
-            // key in this class.
             var id = Idcompany();
              cd = idCM.GetP<CompanyDTO>(id+":currentCompanyGuid", () =>
             {

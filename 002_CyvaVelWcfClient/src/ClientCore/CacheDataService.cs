@@ -160,8 +160,8 @@ namespace CyvaVel.WcfClient.ClientCore
         {
             List<CooPageDTO> lcp = new List<CooPageDTO>();
             // Pages, tags, page permissions and users are each cached under "<companyId>:<Name>".
-            // The service is only asked on a miss, so server changes are not seen until that entry
-            // is cleared.
+            // The service is only asked on a miss; z.checkCacheTime replaces an entry when the
+            // server's time for it changes.
             lcp =idCM.GetP( companyId.ToString() + ":Page", () =>
                 {
                     lcp= bsf.Instance.listCooPages(string.Empty);
