@@ -150,8 +150,8 @@ namespace CyvaVel.WcfClient
             var newViews = bsf.Instance.listViewList(string.Empty);
             var viewMap = oldViews.ToDictionary(x => x.Key, x => newViews.Find(v => v.pageId == x.Value.p && v.panelName == x.Value.panelName).ID);
             var viewItems = JsonConvert.DeserializeObject<List<CooViewItemDTO>>(dic["c12"])
-                .Where(x => viewMap.ContainsKey(x.viewId) && patMap.ContainsKey(x.patternId)).ToList();
-            viewItems.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; x.viewId = viewMap[x.viewId]; x.patternId = patMap[x.patternId]; });
+                .Where(x => viewMap.ContainsKey(x.viewId ?? 0) && patMap.ContainsKey(x.patternId ?? 0)).ToList();
+            viewItems.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; x.viewId = viewMap[x.viewId.Value]; x.patternId = patMap[x.patternId.Value]; });
             bsf.Instance.BulkAdapterViewItems(viewItems, new List<CooViewItemDTO>(), new List<int>());
 
             // view joins inside the app: by name for the caller, and relinked
@@ -175,9 +175,9 @@ namespace CyvaVel.WcfClient
             tags.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; });
             bsf.Instance.BulkAdapterTagAuths(tags, new List<CooTagAuthDTO>(), new List<int>());
             var flows = JsonConvert.DeserializeObject<List<CyvaVelFlowDTO>>(dic["c17"])
-                .Where(x => role(x.roleId) != null && statMap.ContainsKey(x.tagId1) && statMap.ContainsKey(x.tagId2)).ToList();
+                .Where(x => role(x.roleId) != null && statMap.ContainsKey(x.tagId1 ?? 0) && statMap.ContainsKey(x.tagId2 ?? 0)).ToList();
             flows.ForEach(x => { x.ID = 0; x.categoryId = cateMap[x.categoryId]; x.roleId = role(x.roleId).RoleId; });
-            flows.ForEach(x => { x.tagId1 = statMap[x.tagId1]; x.tagId2 = statMap[x.tagId2]; });
+            flows.ForEach(x => { x.tagId1 = statMap[x.tagId1.Value]; x.tagId2 = statMap[x.tagId2.Value]; });
             bsf.Instance.BulkAdapterWorkFlow(flows, new List<CyvaVelFlowDTO>(), new List<int>());
         }
     }

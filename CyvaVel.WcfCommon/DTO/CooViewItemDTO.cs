@@ -18,10 +18,10 @@ namespace CyvaVel.WcfCommon.DTO
         public string itemProperty { get; set; }
 
         [DataMember]
-        public int patternId { get; set; }
+        public int? patternId { get; set; }
 
         [DataMember]
-        public int viewId { get; set; }
+        public int? viewId { get; set; }
 
         [DataMember]
         public int? vorder { get; set; }

@@ -18,9 +18,9 @@ namespace CyvaVel.WcfCommon.DTO
         public Guid? roleId { get; set; }
 
         [DataMember]
-        public int tagId1 { get; set; }
+        public int? tagId1 { get; set; }
 
         [DataMember]
-        public int tagId2 { get; set; }
+        public int? tagId2 { get; set; }
     }
 }
