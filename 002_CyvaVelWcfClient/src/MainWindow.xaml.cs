@@ -179,7 +179,17 @@ namespace CyvaVel.WcfClient
             // config.json lists the compiled templates that InitAsm reloads on the next start.
             if (GlobalAssemblies.Instance.asmList.Count > 0)
             {
-                File.WriteAllText(S.BaseDirectory() + "asm\\config.json", JsonConvert.SerializeObject(GlobalAssemblies.Instance.asmList.Select(x => new { x.asmName, x.asmDllPath, x.asmPath, x.categoryId, x.pageId, x.lastUpdateTime, x.sysASMid })), System.Text.Encoding.UTF8);
+                var asms = GlobalAssemblies.Instance.asmList.Select(x => new
+                {
+                    x.asmName,
+                    x.asmDllPath,
+                    x.asmPath,
+                    x.categoryId,
+                    x.pageId,
+                    x.lastUpdateTime,
+                    x.sysASMid
+                });
+                File.WriteAllText(S.BaseDirectory() + "asm\\config.json", JsonConvert.SerializeObject(asms), System.Text.Encoding.UTF8);
             }
             if (applyUpdates)
             {

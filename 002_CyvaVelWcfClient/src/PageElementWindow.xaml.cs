@@ -141,14 +141,26 @@ namespace CyvaVel.WcfClient
             CooPageDTO cp = pageList.Find(x => x.ID == this.pageId);
             switch (cp.pageType)
             {
-                case 10: makeListTemplate(); break;
-                case 16: makeReportTemplate(); break;
-                case 99: case 100: case 101: makeComplexTemplate(); break;
-                case 102: makeSysTemplate(); break;
-                case 15: copyBaseTemplate(cp, "CreateWindow"); break;
-                case 2: copyBaseTemplate(cp, "PopWindow"); break;
+                case 10:
+                    makeListTemplate();
+                    break;
+                case 16:
+                    makeReportTemplate();
+                    break;
+                case 99:
+                case 100:
+                case 101:
+                    makeComplexTemplate();
+                    break;
+                case 102:
+                    makeSysTemplate();
+                    break;
+                case 15:
                 case 19:
                     copyBaseTemplate(cp, "CreateWindow");
+                    break;
+                case 2:
+                    copyBaseTemplate(cp, "PopWindow");
                     break;
                 case 8:
                     makeViewTemplate();

@@ -228,9 +228,18 @@ namespace CyvaVel.WcfClient {
             List<int> oldIdList = pageElementList.Select(x => x.ID).Distinct().ToList();
             List<int> newIdList = newList.Select(x => x.ID).Distinct().ToList();
             List<int> idLists = newIdList.Except(oldIdList).ToList();
-            var addList = pageElementList.Where(x => x.ID == 0).ToList();
-            addList.ForEach(x => { x.categoryId = cateId; x.UserId = CacheDataService.GetCurrentUser(); x.MetaData = string.Empty; });
-            var editList = pageElementList.Where(x => x.ID > 0 && !originalList.Any(o => o.ID == x.ID && o.pageId == x.pageId && o.navigateName == x.navigateName && o.times == x.times)).ToList();
+            List<CooNavigateTagDTO> addList = pageElementList.Where(x => x.ID == 0).ToList();
+            foreach (CooNavigateTagDTO item in addList) {
+                item.categoryId = cateId;
+                item.UserId = CacheDataService.GetCurrentUser();
+                item.MetaData = string.Empty;
+            }
+            List<CooNavigateTagDTO> editList = new List<CooNavigateTagDTO>();
+            foreach (CooNavigateTagDTO item in pageElementList.Where(x => x.ID > 0)) {
+                if (!originalList.Any(x => x.ID == item.ID && x.pageId == item.pageId && x.navigateName == item.navigateName && x.times == item.times)) {
+                    editList.Add(item);
+                }
+            }
             if (addList.Count + editList.Count + idLists.Count > 0) {
                 bsf.Instance.BulkAdapterNavigate(addList, editList, idLists);
             }
