@@ -37,10 +37,23 @@ namespace CyvaVel.Server
                     message = "用户名已存在";
                     return false;
                 }
-                var user = new UserViewDTO { UserId = Guid.NewGuid(), UserName = fullName, Password = password, IsApproved = true, xingming = userName };
+                var user = new UserViewDTO
+                {
+                    UserId = Guid.NewGuid(),
+                    UserName = fullName,
+                    Password = password,
+                    IsApproved = true,
+                    xingming = userName
+                };
                 if (company.sadmin == null)
                 {
-                    var admin = new CooItemRoleDTO { RoleId = Guid.NewGuid(), RoleName = company.ID + ":admin", Description = string.Empty, companyId = company.ID };
+                    var admin = new CooItemRoleDTO
+                    {
+                        RoleId = Guid.NewGuid(),
+                        RoleName = company.ID + ":admin",
+                        Description = string.Empty,
+                        companyId = company.ID
+                    };
                     Store.Table("Role").Add(admin);
                     user.roleNames = "admin";
                     company.sadmin = user.UserId;
@@ -58,7 +71,8 @@ namespace CyvaVel.Server
             {
                 companyId = 0;
                 Company company = Store.Table("Company").Cast<Company>().FirstOrDefault(x => x.cname == companyName);
-                if (company == null || !Store.Table("User").Any(x => ((UserViewDTO)x).UserName == company.ID + ":" + userName && ((UserViewDTO)x).Password == password))
+                if (company == null || !Store.Table("User").Any(x => ((UserViewDTO)x).UserName == company.ID + ":" + userName
+                    && ((UserViewDTO)x).Password == password))
                 {
                     return false;
                 }

@@ -21,7 +21,12 @@ namespace CyvaVel.Server
         public FileUploadMessageReturn PutFile(FileUploadMessage request)
         {
             string name = Path.GetFileName(request.VirtualPath.Replace('\\', '/'));
-            var attach = new AttachmentDTO { Filename = name, Ext = Path.GetExtension(name), FilePath = "upload/" + Guid.NewGuid().ToString("N") + Path.GetExtension(name) };
+            var attach = new AttachmentDTO
+            {
+                Filename = name,
+                Ext = Path.GetExtension(name),
+                FilePath = "upload/" + Guid.NewGuid().ToString("N") + Path.GetExtension(name)
+            };
             attach.ContentSize = (int)Save(attach.FilePath, request.DataStream);
             Store.Bulk("File", new List<AttachmentDTO> { attach }, null, null);
             return new FileUploadMessageReturn { attach = attach };

@@ -36,7 +36,8 @@ namespace CyvaVel.Server
 
         public bool CheckUnique(string value, CooItemPatternDTO pattern, int itemId)
         {
-            return !Items(pattern.categoryId ?? 0).Any(x => x.ID != itemId && x.values.ContainsKey(pattern.ID) && Convert.ToString(x.values[pattern.ID]) == value);
+            return !Items(pattern.categoryId ?? 0).Any(x => x.ID != itemId && x.values.ContainsKey(pattern.ID)
+                && Convert.ToString(x.values[pattern.ID]) == value);
         }
 
         public bool CreateMSG(CooMessageRWDTO message, List<CooTagAuthListDTO> authTags)
@@ -59,7 +60,8 @@ namespace CyvaVel.Server
         /// </summary>
         public List<CooMessageRWDTO> SingleMessage(int messageId, bool flag)
         {
-            List<CooMessageRWDTO> list = Store.List<CooMessageRWDTO>("Message").Where(x => x.ID == messageId || x.parentId == messageId).OrderBy(x => x.ID).ToList();
+            List<CooMessageRWDTO> list = Store.List<CooMessageRWDTO>("Message")
+                .Where(x => x.ID == messageId || x.parentId == messageId).OrderBy(x => x.ID).ToList();
             if (flag)
             {
                 list.ForEach(x => x.isRead = true);
@@ -82,7 +84,8 @@ namespace CyvaVel.Server
         public CooMessageRWListDTO ListCooMessage(List<LogSearchCondition> conditions, int cateId, int pageIndex, int pageSize)
         {
             List<CooMessageRWDTO> all = Store.List<CooMessageRWDTO>("Message");
-            List<CooMessageRWDTO> list = all.Where(x => x.parentId == 0 && (cateId == 0 || x.categoryId == cateId) && Match(x, conditions)).OrderByDescending(x => x.ID).ToList();
+            List<CooMessageRWDTO> list = all.Where(x => x.parentId == 0 && (cateId == 0 || x.categoryId == cateId) && Match(x, conditions))
+                .OrderByDescending(x => x.ID).ToList();
             list.ForEach(x => x.mCount = all.Count(y => y.parentId == x.ID));
             return new CooMessageRWListDTO
             {
@@ -128,13 +131,16 @@ namespace CyvaVel.Server
             return item == null ? new List<CyvaVelFlowLogDTO>() : item.flows;
         }
 
-        public DynamicPage ListCooItem(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, out Dictionary<string, string> joinItems, int statisticPageId, int pageId)
+        public DynamicPage ListCooItem(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize,
+            List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, out Dictionary<string, string> joinItems,
+            int statisticPageId, int pageId)
         {
             joinItems = new Dictionary<string, string>();
             return List(conditions, cateId, pageIndex, pageSize, patterns);
         }
 
-        public DynamicPage ListCooItem2(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, out Dictionary<string, List<string>> dict, int pageId, Dictionary<int, List<SearchCondition>> relatedConditions)
+        public DynamicPage ListCooItem2(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize,
+            out Dictionary<string, List<string>> dict, int pageId, Dictionary<int, List<SearchCondition>> relatedConditions)
         {
             dict = new Dictionary<string, List<string>>();
             return List(conditions, cateId, pageIndex, pageSize, PagePatterns(pageId));
@@ -145,7 +151,8 @@ namespace CyvaVel.Server
         /// j-th group condition in findex order (as ReportWnd reads them), its value for a field and the
         /// group's record count for the calculated column (pattern 0).
         /// </summary>
-        public List<string> ListCooItemGroup(List<SearchCondition> conditions, int pTypeId, List<CooViewJoinDTO> viewJoins, int statisticPageId, int pageIndex, int pageSize, List<GroupCondition> groupConditions)
+        public List<string> ListCooItemGroup(List<SearchCondition> conditions, int pTypeId, List<CooViewJoinDTO> viewJoins,
+            int statisticPageId, int pageIndex, int pageSize, List<GroupCondition> groupConditions)
         {
             List<GroupCondition> columns = (groupConditions ?? new List<GroupCondition>()).OrderBy(x => x.findex).ToList();
             List<int> fields = columns.Where(x => x.patternId != 0).Select(x => x.patternId).ToList();
@@ -159,7 +166,8 @@ namespace CyvaVel.Server
             foreach (IGrouping<string, Item> g in items.GroupBy(x => string.Join(",", fields.Select(p => Json(x.values[p])))))
             {
                 Item first = g.First();
-                IEnumerable<string> values = columns.Select((c, j) => "\"v" + j + "\":" + (c.patternId == 0 ? g.Count().ToString() : Json(first.values[c.patternId])));
+                IEnumerable<string> values = columns.Select((c, j) => "\"v" + j + "\":"
+                    + (c.patternId == 0 ? g.Count().ToString() : Json(first.values[c.patternId])));
                 rows.Add("{" + string.Join(",", values) + "}");
             }
             return Page(rows, pageIndex, pageSize);
@@ -170,12 +178,14 @@ namespace CyvaVel.Server
             return Items(cateId).Count;
         }
 
-        public bool TestListCooItem(List<SearchCondition> conditions, int cateId, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, int pageId, string eventSource)
+        public bool TestListCooItem(List<SearchCondition> conditions, int cateId, List<CooItemPatternDTO> patterns,
+            List<CooViewJoinDTO> viewJoins, int pageId, string eventSource)
         {
             return EventFits(eventSource, conditions, patterns);
         }
 
-        public bool TestSearch(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, int pageId, string eventSource)
+        public bool TestSearch(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize,
+            List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, int pageId, string eventSource)
         {
             return EventFits(eventSource, conditions, patterns);
         }
@@ -209,7 +219,8 @@ namespace CyvaVel.Server
         /// <summary>
         /// values holds the changed fields per record id; updateList whole records. An empty answer is success.
         /// </summary>
-        public string bulkUpdateItem(Dictionary<int, List<ItemValuePair>> values, int cateId, List<ListItemValuePair> updateList, int pageId)
+        public string bulkUpdateItem(Dictionary<int, List<ItemValuePair>> values, int cateId, List<ListItemValuePair> updateList,
+            int pageId)
         {
             foreach (KeyValuePair<int, List<ItemValuePair>> v in values ?? new Dictionary<int, List<ItemValuePair>>())
             {
@@ -251,7 +262,11 @@ namespace CyvaVel.Server
         /// </summary>
         public List<CooCacheTimeDTO> startCache()
         {
-            return CacheTables.Select(x => new CooCacheTimeDTO { cacheName = x.Key, cacheTime = x.Value.Max(t => Store.Changed(t)) }).ToList();
+            return CacheTables.Select(x => new CooCacheTimeDTO
+            {
+                cacheName = x.Key,
+                cacheTime = x.Value.Max(t => Store.Changed(t))
+            }).ToList();
         }
 
         /// <summary>
@@ -288,12 +303,14 @@ namespace CyvaVel.Server
                     item.values.TryGetValue(v.patternId, out old);
                     item.values[v.patternId] = Readable(v, old, item.categoryId);
                     int status;
-                    if (v.ptyeId == ConstValue.PatternType.MultiSelectWord && int.TryParse(Convert.ToString(v.value), out status) && Convert.ToString(old) != Convert.ToString(v.value))
+                    if (v.ptyeId == ConstValue.PatternType.MultiSelectWord && int.TryParse(Convert.ToString(v.value), out status)
+                        && Convert.ToString(old) != Convert.ToString(v.value))
                     {
                         item.flows.Add(new CyvaVelFlowLogDTO { logTime = DateTime.Now, logUser = Store.UserId, tagId1 = status });
                     }
                 }
-                string text = "[" + string.Join(",", list.Select(v => "{\"patternId\":" + v.patternId + ",\"ptyeId\":" + v.ptyeId + ",\"value\":" + Json(v.value) + "}")) + "]";
+                string text = "[" + string.Join(",", list.Select(v => "{\"patternId\":" + v.patternId + ",\"ptyeId\":" + v.ptyeId
+                    + ",\"value\":" + Json(v.value) + "}")) + "]";
                 item.logs.Add(new CooItemLogDTO { LogTime = DateTime.Now, Loguser = Store.UserId, Logtxt = text });
             }
         }
@@ -308,13 +325,15 @@ namespace CyvaVel.Server
             switch (v.ptyeId)
             {
                 case ConstValue.PatternType.NamePlus:
-                    UserViewDTO user = Store.Table("User").Cast<UserViewDTO>().FirstOrDefault(x => x.UserId.ToString() == Convert.ToString(v.value));
+                    UserViewDTO user = Store.Table("User").Cast<UserViewDTO>()
+                        .FirstOrDefault(x => x.UserId.ToString() == Convert.ToString(v.value));
                     return user == null ? null : BusinessService.CUser(user);
                 case ConstValue.PatternType.Picture:
                     return Store.List<AttachmentDTO>("File").FirstOrDefault(x => x.ID == Convert.ToInt32(v.value));
                 case ConstValue.PatternType.Attachments:
                     var files = new List<AttachmentDTO>(old as List<AttachmentDTO> ?? new List<AttachmentDTO>());
-                    files.AddRange(Store.List<AttachmentDTO>("File").Where(x => x.ID == Convert.ToInt32(v.value) && !files.Any(f => f.ID == x.ID)).ToList());
+                    files.AddRange(Store.List<AttachmentDTO>("File")
+                        .Where(x => x.ID == Convert.ToInt32(v.value) && !files.Any(f => f.ID == x.ID)).ToList());
                     return files;
                 case ConstValue.PatternType.Tag:
                     var tags = new List<CooTagNormalDTO>(old as List<CooTagNormalDTO> ?? new List<CooTagNormalDTO>());
@@ -345,15 +364,24 @@ namespace CyvaVel.Server
         /// </summary>
         private static List<CooItemPatternDTO> PagePatterns(int pageId)
         {
-            CooPageDTO columns = Store.List<CooPageDTO>("Page").FirstOrDefault(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List);
-            IEnumerable<CooPageElementDTO> elements = Store.List<CooPageElementDTO>("PageElement").Where(x => columns == null ? x.pageId == pageId : x.pageId == columns.ID && x.isRelated != true);
-            return elements.Join(Store.List<CooItemPatternDTO>("Pattern").Where(x => x.disabled != true), e => e.patternId, p => p.ID, (e, p) => p).OrderBy(x => x.ID).ToList();
+            CooPageDTO columns = Store.List<CooPageDTO>("Page")
+                .FirstOrDefault(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List);
+            IEnumerable<CooPageElementDTO> elements = Store.List<CooPageElementDTO>("PageElement")
+                .Where(x => columns == null ? x.pageId == pageId : x.pageId == columns.ID && x.isRelated != true);
+            IEnumerable<CooItemPatternDTO> patterns = Store.List<CooItemPatternDTO>("Pattern").Where(x => x.disabled != true);
+            return elements.Join(patterns, e => e.patternId, p => p.ID, (e, p) => p).OrderBy(x => x.ID).ToList();
         }
 
-        private static DynamicPage List(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns)
+        private static DynamicPage List(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize,
+            List<CooItemPatternDTO> patterns)
         {
             List<Item> items = Found(conditions, cateId);
-            return new DynamicPage { itemCount = items.Count, listItems = Page(items, pageIndex, pageSize).Select(x => Row(x, patterns)).ToList(), StatisticsSTR = string.Empty };
+            return new DynamicPage
+            {
+                itemCount = items.Count,
+                listItems = Page(items, pageIndex, pageSize).Select(x => Row(x, patterns)).ToList(),
+                StatisticsSTR = string.Empty
+            };
         }
 
         /// <summary>
@@ -368,7 +396,9 @@ namespace CyvaVel.Server
             Comparer<string> order = Comparer<string>.Create((a, b) => a == null ? (b == null ? 0 : -1) : b == null ? 1 : Compare(a, b));
             foreach (SearchCondition c in conditions.Where(x => x.orderBy == 1 || x.orderBy == 2).Reverse())
             {
-                items = c.orderBy == 2 ? items.OrderByDescending(x => Values(x, c).FirstOrDefault(), order) : items.OrderBy(x => Values(x, c).FirstOrDefault(), order);
+                items = c.orderBy == 2
+                    ? items.OrderByDescending(x => Values(x, c).FirstOrDefault(), order)
+                    : items.OrderBy(x => Values(x, c).FirstOrDefault(), order);
             }
             return items.ToList();
         }
@@ -396,17 +426,32 @@ namespace CyvaVel.Server
             foreach (SearchCondition c in conditions.Where(x => x.val1 != null))
             {
                 string wanted = Text(c.val1);
-                bool text = c.pTypeId == ConstValue.PatternType.SmallText || c.pTypeId == ConstValue.PatternType.TextArea || c.pTypeId == ConstValue.PatternType.HTML;
+                bool text = c.pTypeId == ConstValue.PatternType.SmallText || c.pTypeId == ConstValue.PatternType.TextArea
+                    || c.pTypeId == ConstValue.PatternType.HTML;
                 Func<string, bool> test;
                 switch (c.operation)
                 {
-                    case ConstValue.SearchOperation.Greater: test = h => Compare(h, wanted) > 0; break;
-                    case ConstValue.SearchOperation.GreaterEqual: test = h => Compare(h, wanted) >= 0; break;
-                    case ConstValue.SearchOperation.Less: test = h => Compare(h, wanted) < 0; break;
-                    case ConstValue.SearchOperation.LessEqual: test = h => Compare(h, wanted) <= 0; break;
-                    case ConstValue.SearchOperation.Like: test = h => h.Contains(wanted); break;
-                    case ConstValue.SearchOperation.Contains: test = h => text ? h.Contains(wanted) : wanted.Split(',').Contains(h); break;
-                    default: test = h => string.Equals(h, wanted, StringComparison.OrdinalIgnoreCase); break;
+                    case ConstValue.SearchOperation.Greater:
+                        test = h => Compare(h, wanted) > 0;
+                        break;
+                    case ConstValue.SearchOperation.GreaterEqual:
+                        test = h => Compare(h, wanted) >= 0;
+                        break;
+                    case ConstValue.SearchOperation.Less:
+                        test = h => Compare(h, wanted) < 0;
+                        break;
+                    case ConstValue.SearchOperation.LessEqual:
+                        test = h => Compare(h, wanted) <= 0;
+                        break;
+                    case ConstValue.SearchOperation.Like:
+                        test = h => h.Contains(wanted);
+                        break;
+                    case ConstValue.SearchOperation.Contains:
+                        test = h => text ? h.Contains(wanted) : wanted.Split(',').Contains(h);
+                        break;
+                    default:
+                        test = h => string.Equals(h, wanted, StringComparison.OrdinalIgnoreCase);
+                        break;
                 }
                 if (!Values(item, c).Any(h => h != null && test(h)))
                 {
@@ -428,14 +473,17 @@ namespace CyvaVel.Server
             }
             object value;
             item.values.TryGetValue(c.patternId, out value);
-            IEnumerable<object> values = value is System.Collections.IList ? ((System.Collections.IList)value).Cast<object>() : new[] { value };
+            IEnumerable<object> values = value is System.Collections.IList
+                ? ((System.Collections.IList)value).Cast<object>()
+                : new[] { value };
             return values.Select(x => Text(x == null ? null : Store.Key(x) ?? x)).ToList();
         }
 
         private static string Text(object value)
         {
             if (value is DateTime) return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
-            return value is IFormattable ? ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture) : value == null ? null : value.ToString();
+            if (value is IFormattable) return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
+            return value == null ? null : value.ToString();
         }
 
         /// <summary>
@@ -445,11 +493,13 @@ namespace CyvaVel.Server
         {
             double x, y;
             DateTime s, t;
-            if (double.TryParse(a, NumberStyles.Any, CultureInfo.InvariantCulture, out x) && double.TryParse(b, NumberStyles.Any, CultureInfo.InvariantCulture, out y))
+            if (double.TryParse(a, NumberStyles.Any, CultureInfo.InvariantCulture, out x)
+                && double.TryParse(b, NumberStyles.Any, CultureInfo.InvariantCulture, out y))
             {
                 return x.CompareTo(y);
             }
-            if (DateTime.TryParse(a, CultureInfo.InvariantCulture, DateTimeStyles.None, out s) && DateTime.TryParse(b, CultureInfo.InvariantCulture, DateTimeStyles.None, out t))
+            if (DateTime.TryParse(a, CultureInfo.InvariantCulture, DateTimeStyles.None, out s)
+                && DateTime.TryParse(b, CultureInfo.InvariantCulture, DateTimeStyles.None, out t))
             {
                 return s.CompareTo(t);
             }
@@ -462,7 +512,8 @@ namespace CyvaVel.Server
         /// </summary>
         private static bool EventFits(string source, List<SearchCondition> conditions, List<CooItemPatternDTO> patterns)
         {
-            foreach (System.Text.RegularExpressions.Match m in Regex.Matches(source ?? string.Empty, @"\[(\d+)\](\s+(=|<|>|in|like)?\s*?\{(\d+)\})?"))
+            string marks = @"\[(\d+)\](\s+(=|<|>|in|like)?\s*?\{(\d+)\})?";
+            foreach (System.Text.RegularExpressions.Match m in Regex.Matches(source ?? string.Empty, marks))
             {
                 if (!(patterns ?? new List<CooItemPatternDTO>()).Any(x => x.ID.ToString() == m.Groups[1].Value))
                 {
@@ -490,14 +541,29 @@ namespace CyvaVel.Server
                 bool ok;
                 switch (c.pname)
                 {
-                    case "ID": ok = message.ID.ToString() == wanted; break;
-                    case "mContent": ok = message.mContent != null && message.mContent.Contains(wanted); break;
-                    case "mUser": ok = string.Equals(Convert.ToString(message.creator), wanted, StringComparison.OrdinalIgnoreCase); break;
-                    case "mCategory": ok = Convert.ToString(message.categoryId) == wanted; break;
-                    case "tagAuth": ok = message.tagAuthList != null && message.tagAuthList.Any(x => x.tagAuthId.ToString() == wanted); break;
+                    case "ID":
+                        ok = message.ID.ToString() == wanted;
+                        break;
+                    case "mContent":
+                        ok = message.mContent != null && message.mContent.Contains(wanted);
+                        break;
+                    case "mUser":
+                        ok = string.Equals(Convert.ToString(message.creator), wanted, StringComparison.OrdinalIgnoreCase);
+                        break;
+                    case "mCategory":
+                        ok = Convert.ToString(message.categoryId) == wanted;
+                        break;
+                    case "tagAuth":
+                        ok = message.tagAuthList != null && message.tagAuthList.Any(x => x.tagAuthId.ToString() == wanted);
+                        break;
                     case "mDate":
-                    case "upDate": ok = time != null && (c.val1 == null || time.Value.Date >= Convert.ToDateTime(c.val1).Date) && (c.val2 == null || time.Value.Date <= Convert.ToDateTime(c.val2).Date); break;
-                    default: ok = true; break;
+                    case "upDate":
+                        ok = time != null && (c.val1 == null || time.Value.Date >= Convert.ToDateTime(c.val1).Date)
+                            && (c.val2 == null || time.Value.Date <= Convert.ToDateTime(c.val2).Date);
+                        break;
+                    default:
+                        ok = true;
+                        break;
                 }
                 if (!ok)
                 {
@@ -511,7 +577,8 @@ namespace CyvaVel.Server
         {
             lock (Store.Sync)
             {
-                return Store.Table("Item").Cast<Item>().Where(x => Store.Mine(x) && x.categoryId == cateId && (withDeleted || !x.deleted)).ToList();
+                return Store.Table("Item").Cast<Item>()
+                    .Where(x => Store.Mine(x) && x.categoryId == cateId && (withDeleted || !x.deleted)).ToList();
             }
         }
 
@@ -539,7 +606,8 @@ namespace CyvaVel.Server
                 row.Append("\"v").Append(i).Append("\":").Append(Json(value)).Append(",");
             }
             int n = patterns.Count;
-            row.Append("\"v").Append(n).Append("\":").Append(item.ID).Append(",\"v").Append(n + 1).Append("\":null,\"v").Append(n + 2).Append("\":0}");
+            row.Append("\"v").Append(n).Append("\":").Append(item.ID);
+            row.Append(",\"v").Append(n + 1).Append("\":null,\"v").Append(n + 2).Append("\":0}");
             return row.ToString();
         }
 
@@ -548,7 +616,12 @@ namespace CyvaVel.Server
             if (value == null) return "null";
             if (value is bool) return (bool)value ? "true" : "false";
             if (value is DateTime) value = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
-            if (value is string) return "\"" + ((string)value).Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t") + "\"";
+            if (value is string)
+            {
+                string s = (string)value;
+                s = s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "\\t");
+                return "\"" + s + "\"";
+            }
             if (value is IFormattable) return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
             var serializer = new DataContractJsonSerializer(value.GetType());
             using (var stream = new MemoryStream())

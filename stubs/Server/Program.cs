@@ -63,7 +63,13 @@ namespace CyvaVel.Server
         public static Binding CreateBinding(TransferMode transferMode)
         {
             var encoding = new ServerMessageEncodingBindingElement { ContentCompression = ContentCompressionType.GZip };
-            var transport = new HttpTransportBindingElement { MaxReceivedMessageSize = int.MaxValue, MaxBufferSize = int.MaxValue, MaxBufferPoolSize = int.MaxValue, TransferMode = transferMode };
+            var transport = new HttpTransportBindingElement
+            {
+                MaxReceivedMessageSize = int.MaxValue,
+                MaxBufferSize = int.MaxValue,
+                MaxBufferPoolSize = int.MaxValue,
+                TransferMode = transferMode
+            };
             var binding = new CustomBinding(encoding, transport);
             binding.SendTimeout = binding.ReceiveTimeout = TimeSpan.FromMinutes(10);
             return binding;

@@ -24,12 +24,18 @@ namespace CyvaVel.Server
 
         public override MessageEncoderFactory CreateMessageEncoderFactory()
         {
-            return new ServerMessageEncoderFactory(new ServerMessageEncoder(innerBindingElement.CreateMessageEncoderFactory().Encoder) { ContentCompression = ContentCompression });
+            var encoder = new ServerMessageEncoder(innerBindingElement.CreateMessageEncoderFactory().Encoder);
+            encoder.ContentCompression = ContentCompression;
+            return new ServerMessageEncoderFactory(encoder);
         }
 
         public override BindingElement Clone()
         {
-            return new ServerMessageEncodingBindingElement(innerBindingElement) { ContentCompression = ContentCompression, ContentEncoding = ContentEncoding };
+            return new ServerMessageEncodingBindingElement(innerBindingElement)
+            {
+                ContentCompression = ContentCompression,
+                ContentEncoding = ContentEncoding
+            };
         }
     }
 
