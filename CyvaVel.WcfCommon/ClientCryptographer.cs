@@ -142,7 +142,8 @@ namespace CyvaVel.WcfCommon
         /// Copies the segment into a buffer from bufferManager with [start, end) replaced by
         /// replacement, the content beginning at messageOffset; the input buffer goes back.
         /// </summary>
-        private static ArraySegment<byte> Splice(ArraySegment<byte> buffer, BufferManager bufferManager, int messageOffset, int start, int end, byte[] replacement)
+        private static ArraySegment<byte> Splice(ArraySegment<byte> buffer, BufferManager bufferManager, int messageOffset,
+            int start, int end, byte[] replacement)
         {
             int head = start - buffer.Offset;
             int tail = buffer.Offset + buffer.Count - end;

@@ -45,7 +45,8 @@ namespace CyvaVel.WcfCommon
         void BulkAdapterPages(List<CooPageView> addList, List<CooPageView> updateList, List<int> deleteIds, bool flag);
 
         [OperationContract]
-        void BulkAdapterPatterns(List<CooItemPatternView> addList, List<CooItemPatternView> updateList, List<CooItemPatternDTO> deleteList, bool flag);
+        void BulkAdapterPatterns(List<CooItemPatternView> addList, List<CooItemPatternView> updateList, List<CooItemPatternDTO> deleteList,
+            bool flag);
 
         [OperationContract]
         void BulkAdapterRoles(List<CooItemRoleDTO> addList, List<CooItemRoleDTO> updateList, List<string> deleteRoleNames);

@@ -39,13 +39,16 @@ namespace CyvaVel.WcfCommon
         List<CyvaVelFlowLogDTO> GetWorkFlowLogByItemId(int itemId, int cateId);
 
         [OperationContract]
-        DynamicPage ListCooItem(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, out Dictionary<string, string> joinItems, int statisticPageId, int pageId);
+        DynamicPage ListCooItem(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns,
+            List<CooViewJoinDTO> viewJoins, out Dictionary<string, string> joinItems, int statisticPageId, int pageId);
 
         [OperationContract]
-        DynamicPage ListCooItem2(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, out Dictionary<string, List<string>> dict, int pageId, Dictionary<int, List<SearchCondition>> relatedConditions);
+        DynamicPage ListCooItem2(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize,
+            out Dictionary<string, List<string>> dict, int pageId, Dictionary<int, List<SearchCondition>> relatedConditions);
 
         [OperationContract]
-        List<string> ListCooItemGroup(List<SearchCondition> conditions, int pTypeId, List<CooViewJoinDTO> viewJoins, int statisticPageId, int pageIndex, int pageSize, List<GroupCondition> groupConditions);
+        List<string> ListCooItemGroup(List<SearchCondition> conditions, int pTypeId, List<CooViewJoinDTO> viewJoins, int statisticPageId,
+            int pageIndex, int pageSize, List<GroupCondition> groupConditions);
 
         [OperationContract]
         CooMessageRWListDTO ListCooMessage(List<LogSearchCondition> conditions, int cateId, int pageIndex, int pageSize);
@@ -60,10 +63,12 @@ namespace CyvaVel.WcfCommon
         List<CooMessageRWDTO> SingleMessage(int messageId, bool flag);
 
         [OperationContract]
-        bool TestListCooItem(List<SearchCondition> conditions, int cateId, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, int pageId, string eventSource);
+        bool TestListCooItem(List<SearchCondition> conditions, int cateId, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins,
+            int pageId, string eventSource);
 
         [OperationContract]
-        bool TestSearch(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns, List<CooViewJoinDTO> viewJoins, int pageId, string eventSource);
+        bool TestSearch(List<SearchCondition> conditions, int cateId, int pageIndex, int pageSize, List<CooItemPatternDTO> patterns,
+            List<CooViewJoinDTO> viewJoins, int pageId, string eventSource);
 
         [OperationContract]
         void UpdateComplexItem(int pageId, ListItemValuePair item, Dictionary<int, int> deletedPages);

@@ -88,7 +88,16 @@ namespace CyvaVel.WcfClient
                 case 99:
                 case 15:
                 case 19:
-                    return new CreateContext { pats = pats, patternMapping = mapping, source = new Dictionary<string, List<ComboBoxPairs>>(), listViewJoins = CacheDataService.listViewJoins(pc), pageName = p.UIname, cateId = pc, rid = rid };
+                    return new CreateContext
+                    {
+                        pats = pats,
+                        patternMapping = mapping,
+                        source = new Dictionary<string, List<ComboBoxPairs>>(),
+                        listViewJoins = CacheDataService.listViewJoins(pc),
+                        pageName = p.UIname,
+                        cateId = pc,
+                        rid = rid
+                    };
                 case 100:
                 case 2:
                 case 20:

@@ -86,7 +86,10 @@ namespace CyvaVel.WcfClient
             // As in ListWnd: the columns are the patterns placed on the page's List child page
             // that are not marked related.
             subpats = listPatternDTOs.SelectMany(c => CacheDataService.listCooPageElementDTOs(cateId), (c, d) => new { c = c, d = d }).Where
-                (a => (a.c.ID == a.d.patternId) && CacheDataService.listCooPageDTOs(cateId).Any(x => x.ID == a.d.pageId && x.parentId == pageId && x.pageType == ConstValue.PageType.List) && (a.d.isRelated.HasValue ? (!a.d.isRelated.Value) : true)).
+                (a => (a.c.ID == a.d.patternId)
+                    && CacheDataService.listCooPageDTOs(cateId).Any(x => x.ID == a.d.pageId && x.parentId == pageId
+                        && x.pageType == ConstValue.PageType.List)
+                    && (a.d.isRelated.HasValue ? (!a.d.isRelated.Value) : true)).
                 Select(a => a.c).ToList();
             subpats = this.subpats.OrderBy<CooItemPatternDTO, int>(x => x.ID).ToList<CooItemPatternDTO>();
             patternMapping = new Dictionary<int, int>();

@@ -34,7 +34,8 @@ namespace CyvaVel.WcfClient
             content = Regex.Replace(content, "css\\/[-_a-z\\.0-9\\/\\\\]+\\.css", m => cssPrefix + m.Value, RegexOptions.IgnoreCase);
             content = Regex.Replace(content, "<\\s*?base[^>]+>", string.Empty, RegexOptions.IgnoreCase);
             content = Regex.Replace(content, "<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>",
-                m => "  <script type=\"text/javascript\" >" + File.ReadAllText(S.BaseDirectory() + "\\template\\js\\" + m.Groups[1].Value, Encoding.UTF8) + "</script>");
+                m => "  <script type=\"text/javascript\" >"
+                    + File.ReadAllText(S.BaseDirectory() + "\\template\\js\\" + m.Groups[1].Value, Encoding.UTF8) + "</script>");
             string bodyPattern = "<body\\s+rel=\"coo\"[^>]*?>[\\s\\S]+<\\/body>";
             string bodypart = Regex.Match(content, bodyPattern, RegexOptions.IgnoreCase).Value;
             nonBodyPart = Regex.Replace(content, bodyPattern, "{{body}}", RegexOptions.IgnoreCase);
@@ -49,7 +50,8 @@ namespace CyvaVel.WcfClient
             host.Configuration.TempAssemblyPath = S.BaseDirectory() + "asm\\";
             // A combined page's part for page N (from its div id="__pN" to the next page's) takes its
             // {Coo:..} tags with the views' "M." bound to that page's context __MN.
-            bodypart = Regex.Replace(bodypart, "<div id=\"__p(\\d+)\"[\\s\\S]*?(?=<div id=\"__p\\d+\"|$)", m => S.CooTagRelace(m.Value, Convert.ToInt32(m.Groups[1].Value)));
+            bodypart = Regex.Replace(bodypart, "<div id=\"__p(\\d+)\"[\\s\\S]*?(?=<div id=\"__p\\d+\"|$)",
+                m => S.CooTagRelace(m.Value, Convert.ToInt32(m.Groups[1].Value)));
             bodypart = Stupid.ParseTemplate2(S.CooTagRelace(bodypart), subpats);
             using (StringReader sr = new StringReader(bodypart))
             {

@@ -39,7 +39,8 @@ namespace CyvaVel.WcfClient
                 Assembly asb = TemplatePage.Compile(path, cateId, pageId, subpats, out nonBodyPart);
                 List<CooItemJoinDTO> joins;
                 Dictionary<int, List<string>> actions;
-                var context = S.GetViewContext2(new CooItemServiceFactory().Instance.DetailCooItem(itemId, pageId, out joins, out actions), subpats, cateId);
+                string json = new CooItemServiceFactory().Instance.DetailCooItem(itemId, pageId, out joins, out actions);
+                var context = S.GetViewContext2(json, subpats, cateId);
                 context.pageName = page.UIname;
                 context.indexId = itemId;
                 context.pats = subpats;

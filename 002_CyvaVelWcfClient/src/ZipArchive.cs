@@ -15,7 +15,8 @@ namespace CyvaVel.WcfClient
 
         public static ZipArchive OpenOnFile(string path, FileMode mode, FileAccess access, FileShare share, bool streaming)
         {
-            return new ZipArchive { zip = new System.IO.Compression.ZipArchive(new FileStream(path, mode, access, share), System.IO.Compression.ZipArchiveMode.Read) };
+            var stream = new FileStream(path, mode, access, share);
+            return new ZipArchive { zip = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Read) };
         }
 
         public IEnumerable<ZipFileInfo> Files

@@ -236,7 +236,7 @@ namespace CyvaVel.WcfClient {
             }
             List<CooNavigateTagDTO> editList = new List<CooNavigateTagDTO>();
             foreach (CooNavigateTagDTO item in pageElementList.Where(x => x.ID > 0)) {
-                if (!originalList.Any(x => x.ID == item.ID && x.pageId == item.pageId && x.navigateName == item.navigateName && x.times == item.times)) {
+                if (!originalList.Any(x => x.ID == item.ID && x.pageId == item.pageId && x.times == item.times && x.navigateName == item.navigateName)) {
                     editList.Add(item);
                 }
             }

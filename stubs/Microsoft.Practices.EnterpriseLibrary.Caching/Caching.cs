@@ -28,7 +28,8 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
     {
         object this[string key] { get; }
 
-        void Add(string key, object value, CacheItemPriority scavengingPriority, ICacheItemRefreshAction refreshAction, params ICacheItemExpiration[] expirations);
+        void Add(string key, object value, CacheItemPriority scavengingPriority, ICacheItemRefreshAction refreshAction,
+            params ICacheItemExpiration[] expirations);
 
         bool Contains(string key);
 
@@ -109,7 +110,8 @@ namespace Microsoft.Practices.EnterpriseLibrary.Caching
         }
 
         /// <summary>Replaces any entry under the key. A SlidingTime expiration makes the entry expire when unread for its time.</summary>
-        public void Add(string key, object value, CacheItemPriority scavengingPriority, ICacheItemRefreshAction refreshAction, params ICacheItemExpiration[] expirations)
+        public void Add(string key, object value, CacheItemPriority scavengingPriority, ICacheItemRefreshAction refreshAction,
+            params ICacheItemExpiration[] expirations)
         {
             var entry = new CacheEntry { Value = value, LastUsed = DateTime.Now, Data = Serialize(value) };
             foreach (ICacheItemExpiration expiration in expirations ?? new ICacheItemExpiration[0])

@@ -14,7 +14,8 @@ namespace Xceed.Wpf.Toolkit
     public class CheckComboBox : ItemsControl
     {
         private const string TemplateXaml =
-            "<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'>" +
+            "<ControlTemplate xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' " +
+            "xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml'>" +
             "<Grid>" +
             "<ToggleButton x:Name='PART_Toggle' HorizontalContentAlignment='Left' Padding='4,2'>" +
             "<TextBlock x:Name='PART_Text' TextTrimming='CharacterEllipsis' />" +

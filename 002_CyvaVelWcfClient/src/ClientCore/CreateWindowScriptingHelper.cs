@@ -605,7 +605,8 @@ namespace CyvaVel.WcfClient.ClientCore
 
                                        // Reuses the same quote-trimmed _sys_rid value that was
                                        // read when building the join record, empty without one.
-                                       JsFile.Instance.setSystemParameter("__relatedId", joinIds.Count > 0 ? joinIds[0]._Value.Trim('"') : string.Empty);
+                                       JsFile.Instance.setSystemParameter("__relatedId",
+                                           joinIds.Count > 0 ? joinIds[0]._Value.Trim('"') : string.Empty);
 
                                        // The event script gets the whole item list as JSON and
                                        // returns JSON that replaces clientItemList outright.
