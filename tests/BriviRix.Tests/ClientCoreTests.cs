@@ -45,7 +45,8 @@ namespace BriviRix.Tests
         };
 
         // An item as the server sends it: v0..v5 the fields, then id, join and a number.
-        static readonly string Item = "{\"v0\":\"true\",\"v1\":\"7\",\"v2\":\"42\",\"v3\":\"hello\",\"v4\":\"\",\"v5\":{\"UserId\":\"" + Li + "\",\"XingMing\":\"Li\"},\"v6\":99,\"v7\":null,\"v8\":1.5}";
+        static readonly string Item = "{\"v0\":\"true\",\"v1\":\"7\",\"v2\":\"42\",\"v3\":\"hello\",\"v4\":\"\","
+            + "\"v5\":{\"UserId\":\"" + Li + "\",\"XingMing\":\"Li\"},\"v6\":99,\"v7\":null,\"v8\":1.5}";
 
         /// <summary>Puts the lists the code below reads into the cache, under the cached company, as CacheDataService reads it.</summary>
         static void Seed()
@@ -65,7 +66,10 @@ namespace BriviRix.Tests
             });
             cm.SetP(c + "aspnet_UsersInRoles", new List<aspnet_UsersInRolesDTO> { new aspnet_UsersInRolesDTO { UserId = Li, RoleId = Role } });
             cm.SetP(c + "categoryAuth", new List<CooCategoryAuthDTO> { new CooCategoryAuthDTO { ID = 1, categoryId = Cate, roleId = Role } });
-            cm.SetP(c + "category", new List<CooCategoryDTO> { new CooCategoryDTO { ID = Cate, categoryName = "Orders", eName = "H5Orders", status = true } });
+            cm.SetP(c + "category", new List<CooCategoryDTO>
+            {
+                new CooCategoryDTO { ID = Cate, categoryName = "Orders", eName = "H5Orders", status = true }
+            });
             cm.SetP(c + "status", new List<CooStatusDTO>
             {
                 new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" },
@@ -123,7 +127,8 @@ namespace BriviRix.Tests
             Seed();
             Directory.CreateDirectory(S.BaseDirectory() + @"template\system\");
             var row = new List<ItemValuePair> { new ItemValuePair { patternId = 13, ptyeId = 3, value = "21" } };
-            string script = "var r = JSON.parse(obj); for (var i = 0; i < r.length; i++) { if (r[i].patternId == __s13) r[i].value = String(r[i].value * 2); } obj = JSON.stringify(r);";
+            string script = "var r = JSON.parse(obj); for (var i = 0; i < r.length; i++) { if (r[i].patternId == __s13) "
+                + "r[i].value = String(r[i].value * 2); } obj = JSON.stringify(r);";
 
             string result = JsFile.Instance.InjectMethod(JsonConvert.SerializeObject(row), script);
 
@@ -136,9 +141,17 @@ namespace BriviRix.Tests
             Seed();
             // The state is a workflow status field here: read as a status id like a drop-down's.
             var pats = Pats.Where(x => x.ID == 13 || x.ID == 14).ToList();
-            pats.Insert(0, new CooItemPatternDTO { ID = 12, pTypeId = ConstValue.PatternType.MultiSelectWord, pName = "State", eName = "state", categoryId = Cate });
+            pats.Insert(0, new CooItemPatternDTO
+            {
+                ID = 12,
+                pTypeId = ConstValue.PatternType.MultiSelectWord,
+                pName = "State",
+                eName = "state",
+                categoryId = Cate
+            });
             pats.Add(new CooItemPatternDTO { ID = 17, pTypeId = ConstValue.PatternType.Tag, pName = "Tags", eName = "tags", categoryId = Cate });
-            string item = "{\"v0\":\"7\",\"v1\":\"42\",\"v2\":\"hello\",\"v3\":[{\"ID\":3,\"tagName\":\"red\"},{\"ID\":4,\"tagName\":\"big\"}],\"v4\":0,\"v5\":null,\"v6\":0}";
+            string item = "{\"v0\":\"7\",\"v1\":\"42\",\"v2\":\"hello\",\"v3\":[{\"ID\":3,\"tagName\":\"red\"},{\"ID\":4,\"tagName\":\"big\"}],"
+                + "\"v4\":0,\"v5\":null,\"v6\":0}";
             string file = Path.Combine(Path.GetTempPath(), "h5export_" + Guid.NewGuid().ToString("N") + ".xlsx");
 
             new ExcelExport().ExportDynamicList(new List<object> { item.MakeStupid(pats) }, pats, file);

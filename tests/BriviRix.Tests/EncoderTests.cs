@@ -16,7 +16,8 @@ namespace BriviRix.Tests
         [Theory]
         [InlineData(ContentCompressionType.GZip, ContentEncryptionType.None)]
         [InlineData(ContentCompressionType.None, ContentEncryptionType.Body)]
-        public void Client_encoder_reads_back_what_it_wrote_compressed_or_encrypted(ContentCompressionType compression, ContentEncryptionType encryption)
+        public void Client_encoder_reads_back_what_it_wrote_compressed_or_encrypted(ContentCompressionType compression,
+            ContentEncryptionType encryption)
         {
             var element = new ClientMessageEncodingBindingElement { ContentCompression = compression, ContentEncryption = encryption };
             MessageEncoder encoder = ((ClientMessageEncodingBindingElement)element.Clone()).CreateMessageEncoderFactory().Encoder;

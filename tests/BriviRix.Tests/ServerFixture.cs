@@ -75,11 +75,13 @@ namespace BriviRix.Tests
         /// </summary>
         public int Category(string name, bool allowed)
         {
-            Business.BulkAdapterCategory(new List<CooCategoryDTO> { new CooCategoryDTO { categoryName = name, status = true } }, new List<CooCategoryDTO>(), new List<int>());
+            var add = new List<CooCategoryDTO> { new CooCategoryDTO { categoryName = name, status = true } };
+            Business.BulkAdapterCategory(add, new List<CooCategoryDTO>(), new List<int>());
             int id = Business.listCategory(string.Empty).Single(x => x.categoryName == name).ID;
             if (allowed)
             {
-                Business.BulkAdapterCategoryAuth(new List<CooCategoryAuthDTO> { new CooCategoryAuthDTO { categoryId = id, roleId = AdminRole } }, new List<CooCategoryAuthDTO>(), new List<int>());
+                var auth = new List<CooCategoryAuthDTO> { new CooCategoryAuthDTO { categoryId = id, roleId = AdminRole } };
+                Business.BulkAdapterCategoryAuth(auth, new List<CooCategoryAuthDTO>(), new List<int>());
             }
             return id;
         }
@@ -89,7 +91,8 @@ namespace BriviRix.Tests
         /// </summary>
         public List<CooItemPatternDTO> Patterns(int cateId, params (string name, int type)[] fields)
         {
-            Business.BulkAdapterPatterns(fields.Select(f => new CooItemPatternView { categoryId = cateId, pName = f.name, pTypeId = f.type }).ToList(), new List<CooItemPatternView>(), new List<CooItemPatternDTO>(), false);
+            var add = fields.Select(f => new CooItemPatternView { categoryId = cateId, pName = f.name, pTypeId = f.type }).ToList();
+            Business.BulkAdapterPatterns(add, new List<CooItemPatternView>(), new List<CooItemPatternDTO>(), false);
             return Business.listPattern(string.Empty).Where(x => x.categoryId == cateId).OrderBy(x => x.ID).ToList();
         }
 
@@ -98,9 +101,11 @@ namespace BriviRix.Tests
         /// </summary>
         public int Page(int cateId, string name, int type, int parentId, params CooItemPatternDTO[] shown)
         {
-            Business.BulkAdapterPages(new List<CooPageView> { new CooPageView { categoryId = cateId, pageName = name, pageType = (short)type, parentId = parentId } }, new List<CooPageView>(), new List<int>(), false);
+            var add = new List<CooPageView> { new CooPageView { categoryId = cateId, pageName = name, pageType = (short)type, parentId = parentId } };
+            Business.BulkAdapterPages(add, new List<CooPageView>(), new List<int>(), false);
             int id = Business.listCooPages(string.Empty).Single(x => x.pageName == name).ID;
-            Business.BulkAdapterPageElements(shown.Select(p => new CooPageElementDTO { categoryId = cateId, pageId = id, patternId = p.ID }).ToList(), new List<CooPageElementDTO>(), new List<int>());
+            var elements = shown.Select(p => new CooPageElementDTO { categoryId = cateId, pageId = id, patternId = p.ID }).ToList();
+            Business.BulkAdapterPageElements(elements, new List<CooPageElementDTO>(), new List<int>());
             return id;
         }
 

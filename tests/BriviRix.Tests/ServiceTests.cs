@@ -98,7 +98,10 @@ namespace BriviRix.Tests
             int orders = f.Category("Orders", true);
             int hidden = f.Category("Hidden", false);
             List<CooItemPatternDTO> pats = f.Patterns(orders, ("Name", ConstValue.PatternType.SmallText), ("Note", ConstValue.PatternType.SmallText));
-            bs.BulkAdapterColumnAuths(new List<CooItemColumnAuthView> { new CooItemColumnAuthView { categoryId = orders, patternId = pats[0].ID, authStr = role, isEditable = true } }, new List<CooItemColumnAuthView>(), new List<int>());
+            bs.BulkAdapterColumnAuths(new List<CooItemColumnAuthView>
+            {
+                new CooItemColumnAuthView { categoryId = orders, patternId = pats[0].ID, authStr = role, isEditable = true }
+            }, new List<CooItemColumnAuthView>(), new List<int>());
             bs.BulkAdapterPages(new List<CooPageView>
             {
                 new CooPageView { categoryId = orders, pageName = "List", pageType = ConstValue.PageType.ListWindow, parentId = 0 },
@@ -107,12 +110,20 @@ namespace BriviRix.Tests
             }, new List<CooPageView>(), new List<int>(), false);
             int list = bs.listCooPages(string.Empty).Single(x => x.pageName == "List").ID;
             int create = bs.listCooPages(string.Empty).Single(x => x.pageName == "New").ID;
-            bs.BulkAdapterPageAuths(new List<CooPageAuthView> { new CooPageAuthView { categoryId = orders, pageId = list, authStr = role, isReadable = true }, new CooPageAuthView { categoryId = orders, pageId = create, authStr = role, isReadable = true } }, new List<CooPageAuthView>(), new List<int>());
-            bs.BulkAdapterPageElements(new List<CooPageElementDTO> { new CooPageElementDTO { categoryId = orders, pageId = list, patternId = pats[0].ID } }, new List<CooPageElementDTO>(), new List<int>());
+            bs.BulkAdapterPageAuths(new List<CooPageAuthView>
+            {
+                new CooPageAuthView { categoryId = orders, pageId = list, authStr = role, isReadable = true },
+                new CooPageAuthView { categoryId = orders, pageId = create, authStr = role, isReadable = true }
+            }, new List<CooPageAuthView>(), new List<int>());
+            bs.BulkAdapterPageElements(new List<CooPageElementDTO>
+            {
+                new CooPageElementDTO { categoryId = orders, pageId = list, patternId = pats[0].ID }
+            }, new List<CooPageElementDTO>(), new List<int>());
             f.ClearCache();
 
             Assert.Contains(CacheDataService.listAppDTOs(), x => x.pName == "Sales");
-            Assert.Equal(new[] { "Orders" }, CacheDataService.listCategory().Where(x => x.ID == orders || x.ID == hidden).Select(x => x.categoryName));
+            var shown = CacheDataService.listCategory().Where(x => x.ID == orders || x.ID == hidden).Select(x => x.categoryName);
+            Assert.Equal(new[] { "Orders" }, shown);
             Assert.Equal(new[] { "List", "New" }, CacheDataService.allowPages(orders).Select(x => x.pageName));
             Assert.Equal(new[] { "Name" }, CacheDataService.allowElements(CacheDataService.listPatternDTOs(orders), orders).Select(x => x.pName));
             Assert.Equal(pats[0].ID, CacheDataService.listCooPageElementDTOs(orders).Single().patternId);
@@ -120,7 +131,12 @@ namespace BriviRix.Tests
 
         private static ListItemValuePair Item(int cateId, int itemId, params (CooItemPatternDTO p, object v)[] values)
         {
-            return new ListItemValuePair { categoryId = cateId, itemId = itemId, list = values.Select(x => new ItemValuePair { patternId = x.p.ID, ptyeId = x.p.pTypeId.Value, value = x.v }).ToList() };
+            return new ListItemValuePair
+            {
+                categoryId = cateId,
+                itemId = itemId,
+                list = values.Select(x => new ItemValuePair { patternId = x.p.ID, ptyeId = x.p.pTypeId.Value, value = x.v }).ToList()
+            };
         }
 
         /// <summary>
@@ -130,10 +146,13 @@ namespace BriviRix.Tests
         private static List<dynamic> Rows(int cateId, int pageId, params SearchCondition[] conditions)
         {
             CooPageDTO page = CacheDataService.listCooPageDTOs().First(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List);
-            List<CooItemPatternDTO> columns = CacheDataService.listPatternDTOs().SelectMany(c => CacheDataService.listCooPageElementDTOs(), (c, d) => new { c, d })
-                .Where(a => a.c.ID == a.d.patternId && a.d.pageId == page.ID && a.d.isRelated != true).Select(a => a.c).OrderBy(x => x.ID).ToList();
+            List<CooItemPatternDTO> columns = CacheDataService.listPatternDTOs()
+                .SelectMany(c => CacheDataService.listCooPageElementDTOs(), (c, d) => new { c, d })
+                .Where(a => a.c.ID == a.d.patternId && a.d.pageId == page.ID && a.d.isRelated != true)
+                .Select(a => a.c).OrderBy(x => x.ID).ToList();
             Dictionary<string, List<string>> related;
-            DynamicPage dp = new CooItemServiceFactory().Instance.ListCooItem2(conditions.ToList(), cateId, 1, 10, out related, pageId, new Dictionary<int, List<SearchCondition>>());
+            DynamicPage dp = new CooItemServiceFactory().Instance.ListCooItem2(conditions.ToList(), cateId, 1, 10, out related, pageId,
+                new Dictionary<int, List<SearchCondition>>());
             return dp.listItems.Select(x => S.MakeStupid(x, columns)).ToList();
         }
 
@@ -148,16 +167,19 @@ namespace BriviRix.Tests
         public void Item_is_created_searched_edited_deleted_and_restored()
         {
             int stock = f.Category("Stock", true);
-            List<CooItemPatternDTO> pats = f.Patterns(stock, ("Name", ConstValue.PatternType.SmallText), ("Qty", ConstValue.PatternType.Number), ("No", ConstValue.PatternType.Index),
-                ("Tags", ConstValue.PatternType.Tag), ("Owner", ConstValue.PatternType.NamePlus), ("Files", ConstValue.PatternType.Attachments));
+            List<CooItemPatternDTO> pats = f.Patterns(stock, ("Name", ConstValue.PatternType.SmallText), ("Qty", ConstValue.PatternType.Number),
+                ("No", ConstValue.PatternType.Index), ("Tags", ConstValue.PatternType.Tag), ("Owner", ConstValue.PatternType.NamePlus),
+                ("Files", ConstValue.PatternType.Attachments));
             int list = f.Page(stock, "Stock", ConstValue.PageType.ListWindow, 0);
             f.Page(stock, "StockColumns", ConstValue.PageType.List, list, pats[0], pats[2], pats[3], pats[4], pats[5]);
-            AttachmentDTO file = new CooFileServiceFactory().Instance.PutFile(new FileUploadMessage { VirtualPath = "note.txt", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("parts list")) }).attach;
+            var upload = new FileUploadMessage { VirtualPath = "note.txt", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("parts list")) };
+            AttachmentDTO file = new CooFileServiceFactory().Instance.PutFile(upload).attach;
             f.ClearCache();
             ICooItemService items = new CooItemServiceFactory().Instance;
             items.updateCreateItem(new List<ListItemValuePair>
             {
-                Item(stock, 0, (pats[0], "bolt"), (pats[1], 5), (pats[3], new CooTagNormalDTO { tagName = "steel" }), (pats[4], CacheDataService.GetCurrentUser().ToString()), (pats[5], file.ID)),
+                Item(stock, 0, (pats[0], "bolt"), (pats[1], 5), (pats[3], new CooTagNormalDTO { tagName = "steel" }),
+                    (pats[4], CacheDataService.GetCurrentUser().ToString()), (pats[5], file.ID)),
                 Item(stock, 0, (pats[0], "nut"), (pats[1], 7))
             }, 0);
 
@@ -171,11 +193,23 @@ namespace BriviRix.Tests
             Assert.Equal(ServerFixture.User, ((cUser)bolt.v3).XingMing);
             Assert.Equal("note.txt", ((List<AttachmentDTO>)bolt.v4).Single().Filename);
 
-            var atLeast6 = new SearchCondition { patternId = pats[1].ID, pTypeId = ConstValue.PatternType.Number, operation = ConstValue.SearchOperation.GreaterEqual, val1 = "6" };
+            var atLeast6 = new SearchCondition
+            {
+                patternId = pats[1].ID,
+                pTypeId = ConstValue.PatternType.Number,
+                operation = ConstValue.SearchOperation.GreaterEqual,
+                val1 = "6"
+            };
             Assert.Equal(new[] { "nut" }, Rows(stock, list, atLeast6).Select(x => (string)x.v0));
             var byQtyDown = new SearchCondition { patternId = pats[1].ID, pTypeId = ConstValue.PatternType.Number, orderBy = 2 };
             Assert.Equal(new[] { "nut", "bolt" }, Rows(stock, list, byQtyDown).Select(x => (string)x.v0));
-            var ids = new SearchCondition { patternId = pats[2].ID, pTypeId = ConstValue.PatternType.Index, operation = ConstValue.SearchOperation.Contains, val1 = bolt.v1 + "," + nutId };
+            var ids = new SearchCondition
+            {
+                patternId = pats[2].ID,
+                pTypeId = ConstValue.PatternType.Index,
+                operation = ConstValue.SearchOperation.Contains,
+                val1 = bolt.v1 + "," + nutId
+            };
             Assert.Equal(2, Rows(stock, list, ids).Count);
 
             items.UpdateCooItem(Item(stock, (int)bolt.v1, (pats[3], new CooTagNormalDTO { ID = -steel.ID, tagName = "steel" })), 0);
@@ -183,7 +217,12 @@ namespace BriviRix.Tests
 
             items.FakeDeleteItemByID(new List<int> { nutId }, stock);
             Assert.Equal(new[] { "bolt" }, Rows(stock, list).Select(x => (string)x.v0));
-            var recycled = new SearchCondition { pTypeId = ConstValue.PatternType.SystemStatus, operation = ConstValue.SearchOperation.Equal, val1 = 0 };
+            var recycled = new SearchCondition
+            {
+                pTypeId = ConstValue.PatternType.SystemStatus,
+                operation = ConstValue.SearchOperation.Equal,
+                val1 = 0
+            };
             Assert.Equal(new[] { "nut" }, Rows(stock, list, recycled).Select(x => (string)x.v0));
             items.FindBack(new List<int> { nutId }, stock);
             Assert.Equal(2, Rows(stock, list).Count);
@@ -231,17 +270,29 @@ namespace BriviRix.Tests
             var export = new Dictionary<string, string>
             {
                 { "c", JsonConvert.SerializeObject(new CooAppDTO { ID = 900, pName = "Imported", status = true }) },
-                { "c1", JsonConvert.SerializeObject(new List<CooCategoryDTO> { new CooCategoryDTO { ID = 901, appId = 900, categoryName = "Parts", eName = "ImpParts", status = true } }) },
-                { "c4", JsonConvert.SerializeObject(new List<CooItemPatternDTO> { new CooItemPatternDTO { ID = 902, categoryId = 901, eName = "PartNo", pTypeId = ConstValue.PatternType.SmallText } }) },
+                { "c1", JsonConvert.SerializeObject(new List<CooCategoryDTO>
+                    {
+                        new CooCategoryDTO { ID = 901, appId = 900, categoryName = "Parts", eName = "ImpParts", status = true }
+                    }) },
+                { "c4", JsonConvert.SerializeObject(new List<CooItemPatternDTO>
+                    {
+                        new CooItemPatternDTO { ID = 902, categoryId = 901, eName = "PartNo", pTypeId = ConstValue.PatternType.SmallText }
+                    }) },
                 { "c7", JsonConvert.SerializeObject(new List<CooPageDTO>
                     {
                         new CooPageDTO { ID = 903, categoryId = 901, pageName = "Parts", pageType = ConstValue.PageType.ListWindow },
                         new CooPageDTO { ID = 904, categoryId = 901, pageName = "PartsColumns", pageType = ConstValue.PageType.List, parentId = 903 },
                     }) },
-                { "c9", JsonConvert.SerializeObject(new List<CooPageElementDTO> { new CooPageElementDTO { ID = 905, categoryId = 901, pageId = 904, patternId = 902 } }) },
+                { "c9", JsonConvert.SerializeObject(new List<CooPageElementDTO>
+                    {
+                        new CooPageElementDTO { ID = 905, categoryId = 901, pageId = 904, patternId = 902 }
+                    }) },
                 { "c2", JsonConvert.SerializeObject(new[] { new CooCategoryAuthDTO { ID = 906, categoryId = 901, roleId = role.RoleId } }) },
                 { "c3", JsonConvert.SerializeObject(new[] { role }) },
-                { "c8", JsonConvert.SerializeObject(new[] { new CooPageAuthDTO { ID = 907, categoryId = 901, pageId = 903, roleId = role.RoleId } }) },
+                { "c8", JsonConvert.SerializeObject(new[]
+                    {
+                        new CooPageAuthDTO { ID = 907, categoryId = 901, pageId = 903, roleId = role.RoleId }
+                    }) },
                 { "ddd", JsonConvert.SerializeObject(new Dictionary<string, Dictionary<int, string>>
                     {
                         { "category", new Dictionary<int, string> { { 901, "ImpParts" } } },

@@ -24,7 +24,8 @@ namespace BriviRix.Tests
     {
         const int Cate = 501;
         static readonly string Tpl = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "template");
-        const string Listing = @"(?isx)<table[^>]*class=""listing[^>]*>(?><table[^>]*>(?<Open>)|</table>(?<-Open>)|(?:(?!</?table\b).)*)*(?(Open)(?!))</table>";
+        const string Listing = @"(?isx)<table[^>]*class=""listing[^>]*>"
+            + @"(?><table[^>]*>(?<Open>)|</table>(?<-Open>)|(?:(?!</?table\b).)*)*(?(Open)(?!))</table>";
 
         // The page's patterns ordered by ID, as the windows' subpats.
         static readonly List<CooItemPatternDTO> Pats = new List<CooItemPatternDTO>
@@ -100,7 +101,11 @@ namespace BriviRix.Tests
             {
                 cm.SetP("company", 1);
             }
-            cm.SetP(cm.Get<int>("company") + ":status", new List<CooStatusDTO> { new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" } });
+            string c = cm.Get<int>("company") + ":";
+            cm.SetP(c + "status", new List<CooStatusDTO>
+            {
+                new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" }
+            });
 
             // List_Base with its markers filled the way PageElementWindow.makeListTemplate fills
             // them (window code, not runnable here), kept minimal: one search field, the sort and
@@ -120,16 +125,21 @@ namespace BriviRix.Tests
 
             // ListWnd.dataPrepare and loadListCooItem: the state choices, the rows from item JSON.
             var context = new ListContext2 { cateId = Cate, statisticStr = "", queryString = "", lsc = new List<SearchCondition>() };
-            context.source = new Dictionary<string, List<ComboBoxPairs>> { { "__c12", new List<ComboBoxPairs> { new ComboBoxPairs("请选择", "0"), new ComboBoxPairs("Open", "7") } } };
+            context.source = new Dictionary<string, List<ComboBoxPairs>>
+            {
+                { "__c12", new List<ComboBoxPairs> { new ComboBoxPairs("请选择", "0"), new ComboBoxPairs("Open", "7") } }
+            };
             context.C = new List<object>
             {
                 "{\"v0\":\"5\",\"v1\":\"7\",\"v2\":\"hello\",\"v3\":0,\"v4\":null,\"v5\":0}".MakeStupid(Pats),
                 "{\"v0\":\"6\",\"v1\":\"0\",\"v2\":\"world\",\"v3\":2,\"v4\":null,\"v5\":0}".MakeStupid(Pats),
             };
             context.R = new Dictionary<string, List<object>>();
-            context.pageStr = CustomPager.cpager(new IcustomPage { PageNumber = 1, PageSize = 10, totalCount = 25, TotalPages = 3, StatisticsSTR = "" }, "", "");
+            var pager = new IcustomPage { PageNumber = 1, PageSize = 10, totalCount = 25, TotalPages = 3, StatisticsSTR = "" };
+            context.pageStr = CustomPager.cpager(pager, "", "");
 
-            string html = Render(allText, context, b => Regex.Replace(b, Listing, m => Stupid.ParseTemplate2(m.Value, Pats), RegexOptions.IgnoreCase));
+            string html = Render(allText, context,
+                b => Regex.Replace(b, Listing, m => Stupid.ParseTemplate2(m.Value, Pats), RegexOptions.IgnoreCase));
 
             Assert.Contains("<option value=\"7\">Open</option>", html);
             Assert.Matches(@"checkbox_5""[\s\S]*hello[\s\S]*Open<br />[\s\S]*checkbox_6""[\s\S]*class='level_2'[\s\S]*world", html);
@@ -138,7 +148,8 @@ namespace BriviRix.Tests
             Assert.Contains("function cooChecked(", html);
             // Paging and searching re-render only what ListWnd.RenderHtml(false) cuts out of the
             // listing table and hands to updateTable: the page links are in it.
-            string update = Regex.Match(html, @"(?isx)(?<=<table[^>]*class=""listing[^>]*>)(?><table[^>]*>(?<Open>)|</table>(?<-Open>)|(?:(?!</?table\b).)*)*(?(Open)(?!))(?=</table>)").Value;
+            string update = Regex.Match(html, @"(?isx)(?<=<table[^>]*class=""listing[^>]*>)"
+                + @"(?><table[^>]*>(?<Open>)|</table>(?<-Open>)|(?:(?!</?table\b).)*)*(?(Open)(?!))(?=</table>)").Value;
             Assert.Contains("onclick=\"pageNumber(2)\"", update);
         }
 
@@ -147,8 +158,18 @@ namespace BriviRix.Tests
         {
             // CreateWindow.dataPrepare: the category's patterns and the choices per field.
             // A child create page gets the parent record's id as rid (ListWnd.muSp_Click).
-            var context = new CreateContext { pats = Pats, cateId = Cate, pageName = "New order", listViewJoins = new List<CooViewJoinDTO>(), rid = 42 };
-            context.source = new Dictionary<string, List<ComboBoxPairs>> { { "__c12", new List<ComboBoxPairs> { new ComboBoxPairs("请选择", Guid.Empty.ToString()), new ComboBoxPairs("Li", "u-li") } } };
+            var context = new CreateContext
+            {
+                pats = Pats,
+                cateId = Cate,
+                pageName = "New order",
+                listViewJoins = new List<CooViewJoinDTO>(),
+                rid = 42
+            };
+            context.source = new Dictionary<string, List<ComboBoxPairs>>
+            {
+                { "__c12", new List<ComboBoxPairs> { new ComboBoxPairs("请选择", Guid.Empty.ToString()), new ComboBoxPairs("Li", "u-li") } }
+            };
 
             string html = Render(Base("CreateWindow_Base"), context, b => Stupid.ParseTemplate2(b, Pats));
 
@@ -159,7 +180,12 @@ namespace BriviRix.Tests
             // The parent link CreateUpdate reads; no Index field, whose "" makeClientItem can't convert.
             Assert.Contains("<input type=\"hidden\" name=\"_sys_rid\" value=\"42\" />", html);
             Assert.DoesNotContain("__c10", html);
-            foreach (string f in new[] { "selectSource", "selectMultiSource", "selectMultiSourceVal", "setVal", "setUsers", "setHtmlContent", "setAttsAppend", "setAttsSingle", "setSelectVal", "setSelectValRegion" })
+            string[] callbacks =
+            {
+                "selectSource", "selectMultiSource", "selectMultiSourceVal", "setVal", "setUsers", "setHtmlContent",
+                "setAttsAppend", "setAttsSingle", "setSelectVal", "setSelectValRegion"
+            };
+            foreach (string f in callbacks)
             {
                 Assert.Contains("function " + f + "(", html);
             }
@@ -174,7 +200,10 @@ namespace BriviRix.Tests
                 cm.SetP("company", 1);
             }
             string c = cm.Get<int>("company") + ":";
-            cm.SetP(c + "status", new List<CooStatusDTO> { new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" } });
+            cm.SetP(c + "status", new List<CooStatusDTO>
+            {
+                new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" }
+            });
             cm.SetP(c + "cUsers", new List<cUser>());
 
             // The category's fields, ordered by ID, and one record (v0..v9, then id, join, number).
@@ -193,7 +222,8 @@ namespace BriviRix.Tests
             };
             var mapping = pats.ToDictionary(x => x.ID, x => pats.IndexOf(x));
             string item = "{\"v0\":\"5\",\"v1\":\"true\",\"v2\":\"7\",\"v3\":\"hello\",\"v4\":\"0\",\"v5\":\"2020-01-02\",\"v6\":\"x\","
-                + "\"v7\":[{\"ID\":3,\"Filename\":\"a.txt\",\"FilePath\":\"upload/a.txt\"}],\"v8\":{\"UserId\":\"" + Guid.Empty + "\",\"XingMing\":\"Li\"},\"v9\":null,\"v10\":0,\"v11\":null,\"v12\":0}";
+                + "\"v7\":[{\"ID\":3,\"Filename\":\"a.txt\",\"FilePath\":\"upload/a.txt\"}],"
+                + "\"v8\":{\"UserId\":\"" + Guid.Empty + "\",\"XingMing\":\"Li\"},\"v9\":null,\"v10\":0,\"v11\":null,\"v12\":0}";
 
             // Complex_Base filled the way PageElementWindow.makeComplexTemplate fills it (window
             // code, not runnable here) for a create page (99) with the children edit (2) and child
@@ -203,13 +233,19 @@ namespace BriviRix.Tests
             // from ListContext2.C, a List<object>, so its own "@a.__cN" cells don't compile.)
             string part1 = " CreateContext __M31 = __M.ctx(\"__p31\") as CreateContext; EditContext __M32 = __M.ctx(\"__p32\") as EditContext;"
                 + " CreateContext __M33 = __M.ctx(\"__p33\") as CreateContext;";
-            Func<string, string> cells = tags => string.Concat(tags.Split(' ').Select(t => "<td><span>" + t.Split('=')[0] + ":</span>{Coo:" + t.Replace("=", " ") + "} </td>"));
-            string single = "<div id=\"__p{0}\" class=\"page\" tag=\"single\"  meta=\"\" > <table width=\"100%\" class=\"createTable\"><tbody><tr><th colspan=3>@__M{0}.pageName</th></tr><tr>{1}</tr></tbody></table></div>";
-            string rows = "<tr>" + cells("rccheckbox=__c11 rcselect=__c12 rctext=__c14 rctextJoin=__j15,__cc501 rctextMultiJoin=__j15,__cc501 rcdatebox=__c16 rceditor=__c18 cmattachment=__c20 cattachment=__c22 ctextParent=__j15,__cc501 cmultiSelect=__c12")
+            Func<string, string> cells = tags => string.Concat(tags.Split(' ')
+                .Select(t => "<td><span>" + t.Split('=')[0] + ":</span>{Coo:" + t.Replace("=", " ") + "} </td>"));
+            string single = "<div id=\"__p{0}\" class=\"page\" tag=\"single\"  meta=\"\" > <table width=\"100%\" class=\"createTable\"><tbody>"
+                + "<tr><th colspan=3>@__M{0}.pageName</th></tr><tr>{1}</tr></tbody></table></div>";
+            string rows = "<tr>" + cells("rccheckbox=__c11 rcselect=__c12 rctext=__c14 rctextJoin=__j15,__cc501 rctextMultiJoin=__j15,__cc501 "
+                + "rcdatebox=__c16 rceditor=__c18 cmattachment=__c20 cattachment=__c22 ctextParent=__j15,__cc501 cmultiSelect=__c12")
                 + "<td><a href='javascript:void(0);' onclick='delRow(this)'>删除</a></td></tr>";
-            string part2 = string.Format(single, 31, cells("ccheckbox=__c11 cselect=__c12 ctext=__c14 ctextJoin=__j15,__cc501 cdatebox=__c16 ceditor=__c18 cmattachment=__c20 cattachment=__c22 ctextParent=__j15,__cc501 cmultiSelect=__c12"))
+            string part2 = string.Format(single, 31, cells("ccheckbox=__c11 cselect=__c12 ctext=__c14 ctextJoin=__j15,__cc501 cdatebox=__c16 "
+                + "ceditor=__c18 cmattachment=__c20 cattachment=__c22 ctextParent=__j15,__cc501 cmultiSelect=__c12"))
                 + "<input type=\"hidden\"  tag=\"edit\" id=\"_sys_rid\" value=\"@__M.rid\" name=\"_sys_rid\" />"
-                + string.Format(single, 32, cells("checkbox=__c11 eselect=__c12 eselectUser=__c21 etext=__c14 etextMultiJoin=__j15,__cc501 etextJoin=__j15,__cc501 edatebox=__c16 eeditor=__c18 mattachment=__c20 attachment=__c22 etextParent=__j15,__cc501 multiSelect=__c12"))
+                + string.Format(single, 32, cells("checkbox=__c11 eselect=__c12 eselectUser=__c21 etext=__c14 etextMultiJoin=__j15,__cc501 "
+                + "etextJoin=__j15,__cc501 edatebox=__c16 eeditor=__c18 mattachment=__c20 attachment=__c22 etextParent=__j15,__cc501 "
+                + "multiSelect=__c12"))
                 + "<div id=\"__p33\" class=\"page\" meta=\"\" tag=\"list\" ><table id=\"table_33\"><tr><th>New</th></tr>" + rows + "</table></div>";
             string template = Base("Complex_Base");
             template = Regex.Replace(template, @"(<\!--part1-->)[\s\n]*?\1", "<!--part1-->" + part1 + "<!--part1-->", RegexOptions.IgnoreCase);
@@ -229,8 +265,22 @@ namespace BriviRix.Tests
             ec.cateId = Cate;
             ec.indexId = 5;
             ec.listViewJoins = viewJoins;
-            Func<string, CreateContext> create = name => new CreateContext { pats = pats, patternMapping = mapping, source = new Dictionary<string, List<ComboBoxPairs>>(), listViewJoins = viewJoins, pageName = name, cateId = Cate, rid = 5 };
-            var context = new ComplexContext { ctxList = new Dictionary<string, object> { { "__p31", create("New") }, { "__p32", ec }, { "__p33", create("Lines") } }, pageName = "New", rid = 5 };
+            Func<string, CreateContext> create = name => new CreateContext
+            {
+                pats = pats,
+                patternMapping = mapping,
+                source = new Dictionary<string, List<ComboBoxPairs>>(),
+                listViewJoins = viewJoins,
+                pageName = name,
+                cateId = Cate,
+                rid = 5
+            };
+            var context = new ComplexContext
+            {
+                ctxList = new Dictionary<string, object> { { "__p31", create("New") }, { "__p32", ec }, { "__p33", create("Lines") } },
+                pageName = "New",
+                rid = 5
+            };
 
             string nonBodyPart;
             Assembly asb = TemplatePage.Compile(path, Cate, 1431, pats, out nonBodyPart);
@@ -240,7 +290,8 @@ namespace BriviRix.Tests
             Assert.DoesNotContain("{Coo:", html);
             Assert.Contains("<option value=\"7\" selected=\"selected\">Open</option>", html);
             Assert.Contains("<input type=\"text\" name=\"__c14\" value=\"hello\" />", html);
-            Assert.Contains("<input type=\"text\" name=\"__j15\" value=\"9\" /> <a href=\"#\" onclick=\"window.external.SelectPop('__j15', '__cc501', true, '', '');return false;\">", html);
+            Assert.Contains("<input type=\"text\" name=\"__j15\" value=\"9\" /> "
+                + "<a href=\"#\" onclick=\"window.external.SelectPop('__j15', '__cc501', true, '', '');return false;\">", html);
             Assert.Matches(@"<ul id=""att__c20""> <li tag=""3""><img [^>]*/100/a.txt""\s*/> a.txt</li>", html);
 
             // ViewFlow: the display base with S.GetViewContext2 of the record and the fields.
@@ -264,15 +315,31 @@ namespace BriviRix.Tests
         public void The_message_log_renders_its_messages_with_showMsg()
         {
             // List_main_message.logDataPrepare: rows are CooMessageViewDTOs.
-            var context = new LogContext { cateId = Cate, statisticStr = "", lsc = new List<LogSearchCondition>(), source = new Dictionary<string, List<ComboBoxPairs>>() };
+            var context = new LogContext
+            {
+                cateId = Cate,
+                statisticStr = "",
+                lsc = new List<LogSearchCondition>(),
+                source = new Dictionary<string, List<ComboBoxPairs>>()
+            };
             context.C = new List<object>
             {
-                new CooMessageViewDTO { ID = 41, categoryName = "Orders", mContent = "(2)hello", creator = "Li", replyUser = "Wu", tag = "urgent", FileBack = "file" },
+                new CooMessageViewDTO
+                {
+                    ID = 41,
+                    categoryName = "Orders",
+                    mContent = "(2)hello",
+                    creator = "Li",
+                    replyUser = "Wu",
+                    tag = "urgent",
+                    FileBack = "file"
+                },
             };
 
             string html = Render(Base("List_main_message"), context, b => b);
 
-            Assert.Matches(@"<td>Orders</td>\s*<td><a href=""#"" onclick=""ReadMsg\(41\);return false;"">\(2\)hello</a><div id=""msg_41""></div></td>\s*<td>Li</td>\s*<td>Wu</td>", html);
+            Assert.Matches(@"<td>Orders</td>\s*<td><a href=""#"" onclick=""ReadMsg\(41\);return false;"">\(2\)hello</a>"
+                + @"<div id=""msg_41""></div></td>\s*<td>Li</td>\s*<td>Wu</td>", html);
             Assert.Contains("ReplyMsg('41')", html);
             Assert.Contains("function showMsg(", html);
         }
