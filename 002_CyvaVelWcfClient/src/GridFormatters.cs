@@ -14,7 +14,7 @@ namespace CyvaVel.WcfClient
         {
             return value == null ? string.Empty : value.ToString();
         }
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public virtual object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return value;
         }
@@ -36,26 +36,18 @@ namespace CyvaVel.WcfClient
         }
     }
 
-    public class IntFormatter : IValueConverter
+    public class IntFormatter : StringFormatter
     {
-        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
-        {
-            return value == null ? string.Empty : value.ToString();
-        }
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             int i;
             return int.TryParse(value as string, out i) ? (object)i : value;
         }
     }
 
-    public class FloatFormatter : IValueConverter
+    public class FloatFormatter : StringFormatter
     {
-        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
-        {
-            return value == null ? string.Empty : value.ToString();
-        }
-        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        public override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             double d;
             return double.TryParse(value as string, out d) ? (object)d : value;

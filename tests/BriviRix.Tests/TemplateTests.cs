@@ -93,10 +93,12 @@ namespace BriviRix.Tests
             return File.ReadAllText(Path.Combine(Tpl, "Views", "CooTemplate", name + ".cshtml"));
         }
 
-        [Fact]
-        public void A_list_template_made_from_List_Base_renders_a_page_of_rows()
+        /// <summary>
+        /// Caches the status choices the templates' state field reads (7 "Open" of field 12) under the
+        /// cached company, as CacheDataService reads them; returns the company's key prefix.
+        /// </summary>
+        static string CacheStatus(ICooCacheManager cm)
         {
-            ICooCacheManager cm = new IsolatedCacheManager();
             if (!cm.IsSet("company"))
             {
                 cm.SetP("company", 1);
@@ -106,6 +108,13 @@ namespace BriviRix.Tests
             {
                 new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" }
             });
+            return c;
+        }
+
+        [Fact]
+        public void A_list_template_made_from_List_Base_renders_a_page_of_rows()
+        {
+            CacheStatus(new IsolatedCacheManager());
 
             // List_Base with its markers filled the way PageElementWindow.makeListTemplate fills
             // them (window code, not runnable here), kept minimal: one search field, the sort and
@@ -195,15 +204,7 @@ namespace BriviRix.Tests
         public void A_generated_complex_page_and_the_display_base_render_every_field_with_no_Coo_tag_left()
         {
             ICooCacheManager cm = new IsolatedCacheManager();
-            if (!cm.IsSet("company"))
-            {
-                cm.SetP("company", 1);
-            }
-            string c = cm.Get<int>("company") + ":";
-            cm.SetP(c + "status", new List<CooStatusDTO>
-            {
-                new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" }
-            });
+            string c = CacheStatus(cm);
             cm.SetP(c + "cUsers", new List<cUser>());
 
             // The category's fields, ordered by ID, and one record (v0..v9, then id, join, number).
