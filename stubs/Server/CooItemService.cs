@@ -79,14 +79,19 @@ namespace CyvaVel.Server
 
         /// <summary>
         /// The category's messages (not replies) that meet the conditions, newest first, with their
-        /// reply counts.
+        /// reply counts and who replied last.
         /// </summary>
         public CooMessageRWListDTO ListCooMessage(List<LogSearchCondition> conditions, int cateId, int pageIndex, int pageSize)
         {
             List<CooMessageRWDTO> all = Store.List<CooMessageRWDTO>("Message");
             List<CooMessageRWDTO> list = all.Where(x => x.parentId == 0 && (cateId == 0 || x.categoryId == cateId) && Match(x, conditions))
                 .OrderByDescending(x => x.ID).ToList();
-            list.ForEach(x => x.mCount = all.Count(y => y.parentId == x.ID));
+            foreach (CooMessageRWDTO x in list)
+            {
+                List<CooMessageRWDTO> replies = all.Where(y => y.parentId == x.ID).OrderBy(y => y.ID).ToList();
+                x.mCount = replies.Count;
+                x.replyUser = replies.Select(y => y.creator).LastOrDefault();
+            }
             return new CooMessageRWListDTO
             {
                 itemCount = list.Count,
@@ -162,15 +167,42 @@ namespace CyvaVel.Server
                 return new List<string>();
             }
             List<Item> items = Found(conditions, field.categoryId ?? 0).Where(x => fields.All(x.values.ContainsKey)).ToList();
+            List<GroupCondition> keys = columns.Where(x => x.patternId != 0).ToList();
             var rows = new List<string>();
-            foreach (IGrouping<string, Item> g in items.GroupBy(x => string.Join(",", fields.Select(p => Json(x.values[p])))))
+            foreach (IGrouping<string, Item> g in items.GroupBy(x => string.Join(",", keys.Select(c => Json(Cut(x, c))))))
             {
                 Item first = g.First();
                 IEnumerable<string> values = columns.Select((c, j) => "\"v" + j + "\":"
-                    + (c.patternId == 0 ? g.Count().ToString() : Json(first.values[c.patternId])));
+                    + (c.patternId == 0 ? g.Count().ToString() : Json(Cut(first, c))));
                 rows.Add("{" + string.Join(",", values) + "}");
             }
             return Page(rows, pageIndex, pageSize);
+        }
+
+        /// <summary>
+        /// A date group field's value cut to its Format: 1 the year ("yyyy"), 2 the quarter's, 3 the month's
+        /// and 4 the day's first day ("yyyy-MM-dd"), as ReportWnd reads them back.
+        /// </summary>
+        private static object Cut(Item item, GroupCondition c)
+        {
+            object value = item.values[c.patternId];
+            DateTime date;
+            if (c.pTypeId != ConstValue.PatternType.Date || !DateTime.TryParse(Text(value), CultureInfo.InvariantCulture,
+                DateTimeStyles.None, out date))
+            {
+                return value;
+            }
+            switch (c.Format)
+            {
+                case 1:
+                    return date.ToString("yyyy");
+                case 2:
+                    return new DateTime(date.Year, (date.Month - 1) / 3 * 3 + 1, 1).ToString("yyyy-MM-dd");
+                case 3:
+                    return new DateTime(date.Year, date.Month, 1).ToString("yyyy-MM-dd");
+                default:
+                    return date.ToString("yyyy-MM-dd");
+            }
         }
 
         public int ListCount(int cateId)

@@ -238,6 +238,31 @@ namespace BriviRix.Tests
             items.ReplyMessage(new CooMessageRWDTO { categoryId = board, parentId = sent.ID, mContent = "Ordered" });
 
             Assert.Equal(new[] { "Need parts", "Ordered" }, items.SingleMessage(sent.ID, true).Select(x => x.mContent));
+            CooMessageRWDTO listed = items.ListCooMessage(new List<LogSearchCondition>(), board, 1, 10).listItems.Single();
+            Assert.Equal(ServerFixture.User, CacheDataService.UserName(listed.replyUser));
+        }
+
+        /// <summary>
+        /// A report grouped by a date field's year (ReportWnd's "_1" choice) with a count column: one row a
+        /// year, the year as ReportWnd reads it back.
+        /// </summary>
+        [Fact]
+        public void Report_groups_dates_by_year_and_counts_each_group()
+        {
+            int invoices = f.Category("Invoices", true);
+            CooItemPatternDTO day = f.Patterns(invoices, ("Day", ConstValue.PatternType.Date)).Single();
+            ICooItemService items = new CooItemServiceFactory().Instance;
+            string[] days = { "2015-03-04", "2015-07-09", "2016-01-02" };
+            items.updateCreateItem(days.Select(d => Item(invoices, 0, (day, d))).ToList(), 0);
+            var groups = new List<GroupCondition>
+            {
+                new GroupCondition { findex = 0, patternId = day.ID, pTypeId = ConstValue.PatternType.Date, Format = 1 },
+                new GroupCondition { findex = 1, patternId = 0, pTypeId = ConstValue.PatternType.Number }
+            };
+
+            List<string> rows = items.ListCooItemGroup(new List<SearchCondition>(), ConstValue.PatternType.Number,
+                new List<CooViewJoinDTO>(), 0, 0, 1000, groups);
+            Assert.Equal(new[] { "{\"v0\":\"2015\",\"v1\":2}", "{\"v0\":\"2016\",\"v1\":1}" }, rows);
         }
 
         /// <summary>
