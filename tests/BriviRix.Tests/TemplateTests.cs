@@ -155,6 +155,8 @@ namespace BriviRix.Tests
             Assert.Contains("function updateTable(", html);
             Assert.Contains("function getChecked(", html);
             Assert.Contains("function cooChecked(", html);
+            // The generated Window_*.js is jQuery code: jQuery is inlined before coo.js, which keeps it.
+            Assert.Matches(@"jQuery v1\.12\.4[\s\S]*if \(!window\.jQuery\)[\s\S]*function cooChecked\(", html);
             // Paging and searching re-render only what ListWnd.RenderHtml(false) cuts out of the
             // listing table and hands to updateTable: the page links are in it.
             string update = Regex.Match(html, @"(?isx)(?<=<table[^>]*class=""listing[^>]*>)"

@@ -1,6 +1,7 @@
 // 模板公用脚本（IE7 兼容：不用 JSON、querySelectorAll、addEventListener）
 var cooReady = [];
-function $(x) { return { ready: function (f) { cooReady.push(f); } }; }
+// 页面已载入 jQuery 时用 jQuery 的 $，否则只提供 ready
+if (!window.jQuery) window.$ = function (x) { return { ready: function (f) { cooReady.push(f); } }; };
 function cooEsc(s) {
     return String(s).replace(/\\/g, '\\\\').replace(/"/g, '\\"').replace(/\r/g, '\\r').replace(/\n/g, '\\n').replace(/\t/g, '\\t');
 }
