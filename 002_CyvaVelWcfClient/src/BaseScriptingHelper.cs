@@ -463,13 +463,13 @@ namespace CyvaVel.WcfClient
                             res.Add(item7);
                         }
                         break;
-                    case (int)ConstValue.PatternType.Join:
+                    case (int)ConstValue.PatternType.Inherit:
                         if ((pair.value.ToString()).IsSplitInt())
                         {
 
                             var itemj = new ItemValuePair();
                             itemj.patternId = pair.patternId;
-                            itemj.ptyeId = (int)ConstValue.PatternType.Join;
+                            itemj.ptyeId = (int)ConstValue.PatternType.Inherit;
                             itemj.value = pair.value.ToString();
                             final.list.Add(itemj);
                         };

@@ -318,7 +318,8 @@ namespace CyvaVel.Server
         /// <summary>
         /// A value as MakeStupid reads it: a user id becomes the cUser, an attachment id its AttachmentDTO
         /// (added to the field's list for Attachments), a tag is added to the field's tag list (a new one,
-        /// ID 0, is first stored with the category's tags) or, with a negative ID, taken out of it.
+        /// ID 0, is first stored with the category's tags) or, with a negative ID, taken out of it; a
+        /// parent id (Inherit) becomes the join pair, keyed by the field, to that item of the category.
         /// </summary>
         private static object Readable(ItemValuePair v, object old, int cateId)
         {
@@ -353,6 +354,12 @@ namespace CyvaVel.Server
                         tags.Add(tag);
                     }
                     return tags;
+                case ConstValue.PatternType.Inherit:
+                    int parent;
+                    return int.TryParse(Convert.ToString(v.value).Split(',')[0], out parent)
+                        ? new KeyValuePair<string, CooItemJoinDTO>(v.patternId.ToString(),
+                            new CooItemJoinDTO { joinCategoryId = cateId, joinId = parent })
+                        : (object)null;
                 default:
                     return v.value;
             }

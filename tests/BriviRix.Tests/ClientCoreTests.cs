@@ -150,8 +150,9 @@ namespace BriviRix.Tests
                 categoryId = Cate
             });
             pats.Add(new CooItemPatternDTO { ID = 17, pTypeId = ConstValue.PatternType.Tag, pName = "Tags", eName = "tags", categoryId = Cate });
+            pats.Add(new CooItemPatternDTO { ID = 18, pTypeId = ConstValue.PatternType.Inherit, pName = "Parent", eName = "parent", categoryId = Cate });
             string item = "{\"v0\":\"7\",\"v1\":\"42\",\"v2\":\"hello\",\"v3\":[{\"ID\":3,\"tagName\":\"red\"},{\"ID\":4,\"tagName\":\"big\"}],"
-                + "\"v4\":0,\"v5\":null,\"v6\":0}";
+                + "\"v4\":{\"key\":\"18\",\"value\":{\"joinCategoryId\":501,\"joinId\":9}},\"v5\":0,\"v6\":null,\"v7\":0}";
             string file = Path.Combine(Path.GetTempPath(), "h5export_" + Guid.NewGuid().ToString("N") + ".xlsx");
 
             new ExcelExport().ExportDynamicList(new List<object> { item.MakeStupid(pats) }, pats, file);
@@ -160,8 +161,8 @@ namespace BriviRix.Tests
             {
                 var rows = doc.WorkbookPart.WorksheetParts.First().Worksheet.GetFirstChild<SheetData>().Elements<Row>()
                     .Select(r => r.Elements<Cell>().Select(x => x.CellValue.Text).ToArray()).ToList();
-                Assert.Equal(new[] { "State", "Qty", "Title", "Tags" }, rows[0]);
-                Assert.Equal(new[] { "Open", "42", "hello", "red,big" }, rows[1]);
+                Assert.Equal(new[] { "State", "Qty", "Title", "Tags", "Parent" }, rows[0]);
+                Assert.Equal(new[] { "Open", "42", "hello", "red,big", "9" }, rows[1]);
             }
             File.Delete(file);
         }

@@ -159,8 +159,9 @@ namespace BriviRix.Tests
         /// <summary>
         /// A record window's round, listed in a page that shows fewer fields than the category: the
         /// Index field is the record id, a tag, a user and an attachment read back as the templates use
-        /// them; searched as ListWnd.Search and QuickEditWindow do (a lower bound, a sort without a
-        /// value, a list of ids); the tag taken off again (ListWnd.tagRemoveExternal); a record deleted,
+        /// them, a status and a status list as the edit windows compare them; searched as ListWnd.Search
+        /// and QuickEditWindow do (a lower bound, a sort without a value, a list of ids); the tag taken
+        /// off again (ListWnd.tagRemoveExternal) as a parent is set (an Inherit field); a record deleted,
         /// listed in the recycle bin (ListWnd.Search's _sys_status) and restored.
         /// </summary>
         [Fact]
@@ -169,9 +170,11 @@ namespace BriviRix.Tests
             int stock = f.Category("Stock", true);
             List<CooItemPatternDTO> pats = f.Patterns(stock, ("Name", ConstValue.PatternType.SmallText), ("Qty", ConstValue.PatternType.Number),
                 ("No", ConstValue.PatternType.Index), ("Tags", ConstValue.PatternType.Tag), ("Owner", ConstValue.PatternType.NamePlus),
-                ("Files", ConstValue.PatternType.Attachments));
+                ("Files", ConstValue.PatternType.Attachments), ("Stage", ConstValue.PatternType.MultiSelectWord),
+                ("Steps", ConstValue.PatternType.NPbxzCheckBox), ("Parent", ConstValue.PatternType.Inherit));
+            List<CooItemPatternDTO> columns = pats.Where(x => x != pats[1]).ToList();
             int list = f.Page(stock, "Stock", ConstValue.PageType.ListWindow, 0);
-            f.Page(stock, "StockColumns", ConstValue.PageType.List, list, pats[0], pats[2], pats[3], pats[4], pats[5]);
+            f.Page(stock, "StockColumns", ConstValue.PageType.List, list, columns.ToArray());
             var upload = new FileUploadMessage { VirtualPath = "note.txt", DataStream = new MemoryStream(Encoding.UTF8.GetBytes("parts list")) };
             AttachmentDTO file = new CooFileServiceFactory().Instance.PutFile(upload).attach;
             f.ClearCache();
@@ -179,7 +182,7 @@ namespace BriviRix.Tests
             items.updateCreateItem(new List<ListItemValuePair>
             {
                 Item(stock, 0, (pats[0], "bolt"), (pats[1], 5), (pats[3], new CooTagNormalDTO { tagName = "steel" }),
-                    (pats[4], CacheDataService.GetCurrentUser().ToString()), (pats[5], file.ID)),
+                    (pats[4], CacheDataService.GetCurrentUser().ToString()), (pats[5], file.ID), (pats[6], 7), (pats[7], "3,5")),
                 Item(stock, 0, (pats[0], "nut"), (pats[1], 7))
             }, 0);
 
@@ -187,11 +190,16 @@ namespace BriviRix.Tests
             dynamic bolt = rows[0];
             int nutId = (int)rows[1].v1;
             Assert.Equal("bolt", (string)bolt.v0);
-            Assert.Equal((int)bolt.v5, (int?)bolt.v1);
+            Assert.Equal((int)bolt.v8, (int?)bolt.v1);
             CooTagNormalDTO steel = ((List<CooTagNormalDTO>)bolt.v2).Single();
             Assert.Equal("steel", steel.tagName);
             Assert.Equal(ServerFixture.User, ((cUser)bolt.v3).XingMing);
-            Assert.Equal("note.txt", ((List<AttachmentDTO>)bolt.v4).Single().Filename);
+            // The edit window's attachment list (PopWindowScriptingHelper) and the quick edit's change set.
+            var mapping = columns.ToDictionary(x => x.ID, x => columns.IndexOf(x));
+            Assert.Equal("note.txt", ((List<AttachmentDTO>)S.GetPatternObject10((object)bolt, columns, 10, mapping)).Single().Filename);
+            Assert.Equal("3,5", (string)bolt.v6);
+            var stage = new ItemValuePair { patternId = pats[6].ID, ptyeId = ConstValue.PatternType.MultiSelectWord, value = "8" };
+            Assert.Equal(new[] { stage }, CacheDataService.changedValueList(new List<ItemValuePair> { stage }, (object)bolt, columns));
 
             var atLeast6 = new SearchCondition
             {
@@ -212,8 +220,11 @@ namespace BriviRix.Tests
             };
             Assert.Equal(2, Rows(stock, list, ids).Count);
 
-            items.UpdateCooItem(Item(stock, (int)bolt.v1, (pats[3], new CooTagNormalDTO { ID = -steel.ID, tagName = "steel" })), 0);
-            Assert.Empty((List<CooTagNormalDTO>)Rows(stock, list)[0].v2);
+            items.UpdateCooItem(Item(stock, (int)bolt.v1, (pats[3], new CooTagNormalDTO { ID = -steel.ID, tagName = "steel" }),
+                (pats[8], nutId.ToString())), 0);
+            dynamic edited = Rows(stock, list)[0];
+            Assert.Empty((List<CooTagNormalDTO>)edited.v2);
+            Assert.Equal(nutId, ((KeyValuePair<string, CooItemJoinDTO>)edited.v7).Value.joinId);
 
             items.FakeDeleteItemByID(new List<int> { nutId }, stock);
             Assert.Equal(new[] { "bolt" }, Rows(stock, list).Select(x => (string)x.v0));

@@ -59,7 +59,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 dynamic v = dr.GetType().GetProperty("v" + dic[item.patternId]).GetValue(ci, null);
                 switch (item.ptyeId)
                 {
-                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case (int)ConstValue.PatternType.CheckBox:
                         // A null current flag counts as false, so submitting false over null is
                         // not a change.
                         if ((v != null && Convert.ToBoolean(v) != Convert.ToBoolean(item.value)) || (v == null && Convert.ToBoolean(item.value)))
@@ -79,9 +79,9 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int)ConstValue.PatternType.Url:
+                    case (int)ConstValue.PatternType.NamePlus:
                         {
-                            // A blank link value is never reported as a change, even when a user
+                            // A blank user value is never reported as a change, even when a user
                             // is currently set.
                             if (!string.IsNullOrWhiteSpace(item.value.ToString()))
                             {
@@ -118,7 +118,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int) ConstValue.PatternType.Index:
+                    case (int) ConstValue.PatternType.MultiSelectWord:
                         {
                             // Non-integer input is ignored; over a null current value, 0 counts as
                             // unchanged.
@@ -142,7 +142,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             
                             break;
                         }
-                    case (int)ConstValue.PatternType.CheckBox:
+                    case (int)ConstValue.PatternType.Decimal:
                         {
                             // Compared as doubles with exact equality, so 1.0 and "1" match but
                             // tiny rounding differences are reported as changes.
@@ -155,7 +155,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             
                             break;
                         }
-                    case (int)ConstValue.PatternType.JoinMulti:
+                    case (int)ConstValue.PatternType.Inherit:
                         if (StringExtensions.IsInt(item.value.ToString()))
                         {
                             // Assumes v is a KeyValuePair<string, CooItemJoinDTO>; a null v or

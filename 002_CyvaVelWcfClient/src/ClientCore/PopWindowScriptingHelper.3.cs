@@ -48,7 +48,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 // type, so every allowed pattern must have an entry there.
                 dynamic v = type.GetProperty("v" + patternMapping[ivp.patternId]).GetValue(currentItem, null);
                 if (ivp.ptyeId == (int)ConstValue.PatternType.CheckBox ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.NPbxzCheckBox)
+                    ivp.ptyeId == (int)ConstValue.PatternType.NYearMonth)
                 {
                     // A stored value that is null or the text "null" counts as unchecked, so only
                     // a change to "true" is recorded for it; otherwise the stored and submitted

@@ -50,7 +50,7 @@ namespace CyvaVel.WcfClient.ClientCore
         //s中每个checkbox格式为 checkbox_itemId
        public void GetCheckList(string s)
        {
-           var filedList =  mExternalWPF.subpats.Where(x => x.pTypeId == (int)ConstValue.PatternType.CheckBox).ToList();
+           var filedList =  mExternalWPF.subpats.Where(x => x.pTypeId == (int)ConstValue.PatternType.Index).ToList();
            Type type;
            // The type name is built from the pattern count plus 3, so the set of columns decides
            // which class is loaded. Passing true makes a missing type throw here instead of
@@ -69,8 +69,8 @@ namespace CyvaVel.WcfClient.ClientCore
            var showIds = mExternalWPF.Context.C.Select(
                x =>
                {
-                   // The column read is the first checkbox pattern, so this fails when the page
-                   // has no checkbox pattern.
+                   // The column read is the first Index pattern (the row key), so this fails when
+                   // the page has none.
                    int op = (int)obj.GetType().GetProperty("v" + mExternalWPF.patternMapping[filedList[0].ID]).GetValue(x, null);
                    return op;
                }).ToList();

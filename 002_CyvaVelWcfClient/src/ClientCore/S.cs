@@ -316,8 +316,8 @@ namespace CyvaVel.WcfClient.ClientCore
                     var t = Type.GetType("CyvaVel.Core.StupidDynamic_" + num.ToString() + ",CyvaVel.Core", true);
                     var dd = Activator.CreateInstance(t);
                     //读值
-                    var val = (AttachmentDTO)dd.GetType().GetProperty("v" + mapping[pats[i].ID]).GetValue(d, null);
-                    alist.Add(val);
+                    var val = (List<AttachmentDTO>)dd.GetType().GetProperty("v" + mapping[pats[i].ID]).GetValue(d, null);
+                    alist.AddRange(val);
 
                 }
             }
@@ -766,7 +766,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         int Intv2 = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv2, null);
                         break;
-                    case (int)ConstValue.PatternType.Join:
+                    case (int)ConstValue.PatternType.Inherit:
                         var temp = new KeyValuePair<string, CooItemJoinDTO>();
                         if (v.ToLower() != "null")
                         {
@@ -778,7 +778,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         var temp2 = JsonConvert.DeserializeObject<cUser>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, temp2, null);
                         break;
-                    case (int)ConstValue.PatternType.Inherit:
+                    case (int)ConstValue.PatternType.JoinMulti:
                         int Intv3 = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv3, null);
                         break;
