@@ -72,8 +72,8 @@ namespace CyvaVel.WcfClient
         private string makeSubMultiSelect(CooItemPatternDTO cp)
         {
             string str = string.Empty;
-            // Only CheckInt fields get a script; any other type returns an empty string.
-            if (cp.pTypeId != (int)ConstValue.PatternType.CheckBox) return string.Empty;
+            // Only several-status fields (20) get a script; any other type returns an empty string.
+            if (cp.pTypeId != (int)ConstValue.PatternType.NPbxzCheckBox) return string.Empty;
             //定义一个状态集 存放所有的该属性对象为多选类型时的状态 
             var _cps = CacheDataService.listStatus((int)cp.categoryId);
             //查询出该属性对象为多选类型时的状态
@@ -214,9 +214,9 @@ namespace CyvaVel.WcfClient
                         cStatus++;
                         break;
                     case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.Number:
-                        // Choice and number fields go through P.N, while location and check fields
-                        // below go through P.LN.
+                    case (int)ConstValue.PatternType.MultiSelectWord:
+                        // Status fields (status ids) go through P.N, while the several-user and
+                        // several-status fields (comma lists) below go through P.LN.
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(P.N(__M" + cp.ID + ".C.__c" + c.ID + "))</td>";
                         cStatus++;
                         break;
@@ -261,8 +261,8 @@ namespace CyvaVel.WcfClient
                                                                  }   </td>";
                         cStatus++;
                         break;
-                    case (int)ConstValue.PatternType.Location:
-                    case (int)ConstValue.PatternType.CheckBox:
+                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.NPbxzCheckBox:
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(P.LN(__M" + cp.ID + ".C.__c" + c.ID + "))</td>";
                         cStatus++;
                         break;

@@ -98,27 +98,24 @@ namespace CyvaVel.WcfClient
                     {
                         switch (listP[j].pTypeId)
                         {
-                            case (int)ConstValue.PatternType.Url:
-                            case (int)ConstValue.PatternType.Attachments:
+                            case (int)ConstValue.PatternType.NPbxzCheckBox:
+                            case (int)ConstValue.PatternType.NRvyxwCheckBox:
                                 str2 += " @(P.LN(a.__c" + listP[j].patternId + "))";
                                 break;
                             case (int)ConstValue.PatternType.SmallText:
-                                // This case appends to part2STR, not str2, so its output lands
-                                // after the header row and outside the per-row foreach, and it
-                                // closes a </td> of its own.
-                                part2STR += " @(a.__c" + listP[j].patternId + ")  <input type=\"hidden\"  name=\"__c" + listP[j].patternId + "\" tag=\"edit\" v=\"e\" value=\"@(a.__c" + listP[j].patternId + ")\" /></td>";
+                                str2 += " @(a.__c" + listP[j].patternId + ")  <input type=\"hidden\"  name=\"__c" + listP[j].patternId + "\" tag=\"edit\" v=\"e\" value=\"@(a.__c" + listP[j].patternId + ")\" />";
                                 break;
                             case (int)ConstValue.PatternType.Number:
-                            case (int)ConstValue.PatternType.Date:
+                            case (int)ConstValue.PatternType.TextArea:
                             case (int)ConstValue.PatternType.CheckBox:
-                            case (int)ConstValue.PatternType.MultiSelect:
+                            case (int)ConstValue.PatternType.Index:
                                 str2 += " @(a.__c" + listP[j].patternId + ") ";
                                 break;
-                            case (int)ConstValue.PatternType.TextArea:
+                            case (int)ConstValue.PatternType.HTML:
                                 // Summary text goes through P.HTMLSUB with a limit of 250.
                                 str2 += " @(P.HTMLSUB(a.__c" + listP[j].patternId + ",250)) ";
                                 break;
-                            case (int)ConstValue.PatternType.DateTime:
+                            case (int)ConstValue.PatternType.Date:
                                 str2 += " @(P.SD(a.__c" + listP[j].patternId + "))";
                                 break;
                             case (int)ConstValue.PatternType.Picture:
@@ -127,10 +124,10 @@ namespace CyvaVel.WcfClient
                                 // template to compile.
                                 str2 += " @{\r\n                                                          var a" + listP[j].eName + " = P.IMG(a.__c" + listP[j].patternId + ");                                          \r\n                                                             @a" + listP[j].eName + "\r\n                                                         }";
                                 break;
-                            case (int)ConstValue.PatternType.HTML:
+                            case (int)ConstValue.PatternType.MultiSelect:
                                 str2 += " @(P.N(a.__c" + listP[j].patternId + "))<br />";
                                 break;
-                            case (int)ConstValue.PatternType.CompoundText:
+                            case (int)ConstValue.PatternType.MultiSelectWord:
                                 str2 += "@(P.N(a.__c" + listP[j].patternId + "))<br />";
                                 break;
                             case (int)ConstValue.PatternType.NamePlus:
@@ -162,36 +159,33 @@ namespace CyvaVel.WcfClient
                         switch (listP[j].pTypeId)
                         {
 
-                            case (int)ConstValue.PatternType.Url:
-                            case (int)ConstValue.PatternType.Attachments:
-                                // This case writes a.__ with no "c", unlike the single-field
-                                // branch and every other case here, so it names a different
-                                // member.
-                                str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.LN(a.__" + listP[j].patternId + "))</td></tr>";
+                            case (int)ConstValue.PatternType.NPbxzCheckBox:
+                            case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                                str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.LN(a.__c" + listP[j].patternId + "))</td></tr>";
 
                                 break;
                             case (int)ConstValue.PatternType.SmallText:
                             case (int)ConstValue.PatternType.Number:
-                            case (int)ConstValue.PatternType.Date:
+                            case (int)ConstValue.PatternType.TextArea:
                             case (int)ConstValue.PatternType.CheckBox:
-                            case (int)ConstValue.PatternType.MultiSelect:
+                            case (int)ConstValue.PatternType.Index:
 
 
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(a.__c" + listP[j].patternId + ") </td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.TextArea:
+                            case (int)ConstValue.PatternType.HTML:
                                 str2 += "<tr><td>@(P.HTMLSUB(a.__c" + listP[j].patternId + ",250)) </td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.DateTime:
+                            case (int)ConstValue.PatternType.Date:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.SD(a.__c" + listP[j].patternId + "))</td></tr>";
                                 break;
                             case (int)ConstValue.PatternType.Picture:
                                 str2 += " @{\r\n                                                          var a" + listP[j].eName + " = P.IMG(a.__c" + listP[j].patternId + ");                                          \r\n                                                             <tr><td>@a" + listP[j].eName + "</td></tr>\r\n                                                         }";
                                 break;
-                            case (int)ConstValue.PatternType.HTML:
+                            case (int)ConstValue.PatternType.MultiSelect:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.N(a.__c" + listP[j].patternId + ")) </td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.CompoundText:
+                            case (int)ConstValue.PatternType.MultiSelectWord:
                                 str2 += "<tr><td>@(P.N(a.__c" + listP[j].patternId + "))</td></tr>";
                                 break;
                             case (int)ConstValue.PatternType.NamePlus:
@@ -231,7 +225,7 @@ namespace CyvaVel.WcfClient
 
             // Every column's cell markup in str2 is wrapped in a single foreach over __M<ID>.C, so
             // one <tr> is written per item, with a bound to that item.
-            part2STR += "  @{\r\n                                              foreach (var a in __M" + cp.ID + ".C)\r\n                                              {\r\n                                                 <tr > " + str2 + "  </tr>    \r\n                                              }      \r\n                                         }";
+            part2STR += "  @{\r\n                                              foreach (dynamic a in __M" + cp.ID + ".C)\r\n                                              {\r\n                                                 <tr > " + str2 + "  </tr>    \r\n                                              }      \r\n                                         }";
 
 
             // The totals row spans a fixed 20 columns, whatever the number of views.

@@ -42,21 +42,21 @@ namespace CyvaVel.WcfClient {
                 .Where(a => a.c.joinPatternId == a.d.ID)
                 .Select(a => new { c = a.c, d = a.d })
                 .ToList();
-            // Keeps only elements whose typeId matches a pattern, so elements with no pattern are
-            // dropped, and a pattern listed twice yields the element twice.
+            // Keeps only this page's elements whose pattern exists, so elements with no pattern
+            // are dropped, and a pattern listed twice yields the element twice.
             var el = elements.SelectMany(c => pats, (c, d) => new { c, d })
-                .Where(a => a.c.typeId == a.d.ID)
+                .Where(a => a.c.patternId == a.d.ID && a.c.pageId == cp.ID)
                 .Select(a => new { c = a.c, a.c.ID, y1 = a.d, a.d.pTypeId })
                 .OrderBy(x => x.c.eorder).ToList();
              foreach(var x in el){
                 ix++;
                 switch(x.pTypeId){
-                    case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.CheckBox:
+                    case (int)ConstValue.PatternType.NYearMonth:
                                 part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:checkbox __c" + x.y1.ID + "} </td>";
                                             break;
-                                        case (int)ConstValue.PatternType.CheckBox:
+                                        case (int)ConstValue.PatternType.MultiSelect:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:eselect __c" + x.y1.ID + "} </td>";
                                             jsSelect += makeSubSelect(x.y1);
@@ -66,13 +66,13 @@ namespace CyvaVel.WcfClient {
                                 "{Coo:eselectUser __c" + x.y1.ID + "} " +
                                 "<a href=\"javascript:void(0);\" onclick=\"selectSingleUser('__c"+x.y1.ID+"')\" >选择</a> </td>";
                                             break;
-                                        case (int)ConstValue.PatternType.SmallText:
-                                        case (int)ConstValue.PatternType.TextArea:
+                                        case (int)ConstValue.PatternType.Number:
+                                        case (int)ConstValue.PatternType.Decimal:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:etext __c" + x.y1.ID + "} </td>";
 
                                             break;
-                                        case (int)ConstValue.PatternType.JoinMulti :
+                                        case (int)ConstValue.PatternType.SmallText :
                                             // A multi-level field with joins becomes a join
                                             // control; with none it falls back to a plain text box
                                             // with required and unique markers.
@@ -165,7 +165,7 @@ namespace CyvaVel.WcfClient {
                                 "{Coo:multiSelect __c" + x.y1.ID + "} " +
                                 "<a href=\"javascript:void(0);\" onclick=\"selectUsers('__c" + x.y1.ID + "')\" >选择</a> </td>";
                                     break;
-                                case (int)ConstValue.PatternType.MultiSelectWord:
+                                case (int)ConstValue.PatternType.NPbxzCheckBox:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:multiSelect __c" + x.y1.ID + "} </td>";
                                     jsSelect += makeSubMultiSelect(x.y1);

@@ -31,8 +31,5 @@ namespace CyvaVel.WcfCommon.DTO
 
         [DataMember]
         public int? rtTypeId { get; set; }
-
-        [DataMember]
-        public int typeId { get; set; }
     }
 }
