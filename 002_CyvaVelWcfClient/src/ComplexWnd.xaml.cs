@@ -50,7 +50,7 @@ namespace CyvaVel.WcfClient
             }
             try
             {
-                asb = TemplatePage.Compile(path, cateId, pageId, PagePatterns(pageId), out nonBodyPart);
+                asb = TemplatePage.Compile(path, cateId, pageId, TemplatePage.PagePatterns(pageId), out nonBodyPart);
             }
             catch (Exception ex)
             {
@@ -65,24 +65,23 @@ namespace CyvaVel.WcfClient
             Reflesh();
         }
 
-        private static List<CooItemPatternDTO> PagePatterns(int pId)
-        {
-            var elements = CacheDataService.listCooPageElementDTOs().Where(x => x.pageId == pId).Select(x => x.patternId).ToList();
-            return CacheDataService.listPatternDTOs().Where(x => elements.Contains(x.ID)).OrderBy(x => x.ID).ToList();
-        }
-
-        /// <summary>Context of one page by its type: create (99, 15, 19), edit (100, 2, 20), view (101, 8).</summary>
+        /// <summary>
+        /// Context of one page by its type: create (99, 15, 19), edit (100, 2), view (101, 8), and
+        /// the child list pages (14, 20) with their rows. With no record (rid 0) nothing is fetched:
+        /// the edit and view parts read an empty row, the lists have no rows.
+        /// </summary>
         private object PageContext(CooPageDTO p)
         {
             int pc = p.categoryId ?? cateId;
-            var pats = PagePatterns(p.ID);
+            var pats = TemplatePage.PagePatterns(p.ID);
             var mapping = new Dictionary<int, int>();
             for (int i = 0; i < pats.Count; i++)
             {
                 mapping.Add(pats[i].ID, i);
             }
-            List<CooItemJoinDTO> joins;
-            Dictionary<int, List<string>> actions;
+            List<CooItemJoinDTO> joins = new List<CooItemJoinDTO>();
+            Dictionary<int, List<string>> actions = new Dictionary<int, List<string>>();
+            string json = string.Empty;
             switch ((int)p.pageType)
             {
                 case 99:
@@ -92,7 +91,9 @@ namespace CyvaVel.WcfClient
                     {
                         pats = pats,
                         patternMapping = mapping,
-                        source = new Dictionary<string, List<ComboBoxPairs>>(),
+                        // The choices CreateWindow.dataPrepare gives (statuses, users) under "__c" +
+                        // field ID, as S.GetEditContext builds them.
+                        source = S.GetEditContext(json, actions, pats, pc, new Dictionary<int, List<CooItemPatternDTO>>()).source,
                         listViewJoins = CacheDataService.listViewJoins(pc),
                         pageName = p.UIname,
                         cateId = pc,
@@ -100,8 +101,10 @@ namespace CyvaVel.WcfClient
                     };
                 case 100:
                 case 2:
-                case 20:
-                    var json = cisf.Instance.DetailCooItem(rid, p.ID, out joins, out actions);
+                    if (rid > 0)
+                    {
+                        json = cisf.Instance.DetailCooItem(rid, p.ID, out joins, out actions) ?? json;
+                    }
                     var ec = S.GetEditContext(json, actions, pats, pc, new Dictionary<int, List<CooItemPatternDTO>>());
                     ec.pats = pats;
                     ec.patternMapping = mapping;
@@ -111,9 +114,33 @@ namespace CyvaVel.WcfClient
                     ec.indexId = rid;
                     ec.listViewJoins = CacheDataService.listViewJoins();
                     return ec;
+                case 14:
+                case 20:
+                    // The child page's rows are the record's actions[page ID] from DetailCooItem of
+                    // this combined page, each read with the child page's fields, as PopWindow and
+                    // S.GetEditContext read child-page rows.
+                    if (rid > 0)
+                    {
+                        cisf.Instance.DetailCooItem(rid, pageId, out joins, out actions);
+                    }
+                    var rows = S.GetEditContext(json, actions, pats, pc, new Dictionary<int, List<CooItemPatternDTO>> { { p.ID, pats } });
+                    return new ListContext2
+                    {
+                        pats = pats,
+                        listViewJoins = CacheDataService.listViewJoins(pc),
+                        cateId = pc,
+                        pageName = p.UIname,
+                        C = rows.R.ContainsKey(p.ID) ? rows.R[p.ID] : new List<object>(),
+                        source = rows.source,
+                        statisticStr = string.Empty
+                    };
                 case 101:
                 case 8:
-                    var vc = S.GetViewContext2(cisf.Instance.DetailCooItem(rid, p.ID, out joins, out actions), pats, pc);
+                    if (rid > 0)
+                    {
+                        json = cisf.Instance.DetailCooItem(rid, p.ID, out joins, out actions) ?? json;
+                    }
+                    var vc = S.GetViewContext2(json, pats, pc);
                     vc.pageName = p.UIname;
                     return vc;
             }

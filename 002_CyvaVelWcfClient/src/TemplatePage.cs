@@ -49,9 +49,11 @@ namespace CyvaVel.WcfClient
             host.Configuration.CompileToMemory = false;
             host.Configuration.TempAssemblyPath = S.BaseDirectory() + "asm\\";
             // A combined page's part for page N (from its div id="__pN" to the next page's) takes its
-            // {Coo:..} tags with the views' "M." bound to that page's context __MN.
+            // {Coo:..} tags with the views' "M." bound to that page's context __MN, and its fields
+            // mapped to the row members of that page (its own fields, as ComplexWnd reads its rows).
             bodypart = Regex.Replace(bodypart, "<div id=\"__p(\\d+)\"[\\s\\S]*?(?=<div id=\"__p\\d+\"|$)",
-                m => S.CooTagRelace(m.Value, Convert.ToInt32(m.Groups[1].Value)));
+                m => Stupid.ParseTemplate2(S.CooTagRelace(m.Value, Convert.ToInt32(m.Groups[1].Value)),
+                    PagePatterns(Convert.ToInt32(m.Groups[1].Value))));
             bodypart = Stupid.ParseTemplate2(S.CooTagRelace(bodypart), subpats);
             using (StringReader sr = new StringReader(bodypart))
             {
@@ -72,6 +74,13 @@ namespace CyvaVel.WcfClient
                 GlobalAssemblies.Instance.asmList.Add(asmItem);
                 return asmItem.asm;
             }
+        }
+
+        /// <summary>The fields a page's elements show, ordered by ID: the members v0.. of its rows.</summary>
+        public static List<CooItemPatternDTO> PagePatterns(int pId)
+        {
+            var elements = CacheDataService.listCooPageElementDTOs().Where(x => x.pageId == pId).Select(x => x.patternId).ToList();
+            return CacheDataService.listPatternDTOs().Where(x => elements.Contains(x.ID)).OrderBy(x => x.ID).ToList();
         }
 
         /// <summary>Runs the compiled body with the given Context and puts it back into the page.</summary>

@@ -94,8 +94,9 @@ namespace BriviRix.Tests
         }
 
         /// <summary>
-        /// Caches the status choices the templates' state field reads (7 "Open" of field 12) under the
-        /// cached company, as CacheDataService reads them; returns the company's key prefix.
+        /// Caches the status choices the templates' state fields read (7 "Open" of field 12, 8 "Kind" of
+        /// the child category's field 42) under the cached company, as CacheDataService reads them;
+        /// returns the company's key prefix.
         /// </summary>
         static string CacheStatus(ICooCacheManager cm)
         {
@@ -106,7 +107,8 @@ namespace BriviRix.Tests
             string c = cm.Get<int>("company") + ":";
             cm.SetP(c + "status", new List<CooStatusDTO>
             {
-                new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" }
+                new CooStatusDTO { ID = 7, categoryId = Cate, patternId = 12, statusName = "Open" },
+                new CooStatusDTO { ID = 8, categoryId = 502, patternId = 42, statusName = "Kind" }
             });
             return c;
         }
@@ -226,14 +228,32 @@ namespace BriviRix.Tests
                 + "\"v7\":[{\"ID\":3,\"Filename\":\"a.txt\",\"FilePath\":\"upload/a.txt\"}],"
                 + "\"v8\":{\"UserId\":\"" + Guid.Empty + "\",\"XingMing\":\"Li\"},\"v9\":null,\"v10\":0,\"v11\":null,\"v12\":0}";
 
+            // The pages' fields (their elements), which TemplatePage maps each page's part with: the
+            // view list (34) shows the child category's 41 and 42, the edit list (35) 40 to 42, the
+            // display (36) the category's 12 and 14.
+            var kids = new List<CooItemPatternDTO>
+            {
+                new CooItemPatternDTO { ID = 40, pTypeId = ConstValue.PatternType.Index, pName = "No", eName = "no", categoryId = 502 },
+                new CooItemPatternDTO { ID = 41, pTypeId = ConstValue.PatternType.SmallText, pName = "Line", eName = "line", categoryId = 502 },
+                new CooItemPatternDTO { ID = 42, pTypeId = ConstValue.PatternType.MultiSelect, pName = "Kind", eName = "kind", categoryId = 502 },
+            };
+            var shown = new Dictionary<int, List<CooItemPatternDTO>>
+            {
+                { 31, pats }, { 32, pats }, { 33, pats }, { 34, kids.Skip(1).ToList() }, { 35, kids },
+                { 36, pats.Where(x => x.ID == 12 || x.ID == 14).ToList() }
+            };
+            cm.SetP(c + "pattern", pats.Concat(kids).ToList());
+            cm.SetP(c + "Element", shown.SelectMany(x => x.Value.Select(p => new CooPageElementDTO { pageId = x.Key, patternId = p.ID })).ToList());
+
             // Complex_Base filled the way PageElementWindow.makeComplexTemplate fills it (window
-            // code, not runnable here) for a create page (99) with the children edit (2) and child
-            // create list (19): the context lines and each page's cells as
-            // ComplexCreateTemplateSingle, ComplexEditTemplateSingle and MakePart4STR write them,
-            // each tag name they emit once. (The edit list (20) is left out: its rows are read
-            // from ListContext2.C, a List<object>, so its own "@a.__cN" cells don't compile.)
+            // code, not runnable here) for a create page (99) with the children edit (2), child
+            // create list (19), view list (14), edit list (20) and display (8): the context lines
+            // and each page's cells as ComplexCreateTemplateSingle, ComplexEditTemplateSingle,
+            // MakePart4STR, ComplexViewTemplateList, ComplexEditTemplateList (MakePart4STREdit) and
+            // ComplexViewTemplateSingle write them, each tag name they emit once.
             string part1 = " CreateContext __M31 = __M.ctx(\"__p31\") as CreateContext; EditContext __M32 = __M.ctx(\"__p32\") as EditContext;"
-                + " CreateContext __M33 = __M.ctx(\"__p33\") as CreateContext;";
+                + " CreateContext __M33 = __M.ctx(\"__p33\") as CreateContext; ListContext2 __M34 = __M.ctx(\"__p34\") as ListContext2;"
+                + " ListContext2 __M35 = __M.ctx(\"__p35\") as ListContext2; ViewContext __M36 = __M.ctx(\"__p36\") as ViewContext;";
             Func<string, string> cells = tags => string.Concat(tags.Split(' ')
                 .Select(t => "<td><span>" + t.Split('=')[0] + ":</span>{Coo:" + t.Replace("=", " ") + "} </td>"));
             string single = "<div id=\"__p{0}\" class=\"page\" tag=\"single\"  meta=\"\" > <table width=\"100%\" class=\"createTable\"><tbody>"
@@ -243,19 +263,34 @@ namespace BriviRix.Tests
                 + "<td><a href='javascript:void(0);' onclick='delRow(this)'>删除</a></td></tr>";
             string part2 = string.Format(single, 31, cells("ccheckbox=__c11 cselect=__c12 ctext=__c14 ctextJoin=__j15,__cc501 cdatebox=__c16 "
                 + "ceditor=__c18 cmattachment=__c20 cattachment=__c22 ctextParent=__j15,__cc501 cmultiSelect=__c12"))
-                + "<input type=\"hidden\"  tag=\"edit\" id=\"_sys_rid\" value=\"@__M.rid\" name=\"_sys_rid\" />"
+                .Replace("</table></div>", "</table><input type=\"hidden\"  tag=\"edit\" id=\"_sys_rid\" value=\"@__M.rid\" "
+                    + "name=\"_sys_rid\" /></div>")
                 + string.Format(single, 32, cells("checkbox=__c11 eselect=__c12 eselectUser=__c21 etext=__c14 etextMultiJoin=__j15,__cc501 "
                 + "etextJoin=__j15,__cc501 edatebox=__c16 eeditor=__c18 mattachment=__c20 attachment=__c22 etextParent=__j15,__cc501 "
                 + "multiSelect=__c12"))
-                + "<div id=\"__p33\" class=\"page\" meta=\"\" tag=\"list\" ><table id=\"table_33\"><tr><th>New</th></tr>" + rows + "</table></div>";
+                + "<div id=\"__p33\" class=\"page\" meta=\"\" tag=\"list\" ><table id=\"table_33\"><tr><th>New</th></tr>" + rows + "</table></div>"
+                + "<div id=\"__p34\" class=\"page\" meta=\"\" tag=\"list\" > <table id =\"table_34\"><tbody>"
+                + "<tr><th>@__M34.pageName /Line</th><th>Kind</th></tr>"
+                + "@{ foreach (dynamic a in __M34.C) { <tr > <td><div  > @(a.__c41)  <input type=\"hidden\"  name=\"__c41\" tag=\"edit\" v=\"e\" "
+                + "value=\"@(a.__c41)\" /></div></td><td> @(P.N(a.__c42))<br /></td>  </tr> } }"
+                + "<tr><td colspan=\"20\"> 统计： @__M34.statisticStr </td></tr></tbody></table></div>"
+                + "<div id=\"__p35\" class=\"page\" meta=\"\" tag=\"list\" ><input type=\"hidden\" id=\"del_35\"  v=\"e\" value=\"\" />"
+                + "<table id=\"table_35\"><tr><th>No</th><th>Line</th><th>Kind</th></tr>"
+                + "@{ foreach(dynamic a in __M35.C) { <tr tag=\"tr_@(a.__c40)\">"
+                + "<td><div class=\"index\" >@a.__c40</div> <input name=\"__c40\" value=\"@a.__c40\" tag=\"edit\" v=\"e\" type=\"hidden\"  /></td>"
+                + "<td>{Coo:retext __c41} </td><td>{Coo:reselect __c42} </td><td><a onclick='delRow(this)'>删除</a></td></tr> }"
+                + " if (__M35.C.Count==0) { <tr><td>{Coo:rctext __c41} </td><td>{Coo:rcselect __c42} </td></tr> } }</table></div>"
+                + string.Format(single, 36, "<td ><span>State:</span>@(P.N(__M36.C.__c12))</td><td ><span>Title:</span>@__M36.C.__c14</td>");
             string template = Base("Complex_Base");
             template = Regex.Replace(template, @"(<\!--part1-->)[\s\n]*?\1", "<!--part1-->" + part1 + "<!--part1-->", RegexOptions.IgnoreCase);
             template = Regex.Replace(template, @"(<\!--part2-->)[\s\n]*?\1", "<!--part2-->" + part2 + "<!--part2-->", RegexOptions.IgnoreCase);
             string path = Path.Combine(Tpl, "Complex_T14.cshtml");
             File.WriteAllText(path, template);
 
-            // ComplexWnd.PageContext (window code): create pages get a CreateContext, edit pages
-            // S.GetEditContext of the record with its joins.
+            // ComplexWnd.PageContext (window code): create pages get a CreateContext with the
+            // choices S.GetEditContext builds, edit pages S.GetEditContext of the record with its
+            // joins, the lists a ListContext2 of their rows in DetailCooItem's actions[page ID] as
+            // S.GetEditContext reads them with the page's fields, the display S.GetViewContext2.
             var joins = new List<CooItemJoinDTO> { new CooItemJoinDTO { baseId = 5, joinCategoryId = 77, joinId = 9 } };
             var viewJoins = new List<CooViewJoinDTO> { new CooViewJoinDTO { categoryId = Cate, joinCategoryId = 77, joinPatternId = 15 } };
             var ec = S.GetEditContext(item, new Dictionary<int, List<string>>(), pats, Cate, new Dictionary<int, List<CooItemPatternDTO>>());
@@ -270,15 +305,37 @@ namespace BriviRix.Tests
             {
                 pats = pats,
                 patternMapping = mapping,
-                source = new Dictionary<string, List<ComboBoxPairs>>(),
+                source = S.GetEditContext(string.Empty, new Dictionary<int, List<string>>(), pats, Cate,
+                    new Dictionary<int, List<CooItemPatternDTO>>()).source,
                 listViewJoins = viewJoins,
                 pageName = name,
                 cateId = Cate,
                 rid = 5
             };
+            Func<int, string, ListContext2> list = (id, row) =>
+            {
+                var rowsOf = S.GetEditContext(string.Empty, new Dictionary<int, List<string>> { { id, new List<string> { row } } }, shown[id],
+                    502, new Dictionary<int, List<CooItemPatternDTO>> { { id, shown[id] } });
+                return new ListContext2
+                {
+                    pats = shown[id],
+                    cateId = 502,
+                    pageName = "Lines",
+                    C = rowsOf.R.ContainsKey(id) ? rowsOf.R[id] : new List<object>(),
+                    source = rowsOf.source,
+                    statisticStr = string.Empty
+                };
+            };
+            var vc36 = S.GetViewContext2("{\"v0\":\"7\",\"v1\":\"child title\",\"v2\":0,\"v3\":null,\"v4\":0}", shown[36], Cate);
+            vc36.pageName = "Shown";
             var context = new ComplexContext
             {
-                ctxList = new Dictionary<string, object> { { "__p31", create("New") }, { "__p32", ec }, { "__p33", create("Lines") } },
+                ctxList = new Dictionary<string, object>
+                {
+                    { "__p31", create("New") }, { "__p32", ec }, { "__p33", create("Lines") },
+                    { "__p34", list(34, "{\"v0\":\"line A\",\"v1\":\"8\",\"v2\":0,\"v3\":null,\"v4\":0}") },
+                    { "__p35", list(35, "{\"v0\":\"61\",\"v1\":\"line A\",\"v2\":\"8\",\"v3\":0,\"v4\":null,\"v5\":0}") }, { "__p36", vc36 }
+                },
                 pageName = "New",
                 rid = 5
             };
@@ -294,6 +351,15 @@ namespace BriviRix.Tests
             Assert.Contains("<input type=\"text\" name=\"__j15\" value=\"9\" /> "
                 + "<a href=\"#\" onclick=\"window.external.SelectPop('__j15', '__cc501', true, '', '');return false;\">", html);
             Assert.Matches(@"<ul id=""att__c20""> <li tag=""3""><img [^>]*/100/a.txt""\s*/> a.txt</li>", html);
+            // The create part's choices; each child part shows its own page's fields: the display
+            // its record, the view and edit lists their rows.
+            Assert.Contains("<option value=\"7\">Open</option>", Regex.Match(html, @"__p31[\s\S]*?__p32").Value);
+            Assert.Contains("<span>State:</span>Open</td><td ><span>Title:</span>child title</td>", html);
+            Assert.Contains("<div  > line A  <input type=\"hidden\"  name=\"__c41\" tag=\"edit\" v=\"e\" value=\"line A\" /></div></td>"
+                + "<td> Kind<br />", html);
+            Assert.Matches(@"<tr tag=""tr_61""><td><div class=""index"" >61</div>[^\n]*"
+                + @"<input type=""text"" name=""__c41"" value=""line A"" />\s*</td>"
+                + @"<td><select name=""__c42"">[^\n]*<option value=""8"" selected=""selected"">Kind</option>", html);
 
             // ViewFlow: the display base with S.GetViewContext2 of the record and the fields.
             var vc = S.GetViewContext2(item, pats, Cate);
