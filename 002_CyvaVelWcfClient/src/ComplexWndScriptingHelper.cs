@@ -70,7 +70,8 @@ namespace CyvaVel.WcfClient
                 return;
             }
             var ipatternId = Convert.ToInt32(patternId);
-            var pattern = CacheDataService.listPatternDTOs(cateId);
+            // Any page's field: the child pages' fields may be of other categories.
+            var pattern = CacheDataService.listPatternDTOs();
             pattern = pattern.Where(x => x.ID == ipatternId).ToList();
             if (pattern.Count > 0)
             {
@@ -92,8 +93,9 @@ namespace CyvaVel.WcfClient
             {
                 return;
             }
-            // Case-insensitive match on eName within this category; the first match is used.
-            var pattern = CacheDataService.listPatternDTOs(cateId).Where(x => x.eName.ToLower() == ename.ToLower()).ToList();
+            // The field is named "__c" plus its pattern ID, as the generated pages name it; child
+            // pages' fields may be of other categories.
+            var pattern = CacheDataService.listPatternDTOs().Where(x => "__c" + x.ID == ename).ToList();
             if (pattern.Count == 0)
             {
                 return;

@@ -213,8 +213,9 @@ namespace CyvaVel.WcfClient
                     " + Part2D;
             }
 
-            // The hidden _sys_rid field carries the record ID for every page type.
-            Part2D = Part2D + @"                <input type=""hidden""  tag=""edit"" id=""_sys_rid"" value=""@__M.rid"" name=""_sys_rid"" />        ";
+            // The hidden _sys_rid field carries the record ID for every page type, inside the top
+            // page's part (its last </div>), whose fields ComplexUpdate reads it from.
+            Part2D = Part2D.Insert(Part2D.LastIndexOf("</div>"), @"                <input type=""hidden""  tag=""edit"" id=""_sys_rid"" value=""@__M.rid"" name=""_sys_rid"" />        ");
 
             string part1TEMP = string.Empty;
             string part2TEMP = string.Empty;
