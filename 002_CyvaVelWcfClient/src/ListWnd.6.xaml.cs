@@ -104,11 +104,9 @@ namespace CyvaVel.WcfClient {
                     _sPageEditSelect.Click += MenuEdit_Click;
                 }
             }
-            // Double-page and combined-page additions share one submenu; the list from allowPages
-            // is extended in place with AddRange, and the result goes to MenuEdit_Click2 rather
-            // than MenuEdit_Click.
-            _editPages = CacheDataService.allowPages(cateId, (int)ConstValue.PageType.Create);
-            _editPages.AddRange(CacheDataService.allowPages(cateId, (int)ConstValue.PageType.ComboCreate));
+            // Combined create pages, as ReportWnd's 相关组合页面 menu lists them; the result goes to
+            // MenuEdit_Click2 rather than MenuEdit_Click.
+            _editPages = CacheDataService.allowPages(cateId, (int)ConstValue.PageType.ComboCreate);
             if (_editPages.Count>0) {
                 var _sMuEditpageSelect = new MenuItem();
                 _sMuEditpageSelect.Header = "相关组合页面";
