@@ -29,6 +29,7 @@ namespace CyvaVel.Server
             public int? companyId { get; set; }
             public int categoryId { get; set; }
             public bool deleted { get; set; }
+            public int parentItem { get; set; }
             public Dictionary<int, object> values = new Dictionary<int, object>();
             public List<CooItemLogDTO> logs = new List<CooItemLogDTO>();
             public List<CyvaVelFlowLogDTO> flows = new List<CyvaVelFlowLogDTO>();
@@ -121,7 +122,16 @@ namespace CyvaVel.Server
             joins = new List<CooItemJoinDTO>();
             actions = new Dictionary<int, List<string>>();
             Item item = Store.Table("Item").Cast<Item>().FirstOrDefault(x => x.ID == itemId && Store.Mine(x));
-            return item == null ? null : Row(item, PagePatterns(pageId));
+            if (item == null)
+            {
+                return null;
+            }
+            foreach (CooPageDTO child in Store.List<CooPageDTO>("Page").Where(x => x.parentId == pageId))
+            {
+                actions[child.ID] = Items(child.categoryId ?? 0).Where(x => x.parentItem == itemId)
+                    .Select(x => Row(x, PagePatterns(child.ID))).ToList();
+            }
+            return Row(item, PagePatterns(pageId));
         }
 
         public List<CooItemLogDTO> GetLogByItemId(int itemId, int cateId)
@@ -222,12 +232,21 @@ namespace CyvaVel.Server
             return EventFits(eventSource, conditions, patterns);
         }
 
+        /// <summary>
+        /// The record and its child pages' rows, which DetailCooItem lists under it; deletedPages holds a
+        /// child row to delete per category.
+        /// </summary>
         public void UpdateComplexItem(int pageId, ListItemValuePair item, Dictionary<int, int> deletedPages)
         {
             Save(item);
             foreach (ListItemValuePair related in item.relatedList ?? new List<ListItemValuePair>())
             {
                 Save(related);
+                Store.Table("Item").Cast<Item>().First(x => x.ID == related.itemId).parentItem = item.itemId;
+            }
+            foreach (KeyValuePair<int, int> deleted in deletedPages ?? new Dictionary<int, int>())
+            {
+                DeleteItemByID(deleted.Value, deleted.Key);
             }
         }
 
@@ -399,12 +418,14 @@ namespace CyvaVel.Server
 
         /// <summary>
         /// The fields a page shows, in pattern ID order: those on its list column page (PageType.List,
-        /// not related), as ListWnd and ReportWnd read them, else those on the page itself.
+        /// not related), as ListWnd and ReportWnd read them, else those on the page itself (a combined
+        /// page's list parts are its own child pages).
         /// </summary>
         private static List<CooItemPatternDTO> PagePatterns(int pageId)
         {
-            CooPageDTO columns = Store.List<CooPageDTO>("Page")
-                .FirstOrDefault(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List);
+            List<CooPageDTO> pages = Store.List<CooPageDTO>("Page");
+            CooPageDTO columns = pages.Any(x => x.ID == pageId && x.pageType >= ConstValue.PageType.ComboCreate) ? null
+                : pages.FirstOrDefault(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List);
             IEnumerable<CooPageElementDTO> elements = Store.List<CooPageElementDTO>("PageElement")
                 .Where(x => columns == null ? x.pageId == pageId : x.pageId == columns.ID && x.isRelated != true);
             IEnumerable<CooItemPatternDTO> patterns = Store.List<CooItemPatternDTO>("Pattern").Where(x => x.disabled != true);

@@ -254,6 +254,48 @@ namespace BriviRix.Tests
         }
 
         /// <summary>
+        /// A combined edit page saved as ComplexWndScriptingHelper.ComplexUpdate sends it (the record with
+        /// its edit list's rows, then a deleted row) and its list part read back as ComplexWnd reads it:
+        /// DetailCooItem's rows under the child page, through S.GetEditContext with that page's fields.
+        /// </summary>
+        [Fact]
+        public void Combined_page_saves_its_child_rows_and_reads_them_back_under_the_child_page()
+        {
+            int jobs = f.Category("Jobs", true);
+            int tasks = f.Category("Tasks", true);
+            CooItemPatternDTO title = f.Patterns(jobs, ("Title", ConstValue.PatternType.SmallText)).Single();
+            List<CooItemPatternDTO> line = f.Patterns(tasks, ("No", ConstValue.PatternType.Index),
+                ("Line", ConstValue.PatternType.SmallText));
+            int combo = f.Page(jobs, "JobCombo", 100, 0, title);
+            int lines = f.Page(tasks, "JobLines", 20, combo, line.ToArray());
+            int list = f.Page(jobs, "JobList", ConstValue.PageType.ListWindow, 0);
+            f.Page(jobs, "JobColumns", ConstValue.PageType.List, list, title);
+            f.ClearCache();
+            ICooItemService items = new CooItemServiceFactory().Instance;
+            ListItemValuePair job = Item(jobs, 0, (title, "fit"));
+            job.relatedList = new List<ListItemValuePair>
+            {
+                Item(tasks, 0, (line[1], "cut")),
+                Item(tasks, 0, (line[1], "drill"))
+            };
+            items.UpdateComplexItem(combo, job, new Dictionary<int, int>());
+            int jobId = (int)Rows(jobs, list).Single().v1;
+            Func<List<dynamic>> read = () =>
+            {
+                List<CooItemJoinDTO> joins;
+                Dictionary<int, List<string>> actions;
+                string json = items.DetailCooItem(jobId, combo, out joins, out actions);
+                return S.GetEditContext(json, actions, new List<CooItemPatternDTO> { title }, jobs,
+                    new Dictionary<int, List<CooItemPatternDTO>> { { lines, line } }).R[lines].ToList<dynamic>();
+            };
+
+            List<dynamic> rows = read();
+            Assert.Equal(new[] { "cut", "drill" }, rows.Select(x => (string)x.v1));
+            items.UpdateComplexItem(combo, Item(jobs, jobId), new Dictionary<int, int> { { tasks, (int)rows[0].v0 } });
+            Assert.Equal(new[] { "drill" }, read().Select(x => (string)x.v1));
+        }
+
+        /// <summary>
         /// A report grouped by a date field's year (ReportWnd's "_1" choice) with a count column: one row a
         /// year, the year as ReportWnd reads it back.
         /// </summary>
