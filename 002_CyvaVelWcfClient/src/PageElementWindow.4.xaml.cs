@@ -206,7 +206,7 @@ namespace CyvaVel.WcfClient
                 switch (c.pTypeId)
                 {
                     case (int)ConstValue.PatternType.SmallText:
-                    case (int)ConstValue.PatternType.Url:
+                    case (int)ConstValue.PatternType.Number:
                     case (int)ConstValue.PatternType.Date:
                     case (int)ConstValue.PatternType.PersonName: //专用字段
                     case (int)ConstValue.PatternType.Decimal:

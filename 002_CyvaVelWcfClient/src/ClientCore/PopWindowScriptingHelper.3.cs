@@ -60,7 +60,8 @@ namespace CyvaVel.WcfClient.ClientCore
                     }
                 }
                 else if (ivp.ptyeId == (int)ConstValue.PatternType.SmallText ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.TextArea)
+                    ivp.ptyeId == (int)ConstValue.PatternType.TextArea ||
+                    ivp.ptyeId == (int)ConstValue.PatternType.HTML)
                 {
                     if (v != null && !v.ToString().ToLower().Equals(ivp.value.ToString().ToLower()) ||
                         v == null && !string.IsNullOrWhiteSpace(ivp.value.ToString()))
@@ -135,7 +136,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.MultiSelectWord)
+                else if (ivp.ptyeId == (int)ConstValue.PatternType.MultiSelectWord ||
+                    ivp.ptyeId == (int)ConstValue.PatternType.MultiSelect)
                 {
                     // An organisation id of 0 over an empty stored value means nothing was chosen
                     // and is skipped.
