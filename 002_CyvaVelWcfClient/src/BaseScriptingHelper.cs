@@ -332,7 +332,7 @@ namespace CyvaVel.WcfClient
 
               string sub = String.Empty;
 
-              sub = Newtonsoft.Json.JsonConvert.SerializeObject(e.Data);
+              sub = Newtonsoft.Json.JsonConvert.SerializeObject(subPatternList);
 
               // The serialized rows use property names v0, v1 and so on; each is rewritten to
               // "__c" plus the pattern ID so the page can match columns to its own field names.
