@@ -15,7 +15,7 @@ namespace CyvaVel.WcfClient
 
         /// <summary>
         /// Maps a category ID to its name using the cached category list. An unknown ID makes Find
-        /// return null, and reading its name then throws.
+        /// return null, and an empty string is returned then.
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -26,7 +26,7 @@ namespace CyvaVel.WcfClient
             // Convert.ToInt32 turns null into 0 and throws on non-numeric text.
             int cid = System.Convert.ToInt32(value);
             var categ = dataCst.Find(x => x.ID == cid);
-            return categ.categoryName;
+            return categ != null ? categ.categoryName : string.Empty;
         }
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
