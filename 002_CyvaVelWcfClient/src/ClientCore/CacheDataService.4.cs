@@ -69,7 +69,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 // second-lowest ID reads v1 from cid; an userPatternId absent from subpats throws
                 // KeyNotFoundException.
                 cUser userInPattern = (cUser)sd.GetProperty("v" + subpatDict[(int)item.userPatternId]).GetValue(cid, null);// get pattern of current user authes
-                if (userInPattern.UserId == currentUser)
+                if (userInPattern != null && userInPattern.UserId == currentUser)
                 {//如果授权规则里的用户赋予了权限，以用户权限为高。
 
                     if (item.isEditable != null && item.isEditable == true)
@@ -101,11 +101,10 @@ namespace CyvaVel.WcfClient.ClientCore
             List<CooItemColumnAuthDTO> columnAuthsForUsersInRole = currentUserRoles.Join(columnAuthsWhereRole, c => (Guid?)c.RoleId, d => d.roleId, (c, d) => d).ToList();
             if (columnAuthsForUsersInRole.Count > 0)
             {
-                // Only the first matched role rule is read, so with several roles the result
-                // follows their join order, not the highest grant.
-                if (columnAuthsForUsersInRole[0].isEditable != null && columnAuthsForUsersInRole[0].isEditable == true)
+                // Among all matched role rules the highest grant wins, whatever their join order.
+                if (columnAuthsForUsersInRole.Any(x => x.isEditable == true))
                     return 2;
-                else if (columnAuthsForUsersInRole[0].isReadable != null && columnAuthsForUsersInRole[0].isReadable == true)
+                else if (columnAuthsForUsersInRole.Any(x => x.isReadable == true))
                     return 1;
             }
 
@@ -123,10 +122,9 @@ namespace CyvaVel.WcfClient.ClientCore
 
             foreach (var item in columnAuthsWhereUser)
             {
-                // This lookup uses patternId, the column's own pattern, for every rule, not the
-                // rule's userPatternId.
-                cUser userInPattern = (cUser)sd.GetProperty("v" + subpatDict[(int)item.patternId]).GetValue(cid, null);
-                if (userInPattern.UserId == currentUser)
+                // This lookup uses the rule's userPatternId, the user field the rule refers to.
+                cUser userInPattern = (cUser)sd.GetProperty("v" + subpatDict[(int)item.userPatternId]).GetValue(cid, null);
+                if (userInPattern != null && userInPattern.UserId == currentUser)
                 {
                     // A column's first matching user rule decides; a readable-only match returns 1
                     // without checking later rules.
