@@ -85,9 +85,12 @@ namespace CyvaVel.WcfClient.ClientCore
                             // is currently set.
                             if (!string.IsNullOrWhiteSpace(item.value.ToString()))
                             {
-                                // v is dereferenced here without a null check, so a null current
-                                // value with a non-blank input throws.
-                                if (v.GetType().Equals(typeof(cUser)))
+                                // A null current value with a non-blank input counts as a change.
+                                if (v == null)
+                                {
+                                    ret.Add(item);
+                                }
+                                else if (v.GetType().Equals(typeof(cUser)))
                                 {
                                     string id = ((cUser)v).UserId.ToString();
 
