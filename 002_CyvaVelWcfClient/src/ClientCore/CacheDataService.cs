@@ -89,9 +89,9 @@ namespace CyvaVel.WcfClient.ClientCore
                     }
                 }
                 // The virtual path is everything after the last "template\" in the full path, for
-                // example "...\template\css\site.css" gives "css\site.css". The match stops at
-                // whitespace, so a path with a space after that point yields only its tail.
-                string tempfile = Regex.Match(fileSelected, "(?<=template\\\\)\\S+$", RegexOptions.IgnoreCase).Value;
+                // example "...\template\css\site.css" gives "css\site.css". The match runs to
+                // the end of the path, and spaces in the path are kept.
+                string tempfile = Regex.Match(fileSelected, "(?<=template\\\\).+$", RegexOptions.IgnoreCase).Value;
                 // A file is uploaded when the server list is empty, has no entry with the same
                 // name (ignoring case), or has an entry with that name whose checksum differs. An
                 // unchanged file sends nothing.
