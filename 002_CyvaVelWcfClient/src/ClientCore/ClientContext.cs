@@ -129,8 +129,11 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 listViewJoins = CacheDataService.listViewJoins(cateId);
             }
-            // This reads the pats field directly, so it throws if pats is still null; calling PAT
-            // first ensures it is loaded.
+            // Patterns are loaded here on first use, the same way PAT loads them.
+            if (this.pats == null || this.pats.Count == 0)
+            {
+                this.pats = CacheDataService.listPatternDTOs(cateId);
+            }
             var pats = this.pats.Where(x => x.ID.ToString() == System.Text.RegularExpressions.Regex.Match(ename, @"__c(\d+)").Groups[1].Value).ToList();
 
             if (pats.Count == 0)
