@@ -54,7 +54,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 }
                 // The sheet name is the current date in the local short format, so it depends on
                 // the machine's culture.
-                Sheet mySheet = new Sheet() { Id = relationshipId, SheetId = sheetId, Name = DateTime.Now.ToShortDateString() };
+                Sheet mySheet = new Sheet() { Id = relationshipId, SheetId = sheetId, Name = DateTime.Now.ToShortDateString().Replace('/', '-') };
                 excelSheets.Append(mySheet);
                 Row headerRow = new Row();
                 List<String> columns = new List<string>();
@@ -127,9 +127,9 @@ namespace CyvaVel.WcfClient.ClientCore
                                 // "a,b".
                                 value = value.Trim(',');
                                 break;
-                            // Unlisted type IDs write an empty string, because value is reset for
-                            // each item but not for each column.
+                            // Unlisted type IDs write an empty string.
                             default:
+                                value = string.Empty;
                                 break;
                         }
                     
