@@ -105,7 +105,7 @@ namespace CyvaVel.WcfClient.ClientCore
             htmlContent = Regex.Replace(htmlContent, "{title}", viewName, RegexOptions.IgnoreCase);
 
             //先读脚本
-            var reg = new Regex("<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>", RegexOptions.IgnoreCase);
+            var reg = new Regex("<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>", RegexOptions.IgnoreCase);
             MatchCollection jsmc = reg.Matches(htmlContent);
             for (var i = 0; i < jsmc.Count; i++)
             {
