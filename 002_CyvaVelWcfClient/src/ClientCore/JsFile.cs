@@ -89,6 +89,8 @@ namespace CyvaVel.WcfClient.ClientCore
         {
             try
             {
+                lock (syncRoot)
+                {
                 context.SetParameter("obj", obj);
                 // Each "__s" followed by digits becomes just the digits, case-insensitively, e.g.
                 // "__s12" becomes "12".
@@ -100,6 +102,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                 
                 obj = context.GetParameter("obj").ToString();
+                }
             }
             catch (Exception ex)
             {
