@@ -287,7 +287,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                  select d).ToList();
                     if (lscJo.Count > 0)
                     {
-                       return lscJo[0].val1.ToString(); 
+                       return lscJo[0].val1 == null ? string.Empty : lscJo[0].val1.ToString(); 
                     }
                 }
             }
@@ -301,9 +301,8 @@ namespace CyvaVel.WcfClient.ClientCore
                 // never used for these types.
                 if (ssc[0].pTypeId == 17 && ssc[0].pTypeId != null) 
                 {
-                    // val2 is dereferenced without a null check, so a type 17 condition with no
-                    // val2 throws here.
-                    return ssc[0].d.val2.ToString() ;
+                    // A type 17 condition with no val2 gives an empty string.
+                    return ssc[0].d.val2 == null ? string.Empty : ssc[0].d.val2.ToString() ;
                 }
                 else if (ssc[0].pTypeId == 18 && ssc[0].pTypeId != null)
                 {
