@@ -31,10 +31,10 @@ namespace CyvaVel.WcfClient.ClientCore
             this.pageId = pageId;
             Host = host;
             // The page and its category are looked up once, from cached lists. If no page has this
-            // ID, cpage stays null, and reading cpage.categoryId then throws before Render can
-            // return an empty string.
+            // ID, cpage stays null, category is not looked up, and Render returns an empty string.
             cpage = CacheDataService.listCooPageDTOs().Find(x => x.ID == pageId);
-            category = CacheDataService.listCategory().Find(x => x.ID == cpage.categoryId);
+            if (cpage != null)
+                category = CacheDataService.listCategory().Find(x => x.ID == cpage.categoryId);
         }
 
         CooPageDTO cpage;
@@ -123,7 +123,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 {
                     if (!match.Groups[1].Value.IsInt()) return string.Empty;
                     var i = Convert.ToInt32(match.Groups[1].Value);
-                    return Stupid.ParseTemplate2(match.Value, relatedPatterns[i]);
+                    return Stupid.ParseTemplate2(match.Value, relatedPatterns.ContainsKey(i) ? relatedPatterns[i] : new List<CooItemPatternDTO>());
                 }, RegexOptions.IgnoreCase);
 
 
@@ -143,10 +143,10 @@ namespace CyvaVel.WcfClient.ClientCore
             else
             {
                 string cs;
-                using (var sr = new StringReader(templateHtml))
+                using (var sr = new StringReader(razorSrc))
                 {
-                    // The raw template with inlined scripts is compiled, not razorSrc, so the tag
-                    // rewriting and nested expansion above do not reach the compiled output.
+                    // The processed razorSrc is compiled, so the tag rewriting and nested
+                    // expansion above reach the compiled output.
                     cs = Host.ParseAndCompileTemplate2(new string[] { "BriviRix.exe", "CyvaVel.WcfCommon.dll" }, sr);
                 }
                 AssemblyItem asmb = new AssemblyItem();
@@ -182,12 +182,12 @@ namespace CyvaVel.WcfClient.ClientCore
             }
             catch (Exception)
             {
+                return Host.ErrorMessage;
             }
             finally
             {
                 // Response is disposed before ToString is read. Whatever the writer returns after
-                // disposal becomes the HTML, including after an exception in Execute, which is
-                // swallowed.
+                // disposal becomes the HTML.
                 instanceB.Response.Dispose();
             }
             html = (instanceB.Response).ToString();
@@ -264,6 +264,7 @@ namespace CyvaVel.WcfClient.ClientCore
             }
             catch (Exception)
             {
+                return Host.ErrorMessage;
             }
             finally
             {
