@@ -97,11 +97,10 @@ namespace CyvaVel.WcfClient.ClientCore
                 {
                     if (!string.IsNullOrWhiteSpace(ivp.value.ToString()))
                     {
-                        // This cast assumes a person field always holds a cUser; a null v would
-                        // fail on UserId whenever a non-blank value is submitted.
+                        // A person field holds a cUser; a null v counts as no stored person.
                         cUser cu = (cUser)v;
 
-                        String uId = cu.UserId.ToString();
+                        String uId = cu == null ? "" : cu.UserId.ToString();
 
                         // An empty Guid means no person was picked, so clearing a person field is
                         // never sent.
