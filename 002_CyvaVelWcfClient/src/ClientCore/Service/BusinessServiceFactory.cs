@@ -17,6 +17,12 @@ namespace CyvaVel.WcfClient.ClientCore.Service
         {
             get
             {
+                if (_businessService != null && ((IClientChannel)_businessService).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel)_businessService).Abort();
+                    _channelFactory.Abort();
+                    _businessService = null;
+                }
                 if (_businessService == null)
                 {
                     // Reads the endpoint named "BusinessService" from the client configuration.
