@@ -20,7 +20,12 @@ namespace CyvaVel.WcfClient.ClientCore.Service
             get
             {
                 // The first access opens a channel to the "CooFileService" endpoint from the
-                // config. Later calls reuse that channel even if it is no longer usable.
+                // config. Later calls reuse that channel until it faults, then a new one is opened.
+                if (_cooFileService != null && ((ICommunicationObject) _cooFileService).State == CommunicationState.Faulted)
+                {
+                    ((ICommunicationObject) _cooFileService).Abort();
+                    _cooFileService = null;
+                }
                 if (_cooFileService == null)
                 {
                     // This replaces any factory created earlier by Address.
