@@ -13,7 +13,11 @@ namespace CyvaVel.WcfClient.ClientCore.Service {
         private static ChannelFactory<ICooItemService> _ChannelFactory;
         public ICooItemService Instance {
             get {
-                if (_cooItemService == null) {
+                if (_cooItemService == null || ((ICommunicationObject)_cooItemService).State == CommunicationState.Faulted) {
+                    if (_cooItemService != null) {
+                        ((ICommunicationObject)_cooItemService).Abort();
+                        _ChannelFactory.Abort();
+                    }
                     _ChannelFactory = new ChannelFactory<ICooItemService>("CooItemService");
                     _ChannelFactory.Endpoint.Behaviors.Add(AppClient.Credentials);
 	                var binding = _ChannelFactory.Endpoint.Binding;                 
