@@ -103,9 +103,11 @@ namespace CyvaVel.WcfClient.ClientCore
             List<KeyValuePair<string, string>> parameters = htmlParameters(searchStr);
             List<CooItemPatternDTO> patterns = CacheDataService.listPatternDTOs(cateId);
             //获取对应关系
+            // A numeric field is matched by its lower bound key "<eName>1", or by "<eName>2" when only
+            // the upper bound is given, so it enters once.
             List<KeyValuePair<KeyValuePair<string, string>, CooItemPatternDTO>> tmpPKs = (from a in parameters
                                                                                           from b in patterns
-                                                                                          where a.Key.ToLower() == b.eName.ToLower()
+                                                                                          where a.Key.ToLower() == b.eName.ToLower() + (!isNumericPattern(b) ? "" : parameters.Any(p => p.Key.ToLower() == b.eName.ToLower() + "1") ? "1" : "2")
                                                                                           select new KeyValuePair<KeyValuePair<string, string>, CooItemPatternDTO>(a, b)).ToList();
             //转换key 为 patterId
             List<KeyValuePair<string, CooItemPatternDTO>> pKeys = (from x in tmpPKs
@@ -412,6 +414,13 @@ namespace CyvaVel.WcfClient.ClientCore
             }
 
             return sc;
+        }
+
+        private static bool isNumericPattern(CooItemPatternDTO p)
+        {
+            return p.pTypeId == (int)ConstValue.PatternType.Decimal
+                || p.pTypeId == (int)ConstValue.PatternType.Number
+                || p.pTypeId == (int)ConstValue.PatternType.Byte;
         }
     }
 }
