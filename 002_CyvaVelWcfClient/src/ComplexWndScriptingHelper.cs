@@ -187,14 +187,13 @@ namespace CyvaVel.WcfClient
                     {
                         var cates = CacheDataService.listCategory();
                         // The join entry is added only when this window's own category has a
-                        // positive parent. The join category is set to the same ID as the base
-                        // category.
+                        // positive parent. The join category is set to that parent category.
                         var matchCate = cates.Where(x => x.ID == cateId && x.parentId.HasValue && x.parentId > 0).ToList();
                         if (matchCate.Count > 0)
                         {
                             CooItemJoinMultiDTO joinDTO = new CooItemJoinMultiDTO();
                             joinDTO.baseCategoryId = cateId;
-                            joinDTO.joinCategoryId = matchCate[0].ID;
+                            joinDTO.joinCategoryId = matchCate[0].parentId.Value;
                             joinDTO.joinId = rid[0]._Value.Trim(new char[] { '"' });
                             var itemValue = new ItemValuePair();
                             // Type 14 marks a join value; the same number is matched again after
