@@ -107,7 +107,7 @@ namespace CyvaVel.WcfClient
                 SysLog.LogTxt(e.ToString());
                 MessageBox.Show("页面存在错误,请查看错误日志");
             }
-            if (t == false)
+            if (t == false && asb != null)
                 Loading();
         }
 
@@ -377,8 +377,10 @@ namespace CyvaVel.WcfClient
                 template.Context = Context;
                 template.Execute();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SysLog.LogTxt(ex.ToString());
+                MessageBox.Show("页面存在错误,请查看错误日志");
             }
             finally
             {
