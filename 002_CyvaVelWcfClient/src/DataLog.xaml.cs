@@ -133,7 +133,7 @@ namespace CyvaVel.WcfClient
             // Breaks become CRLF before tags are stripped; entities are removed, not decoded:
             // "<p>a&nbsp;b</p>" gives "ab\r\n".
             tt = Regex.Replace(tt, @"(<\/p>|<br\/?>)", "\r\n", RegexOptions.IgnoreCase);
-            tt = Regex.Replace(tt, "&[\\S]+;", "", RegexOptions.IgnoreCase);
+            tt = Regex.Replace(tt, "&[\\S]+?;", "", RegexOptions.IgnoreCase);
             tt = Regex.Replace(tt, "<[^>]+>", "", RegexOptions.IgnoreCase);
             return tt;
         }
