@@ -30,12 +30,12 @@ namespace CyvaVel.WcfClient
     {
         private void createAssembly(){
             Host = CreateHost();
-            Host.Configuration.CompileToMemory = false;
-            Host.Configuration.TempAssemblyPath = Directory.GetCurrentDirectory() + @"\asm\";
             if (Host is null)
             {
                 return;
             }
+            Host.Configuration.CompileToMemory = false;
+            Host.Configuration.TempAssemblyPath = Directory.GetCurrentDirectory() + @"\asm\";
 
             string tempateContent;
             string strTempate = "";
@@ -162,9 +162,10 @@ namespace CyvaVel.WcfClient
                 page.Context = Context;
                 page.Execute();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
+                return;
             }
             finally
             {
