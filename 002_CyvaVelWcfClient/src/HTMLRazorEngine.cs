@@ -104,7 +104,7 @@ namespace CyvaVel.WcfClient
             sb = Stupid.ParseTemplate(sb, subpats,out outViewJoins);
             // Each external script tag is replaced by its file's text, inlined from template\js
             // under the current directory. A missing file throws, which fails the whole compile.
-            sb = Regex.Replace(sb,"<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>",(match)=>{
+            sb = Regex.Replace(sb,"<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>",(match)=>{
                 string jscontent = string.Empty;
                 string captcha = string.Empty;
                 captcha = Directory.GetCurrentDirectory() + "\\template\\js\\" + match.Groups[1].Value;
