@@ -120,7 +120,7 @@ namespace CyvaVel.WcfClient
             var pageeles = pageeles1.ToList();
 
             var patterns = CacheDataService.listPatternDTOs();
-            var searchPair = JsonConvert.DeserializeObject<List<ComboBoxPairs>>(searchStr);
+            var searchPair = JsonConvert.DeserializeObject<List<ComboBoxPairs>>(searchStr) ?? new List<ComboBoxPairs>();
 
             // Pairs each page element with its own pattern and orders by type ID, so conditions
             // are built in type order, not element order.
@@ -324,8 +324,8 @@ namespace CyvaVel.WcfClient
                 } // end foreach
             }
 
-            // searchPair is dereferenced here outside the null check above, so a searchStr that
-            // deserializes to null throws at this point rather than being skipped.
+            // searchPair is dereferenced here outside the null check above; a searchStr that
+            // deserializes to null has already been replaced by an empty list.
             var _order = searchPair.Where(x => x._Key == "_order").ToList();
             if ((_order.Count > 0) && (_order[0]._Value != null) && (_order[0]._Value != "0"))
             {
