@@ -117,8 +117,10 @@ namespace CyvaVel.WcfClient
                 razorTemplate.Context = logContext;
                 razorTemplate.Execute();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
+                return;
             }
             finally
             {
