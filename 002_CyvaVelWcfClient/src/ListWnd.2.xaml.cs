@@ -247,10 +247,11 @@ namespace CyvaVel.WcfClient
             Regex regexTaglist = new Regex(@"var\s+taglist\s*?=\s*?[^;]+;", RegexOptions.IgnoreCase);
             List<CooTagNormalDTO> taglist = CacheDataService.listTags(cateId);
             taglist = taglist.OrderByDescending(x => x.tagCount).Take(20).ToList();
-            // The 20 most used tags are written into the page as a JSON string in single quotes.
+            // The 20 most used tags are written into the page as a JSON text held in a script string literal.
             // The pattern ends at the first semicolon, so the original initializer must not
             // contain one.
-            template = Regex.Replace(template, @"var\s+taglist\s*?=\s*?[^;]+;", "var taglist='" + JsonConvert.SerializeObject(taglist) + "';");
+            string taglistLiteral = JsonConvert.SerializeObject(JsonConvert.SerializeObject(taglist), new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml });
+            template = Regex.Replace(template, @"var\s+taglist\s*?=\s*?[^;]+;", match => "var taglist=" + taglistLiteral + ";");
 
             // Each @Html.Action with page="__p<digits>" is stored under that key and replaced by
             // {CooPage:__pN}. A repeated key makes Add throw.
