@@ -76,7 +76,8 @@ namespace CyvaVel.WcfClient
             }
             catch (Exception ex)
             {
-
+                System.Windows.MessageBox.Show(ex.Message);
+                return;
             }
             finally
             {
@@ -243,18 +244,18 @@ namespace CyvaVel.WcfClient
                     case (int)ConstValue.PatternType.SystemStatus:
                     case (int)ConstValue.PatternType.MultiSelect:
 
-                        // Status choices are filtered by the pattern type value itself used as the
-                        // status group.
-                        var statusSub = status.Where(x => x.statusGroupId == l.pTypeId).ToList();
+                        // Status choices are the field's own statuses, as S lists them for a
+                        // page's status fields.
+                        var statusSub = status.Where(x => x.patternId == l.ID).ToList();
 
                         List<ComboBoxPairs> sourcestatus = new List<ComboBoxPairs>();
                         // The first entry "0" stands for no status chosen.
                         sourcestatus.Add(new ComboBoxPairs("请选择", "0"));
                         sourcestatus.AddRange(from s in statusSub.OrderBy(x => x.statusOrder) select new ComboBoxPairs(s.statusName, s.ID.ToString()));
 
-                        // Dictionary.Add throws if two elements share the same pattern ID, since
-                        // the key is "__c" plus that ID.
-                        Context.source.Add("__c" + l.ID, sourcestatus);
+                        // If two elements share the same pattern ID the later one replaces the
+                        // earlier, since the key is "__c" plus that ID.
+                        Context.source["__c" + l.ID] = sourcestatus;
                         break;
 
                     case (int)ConstValue.PatternType.NRvyxwCheckBox:
@@ -275,7 +276,7 @@ namespace CyvaVel.WcfClient
                         sourceusers.Add(new ComboBoxPairs("请选择", Guid.Empty.ToString()));
                         sourceusers.AddRange(from s in cusers select new ComboBoxPairs(s.statusName, s.ID));
 
-                        Context.source.Add("__c" + l.ID, sourceusers);
+                        Context.source["__c" + l.ID] = sourceusers;
 
 
                         break;
