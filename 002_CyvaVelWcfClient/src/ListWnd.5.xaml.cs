@@ -80,10 +80,9 @@ namespace CyvaVel.WcfClient
                 {
                     ItemValuePair vp = new ItemValuePair();
                     CooTagNormalDTO tdto = new CooTagNormalDTO();
-                    // Known tags match case-insensitively on the stored name only; the typed word
-                    // is compared as typed, so "Foo" never matches a stored "foo" and is sent with
-                    // ID 0.
-                    List<CooTagNormalDTO> ll = allTags.Where(x => x.tagName.ToLower() == ss).ToList();
+                    // Known tags match case-insensitively, so "Foo" matches a stored "foo" and
+                    // reuses its ID.
+                    List<CooTagNormalDTO> ll = allTags.Where(x => x.tagName.ToLower() == ss.ToLower()).ToList();
                     if (ll.Count > 0)
                     {
                         if (tagsObj.Any(x => x.tagName == ss))
