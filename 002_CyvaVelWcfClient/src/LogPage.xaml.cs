@@ -314,15 +314,16 @@ namespace CyvaVel.WcfClient
         void logCreateAssembly()
         {
             Host = CreateHost();
-            // Host is dereferenced here, before the null check below, so a failed CreateHost
-            // throws instead of returning.
-            Host.Configuration.CompileToMemory = false;
-            Host.Configuration.TempAssemblyPath = S.BaseDirectory() + @"asm\";
 
             if (Host == null)
             {
                 return;
             }
+
+            // Host is configured only after the null check above, so a failed CreateHost
+            // returns instead of throwing.
+            Host.Configuration.CompileToMemory = false;
+            Host.Configuration.TempAssemblyPath = S.BaseDirectory() + @"asm\";
 
             path = S.BaseDirectory()+@"template\Views\CooTemplate\List_main_message.cshtml";
             string Path = path;
@@ -442,6 +443,9 @@ namespace CyvaVel.WcfClient
                 // is compiled only once per process.
                 if (logAsb == null)
                     logCreateAssembly();
+
+                if (logAsb == null)
+                    return;
 
 
                 logDataPrepare();
