@@ -353,7 +353,8 @@ namespace CyvaVel.WcfClient
                     cv.companyId = c.companyId;
                     cv.disabled = c.disabled;
                     cv.eName = c.eName;
-                    cv.isSortStatistic = make2int(c.isSortStatistic,ref available23Ints,ref available4Ints,ref available6Ints,ref available12Ints,c.pTypeId);
+                    CooItemPatternDTO kept = editList.Find(x => x.ID == c.ID && x.pTypeId == c.pTypeId);
+                    cv.isSortStatistic = kept != null ? kept.isSortStatistic.Value : make2int(c.isSortStatistic,ref available23Ints,ref available4Ints,ref available6Ints,ref available12Ints,c.pTypeId);
                     cv.isUnique = c.isUnique;
                     cv.listType = c.listType;
                     cv.pName = c.pName;
