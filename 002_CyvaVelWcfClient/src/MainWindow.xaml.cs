@@ -878,7 +878,7 @@ namespace CyvaVel.WcfClient
                 {
                     string style = "line-height:" + hd + "px;height:" + hd + "px;width:" + (wd) + "px;left:" + (i * wd) + "px;top:" + (j * hd) + "px; background-color: rgb(" + random.Next(0, 255) + ", " + random.Next(0, 255) + ", " + random.Next(0, 255) + ");";
 
-                    liHtml = liHtml + "<a href=\"javascript:void(0);\"   style=\"" + style + "\" onclick=\"g('" + item.pageId + "','" + item.navigateName + "')\">" + item.navigateName + "</a>";
+                    liHtml = liHtml + "<a href=\"javascript:void(0);\"   style=\"" + style + "\" onclick=\"g('" + item.pageId + "','" + System.Net.WebUtility.HtmlEncode(S.JsText(item.navigateName)) + "')\">" + System.Net.WebUtility.HtmlEncode(item.navigateName) + "</a>";
                     i += 1;
                     i = i % w;
                     if (i % w == 0)

@@ -1075,7 +1075,7 @@ namespace CyvaVel.WcfClient.ClientCore
             return WebUtility.HtmlEncode(s);
         }
 
-        private static string JsText(string s)
+        internal static string JsText(string s)
         {
             return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("<", "\\x3c").Replace("\r", "\\r").Replace("\n", "\\n");
         }
