@@ -90,7 +90,7 @@ namespace CyvaVel.WcfClient
             content = Regex.Replace(content, @"<\s*?base[^>]+>", htmlFilePath, RegexOptions.IgnoreCase);
             // Each external script tag with a src attribute is replaced by the file's contents,
             // read from template\js. A missing file throws out of Init.
-            content = Regex.Replace(content, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", delegate (Match match)
+            content = Regex.Replace(content, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", delegate (Match match)
             {
                 string content1 = string.Empty;
                 string jsfilePath = string.Empty;
