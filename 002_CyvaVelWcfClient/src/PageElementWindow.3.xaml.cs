@@ -45,8 +45,7 @@ namespace CyvaVel.WcfClient
             var allPagesx = ClientCore.CacheDataService.listCooPageDTOs();
 
             // Only the first child page of each page type is kept; later pages of the same type
-            // are ignored. Every later lookup of typePages[List] needs a List child page,
-            // otherwise the indexer throws KeyNotFoundException.
+            // are ignored. Without a List child page the window says so and closes.
             var subPagesx = allPagesx.Where(x => x.parentId == pageId).ToList();
             CooPageDTO currentPage = allPagesx.Find(x => x.ID == pageId);
             //根据页面分类（summary、list、view）记录页面。
@@ -57,6 +56,12 @@ namespace CyvaVel.WcfClient
             //1.2 描述 类别下的列表信息 
             //<% #rr("my", "D_No=2") %>首先根据 关联的父元素=1  
             //获取列表相关模式
+            if (!typePages.ContainsKey((int)ConstValue.PageType.List))
+            {
+                MessageBox.Show("列表页父页面未关联");
+                this.Close();
+                return;
+            }
             List<CooItemPatternDTO> listPatterns = (
                         from a in
                             from c in allPats
@@ -493,8 +498,8 @@ namespace CyvaVel.WcfClient
                                     break;
                                 case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Picture:
                                     selecediTemCon += " @{\r\n" +
-                                    @"                                                  var a__h.__c" + pt.ID + @" = P.IMG(h.v" + pcnum + @");                                          
-                                                     @a__h.v" + pcnum + @"
+                                    @"                                                  var a__h__c" + pt.ID + @" = P.IMG(h.__c" + pt.ID + @");                                          
+                                                     @a__h__c" + pt.ID + @"
                                                  }";
                                     break;
                                 case (int)ConstValue.PatternType.MultiSelectWord:
