@@ -196,6 +196,8 @@ namespace CyvaVel.WcfClient
                     break;
             }
 
+            lastJS = lastJS + jsSelect;
+
             List<int> editPageTypes = new List<int>();
             editPageTypes.Add(2);
             editPageTypes.Add(15);
@@ -241,7 +243,7 @@ namespace CyvaVel.WcfClient
                     case 2:
                         Part1D = Part1D + ComplexEditTemplateSingle(childPages[i], eles, pats, out part1TEMP, out part2TEMP);
                         Part2D = Part2D + part1TEMP;
-                        // Only child types 2 and 15 add script to the page's JS file.
+                        // Among child pages, only types 2 and 15 add script to the page's JS file.
                         lastJS = lastJS + part2TEMP;
                         break;
                     case 19:
@@ -287,7 +289,7 @@ namespace CyvaVel.WcfClient
                 }
                 if (string.IsNullOrWhiteSpace(lastJS))
                 {
-                    // The placeholder keeps the ready() body from being empty when no child page
+                    // The placeholder keeps the ready() body from being empty when no page
                     // produced script.
                     lastJS = " ; ";
                 }
