@@ -72,7 +72,10 @@ namespace CyvaVel.WcfClient
             foreach (CooPageElementDTO element in updateData)
             {
                 CooItemPatternDTO pattern = allPatterns.Find(x => x.ID == element.patternId);
-                element.categoryId = pattern.categoryId;
+                if (pattern != null)
+                {
+                    element.categoryId = pattern.categoryId;
+                }
             }
             // Snapshot IDs that are no longer in the grid are the removed rows. For example,
             // snapshot {5, 7, 9} and grid rows 5 and 9 give deadIds {7}.
