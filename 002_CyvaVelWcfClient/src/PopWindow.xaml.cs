@@ -160,7 +160,7 @@ namespace CyvaVel.WcfClient
                 MessageBox.Show("页面存在错误,请查看错误日志");
             }
 
-            if (!hasError)
+            if (!hasError && asb != null)
             {
                 Loading();
             }
@@ -177,7 +177,16 @@ namespace CyvaVel.WcfClient
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                dataPrepare();
+                try
+                {
+                    dataPrepare();
+                }
+                catch (System.Exception ex)
+                {
+                    SysLog.LogTxt(ex.ToString());
+                    Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("页面存在错误,请查看错误日志")));
+                    return;
+                }
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     PopWindowScriptingHelper helper = new PopWindowScriptingHelper(this);
