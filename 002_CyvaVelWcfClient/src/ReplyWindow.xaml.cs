@@ -97,7 +97,7 @@ namespace CyvaVel.WcfClient
             html = Regex.Replace(html, @"<\s*?base[^>]+>", string.Empty, RegexOptions.IgnoreCase);
             // External script tags are replaced by the file contents inlined from template\js. A
             // missing file throws here and stops the window from loading.
-            html = Regex.Replace(html, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", match =>
+            html = Regex.Replace(html, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", match =>
             {
                 string script = string.Empty;
                 string scriptPath = S.BaseDirectory() + "\\template\\js\\" + match.Groups[1].Value;
