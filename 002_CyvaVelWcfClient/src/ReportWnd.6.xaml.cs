@@ -182,7 +182,7 @@ namespace CyvaVel.WcfClient
             var pid = Convert.ToInt32(mu.Tag);
             if (this.cateId > 0 && Context.C.Count > 0)
             {
-                var sbp = this.subpats.Where(x => x.pTypeId != null && x.pTypeId == 16).ToList()[0];
+                var sbp = this.subpats.Where(x => x.pTypeId != null && x.pTypeId == 16).FirstOrDefault();
                 var sel = this.GetCheckboxList();
                 var ssel = sel.Select(b => b.ToString()).ToList();
                 var wnd = new QuickEditWindow(this.cateId, pid, ssel);
