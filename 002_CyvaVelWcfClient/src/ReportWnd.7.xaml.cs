@@ -65,6 +65,7 @@ namespace CyvaVel.WcfClient
             List<SearchCondition> lstSc = new List<SearchCondition>();
             foreach (var obj in listSV)
             {
+                if (!dicT.ContainsKey(obj.d.findex)) continue;
                 SearchCondition sc = new SearchCondition();
                 switch (obj.f.pTypeId)
                 {
@@ -242,14 +243,14 @@ namespace CyvaVel.WcfClient
         private void logCreateAssembly()
         {
             this.Host = CreateHost();
-            // The template is compiled to a file under asm\ because Assembly.LoadFrom below loads
-            // it from that path.
-            Host.Configuration.CompileToMemory = false;
-            Host.Configuration.TempAssemblyPath = S.BaseDirectory() + "asm\\";
             if (this.Host == null)
             {
                 return;
             }
+            // The template is compiled to a file under asm\ because Assembly.LoadFrom below loads
+            // it from that path.
+            Host.Configuration.CompileToMemory = false;
+            Host.Configuration.TempAssemblyPath = S.BaseDirectory() + "asm\\";
             path = S.BaseDirectory() + @"template\Views\CooTemplate\List_main_message.cshtml";
             var html = string.Empty;
             using (var sr = new StreamReader(path, Encoding.UTF8))
