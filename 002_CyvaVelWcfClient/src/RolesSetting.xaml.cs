@@ -82,7 +82,7 @@ namespace CyvaVel.WcfClient
                 // name must equal the company id, a colon and the edited name, and the description
                 // must match. Example: with company 12, an edited "Admin" matches a stored
                 // "12:admin".
-                if (!this.originalList.Exists(x => x.RoleId == a.RoleId && x.RoleName.ToLower() == rname.ToLower() && x.Description.ToLower() == a.Description.ToLower()))
+                if (!this.originalList.Exists(x => x.RoleId == a.RoleId && x.RoleName.ToLower() == rname.ToLower() && (x.Description ?? string.Empty).ToLower() == (a.Description ?? string.Empty).ToLower()))
                 {
                     var h = new CooItemRoleDTO();
                     h.RoleId = a.RoleId;
