@@ -47,9 +47,8 @@ namespace CyvaVel.WcfClient
                 return;
             }
             var list = subpats.Where(x => x.pTypeId == (int) ConstValue.PatternType.Attachments).ToList();
-            // Throws if the category has no pattern of the upload type, so quick edit assumes one
-            // is configured.
-            var uploadPattern = list[0];
+            // Null if the category has no pattern of the upload type; quick edit does not need one.
+            var uploadPattern = list.FirstOrDefault();
             List<int> idList = GetCheckboxList();
             var strList = idList.Select(c => c.ToString()).ToList();
             var qew = new QuickEditWindow(this.cateId,id,strList);
