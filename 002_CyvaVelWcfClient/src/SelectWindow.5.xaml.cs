@@ -130,6 +130,8 @@ namespace CyvaVel.WcfClient
                 l_1.Content = " 排序列：";
                 orderCanvas.Children.Add(l_1);
                 setProperty(l_1, "{\"TopProperty\":\"0.0\",\"LeftProperty\",\"0.0\"}", 0, 0);
+                l_1.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                double left = l_1.DesiredSize.Width;
 
                 // Each sortable pattern gets two buttons, one per direction, and each button's Tag
                 // holds the pattern.
@@ -149,6 +151,10 @@ namespace CyvaVel.WcfClient
                     b2.Height = 24;
                     b2.Tag = pt;
                     b2.Click += new RoutedEventHandler(b2_Click);
+
+                    Canvas.SetLeft(b1, left);
+                    Canvas.SetLeft(b2, left + b1.Width);
+                    left += b1.Width + b2.Width;
 
                     orderCanvas.Children.Add(b1);
                     orderCanvas.Children.Add(b2);
