@@ -236,12 +236,12 @@ namespace CyvaVel.WcfClient
             var ppg = allPageList.Where(x => x.pageName == pageName.Replace("_Search", "_List")).ToList();
             if (ppg.Count == 0) { return; }
             // Keeps the patterns shown in any view of the list page; a pattern in several views
-            // appears once per matching view item.
+            // is kept once.
             subpats = (from i in listPtns
                        from j in listViewItems
                        from k in listViews
                        where i.ID == j.patternId && j.viewId == k.ID && k.pageId == ppg[0].ID
-                       select i).ToList();
+                       select i).GroupBy(x => x.ID).Select(g => g.First()).ToList();
 
             // Sorting by ID fixes each pattern's column index, so patternMapping gives a stable
             // ID-to-position lookup, e.g. IDs 7, 3, 9 become 3→0, 7→1, 9→2.
@@ -250,8 +250,7 @@ namespace CyvaVel.WcfClient
             patternMapping = new Dictionary<int, int>();
             for (int i = 0; i < subpats.Count; i++)
             {
-                // Dictionary.Add throws on a repeated key, so a pattern that appears in two
-                // matching views makes this loop throw.
+                // Dictionary.Add throws on a repeated key; subpats holds each pattern ID once.
                 patternMapping.Add(subpats[i].ID, i);
             }
 
