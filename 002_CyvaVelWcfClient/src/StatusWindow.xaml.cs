@@ -257,6 +257,7 @@ namespace CyvaVel.WcfClient {
             // Index 0 is the placeholder and means no parent filter.
             if (Cb_parent.SelectedIndex == 0) {
                 parentId = 0;
+                bind();
                 return;
             }
             if (Cb_statusCol.SelectedIndex > 0 && cateId > 0 && Cb_parent.SelectedIndex>0) {
