@@ -43,7 +43,8 @@ namespace CyvaVel.WcfClient
             // The lookbehind only picks up field names written right after a dot.
             string pattern = "(?<=\\.)(" + patterns + ")";
             Dictionary<string, CooItemPatternDTO> ds =
-                new Dictionary<string, CooItemPatternDTO>();
+                new Dictionary<string, CooItemPatternDTO>(
+                    StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < pats.Count; i++)
             {
                 // eNames must be unique within the category, because a duplicate makes Add throw.
@@ -239,7 +240,8 @@ namespace CyvaVel.WcfClient
                 List<CooItemPatternDTO> ss =
                     mappingJoins.Where(c => c.Key == b).OrderBy(c =>
                     c.Value.ID).Select(c =>
-                    c.Value).ToList();
+                    c.Value).GroupBy(c => c.ID).Select(g => g.First())
+                    .ToList();
 
                 for (int r = 0; r < ss.Count; r++)
                 {
