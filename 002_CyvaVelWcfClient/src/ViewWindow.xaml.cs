@@ -56,7 +56,7 @@ namespace CyvaVel.WcfClient
                     lst1 = (from c in lst1
                             from d in elements
                             where c.ID == d.patternId
-                            select c).ToList();
+                            select c).Distinct().ToList();
                 }
 
                 var std = new List<string>();
@@ -79,14 +79,14 @@ namespace CyvaVel.WcfClient
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             var value = ccb_pats.SelectedValue;
-            if (string.IsNullOrWhiteSpace(value))
+            if (string.IsNullOrWhiteSpace(value) || pageId <= 0)
             {
                 return;
             }
             // The checked-combo value is a comma-separated list of names. Except drops names
             // already in the grid and repeated names, so each panel is added at most once.
             var ss = value.Split(',');
-            var def = ss.Except(viewList.Select(x => x.panelName));
+            var def = ss.Except(viewList.Select(x => x.panelName)).Except(new[] { "请选择" });
             foreach (var sss in def)
             {
                 viewList.Add(new CooViewListDTO
@@ -266,6 +266,7 @@ namespace CyvaVel.WcfClient
                 // whole category until a page is chosen.
                 pageId = 0;
                 InitPageCombo();
+                InitAddCol();
                 bind();
             }
         }
