@@ -205,14 +205,14 @@ namespace CyvaVel.WcfClient
 
         private void Cb_category_SelectionChanged(Object sender, SelectionChangedEventArgs e)
         {
-            // Picking the placeholder "0" keeps the previous category. A real category clears
-            // currentRole, so bind lists flows for all roles.
+            // Picking the placeholder "0" keeps the previous category. A real category sets
+            // currentRole from the role shown in Cb_userAuth, or clears it if none is chosen.
             if (this.Cb_category.SelectedValue!=null&&this.Cb_category.SelectedValue.ToString() != "0")
             {
                 this.cateId = Convert.ToInt32(this.Cb_category.SelectedValue);
                 this.ChangeStaticSource();
                 this.InitTagCombo(this.cateId);
-                this.currentRole = Guid.Empty;
+                this.currentRole = this.Cb_userAuth.SelectedIndex > 0 ? new Guid(this.Cb_userAuth.SelectedValue.ToString()) : Guid.Empty;
                 this.RunAsync(bind);
             }
         }
