@@ -82,7 +82,7 @@ namespace CyvaVel.WcfClient
             html = Regex.Replace(html, @"<\s*?base[^>]+>", base_href, RegexOptions.IgnoreCase);
 
             //脚本文件的解析
-            html = Regex.Replace(html, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", delegate(Match match)
+            html = Regex.Replace(html, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", delegate(Match match)
             {
                 string js = string.Empty;
 

@@ -296,7 +296,7 @@ namespace CyvaVel.WcfClient
             // baseTag is empty at this point, so any <base> tag is removed rather than rewritten.
             templateSource = Regex.Replace(templateSource, @"<\s*?base[^>]+>", baseTag, RegexOptions.IgnoreCase);
             //js文件引用替换
-            templateSource = Regex.Replace(templateSource, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", (match) => {
+            templateSource = Regex.Replace(templateSource, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", (match) => {
                 string jsResult = string.Empty;
                 string jspath = string.Empty;
                 jspath = S.BaseDirectory() + "\\template\\js\\" + match.Groups[1].Value;

@@ -64,7 +64,7 @@ namespace CyvaVel.WcfClient
 
             // Each external script tag is replaced by its file contents read from template\js. A
             // file that is missing throws here and stops the whole build.
-            strTempate = Regex.Replace(strTempate, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", new MatchEvaluator(delegate(Match match)
+            strTempate = Regex.Replace(strTempate, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", new MatchEvaluator(delegate(Match match)
             {
                 string content = string.Empty;
                 string jsFile = string.Empty;

@@ -234,7 +234,7 @@ namespace CyvaVel.WcfClient
 
               
            //js 合并文件
-            template = Regex.Replace(template, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>",
+            template = Regex.Replace(template, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>",
                                              match =>
                                              {
                                                  string s = string.Empty;

@@ -271,7 +271,7 @@ namespace CyvaVel.WcfClient {
 
             // Each external script is read from template\js and inlined into the page. A missing
             // file throws and stops the build.
-            content = Regex.Replace(content, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", match => //直接拆分 js，包含到代码中
+            content = Regex.Replace(content, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", match => //直接拆分 js，包含到代码中
             {
                 string str = string.Empty;
                 string url = string.Empty;

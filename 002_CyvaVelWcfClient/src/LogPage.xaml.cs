@@ -356,7 +356,7 @@ namespace CyvaVel.WcfClient
 
             // External scripts are inlined from template\js so they run without a base URL. A
             // missing file throws and stops the whole build.
-            tstr = Regex.Replace(tstr, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", new MatchEvaluator((match) =>
+            tstr = Regex.Replace(tstr, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", new MatchEvaluator((match) =>
             {
                 string s = string.Empty;
                 string fs = string.Empty;

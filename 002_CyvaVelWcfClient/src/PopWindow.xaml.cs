@@ -359,7 +359,7 @@ namespace CyvaVel.WcfClient
             // Each external script tag is replaced by the file's text from template\js, inlined,
             // because the page is loaded from a string. A missing file throws, and createAssembly
             // reports it as a page error.
-            content = System.Text.RegularExpressions.Regex.Replace(content,"<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>",
+            content = System.Text.RegularExpressions.Regex.Replace(content,"<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>",
                     new System.Text.RegularExpressions.MatchEvaluator(match=>{
                         string scriptContent = string.Empty;
                         string scriptPath = string.Empty;

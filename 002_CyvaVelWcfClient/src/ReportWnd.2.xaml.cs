@@ -165,7 +165,7 @@ namespace CyvaVel.WcfClient
             template = Regex.Replace(template, @"<\s*?base[^>]+>", filePath, RegexOptions.IgnoreCase);
             // Each external script is read from template\js and inlined, so the page needs no file
             // access for scripts; a missing file throws and is logged by the constructor's catch.
-            template = Regex.Replace(template, "<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>",
+            template = Regex.Replace(template, "<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>",
                 match =>
                 {
                     string jsConnect = string.Empty;

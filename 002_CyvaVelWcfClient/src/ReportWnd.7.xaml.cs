@@ -267,7 +267,7 @@ namespace CyvaVel.WcfClient
                 html = Regex.Replace(html, "<\\s*?base[^>]+>", nb, RegexOptions.IgnoreCase);
                 //js转换
                 html = Regex.Replace(html,
-                    "<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>"
+                    "<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>"
                     , match =>
                     {
                         var tmphtml = string.Empty;

@@ -33,7 +33,7 @@ namespace CyvaVel.WcfClient
             content = Regex.Replace(content, "@\\{[^\\}]+Layout\\s*?=[^\\}]+\\}", "");
             content = Regex.Replace(content, "css\\/[-_a-z\\.0-9\\/\\\\]+\\.css", m => cssPrefix + m.Value, RegexOptions.IgnoreCase);
             content = Regex.Replace(content, "<\\s*?base[^>]+>", string.Empty, RegexOptions.IgnoreCase);
-            content = Regex.Replace(content, "<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>",
+            content = Regex.Replace(content, "<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>",
                 m => "  <script type=\"text/javascript\" >"
                     + File.ReadAllText(S.BaseDirectory() + "\\template\\js\\" + m.Groups[1].Value, Encoding.UTF8) + "</script>");
             string bodyPattern = "<body\\s+rel=\"coo\"[^>]*?>[\\s\\S]+<\\/body>";

@@ -68,10 +68,9 @@ namespace CyvaVel.WcfClient.ClientCore
             // be read as a substitution token.
             sContent = Regex.Replace(sContent, "{title}", title, RegexOptions.IgnoreCase);
 
-            // The regex matches only script tags with a src that does not begin with "http" and
-            // with at least one more attribute after src, closed by an empty </script>. Other
-            // script tags are left as references.
-            Regex reg = new Regex("<script[^<>]+src=\"(?!http)([^\"]+)\"[^>]+>\\s*?<\\/script>", RegexOptions.IgnoreCase);
+            // The regex matches only script tags with a src that does not begin with "http",
+            // closed by an empty </script>. Other script tags are left as references.
+            Regex reg = new Regex("<script[^<>]+src=\"(?!http)([^\"]+)\"[^>]*>\\s*?<\\/script>", RegexOptions.IgnoreCase);
             MatchCollection mh = reg.Matches(sContent);
             for (int i = 0; i < mh.Count; i++)
             {

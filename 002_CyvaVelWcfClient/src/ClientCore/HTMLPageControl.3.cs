@@ -71,10 +71,9 @@ namespace CyvaVel.WcfClient.ClientCore
                 String attr = string.Empty;
                 attr = oit[0].UIname;
                 htmlContent = Regex.Replace(htmlContent, "{title}", attr, RegexOptions.IgnoreCase);
-                // This matches only script tags that have a src attribute and at least one more
-                // character before '>'. A bare <script src="x.js"></script> with no further
-                // attribute is left untouched and is not inlined.
-                Regex reg = new Regex("<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>", RegexOptions.IgnoreCase);
+                // This matches script tags that have a src attribute, with or without further
+                // attributes, such as a bare <script src="x.js"></script>.
+                Regex reg = new Regex("<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>", RegexOptions.IgnoreCase);
                 MatchCollection macthes = reg.Matches(htmlContent);
                 for (int i = 0; i < macthes.Count; i++)
                 {

@@ -100,7 +100,7 @@ namespace CyvaVel.WcfClient.ClientCore
             }
 
             ///js replace
-            templateHtml = Regex.Replace(templateHtml, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>",
+            templateHtml = Regex.Replace(templateHtml, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>",
             match =>
             {
                 var fileContent = string.Empty;
@@ -209,7 +209,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 templateHtml = sr.ReadToEnd();
             }
 
-            templateHtml = Regex.Replace(templateHtml, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>",
+            templateHtml = Regex.Replace(templateHtml, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>",
                 match =>
                 {
                     var fileContent = string.Empty;

@@ -39,10 +39,9 @@ namespace CyvaVel.WcfClient.ClientCore
             }
             //2.将外连js内容写入页面
             {
-                // The pattern needs at least one attribute after src, so a bare <script
-                // src="x"></script> is left as it is. Each src is read from template\js under the
-                // base directory, and a missing file removes the tag entirely.
-                htmlString = Regex.Replace(htmlString, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", match =>
+                // A bare <script src="x"></script> matches too. Each src is read from template\js
+                // under the base directory, and a missing file removes the tag entirely.
+                htmlString = Regex.Replace(htmlString, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", match =>
                 {
                     //根据路径读js文件
                     string jsContent = string.Empty;
