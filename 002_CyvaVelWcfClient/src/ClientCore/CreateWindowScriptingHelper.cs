@@ -516,7 +516,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     {
                                         var joinMulti = new CooItemJoinMultiDTO();
                                         joinMulti.baseCategoryId = cateId;
-                                        joinMulti.joinCategoryId = jcate[0].ID;
+                                        joinMulti.joinCategoryId = jcate[0].parentId.Value;
                                         joinMulti.joinId = joinIds[0]._Value.Trim('"');
 
                                         var cJoin = new ItemValuePair();
