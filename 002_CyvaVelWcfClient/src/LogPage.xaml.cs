@@ -479,12 +479,15 @@ namespace CyvaVel.WcfClient
                 page.Execute();
 
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             finally
             {
                 // Response is disposed in finally and then read with ToString below, so the
-                // written output must still be readable after disposal. Exceptions from Execute
-                // are swallowed, which leaves a partial or empty body.
+                // written output must still be readable after disposal.
                 page.Response.Dispose();
             }
 

@@ -438,15 +438,16 @@ namespace CyvaVel.WcfClient
             // The first type in the compiled assembly is taken to be the template class.
             var type = this.asb.GetTypes();
             var instance = Activator.CreateInstance(type[0]) as RazorTemplateBase;
-            // Exceptions from template execution are swallowed, and whatever output was produced
-            // is still rendered.
             try
             {
                 instance.Context = this.Context;
                 instance.Execute();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             finally
             {
                 instance.Response.Dispose();

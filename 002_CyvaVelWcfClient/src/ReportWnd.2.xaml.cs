@@ -253,16 +253,15 @@ namespace CyvaVel.WcfClient
             RazorHosting.RazorTemplateBase TemplatePage =Activator.CreateInstance(assemblytype[0]) as RazorHosting.RazorTemplateBase;
             try
             {
-                // Errors while executing the template are swallowed, so a failing page shows
-                // whatever output was written before the error.
                 try
                 {
                     TemplatePage.Context = Context;
                     TemplatePage.Execute();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    System.Windows.MessageBox.Show(ex.Message);
+                    return;
                 }
             }
             finally

@@ -91,8 +91,10 @@ namespace CyvaVel.WcfClient
                 template.Context = logContext;
                 template.Execute();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
+                return;
             }
             finally
             { 
