@@ -32,7 +32,7 @@ namespace CyvaVel.WcfClient
 
             var patterns = ClientCore.CacheDataService.listPatternDTOs(cateId);
 
-            List<ComboBoxPairs> obj = JsonConvert.DeserializeObject<List<ComboBoxPairs>>(searchStr);
+            List<ComboBoxPairs> obj = JsonConvert.DeserializeObject<List<ComboBoxPairs>>(searchStr) ?? new List<ComboBoxPairs>();
 
             var listCooElements = (from a in els from b in patterns
                                    where a.patternId == b.ID
