@@ -139,7 +139,16 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                dataChange();
+                try
+                {
+                    dataChange();
+                }
+                catch (Exception ex)
+                {
+                    SysLog.LogTxt(ex.ToString());
+                    this.Dispatcher.BeginInvoke(new Action(() => System.Windows.MessageBox.Show("页面存在错误,请查看错误日志")));
+                    return;
+                }
 
                 // Full refresh: the whole page is navigated again after the search state is
                 // cleared.
@@ -157,7 +166,16 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                dataChange();
+                try
+                {
+                    dataChange();
+                }
+                catch (Exception ex)
+                {
+                    SysLog.LogTxt(ex.ToString());
+                    this.Dispatcher.BeginInvoke(new Action(() => System.Windows.MessageBox.Show("页面存在错误,请查看错误日志")));
+                    return;
+                }
 
                 // Search keeps the page and replaces only the listing table.
                 this.Dispatcher.BeginInvoke(new Action(() =>

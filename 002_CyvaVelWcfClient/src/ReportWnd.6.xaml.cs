@@ -280,8 +280,17 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                z.checkCacheTime(this.cisf.Instance.startCache());
-                this.dataPrepare();
+                try
+                {
+                    z.checkCacheTime(this.cisf.Instance.startCache());
+                    this.dataPrepare();
+                }
+                catch (Exception ex)
+                {
+                    SysLog.LogTxt(ex.ToString());
+                    this.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("页面存在错误,请查看错误日志")));
+                    return;
+                }
 
                 // Window title, menus and browser belong to the UI thread, so this work is
                 // marshalled back through the Dispatcher after dataPrepare finishes.
