@@ -233,11 +233,11 @@ namespace CyvaVel.WcfClient {
 
         private void logCreateAssembly() {
             Host = CreateHost();
+            if (Host == null)
+                return;
             Host.Configuration.CompileToMemory = false;
             Host.Configuration.TempAssemblyPath = S.BaseDirectory() + "asm\\";
 
-            if (Host == null)
-                return;
             path = S.BaseDirectory()+"template\\Views\\CooTemplate\\List_main_message.cshtml";
 
             string content = string.Empty;
