@@ -103,6 +103,14 @@ namespace BriviRix.Tests
             Assert.Equal(new[] { "请选择", "Open" }, ec.source["__c12"].Select(x => x._Key));
             // The owner choices are the users whose roles name the field's status.
             Assert.Equal(new[] { Guid.Empty.ToString(), Li.ToString() }, ec.source["__c16"].Select(x => x._Value));
+
+            // A user-field column rule on Title is read from its user field, Owner, which holds Li.
+            ICooCacheManager cm = new IsolatedCacheManager();
+            cm.SetP(cm.Get<int>("company") + ":columnAuth", new List<CooItemColumnAuthDTO>
+            {
+                new CooItemColumnAuthDTO { categoryId = Cate, patternId = 14, userPatternId = 16, isEditable = true }
+            });
+            Assert.Equal(2, CacheDataService.checkColumnAuth(14, (object)row, Cate, Pats));
         }
 
         [Fact]
@@ -119,6 +127,21 @@ namespace BriviRix.Tests
             string html = pr.Render();
             Assert.Contains("<h1>q=1</h1>", html);
             Assert.Contains("<li>Orders</li>", html);
+
+            // A list page (10) with its column page (14) is compiled with its Coo tags expanded.
+            ICooCacheManager cm = new IsolatedCacheManager();
+            string c = cm.Get<int>("company") + ":";
+            cm.SetP(c + "Page", new List<CooPageDTO>
+            {
+                new CooPageDTO { ID = 5012, categoryId = Cate, pageName = "rows", pageType = 10 },
+                new CooPageDTO { ID = 5013, categoryId = Cate, pageName = "cols", pageType = 14, parentId = 5012 }
+            });
+            cm.SetP(c + "pattern", Pats);
+            cm.SetP(c + "Element", new List<CooPageElementDTO>());
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(file), "List_rows.cshtml"), "<p>{Coo:h5name Orders}</p>");
+            Directory.CreateDirectory(S.BaseDirectory() + "template/system/");
+            File.WriteAllText(S.BaseDirectory() + "template/system/h5name.cshtml", "<b>{{name}}</b>");
+            Assert.Contains("<b>Orders</b>", new PartialRender(context, 5012, RazorEngineFactory<RazorTemplateBase>.CreateRazorHostInAppDomain()).Render());
         }
 
         [Fact]
@@ -159,6 +182,7 @@ namespace BriviRix.Tests
 
             using (var doc = SpreadsheetDocument.Open(file, false))
             {
+                Assert.DoesNotContain("/", doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>().First().Name.Value);
                 var rows = doc.WorkbookPart.WorksheetParts.First().Worksheet.GetFirstChild<SheetData>().Elements<Row>()
                     .Select(r => r.Elements<Cell>().Select(x => x.CellValue.Text).ToArray()).ToList();
                 Assert.Equal(new[] { "State", "Qty", "Title", "Tags", "Parent" }, rows[0]);

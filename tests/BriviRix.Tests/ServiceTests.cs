@@ -328,11 +328,15 @@ namespace BriviRix.Tests
             string file = Path.Combine(Environment.CurrentDirectory, "template", "Views", "Synced", "List_Synced.cshtml");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, "<p>synced</p>");
+            string spaced = Path.Combine(Path.GetDirectoryName(file), "List_Synced copy.cshtml");
+            File.WriteAllText(spaced, "<p>copy</p>");
             CacheDataService.synFile();
             File.Delete(file);
+            File.Delete(spaced);
 
             z.checkCacheTime(new CooItemServiceFactory().Instance.startCache());
             Assert.Equal("<p>synced</p>", File.ReadAllText(file));
+            Assert.Equal("<p>copy</p>", File.ReadAllText(spaced));
         }
 
         /// <summary>
