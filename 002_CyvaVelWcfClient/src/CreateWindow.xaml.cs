@@ -107,7 +107,7 @@ namespace CyvaVel.WcfClient
                 SysLog.LogTxt(e.ToString());
                 MessageBox.Show("页面存在错误,请查看错误日志");
             }
-            if (t == false)
+            if (t == false && asb != null)
                 Loading();
         }
 
@@ -296,7 +296,7 @@ namespace CyvaVel.WcfClient
             // baseTag is empty at this point, so any <base> tag is removed rather than rewritten.
             templateSource = Regex.Replace(templateSource, @"<\s*?base[^>]+>", baseTag, RegexOptions.IgnoreCase);
             //js文件引用替换
-            templateSource = Regex.Replace(templateSource, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", (match) => {
+            templateSource = Regex.Replace(templateSource, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", (match) => {
                 string jsResult = string.Empty;
                 string jspath = string.Empty;
                 jspath = S.BaseDirectory() + "\\template\\js\\" + match.Groups[1].Value;
@@ -377,8 +377,10 @@ namespace CyvaVel.WcfClient
                 template.Context = Context;
                 template.Execute();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SysLog.LogTxt(ex.ToString());
+                MessageBox.Show("页面存在错误,请查看错误日志");
             }
             finally
             {

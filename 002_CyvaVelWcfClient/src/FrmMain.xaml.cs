@@ -30,12 +30,12 @@ namespace CyvaVel.WcfClient
     {
         private void createAssembly(){
             Host = CreateHost();
-            Host.Configuration.CompileToMemory = false;
-            Host.Configuration.TempAssemblyPath = Directory.GetCurrentDirectory() + @"\asm\";
             if (Host is null)
             {
                 return;
             }
+            Host.Configuration.CompileToMemory = false;
+            Host.Configuration.TempAssemblyPath = Directory.GetCurrentDirectory() + @"\asm\";
 
             string tempateContent;
             string strTempate = "";
@@ -64,7 +64,7 @@ namespace CyvaVel.WcfClient
 
             // Each external script tag is replaced by its file contents read from template\js. A
             // file that is missing throws here and stops the whole build.
-            strTempate = Regex.Replace(strTempate, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", new MatchEvaluator(delegate(Match match)
+            strTempate = Regex.Replace(strTempate, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", new MatchEvaluator(delegate(Match match)
             {
                 string content = string.Empty;
                 string jsFile = string.Empty;
@@ -162,9 +162,10 @@ namespace CyvaVel.WcfClient
                 page.Context = Context;
                 page.Execute();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
+                return;
             }
             finally
             {

@@ -233,11 +233,11 @@ namespace CyvaVel.WcfClient {
 
         private void logCreateAssembly() {
             Host = CreateHost();
+            if (Host == null)
+                return;
             Host.Configuration.CompileToMemory = false;
             Host.Configuration.TempAssemblyPath = S.BaseDirectory() + "asm\\";
 
-            if (Host == null)
-                return;
             path = S.BaseDirectory()+"template\\Views\\CooTemplate\\List_main_message.cshtml";
 
             string content = string.Empty;
@@ -271,7 +271,7 @@ namespace CyvaVel.WcfClient {
 
             // Each external script is read from template\js and inlined into the page. A missing
             // file throws and stops the build.
-            content = Regex.Replace(content, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", match => //直接拆分 js，包含到代码中
+            content = Regex.Replace(content, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", match => //直接拆分 js，包含到代码中
             {
                 string str = string.Empty;
                 string url = string.Empty;

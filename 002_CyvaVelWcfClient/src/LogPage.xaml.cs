@@ -314,15 +314,16 @@ namespace CyvaVel.WcfClient
         void logCreateAssembly()
         {
             Host = CreateHost();
-            // Host is dereferenced here, before the null check below, so a failed CreateHost
-            // throws instead of returning.
-            Host.Configuration.CompileToMemory = false;
-            Host.Configuration.TempAssemblyPath = S.BaseDirectory() + @"asm\";
 
             if (Host == null)
             {
                 return;
             }
+
+            // Host is configured only after the null check above, so a failed CreateHost
+            // returns instead of throwing.
+            Host.Configuration.CompileToMemory = false;
+            Host.Configuration.TempAssemblyPath = S.BaseDirectory() + @"asm\";
 
             path = S.BaseDirectory()+@"template\Views\CooTemplate\List_main_message.cshtml";
             string Path = path;
@@ -355,7 +356,7 @@ namespace CyvaVel.WcfClient
 
             // External scripts are inlined from template\js so they run without a base URL. A
             // missing file throws and stops the whole build.
-            tstr = Regex.Replace(tstr, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", new MatchEvaluator((match) =>
+            tstr = Regex.Replace(tstr, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", new MatchEvaluator((match) =>
             {
                 string s = string.Empty;
                 string fs = string.Empty;
@@ -443,6 +444,9 @@ namespace CyvaVel.WcfClient
                 if (logAsb == null)
                     logCreateAssembly();
 
+                if (logAsb == null)
+                    return;
+
 
                 logDataPrepare();
 
@@ -475,12 +479,15 @@ namespace CyvaVel.WcfClient
                 page.Execute();
 
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             finally
             {
                 // Response is disposed in finally and then read with ToString below, so the
-                // written output must still be readable after disposal. Exceptions from Execute
-                // are swallowed, which leaves a partial or empty body.
+                // written output must still be readable after disposal.
                 page.Response.Dispose();
             }
 

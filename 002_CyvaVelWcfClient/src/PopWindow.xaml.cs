@@ -160,7 +160,7 @@ namespace CyvaVel.WcfClient
                 MessageBox.Show("页面存在错误,请查看错误日志");
             }
 
-            if (!hasError)
+            if (!hasError && asb != null)
             {
                 Loading();
             }
@@ -177,7 +177,16 @@ namespace CyvaVel.WcfClient
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                dataPrepare();
+                try
+                {
+                    dataPrepare();
+                }
+                catch (System.Exception ex)
+                {
+                    SysLog.LogTxt(ex.ToString());
+                    Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("页面存在错误,请查看错误日志")));
+                    return;
+                }
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     PopWindowScriptingHelper helper = new PopWindowScriptingHelper(this);
@@ -350,7 +359,7 @@ namespace CyvaVel.WcfClient
             // Each external script tag is replaced by the file's text from template\js, inlined,
             // because the page is loaded from a string. A missing file throws, and createAssembly
             // reports it as a page error.
-            content = System.Text.RegularExpressions.Regex.Replace(content,"<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>",
+            content = System.Text.RegularExpressions.Regex.Replace(content,"<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>",
                     new System.Text.RegularExpressions.MatchEvaluator(match=>{
                         string scriptContent = string.Empty;
                         string scriptPath = string.Empty;
@@ -429,15 +438,16 @@ namespace CyvaVel.WcfClient
             // The first type in the compiled assembly is taken to be the template class.
             var type = this.asb.GetTypes();
             var instance = Activator.CreateInstance(type[0]) as RazorTemplateBase;
-            // Exceptions from template execution are swallowed, and whatever output was produced
-            // is still rendered.
             try
             {
                 instance.Context = this.Context;
                 instance.Execute();
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
             finally
             {
                 instance.Response.Dispose();

@@ -165,7 +165,7 @@ namespace CyvaVel.WcfClient
             template = Regex.Replace(template, @"<\s*?base[^>]+>", filePath, RegexOptions.IgnoreCase);
             // Each external script is read from template\js and inlined, so the page needs no file
             // access for scripts; a missing file throws and is logged by the constructor's catch.
-            template = Regex.Replace(template, "<script[^<>]+src=\"([^\"]+)\"[^>]+>\\s*?<\\/script>",
+            template = Regex.Replace(template, "<script[^<>]+src=\"([^\"]+)\"[^>]*>\\s*?<\\/script>",
                 match =>
                 {
                     string jsConnect = string.Empty;
@@ -253,16 +253,15 @@ namespace CyvaVel.WcfClient
             RazorHosting.RazorTemplateBase TemplatePage =Activator.CreateInstance(assemblytype[0]) as RazorHosting.RazorTemplateBase;
             try
             {
-                // Errors while executing the template are swallowed, so a failing page shows
-                // whatever output was written before the error.
                 try
                 {
                     TemplatePage.Context = Context;
                     TemplatePage.Execute();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    System.Windows.MessageBox.Show(ex.Message);
+                    return;
                 }
             }
             finally

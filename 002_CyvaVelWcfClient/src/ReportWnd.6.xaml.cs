@@ -182,7 +182,7 @@ namespace CyvaVel.WcfClient
             var pid = Convert.ToInt32(mu.Tag);
             if (this.cateId > 0 && Context.C.Count > 0)
             {
-                var sbp = this.subpats.Where(x => x.pTypeId != null && x.pTypeId == 16).ToList()[0];
+                var sbp = this.subpats.Where(x => x.pTypeId != null && x.pTypeId == 16).FirstOrDefault();
                 var sel = this.GetCheckboxList();
                 var ssel = sel.Select(b => b.ToString()).ToList();
                 var wnd = new QuickEditWindow(this.cateId, pid, ssel);
@@ -280,8 +280,17 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                z.checkCacheTime(this.cisf.Instance.startCache());
-                this.dataPrepare();
+                try
+                {
+                    z.checkCacheTime(this.cisf.Instance.startCache());
+                    this.dataPrepare();
+                }
+                catch (Exception ex)
+                {
+                    SysLog.LogTxt(ex.ToString());
+                    this.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("页面存在错误,请查看错误日志")));
+                    return;
+                }
 
                 // Window title, menus and browser belong to the UI thread, so this work is
                 // marshalled back through the Dispatcher after dataPrepare finishes.

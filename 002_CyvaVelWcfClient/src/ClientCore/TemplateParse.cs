@@ -39,10 +39,9 @@ namespace CyvaVel.WcfClient.ClientCore
             }
             //2.将外连js内容写入页面
             {
-                // The pattern needs at least one attribute after src, so a bare <script
-                // src="x"></script> is left as it is. Each src is read from template\js under the
-                // base directory, and a missing file removes the tag entirely.
-                htmlString = Regex.Replace(htmlString, @"<script[^<>]+src=""([^""]+)""[^>]+>\s*?<\/script>", match =>
+                // A bare <script src="x"></script> matches too. Each src is read from template\js
+                // under the base directory, and a missing file removes the tag entirely.
+                htmlString = Regex.Replace(htmlString, @"<script[^<>]+src=""([^""]+)""[^>]*>\s*?<\/script>", match =>
                 {
                     //根据路径读js文件
                     string jsContent = string.Empty;
@@ -103,9 +102,11 @@ namespace CyvaVel.WcfClient.ClientCore
             List<KeyValuePair<string, string>> parameters = htmlParameters(searchStr);
             List<CooItemPatternDTO> patterns = CacheDataService.listPatternDTOs(cateId);
             //获取对应关系
+            // A numeric field is matched by its lower bound key "<eName>1", or by "<eName>2" when only
+            // the upper bound is given, so it enters once.
             List<KeyValuePair<KeyValuePair<string, string>, CooItemPatternDTO>> tmpPKs = (from a in parameters
                                                                                           from b in patterns
-                                                                                          where a.Key.ToLower() == b.eName.ToLower()
+                                                                                          where a.Key.ToLower() == b.eName.ToLower() + (!isNumericPattern(b) ? "" : parameters.Any(p => p.Key.ToLower() == b.eName.ToLower() + "1") ? "1" : "2")
                                                                                           select new KeyValuePair<KeyValuePair<string, string>, CooItemPatternDTO>(a, b)).ToList();
             //转换key 为 patterId
             List<KeyValuePair<string, CooItemPatternDTO>> pKeys = (from x in tmpPKs
@@ -412,6 +413,13 @@ namespace CyvaVel.WcfClient.ClientCore
             }
 
             return sc;
+        }
+
+        private static bool isNumericPattern(CooItemPatternDTO p)
+        {
+            return p.pTypeId == (int)ConstValue.PatternType.Decimal
+                || p.pTypeId == (int)ConstValue.PatternType.Number
+                || p.pTypeId == (int)ConstValue.PatternType.Byte;
         }
     }
 }
