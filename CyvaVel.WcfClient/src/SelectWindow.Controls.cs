@@ -1,7 +1,7 @@
 namespace CyvaVel.WcfClient
 {
     /// <summary>
-    /// The named controls of htmlhelper/selectwindow.xaml. selectwindow.6.xaml.cs holds the rest of
+    /// The named controls of htmlhelper/selectwindow.xaml. SelectWindow.GeneratedCode.cs holds the rest of
     /// that view's generated code (InitializeComponent, Connect), so the build drops the copy the
     /// markup compiler generates (BriviRix.csproj) and these fields stand here instead.
     /// </summary>
