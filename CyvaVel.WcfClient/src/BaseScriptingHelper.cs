@@ -385,7 +385,7 @@ namespace CyvaVel.WcfClient
                 switch (pair.ptyeId)
                 {
                     case (int)ConstValue.PatternType.CheckBox:
-                    case (int)ConstValue.PatternType.NYearMonth:
+                    case (int)ConstValue.PatternType.PublicPermission:
                         // Checkboxes post "on" or "true" when ticked; an unticked box adds
                         // nothing, never false.
                         if (pair.value.ToString().ToLower() == "on" || pair.value.ToString().ToLower() == "true")
@@ -525,7 +525,7 @@ namespace CyvaVel.WcfClient
                         }
                     }
                         break;
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiStatus:
                         {
                             if (!string.IsNullOrWhiteSpace(pair.value.ToString()))
                             {

@@ -149,7 +149,7 @@ namespace CyvaVel.WcfClient
                 {
                     case (int)ConstValue.PatternType.MultiSelect:
                     case (int)ConstValue.PatternType.MultiSelectWord:
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiStatus:
                         var y = CacheDataService.listStatus(cateId);
                         // Only top-level statuses, those without a parentId, are offered.
                         sts = y.Where((CooStatusDTO x) => x.patternId == pattern.ID && x.parentId.HasValue== false).ToList();
@@ -167,7 +167,7 @@ namespace CyvaVel.WcfClient
                         break;
 
                     case (int)ConstValue.PatternType.NamePlus:
-                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.MultiUser:
                         sts = (from x in stsAll where x.patternId == pattern.ID select x).ToList();
 
                         List<ComboBoxPairs> sourcepair = new List<ComboBoxPairs>();

@@ -276,7 +276,7 @@ namespace CyvaVel.WcfClient
                         Context.source["__c" + l.ID] = sourcestatus;
                         break;
 
-                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.MultiUser:
                     case (int)ConstValue.PatternType.NamePlus:
 
                         // User choices come from the element's rtTypeId group: a user is listed

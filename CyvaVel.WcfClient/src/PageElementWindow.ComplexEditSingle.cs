@@ -52,7 +52,7 @@ namespace CyvaVel.WcfClient {
                 ix++;
                 switch(x.pTypeId){
                     case (int)ConstValue.PatternType.CheckBox:
-                    case (int)ConstValue.PatternType.NYearMonth:
+                    case (int)ConstValue.PatternType.PublicPermission:
                                 part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:checkbox __c" + x.y1.ID + "} </td>";
                                             break;
@@ -160,12 +160,12 @@ namespace CyvaVel.WcfClient {
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                         "{Coo:etextParent __j" + x.y1.ID + ",__cc" + cp.categoryId + "} </td>";
                                     break;
-                                case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                                case (int)ConstValue.PatternType.MultiUser:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:multiSelect __c" + x.y1.ID + "} " +
                                 "<a href=\"javascript:void(0);\" onclick=\"selectUsers('__c" + x.y1.ID + "')\" >选择</a> </td>";
                                     break;
-                                case (int)ConstValue.PatternType.NPbxzCheckBox:
+                                case (int)ConstValue.PatternType.MultiStatus:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:multiSelect __c" + x.y1.ID + "} </td>";
                                     jsSelect += makeSubMultiSelect(x.y1);

@@ -73,7 +73,7 @@ namespace CyvaVel.WcfClient
         {
             string str = string.Empty;
             // Only several-status fields (20) get a script; any other type returns an empty string.
-            if (cp.pTypeId != (int)ConstValue.PatternType.NPbxzCheckBox) return string.Empty;
+            if (cp.pTypeId != (int)ConstValue.PatternType.MultiStatus) return string.Empty;
             //定义一个状态集 存放所有的该属性对象为多选类型时的状态 
             var _cps = CacheDataService.listStatus((int)cp.categoryId);
             //查询出该属性对象为多选类型时的状态
@@ -261,8 +261,8 @@ namespace CyvaVel.WcfClient
                                                                  }   </td>";
                         cStatus++;
                         break;
-                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiUser:
+                    case (int)ConstValue.PatternType.MultiStatus:
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(P.LN(__M" + cp.ID + ".C.__c" + c.ID + "))</td>";
                         cStatus++;
                         break;

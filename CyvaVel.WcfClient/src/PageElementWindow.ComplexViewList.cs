@@ -98,8 +98,8 @@ namespace CyvaVel.WcfClient
                     {
                         switch (listP[j].pTypeId)
                         {
-                            case (int)ConstValue.PatternType.NPbxzCheckBox:
-                            case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                            case (int)ConstValue.PatternType.MultiStatus:
+                            case (int)ConstValue.PatternType.MultiUser:
                                 str2 += " @(P.LN(a.__c" + listP[j].patternId + "))";
                                 break;
                             case (int)ConstValue.PatternType.SmallText:
@@ -159,8 +159,8 @@ namespace CyvaVel.WcfClient
                         switch (listP[j].pTypeId)
                         {
 
-                            case (int)ConstValue.PatternType.NPbxzCheckBox:
-                            case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                            case (int)ConstValue.PatternType.MultiStatus:
+                            case (int)ConstValue.PatternType.MultiUser:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.LN(a.__c" + listP[j].patternId + "))</td></tr>";
 
                                 break;

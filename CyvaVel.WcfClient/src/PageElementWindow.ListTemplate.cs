@@ -178,15 +178,15 @@ namespace CyvaVel.WcfClient
                     {
                         //文本类
                         case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.CheckBox:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.NYearMonth:
+                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.PublicPermission:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:checkbox __c" + ele.ID + "}</td>";
                             break;
 
                         case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelect:
                         case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.NamePlus:
                         case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelectWord:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.NRvyxwCheckBox:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.NPbxzCheckBox:
+                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiUser:
+                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiStatus:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:multiSelect __c" + ele.ID + "}</td>";
                             break;
 
@@ -297,8 +297,8 @@ namespace CyvaVel.WcfClient
                         {
                             switch (vps0[i].pTypeId)
                             {
-                                case (int)ConstValue.PatternType.NPbxzCheckBox:
-                                case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                                case (int)ConstValue.PatternType.MultiStatus:
+                                case (int)ConstValue.PatternType.MultiUser:
                                     selecediTemCon += " @(P.LN(a.__c" + vps0[i].patternId + "))";
                                     break;
                                 case (int)ConstValue.PatternType.Date:
@@ -368,8 +368,8 @@ namespace CyvaVel.WcfClient
                         {
                             switch (vps0[i].pTypeId)
                             {
-                                case (int)ConstValue.PatternType.NPbxzCheckBox:
-                                case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                                case (int)ConstValue.PatternType.MultiStatus:
+                                case (int)ConstValue.PatternType.MultiUser:
                                     selecediTemCon += "<tr><td><span>" + vps0[i].pName + ": </span>@(P.LN(a.__c" + vps0[i].patternId + "))</td></tr>";
                                     break;
                                 case (int)ConstValue.PatternType.Date:
@@ -479,8 +479,8 @@ namespace CyvaVel.WcfClient
                                 case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelect:
                                     selecediTemCon += " @(P.N(h.__c" + pt.ID + "))";
                                     break;
-                                case (int)ConstValue.PatternType.NPbxzCheckBox:
-                                case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                                case (int)ConstValue.PatternType.MultiStatus:
+                                case (int)ConstValue.PatternType.MultiUser:
                                     selecediTemCon += " @(P.LN(h.__c" + pt.ID + "))";
                                     break;
                                 case (int)ConstValue.PatternType.Date:

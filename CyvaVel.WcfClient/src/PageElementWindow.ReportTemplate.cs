@@ -85,7 +85,7 @@ namespace CyvaVel.WcfClient
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>" + "{Coo:multiSelect __c" + i.ID + "}"+ "</td>";
                               break;
                           case (int)ConstValue.PatternType.MultiSelect://状态选择
-                          case (int)ConstValue.PatternType.NPbxzCheckBox://普通下拉控件
+                          case (int)ConstValue.PatternType.MultiStatus://普通下拉控件
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>" + "{Coo:stext __c" +i.ID + "}"+ "</td>";
                               break;
                           case (int)ConstValue.PatternType.TextArea://模糊查询

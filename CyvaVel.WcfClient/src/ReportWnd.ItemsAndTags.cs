@@ -79,7 +79,7 @@ namespace CyvaVel.WcfClient
                             string sname = CacheDataService.StatusName(Convert.ToInt32(tmpStr));
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, sname, null);
                             break;
-                        case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                        case (int)ConstValue.PatternType.MultiUser:
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, Convert.ToInt32(tmpStr), null);
                             break;
                         case (int)ConstValue.PatternType.SmallText:

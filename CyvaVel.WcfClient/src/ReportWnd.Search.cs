@@ -102,7 +102,7 @@ namespace CyvaVel.WcfClient
                         case (int)(ConstValue.PatternType.MultiSelect):
                         case (int)(ConstValue.PatternType.SmallText):
                         case (int)(ConstValue.PatternType.TextArea):
-                        case (int)(ConstValue.PatternType.NPbxzCheckBox):
+                        case (int)(ConstValue.PatternType.MultiStatus):
                         case (int)(ConstValue.PatternType.MultiSelectWord):
 
                             #region
@@ -156,7 +156,7 @@ namespace CyvaVel.WcfClient
                     SearchCondition sc = new SearchCondition();
                     switch (t.d.pTypeId)
                     {
-                        case (int)(ConstValue.PatternType.NRvyxwCheckBox):
+                        case (int)(ConstValue.PatternType.MultiUser):
                             var aTag = obj.Where(x => x._Key == "_SqlCreateTag").ToList();
                             if (aTag.Count > 0)
                             {
@@ -191,7 +191,7 @@ namespace CyvaVel.WcfClient
                                 }
                             }
                             break;
-                        case (int)(ConstValue.PatternType.NPbxzCheckBox)://分类标签
+                        case (int)(ConstValue.PatternType.MultiStatus)://分类标签
                         case (int)(ConstValue.PatternType.Index)://首字母
                             var listname = obj.Where(x => x._Key == "_TagListName").ToList();
                             if (listname.Count > 0 && !String.IsNullOrWhiteSpace(listname[0]._Value))

@@ -30,9 +30,9 @@ namespace CyvaVel.WcfCommon.Entities
             public const int Index = 16;             // item id
             public const int Tag = 17;
             public const int Inherit = 18;           // parent item
-            public const int NRvyxwCheckBox = 19;    // several users
-            public const int NPbxzCheckBox = 20;     // several statuses
-            public const int NYearMonth = 21;        // public permission check box
+            public const int MultiUser = 19;         // several users
+            public const int MultiStatus = 20;       // several statuses
+            public const int PublicPermission = 21;  // public permission check box
             public const int JoinMulti = 22;
             public const int RelatedPage = 23;
             public const int DateTime = 24;

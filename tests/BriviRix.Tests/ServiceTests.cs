@@ -171,7 +171,7 @@ namespace BriviRix.Tests
             List<CooItemPatternDTO> pats = f.Patterns(stock, ("Name", ConstValue.PatternType.SmallText), ("Qty", ConstValue.PatternType.Number),
                 ("No", ConstValue.PatternType.Index), ("Tags", ConstValue.PatternType.Tag), ("Owner", ConstValue.PatternType.NamePlus),
                 ("Files", ConstValue.PatternType.Attachments), ("Stage", ConstValue.PatternType.MultiSelectWord),
-                ("Steps", ConstValue.PatternType.NPbxzCheckBox), ("Parent", ConstValue.PatternType.Inherit));
+                ("Steps", ConstValue.PatternType.MultiStatus), ("Parent", ConstValue.PatternType.Inherit));
             List<CooItemPatternDTO> columns = pats.Where(x => x != pats[1]).ToList();
             int list = f.Page(stock, "Stock", ConstValue.PageType.ListWindow, 0);
             f.Page(stock, "StockColumns", ConstValue.PageType.List, list, columns.ToArray());

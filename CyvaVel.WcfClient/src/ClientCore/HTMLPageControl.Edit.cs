@@ -376,7 +376,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, cp.eName, sss);
 
                             break;
-                        case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                        case (int)ConstValue.PatternType.MultiUser:
                             String ahValue1 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             var xxxxx = string.Empty;
                             switch (resV)
@@ -418,7 +418,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, xxxxx);
                             break;
-                        case (int)ConstValue.PatternType.NPbxzCheckBox:
+                        case (int)ConstValue.PatternType.MultiStatus:
                             var ahValue = (int)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = ahValue.ToString();
                             var ss6 = string.Empty;

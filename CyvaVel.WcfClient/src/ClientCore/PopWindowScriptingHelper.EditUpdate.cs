@@ -48,7 +48,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 // type, so every allowed pattern must have an entry there.
                 dynamic v = type.GetProperty("v" + patternMapping[ivp.patternId]).GetValue(currentItem, null);
                 if (ivp.ptyeId == (int)ConstValue.PatternType.CheckBox ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.NYearMonth)
+                    ivp.ptyeId == (int)ConstValue.PatternType.PublicPermission)
                 {
                     // A stored value that is null or the text "null" counts as unchecked, so only
                     // a change to "true" is recorded for it; otherwise the stored and submitted
@@ -191,7 +191,7 @@ namespace CyvaVel.WcfClient.ClientCore
                     itemJoinMultiDTO.baseId = itemId;
 
                     ItemValuePair ivp = new ItemValuePair();
-                    ivp.ptyeId = (int)ConstValue.PatternType.NRvyxwCheckBox;
+                    ivp.ptyeId = (int)ConstValue.PatternType.MultiUser;
                     ivp.value = itemJoinMultiDTO;
                     listIVP.Add(ivp);
                 }
@@ -235,7 +235,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 {
                     foreach (var vs in fss.list)
                     {
-                        if (vs.ptyeId == (int)ConstValue.PatternType.NRvyxwCheckBox)
+                        if (vs.ptyeId == (int)ConstValue.PatternType.MultiUser)
                         {
                             string vs1 = vs.value.ToString();
                             vs.value = JsonConvert.DeserializeObject<CooItemJoinMultiDTO>(vs1);

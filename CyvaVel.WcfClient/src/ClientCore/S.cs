@@ -347,7 +347,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 switch (s.pTypeId)
                 {
                     case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiStatus:
                     case (int)ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
@@ -361,7 +361,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add(s.eName, p2);
                         break;
-                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.MultiUser:
                     case (int)ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
@@ -427,7 +427,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 switch (s.pTypeId)
                 {
                     case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiStatus:
                     case (int)ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
@@ -441,7 +441,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add(s.eName, p2);
                         break;
-                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.MultiUser:
                     case (int)ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
@@ -508,7 +508,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 switch (s.pTypeId)
                 {
                     case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.NPbxzCheckBox:
+                    case (int)ConstValue.PatternType.MultiStatus:
                     case (int)ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
@@ -522,7 +522,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add("__c" + s.ID, p2);
                         break;
-                    case (int)ConstValue.PatternType.NRvyxwCheckBox:
+                    case (int)ConstValue.PatternType.MultiUser:
                     case (int)ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
