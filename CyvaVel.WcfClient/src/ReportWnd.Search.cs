@@ -206,24 +206,24 @@ namespace CyvaVel.WcfClient
                         case (int)(ConstValue.PatternType.SmallText):
                         case (int)(ConstValue.PatternType.TextArea):
                         case (int)(ConstValue.PatternType.Date):
-                            // Both the Se7Oh value and the Se7IDTextOh value may apply to the same
+                            // Both the equal-text value and the like-text value may apply to the same
                             // pattern. Each one gets its own SearchCondition.
-                            var se7oh = obj.Where(x => x._Key == "_SqlEqualOperationSe7Oh").ToList();
-                            var se7IDTextOh = obj.Where(x => x._Key == "_SqlEqualOperationSe7IDTextOh").ToList();
-                            if (se7oh.Count > 0 && !String.IsNullOrWhiteSpace(se7oh[0]._Value))
+                            var equalText = obj.Where(x => x._Key == "_SqlEqualOperationSe7Oh").ToList();
+                            var likeText = obj.Where(x => x._Key == "_SqlEqualOperationSe7IDTextOh").ToList();
+                            if (equalText.Count > 0 && !String.IsNullOrWhiteSpace(equalText[0]._Value))
                             {
-                                sc.val1 = se7oh[0]._Value;
+                                sc.val1 = equalText[0]._Value;
                                 sc.patternId = t.d.ID;
                                 sc.operation = (int)ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
-                            if (se7IDTextOh.Count > 0 && !String.IsNullOrWhiteSpace(se7IDTextOh[0]._Value))
+                            if (likeText.Count > 0 && !String.IsNullOrWhiteSpace(likeText[0]._Value))
                             {
                                 // A fresh object is needed because sc may already be in se from
                                 // the block above. Reusing it would overwrite that condition.
                                 sc = new SearchCondition();
-                                sc.val1 = se7IDTextOh[0]._Value;
+                                sc.val1 = likeText[0]._Value;
                                 sc.patternId = t.d.ID;
                                 sc.operation = (int)ConstValue.SearchOperation.Like;
                                 sc.pTypeId = t.d.pTypeId.Value;
@@ -278,31 +278,31 @@ namespace CyvaVel.WcfClient
                             }
                             break;
                         case (int)(ConstValue.PatternType.Tag)://独立标签
-                            var _SqlCreateTag_gtSp2tzK_box = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_box").ToList();
+                            var tagRangeBox = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_box").ToList();
                             // The range filter applies only when the box value is "true". No null
                             // check is made on _Value here.
-                            if (_SqlCreateTag_gtSp2tzK_box.Count > 0 && _SqlCreateTag_gtSp2tzK_box[0]._Value.ToLower() == "true")
+                            if (tagRangeBox.Count > 0 && tagRangeBox[0]._Value.ToLower() == "true")
                             {
                                 sc.patternId = t.d.ID;
                                 sc.operation = (int)ConstValue.SearchOperation.Contains;
                                 sc.pTypeId = t.d.pTypeId.Value;
-                                var _SqlCreateTag_gtSp2tzK_min = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_min").ToList();
-                                var _SqlCreateTag_gtSp2tzK_max = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_max").ToList();
+                                var tagRangeMin = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_min").ToList();
+                                var tagRangeMax = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_max").ToList();
 
-                                if (_SqlCreateTag_gtSp2tzK_min.Count > 0 && StringExtensions.IsInt(_SqlCreateTag_gtSp2tzK_min[0]._Value))
+                                if (tagRangeMin.Count > 0 && StringExtensions.IsInt(tagRangeMin[0]._Value))
                                 {
                                     // val2 is stored as "min,max". A missing or non-integer min
                                     // becomes "0,". A missing max leaves "min,", so "5" and ""
                                     // give "5,".
-                                    sc.val2 = _SqlCreateTag_gtSp2tzK_min[0]._Value + ",";
+                                    sc.val2 = tagRangeMin[0]._Value + ",";
                                 }
                                 else
                                 {
                                     sc.val2 = "0,";
                                 }
-                                if (_SqlCreateTag_gtSp2tzK_max.Count > 0 && StringExtensions.IsInt(_SqlCreateTag_gtSp2tzK_max[0]._Value))
+                                if (tagRangeMax.Count > 0 && StringExtensions.IsInt(tagRangeMax[0]._Value))
                                 {
-                                    sc.val2 += _SqlCreateTag_gtSp2tzK_max[0]._Value;
+                                    sc.val2 += tagRangeMax[0]._Value;
                                 }
                                 se.Add(sc);
                             }
