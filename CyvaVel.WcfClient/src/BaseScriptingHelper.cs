@@ -80,7 +80,7 @@ namespace CyvaVel.WcfClient
                 { 
                     // Only short-text fields are checked on the server; every other type is
                     // reported unique.
-                    if(list[0].pTypeId != (int)ConstValue.PatternType.SmallText || list[0].pTypeId == null)
+                    if(list[0].pTypeId != ConstValue.PatternType.SmallText || list[0].pTypeId == null)
                     {
                         return true;
                     } 
@@ -135,7 +135,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,(int)ConstValue.PageType.ListWindow).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value,ConstValue.PageType.ListWindow).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else
@@ -200,7 +200,7 @@ namespace CyvaVel.WcfClient
             int ipat = Convert.ToInt32(Regex.Match(patternId, @"\d+").Value);
             var currentPattern = CacheDataService.listPatternDTOs().Find(x => x.ID == ipat);
             if (currentPattern == null) { return; }
-            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, (int)ConstValue.PageType.ListWindow).ToList();
+            List<CooPageDTO> listPageNames = CacheDataService.allowPages(currentPattern.categoryId.Value, ConstValue.PageType.ListWindow).ToList();
 
             if (listPageNames.Count == 0) { return; }
             else
@@ -266,7 +266,7 @@ namespace CyvaVel.WcfClient
             // The field prefix sent to the page is "__j" for ordinary joins and "__c" for
             // project-link patterns, matching the keys that makeClientItem reads back.
             string res = "j";
-            if (cp.pTypeId == (int)ConstValue.PatternType.RelatedPage)
+            if (cp.pTypeId == ConstValue.PatternType.RelatedPage)
             {
                 res = "c";
             }
@@ -296,7 +296,7 @@ namespace CyvaVel.WcfClient
             }
             // Only the first pattern of the ID-holding type is used as the record id column; if
             // the selected patterns contain none, ptypek[0] throws.
-            var ptypek = ToJoin.Where(x=>x.pTypeId == (int)ConstValue.PatternType.Index).ToList();
+            var ptypek = ToJoin.Where(x=>x.pTypeId == ConstValue.PatternType.Index).ToList();
             var listPair = new List<ComboBoxPairsInt>();
             // When the picked records come from the same category, the id column also serves as
             // the display text; otherwise the text comes from the joined pattern's own column and
@@ -384,8 +384,8 @@ namespace CyvaVel.WcfClient
             {
                 switch (pair.ptyeId)
                 {
-                    case (int)ConstValue.PatternType.CheckBox:
-                    case (int)ConstValue.PatternType.PublicPermission:
+                    case ConstValue.PatternType.CheckBox:
+                    case ConstValue.PatternType.PublicPermission:
                         // Checkboxes post "on" or "true" when ticked; an unticked box adds
                         // nothing, never false.
                         if (pair.value.ToString().ToLower() == "on" || pair.value.ToString().ToLower() == "true")
@@ -397,84 +397,84 @@ namespace CyvaVel.WcfClient
                             res.Add(item1);
                         }
                         break;
-                    case (int)ConstValue.PatternType.Index:
+                    case ConstValue.PatternType.Index:
                         // The ID-holding field sets the item id of the whole result instead of
                         // becoming a value pair; it is read before the join items below take
                         // final.itemId. A non-numeric value here throws.
                         final.itemId = Convert.ToInt32(pair.value); break;
-                    case (int)ConstValue.PatternType.Number:
+                    case ConstValue.PatternType.Number:
                         // Zero is treated as "not set" for integer fields.
                         if ((pair.value.ToString()).IsInt() && Convert.ToInt32(pair.value) != 0)
                         {
                             var item2 = new ItemValuePair();
                             item2.value = Convert.ToInt32(pair.value);
                             item2.patternId = pair.patternId;
-                            item2.ptyeId = (int)ConstValue.PatternType.Number;
+                            item2.ptyeId = ConstValue.PatternType.Number;
                             res.Add(item2);
                         }
                         break;
-                    case (int)ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelect:
                         if ((pair.value.ToString()).IsInt())
                         {
                             var item3 = new ItemValuePair();  
                             item3.value = Convert.ToInt32(pair.value);
                             item3.patternId = pair.patternId;
-                            item3.ptyeId = (int)ConstValue.PatternType.MultiSelect;
+                            item3.ptyeId = ConstValue.PatternType.MultiSelect;
                             res.Add(item3);
                         }
                         break;
-                    case (int)ConstValue.PatternType.Decimal:
+                    case ConstValue.PatternType.Decimal:
                         if ((pair.value.ToString()).IsDouble())
                         {
                             var item4 = new ItemValuePair();
                             item4.value = Convert.ToDouble(pair.value);
                             item4.patternId = pair.patternId;
-                            item4.ptyeId = (int)ConstValue.PatternType.Decimal;
+                            item4.ptyeId = ConstValue.PatternType.Decimal;
                             res.Add(item4);
                         }
                         break;
-                    case (int)ConstValue.PatternType.SmallText:
+                    case ConstValue.PatternType.SmallText:
                         if (!string.IsNullOrEmpty(pair.value.ToString()))
                         {
                             var item5 = new ItemValuePair();
                             item5.value = pair.value.ToString().ProtectSpecChar();
                             item5.patternId = pair.patternId;
-                            item5.ptyeId = (int)ConstValue.PatternType.SmallText;
+                            item5.ptyeId = ConstValue.PatternType.SmallText;
                             res.Add(item5);
                         }
                         break;
-                    case (int)ConstValue.PatternType.Date:
+                    case ConstValue.PatternType.Date:
                         if ((pair.value.ToString()).IsDateTIme())
                         {
                             var item6 = new ItemValuePair();
                             item6.value = Convert.ToDateTime(pair.value);
                             item6.patternId = pair.patternId;
-                            item6.ptyeId = (int)ConstValue.PatternType.Date;
+                            item6.ptyeId = ConstValue.PatternType.Date;
                             res.Add(item6);
                         }
                         break;
-                    case (int)ConstValue.PatternType.TextArea:
+                    case ConstValue.PatternType.TextArea:
                         if (!string.IsNullOrEmpty(pair.value.ToString()))
                         {
                             var item7 = new ItemValuePair();
                             item7.value = pair.value.ToString().ProtectSpecChar();
                             item7.patternId = pair.patternId;
-                            item7.ptyeId = (int)ConstValue.PatternType.TextArea;
+                            item7.ptyeId = ConstValue.PatternType.TextArea;
                             res.Add(item7);
                         }
                         break;
-                    case (int)ConstValue.PatternType.Inherit:
+                    case ConstValue.PatternType.Inherit:
                         if ((pair.value.ToString()).IsSplitInt())
                         {
 
                             var itemj = new ItemValuePair();
                             itemj.patternId = pair.patternId;
-                            itemj.ptyeId = (int)ConstValue.PatternType.Inherit;
+                            itemj.ptyeId = ConstValue.PatternType.Inherit;
                             itemj.value = pair.value.ToString();
                             final.list.Add(itemj);
                         };
                         break;
-                    case (int)ConstValue.PatternType.JoinMulti:
+                    case ConstValue.PatternType.JoinMulti:
                        // A join of this kind with value "0" means nothing is selected and is left
                        // out.
                        if ((pair.value.ToString()).IsInt() && pair.value.ToString() != "0")
@@ -482,34 +482,34 @@ namespace CyvaVel.WcfClient
           
                             var itemj = new ItemValuePair();
                             itemj.patternId = pair.patternId;
-                            itemj.ptyeId = (int)ConstValue.PatternType.JoinMulti;
+                            itemj.ptyeId = ConstValue.PatternType.JoinMulti;
                             itemj.value = pair.value.ToString();
                             final.list.Add(itemj);
                         }
                        break;
-                    case (int)ConstValue.PatternType.HTML:
+                    case ConstValue.PatternType.HTML:
                         {
                             if (!string.IsNullOrEmpty(pair.value.ToString()))
                             {
                                 var item10 = new ItemValuePair();
                                 item10.value = pair.value.ToString();
                                 item10.patternId = pair.patternId;
-                                item10.ptyeId = (int)ConstValue.PatternType.HTML;
+                                item10.ptyeId = ConstValue.PatternType.HTML;
                                 res.Add(item10);
                             }
                         }
                         break;
-                    case (int)ConstValue.PatternType.Attachments:
+                    case ConstValue.PatternType.Attachments:
                         if ((pair.value.ToString()).IsInt())
                         {
                             var item11 = new ItemValuePair();
                             item11.value = Convert.ToInt32(pair.value);
                             item11.patternId = pair.patternId;
-                            item11.ptyeId = (int)ConstValue.PatternType.Attachments;
+                            item11.ptyeId = ConstValue.PatternType.Attachments;
                             res.Add(item11);
                         }
                         break;
-                    case (int)ConstValue.PatternType.RelatedPage:
+                    case ConstValue.PatternType.RelatedPage:
                       {
                         if ((pair.value.ToString()).IsInt())
                         {
@@ -518,14 +518,14 @@ namespace CyvaVel.WcfClient
                       }
 
                         break;
-                    case (int)ConstValue.PatternType.NamePlus:{
+                    case ConstValue.PatternType.NamePlus:{
                         if (!string.IsNullOrWhiteSpace(pair.value.ToString()))
                         {
                             res.Add(pair);
                         }
                     }
                         break;
-                    case (int)ConstValue.PatternType.MultiStatus:
+                    case ConstValue.PatternType.MultiStatus:
                         {
                             if (!string.IsNullOrWhiteSpace(pair.value.ToString()))
                             {
@@ -547,7 +547,7 @@ namespace CyvaVel.WcfClient
                     itemjm.baseCategoryId = cateId;
                     itemjm.baseId = final.itemId;
                     ItemValuePair finItem = new ItemValuePair();
-                    finItem.ptyeId = (int)ConstValue.PatternType.Join;
+                    finItem.ptyeId = ConstValue.PatternType.Join;
                     finItem.value = itemjm;
                     final.list.Add(finItem);
                 }

@@ -147,9 +147,9 @@ namespace CyvaVel.WcfClient
             {
                 switch (pattern.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.MultiSelectWord:
-                    case (int)ConstValue.PatternType.MultiStatus:
+                    case ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiStatus:
                         var y = CacheDataService.listStatus(cateId);
                         // Only top-level statuses, those without a parentId, are offered.
                         sts = y.Where((CooStatusDTO x) => x.patternId == pattern.ID && x.parentId.HasValue== false).ToList();
@@ -166,8 +166,8 @@ namespace CyvaVel.WcfClient
                         source.Add("__c" + pattern.ID, pair);
                         break;
 
-                    case (int)ConstValue.PatternType.NamePlus:
-                    case (int)ConstValue.PatternType.MultiUser:
+                    case ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.MultiUser:
                         sts = (from x in stsAll where x.patternId == pattern.ID select x).ToList();
 
                         List<ComboBoxPairs> sourcepair = new List<ComboBoxPairs>();
@@ -193,12 +193,12 @@ namespace CyvaVel.WcfClient
             List<CooViewJoinDTO> viewJoins = CacheDataService.listViewJoins(cateId);
             // A view-join page gets an extra join of the category to itself. This requires a
             // plainCreate pattern in the category, or .ID fails on null.
-            if (subpats.Any(x => x.pTypeId == (int)ConstValue.PatternType.JoinMulti))
+            if (subpats.Any(x => x.pTypeId == ConstValue.PatternType.JoinMulti))
             {
                 CooViewJoinDTO selfJoin = new CooViewJoinDTO();
                 selfJoin.joinCategoryId = cateId;
                 selfJoin.categoryId = cateId;
-                selfJoin.joinPatternId = cipdtos.Find(x => x.pTypeId == (int)ConstValue.PatternType.Index).ID;
+                selfJoin.joinPatternId = cipdtos.Find(x => x.pTypeId == ConstValue.PatternType.Index).ID;
                 viewJoins.Add(selfJoin);
             }
 

@@ -99,7 +99,7 @@ namespace CyvaVel.WcfClient
             {
                 switch (item.ptyeId)
                 {
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.NamePlus:
                         // Staff values that are not a GUID are skipped entirely.
                         if (item.value.ToString().IsGuid()) {
                             stxt = stxt + ";" + item.pName + ":" + CacheDataService.UserName(new Guid(item.value.ToString()));
@@ -107,14 +107,14 @@ namespace CyvaVel.WcfClient
                         break;
                     // Path and Select values are status ids within the category; Convert.ToInt32
                     // throws on non-numeric values.
-                    case (int)ConstValue.PatternType.Attachments:
+                    case ConstValue.PatternType.Attachments:
                         stxt = stxt + ";" + item.pName + ":" + CacheDataService.StatusName(Convert.ToInt32(item.value),cateId);
                         break;
-                    case (int)ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelect:
                         stxt = stxt + ";" + item.pName + ":" + CacheDataService.StatusName(Convert.ToInt32(item.value),cateId);
                         break;
-                    case (int)ConstValue.PatternType.Date:
-                    case (int)ConstValue.PatternType.HTML:
+                    case ConstValue.PatternType.Date:
+                    case ConstValue.PatternType.HTML:
                         stxt = stxt + ";" + item.pName + ":" + P.LN(item.value.ToString());
                         break;
                     default:

@@ -72,7 +72,7 @@ namespace CyvaVel.WcfClient {
                 _sMuCategory.Header = "创建相关子项";
                 var _pageIndex = 0;
                 foreach (var cooCategoryDTO in _cooCategoryDTOs) { //查询每一个子类别
-                    var _pages = CacheDataService.allowPages(cooCategoryDTO.ID, (int) ConstValue.PageType.Create);
+                    var _pages = CacheDataService.allowPages(cooCategoryDTO.ID, ConstValue.PageType.Create);
                     foreach (var cooPageDto in _pages) {
                         // Pages with a non-zero parentId are skipped, leaving only top-level pages
                         // of the child category.
@@ -91,7 +91,7 @@ namespace CyvaVel.WcfClient {
                     _cxt.Items.Add(_sMuCategory);
             }
             #endregion
-            var _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.Edit);
+            var _editPages = CacheDataService.allowPages(cateId, ConstValue.PageType.Edit);
             if (_editPages.Count > 0) {
                 var _sMuEditSelect = new MenuItem();
                 _sMuEditSelect.Header = "编辑选中行数据(_E)";
@@ -106,7 +106,7 @@ namespace CyvaVel.WcfClient {
             }
             // Combined create pages, as ReportWnd's 相关组合页面 menu lists them; the result goes to
             // MenuEdit_Click2 rather than MenuEdit_Click.
-            _editPages = CacheDataService.allowPages(cateId, (int)ConstValue.PageType.ComboCreate);
+            _editPages = CacheDataService.allowPages(cateId, ConstValue.PageType.ComboCreate);
             if (_editPages.Count>0) {
                 var _sMuEditpageSelect = new MenuItem();
                 _sMuEditpageSelect.Header = "相关组合页面";
@@ -125,7 +125,7 @@ namespace CyvaVel.WcfClient {
             _cxt.Items.Add(msgCom);
             msgCom.Click+=itemMsg_Click;
 
-            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.StatusEdit);
+            _editPages = CacheDataService.allowPages(cateId, ConstValue.PageType.StatusEdit);
             if (_editPages.Count>0) {
                 var _sMuSingle = new MenuItem();
                 _sMuSingle.Header = "快速编辑单列数据(_s)";
@@ -200,7 +200,7 @@ namespace CyvaVel.WcfClient {
                 _sPageLog2.Click += workFlowLog_Click;
             }
            
-            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.QuickCreate);
+            _editPages = CacheDataService.allowPages(cateId, ConstValue.PageType.QuickCreate);
             if (_editPages.Count > 0) {
                 var _sPageQitem = new MenuItem();
                 _sPageQitem.Header = "快速录入多条数据";
@@ -215,7 +215,7 @@ namespace CyvaVel.WcfClient {
             }
             // Unlike the other groups, every bulk-edit page gets its own top-level "快速编辑多条数据"
             // entry with a single child, so two pages give two same-named entries.
-            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.QuickEdit);
+            _editPages = CacheDataService.allowPages(cateId, ConstValue.PageType.QuickEdit);
             foreach (var item in _editPages) {
                 var _sPageF = new MenuItem();
                 _sPageF.Header = "快速编辑多条数据";
@@ -226,7 +226,7 @@ namespace CyvaVel.WcfClient {
                 _sPageF.Items.Add(_sSub);
                 _sSub.Click += qEditItem_Click;
             }
-            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.Export);
+            _editPages = CacheDataService.allowPages(cateId, ConstValue.PageType.Export);
             // Export follows the same one-entry-per-page layout as bulk edit.
             foreach (var item in _editPages) {
                 var _sPageF = new MenuItem();
@@ -238,7 +238,7 @@ namespace CyvaVel.WcfClient {
                 _sPageF.Items.Add(_sSub);
                 _sSub.Click += qExportItem_Click;
             }
-            _editPages = CacheDataService.allowPages(cateId, (int) ConstValue.PageType.Display);
+            _editPages = CacheDataService.allowPages(cateId, ConstValue.PageType.Display);
             if (_editPages.Count > 0) {
                 var _sPageQitem = new MenuItem();
                 _sPageQitem.Header = "展示页";

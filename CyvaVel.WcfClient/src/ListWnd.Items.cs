@@ -37,13 +37,13 @@ namespace CyvaVel.WcfClient
             List<CooItemPatternDTO> cips = subpats;
             // Only the first child list page of pageId counts; its id later decides whether
             // statistics are shown.
-            List<CooPageDTO> pss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.List).ToList();
+            List<CooPageDTO> pss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List).ToList();
             int preNavId = 0;
             if (pss.Count > 0)
             {
                 preNavId = pss[0].ID;
             }
-            List<CooPageDTO> nss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.Display).ToList();
+            List<CooPageDTO> nss = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.Display).ToList();
             int nextNavId = 0;
             if (nss.Count > 0)
             {
@@ -87,7 +87,7 @@ namespace CyvaVel.WcfClient
                 CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
                 // Tags are editable only when the column auth equals ReadWrite exactly, while
                 // removal below accepts any level at or above it.
-                if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) == (int)ConstValue.ColumnAuth.ReadWrite)
+                if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) == ConstValue.ColumnAuth.ReadWrite)
                 {
                     Context.IsTagEditable = true;
                 }
@@ -135,7 +135,7 @@ namespace CyvaVel.WcfClient
             // Assumes a tag pattern exists; without one tpatternDTO is null and the next line
             // throws.
             CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
-            if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) < (int)ConstValue.ColumnAuth.ReadWrite)
+            if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) < ConstValue.ColumnAuth.ReadWrite)
             {
                 return;
             }
@@ -170,7 +170,7 @@ namespace CyvaVel.WcfClient
                 newtag.tagName = t.tagName;
                 // A negated tag id in the update marks the tag for removal.
                 newtag.ID = -t.ID;
-                ipair.ptyeId = (int)ConstValue.PatternType.Tag;
+                ipair.ptyeId = ConstValue.PatternType.Tag;
                 ipair.patternId = tpatternDTO.ID;
                 ipair.value = newtag;
                 ipairs.Add(ipair);
@@ -187,12 +187,12 @@ namespace CyvaVel.WcfClient
             lpair.list = ipairs;
             List<CooPageDTO> tss = CacheDataService.allowPages();
             List<int> tps = new List<int>();
-            tps.Add((int)ConstValue.PageType.Create);
-            tps.Add((int)ConstValue.PageType.Edit);
-            tps.Add((int)ConstValue.PageType.ComboView);
-            tps.Add((int)ConstValue.PageType.Workflow);
-            tps.Add((int)ConstValue.PageType.StatusEdit);
-            tps.Add((int)ConstValue.PageType.ComboCreate);
+            tps.Add(ConstValue.PageType.Create);
+            tps.Add(ConstValue.PageType.Edit);
+            tps.Add(ConstValue.PageType.ComboView);
+            tps.Add(ConstValue.PageType.Workflow);
+            tps.Add(ConstValue.PageType.StatusEdit);
+            tps.Add(ConstValue.PageType.ComboCreate);
             // Any allowed form page is enough to carry the update; when none is allowed nothing is
             // saved and no message appears.
             CooPageDTO tabledtoss = tss.Find(x => tps.Contains(x.pageType.Value));

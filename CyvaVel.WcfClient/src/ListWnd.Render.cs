@@ -258,9 +258,9 @@ namespace CyvaVel.WcfClient
 
                 switch (l.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.MultiSelectWord:
-                    case (int)ConstValue.PatternType.SystemStatus:
-                    case (int)ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.SystemStatus:
+                    case ConstValue.PatternType.MultiSelect:
 
                         // Status choices are the field's own statuses, as S lists them for a
                         // page's status fields.
@@ -276,8 +276,8 @@ namespace CyvaVel.WcfClient
                         Context.source["__c" + l.ID] = sourcestatus;
                         break;
 
-                    case (int)ConstValue.PatternType.MultiUser:
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.MultiUser:
+                    case ConstValue.PatternType.NamePlus:
 
                         // User choices come from the element's rtTypeId group: a user is listed
                         // when their RoleIds text contains a status name, ignoring case, and may

@@ -99,7 +99,7 @@ namespace CyvaVel.WcfClient
                         tdto.ID = 0;
                         tdto.tagName = ss;
                     }
-                    vp.ptyeId = (int)ConstValue.PatternType.Tag;
+                    vp.ptyeId = ConstValue.PatternType.Tag;
                     vp.value = tdto;
                     vp.patternId = pat.ID;
                     l1.Add(vp);
@@ -113,12 +113,12 @@ namespace CyvaVel.WcfClient
 
             List<CooPageDTO> allPages = CacheDataService.allowPages();
             List<int> tps = new List<int>();
-            tps.Add((int)ConstValue.PageType.ListWindow);
-            tps.Add((int)ConstValue.PageType.ListStatistics);
-            tps.Add((int)ConstValue.PageType.ReportGroup);
-            tps.Add((int)ConstValue.PageType.Report);
-            tps.Add((int)ConstValue.PageType.ListSort);
-            tps.Add((int)ConstValue.PageType.Workflow);
+            tps.Add(ConstValue.PageType.ListWindow);
+            tps.Add(ConstValue.PageType.ListStatistics);
+            tps.Add(ConstValue.PageType.ReportGroup);
+            tps.Add(ConstValue.PageType.Report);
+            tps.Add(ConstValue.PageType.ListSort);
+            tps.Add(ConstValue.PageType.Workflow);
             // The update uses the first permitted page of a list, chart, calendar or flow type; if
             // none exists, nothing is sent and no message is shown.
             CooPageDTO cp = allPages.Find(x => tps.Contains((int)x.pageType));

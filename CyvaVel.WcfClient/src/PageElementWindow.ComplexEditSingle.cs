@@ -51,28 +51,28 @@ namespace CyvaVel.WcfClient {
              foreach(var x in el){
                 ix++;
                 switch(x.pTypeId){
-                    case (int)ConstValue.PatternType.CheckBox:
-                    case (int)ConstValue.PatternType.PublicPermission:
+                    case ConstValue.PatternType.CheckBox:
+                    case ConstValue.PatternType.PublicPermission:
                                 part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:checkbox __c" + x.y1.ID + "} </td>";
                                             break;
-                                        case (int)ConstValue.PatternType.MultiSelect:
+                                        case ConstValue.PatternType.MultiSelect:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:eselect __c" + x.y1.ID + "} </td>";
                                             jsSelect += makeSubSelect(x.y1);
                                             break;
-                                        case (int)ConstValue.PatternType.NamePlus:
+                                        case ConstValue.PatternType.NamePlus:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:eselectUser __c" + x.y1.ID + "} " +
                                 "<a href=\"javascript:void(0);\" onclick=\"selectSingleUser('__c"+x.y1.ID+"')\" >选择</a> </td>";
                                             break;
-                                        case (int)ConstValue.PatternType.Number:
-                                        case (int)ConstValue.PatternType.Decimal:
+                                        case ConstValue.PatternType.Number:
+                                        case ConstValue.PatternType.Decimal:
                                             part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:etext __c" + x.y1.ID + "} </td>";
 
                                             break;
-                                        case (int)ConstValue.PatternType.SmallText :
+                                        case ConstValue.PatternType.SmallText :
                                             // A multi-level field with joins becomes a join
                                             // control; with none it falls back to a plain text box
                                             // with required and unique markers.
@@ -124,12 +124,12 @@ namespace CyvaVel.WcfClient {
                                             }
                                                                    
                                     break;
-                                case (int)ConstValue.PatternType.Date:
+                                case ConstValue.PatternType.Date:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                         "{Coo:edatebox __c" + x.y1.ID + "} </td>";
 
                                     break;
-                                case (int)ConstValue.PatternType.HTML:
+                                case ConstValue.PatternType.HTML:
                                     // Full-width elements close the current row, take their own
                                     // row spanning two columns and reopen a row, which can leave
                                     // an empty row when the previous one was just closed.
@@ -138,17 +138,17 @@ namespace CyvaVel.WcfClient {
 
                                     break;
                                 
-                                case (int)ConstValue.PatternType.Attachments:
+                                case ConstValue.PatternType.Attachments:
                                     part2STR += @"</tr><tr><td  colspan=""2"">" + x.y1.pName + @":<br/>" +
                                         "{Coo:mattachment __c" + x.y1.ID + "} </td></tr><tr>";
 
                                     break;
-                                case (int)ConstValue.PatternType.Picture:
+                                case ConstValue.PatternType.Picture:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                         "{Coo:attachment __c" + x.y1.ID + "} </td>";
 
                                     break;
-                                case (int)ConstValue.PatternType.Url:
+                                case ConstValue.PatternType.Url:
                                     // A server file is shown as its bound value, with a hidden
                                     // input of the same id carrying it back on edit.
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>@M.C.__c" + x.y1.ID + "  </td>" +
@@ -156,16 +156,16 @@ namespace CyvaVel.WcfClient {
 
                                     break;
                                 
-                                case (int)ConstValue.PatternType.Inherit:
+                                case ConstValue.PatternType.Inherit:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                         "{Coo:etextParent __j" + x.y1.ID + ",__cc" + cp.categoryId + "} </td>";
                                     break;
-                                case (int)ConstValue.PatternType.MultiUser:
+                                case ConstValue.PatternType.MultiUser:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                                 "{Coo:multiSelect __c" + x.y1.ID + "} " +
                                 "<a href=\"javascript:void(0);\" onclick=\"selectUsers('__c" + x.y1.ID + "')\" >选择</a> </td>";
                                     break;
-                                case (int)ConstValue.PatternType.MultiStatus:
+                                case ConstValue.PatternType.MultiStatus:
                                     part2STR += @"<td><span>" + x.y1.pName + @":</span>" +
                           "{Coo:multiSelect __c" + x.y1.ID + "} </td>";
                                     jsSelect += makeSubMultiSelect(x.y1);

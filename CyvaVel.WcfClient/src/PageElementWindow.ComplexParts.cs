@@ -26,7 +26,7 @@ namespace CyvaVel.WcfClient
         {
 
             var allpats = CacheDataService.listPatternDTOs((int)cp.categoryId);
-            var thispats = allpats.Where(x => x.pTypeId == (int)ConstValue.PatternType.Join).ToList();
+            var thispats = allpats.Where(x => x.pTypeId == ConstValue.PatternType.Join).ToList();
 
             if (thispats.Count > 0)
                 return thispats[0].eName;
@@ -50,7 +50,7 @@ namespace CyvaVel.WcfClient
                 if (thispats.Count > 0)
                     return thispats[0].eName;
 
-                var namepats = CacheDataService.listPatternDTOs((int)jpattern[0].joinCategoryId).Where(x => x.pTypeId == (int)ConstValue.PatternType.PersonName).ToList();
+                var namepats = CacheDataService.listPatternDTOs((int)jpattern[0].joinCategoryId).Where(x => x.pTypeId == ConstValue.PatternType.PersonName).ToList();
                 // When there is no unique pattern, this falls back to the lowest-ID XingMing
                 // pattern that some view join points at. It returns an empty string when there is
                 // no match.
@@ -73,7 +73,7 @@ namespace CyvaVel.WcfClient
         {
             string str = string.Empty;
             // Only several-status fields (20) get a script; any other type returns an empty string.
-            if (cp.pTypeId != (int)ConstValue.PatternType.MultiStatus) return string.Empty;
+            if (cp.pTypeId != ConstValue.PatternType.MultiStatus) return string.Empty;
             //定义一个状态集 存放所有的该属性对象为多选类型时的状态 
             var _cps = CacheDataService.listStatus((int)cp.categoryId);
             //查询出该属性对象为多选类型时的状态
@@ -114,7 +114,7 @@ namespace CyvaVel.WcfClient
             string str = string.Empty;
             // Only ChoosePInt fields get a script here. This version binds only the blur reload
             // and does nothing at load time.
-            if (cp.pTypeId != (int)ConstValue.PatternType.MultiSelect) return string.Empty;
+            if (cp.pTypeId != ConstValue.PatternType.MultiSelect) return string.Empty;
 
             //cp是当前的这个属性对象
             //定义一个状态集 存放所有的该属性对象为单选类型时的状态
@@ -148,7 +148,7 @@ namespace CyvaVel.WcfClient
             // This is the same as makeSubSelect, plus the load-time refill for pages that open
             // with a parent value already set. It uses relstatus directly as the parent id, which
             // is the same id that the Find lookup returns in the other two methods.
-            if (cp.pTypeId != (int)ConstValue.PatternType.MultiSelect) return string.Empty;
+            if (cp.pTypeId != ConstValue.PatternType.MultiSelect) return string.Empty;
             var _cps = CacheDataService.listStatus((int)cp.categoryId);
 
             var _csRel = _cps.Where(x => x.patternId == cp.ID).ToList();
@@ -205,16 +205,16 @@ namespace CyvaVel.WcfClient
                 }
                 switch (c.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.SmallText:
-                    case (int)ConstValue.PatternType.Number:
-                    case (int)ConstValue.PatternType.Date:
-                    case (int)ConstValue.PatternType.PersonName: //专用字段
-                    case (int)ConstValue.PatternType.Decimal:
+                    case ConstValue.PatternType.SmallText:
+                    case ConstValue.PatternType.Number:
+                    case ConstValue.PatternType.Date:
+                    case ConstValue.PatternType.PersonName: //专用字段
+                    case ConstValue.PatternType.Decimal:
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@__M" + cp.ID + ".C.__c" + c.ID + "</td>";
                         cStatus++;
                         break;
-                    case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelectWord:
                         // Status fields (status ids) go through P.N, while the several-user and
                         // several-status fields (comma lists) below go through P.LN.
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(P.N(__M" + cp.ID + ".C.__c" + c.ID + "))</td>";
@@ -222,7 +222,7 @@ namespace CyvaVel.WcfClient
                         break;
                     // Attachments take a full row. The row is closed before them and a new one is
                     // opened after, and cStatus goes back to 0 so the row counting starts again.
-                    case (int)ConstValue.PatternType.Attachments: //得到附件列表   
+                    case ConstValue.PatternType.Attachments: //得到附件列表   
                         part2STR = part2STR + "</tr><tr><td colspan='3' >" + c.pName + ":<br/>@{  var _" + c.eName + "_att = (List<AttachmentDTO>)(__M" + cp.ID + ".C.__c" + c.ID + @");
                                                             foreach (var b in _" + c.eName + @"_att)
                                                             {                            
@@ -232,26 +232,26 @@ namespace CyvaVel.WcfClient
                         break;
                     // The article body takes a full row like attachments, with the same reset of
                     // cStatus.
-                    case (int)ConstValue.PatternType.HTML: //文章正文得到
+                    case ConstValue.PatternType.HTML: //文章正文得到
                         part2STR = part2STR + "</tr><tr><td colspan='3' >" + c.pName + ":<br/> @__M" + cp.ID + ".C.__c" + c.ID + "</td></tr><tr>";
                         cStatus = 0;
                         break;
 
-                    case (int)ConstValue.PatternType.Picture: //类似相册的图片编辑    
+                    case ConstValue.PatternType.Picture: //类似相册的图片编辑    
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(P.IMG(__M" + cp.ID + ".C.__c" + c.ID + "))</td>";
                         cStatus++;
                         break;
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.NamePlus:
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(__M" + cp.ID + ".C.__c" + c.ID + ".XingMing)</td>";
                         cStatus++;
                         break;
-                    case (int)ConstValue.PatternType.Flash:
-                    case (int)ConstValue.PatternType.Video:
+                    case ConstValue.PatternType.Flash:
+                    case ConstValue.PatternType.Video:
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(__M" + cp.ID + ".C.__c" + c.ID + ")</td>";
                         cStatus++;
                         break;
 
-                    case (int)ConstValue.PatternType.Tag:
+                    case ConstValue.PatternType.Tag:
                         part2STR = part2STR + "<td >" + c.pName + ":<br/>@{\r\n                                                            " +
                                                             @"var _" + c.eName + @"_tag = (List<CooTagNormalDTO>)(__M" + cp.ID + ".C.__c" + c.ID + @");
                                                             foreach (var b in _" + c.eName + @"_tag)
@@ -261,14 +261,14 @@ namespace CyvaVel.WcfClient
                                                                  }   </td>";
                         cStatus++;
                         break;
-                    case (int)ConstValue.PatternType.MultiUser:
-                    case (int)ConstValue.PatternType.MultiStatus:
+                    case ConstValue.PatternType.MultiUser:
+                    case ConstValue.PatternType.MultiStatus:
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@(P.LN(__M" + cp.ID + ".C.__c" + c.ID + "))</td>";
                         cStatus++;
                         break;
                     // The hidden input repeats the value under the "__c" id. This lets the
                     // dependent-field scripts read it with $("#__c…").
-                    case (int)ConstValue.PatternType.Join:
+                    case ConstValue.PatternType.Join:
 
                         part2STR = part2STR + "<td ><span>" + c.pName + ":</span>@__M" + cp.ID + ".C.__c" + c.ID + " <input type=\"hidden\" id=\"__c" + c.ID + "\" name=\"__c" + c.ID + "\" tag=\"edit\" v=\"e\" value=\"@__M" + cp.ID + ".C.__c" + c.ID + "\" /></td>";
                         cStatus++;

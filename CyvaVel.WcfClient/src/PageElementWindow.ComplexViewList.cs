@@ -98,39 +98,39 @@ namespace CyvaVel.WcfClient
                     {
                         switch (listP[j].pTypeId)
                         {
-                            case (int)ConstValue.PatternType.MultiStatus:
-                            case (int)ConstValue.PatternType.MultiUser:
+                            case ConstValue.PatternType.MultiStatus:
+                            case ConstValue.PatternType.MultiUser:
                                 str2 += " @(P.LN(a.__c" + listP[j].patternId + "))";
                                 break;
-                            case (int)ConstValue.PatternType.SmallText:
+                            case ConstValue.PatternType.SmallText:
                                 str2 += " @(a.__c" + listP[j].patternId + ")  <input type=\"hidden\"  name=\"__c" + listP[j].patternId + "\" tag=\"edit\" v=\"e\" value=\"@(a.__c" + listP[j].patternId + ")\" />";
                                 break;
-                            case (int)ConstValue.PatternType.Number:
-                            case (int)ConstValue.PatternType.TextArea:
-                            case (int)ConstValue.PatternType.CheckBox:
-                            case (int)ConstValue.PatternType.Index:
+                            case ConstValue.PatternType.Number:
+                            case ConstValue.PatternType.TextArea:
+                            case ConstValue.PatternType.CheckBox:
+                            case ConstValue.PatternType.Index:
                                 str2 += " @(a.__c" + listP[j].patternId + ") ";
                                 break;
-                            case (int)ConstValue.PatternType.HTML:
+                            case ConstValue.PatternType.HTML:
                                 // Summary text goes through P.HTMLSUB with a limit of 250.
                                 str2 += " @(P.HTMLSUB(a.__c" + listP[j].patternId + ",250)) ";
                                 break;
-                            case (int)ConstValue.PatternType.Date:
+                            case ConstValue.PatternType.Date:
                                 str2 += " @(P.SD(a.__c" + listP[j].patternId + "))";
                                 break;
-                            case (int)ConstValue.PatternType.Picture:
+                            case ConstValue.PatternType.Picture:
                                 // The image is first assigned to a variable named from eName and
                                 // then written out; the name must be a valid identifier for the
                                 // template to compile.
                                 str2 += " @{\r\n                                                          var a" + listP[j].eName + " = P.IMG(a.__c" + listP[j].patternId + ");                                          \r\n                                                             @a" + listP[j].eName + "\r\n                                                         }";
                                 break;
-                            case (int)ConstValue.PatternType.MultiSelect:
+                            case ConstValue.PatternType.MultiSelect:
                                 str2 += " @(P.N(a.__c" + listP[j].patternId + "))<br />";
                                 break;
-                            case (int)ConstValue.PatternType.MultiSelectWord:
+                            case ConstValue.PatternType.MultiSelectWord:
                                 str2 += "@(P.N(a.__c" + listP[j].patternId + "))<br />";
                                 break;
-                            case (int)ConstValue.PatternType.NamePlus:
+                            case ConstValue.PatternType.NamePlus:
                                 str2 += "@(a.__c" + listP[j].patternId + ".XingMing)<br />";
                                 break;
                             // Type ids 17, 14 and 18 are matched as plain numbers, not enum
@@ -159,36 +159,36 @@ namespace CyvaVel.WcfClient
                         switch (listP[j].pTypeId)
                         {
 
-                            case (int)ConstValue.PatternType.MultiStatus:
-                            case (int)ConstValue.PatternType.MultiUser:
+                            case ConstValue.PatternType.MultiStatus:
+                            case ConstValue.PatternType.MultiUser:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.LN(a.__c" + listP[j].patternId + "))</td></tr>";
 
                                 break;
-                            case (int)ConstValue.PatternType.SmallText:
-                            case (int)ConstValue.PatternType.Number:
-                            case (int)ConstValue.PatternType.TextArea:
-                            case (int)ConstValue.PatternType.CheckBox:
-                            case (int)ConstValue.PatternType.Index:
+                            case ConstValue.PatternType.SmallText:
+                            case ConstValue.PatternType.Number:
+                            case ConstValue.PatternType.TextArea:
+                            case ConstValue.PatternType.CheckBox:
+                            case ConstValue.PatternType.Index:
 
 
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(a.__c" + listP[j].patternId + ") </td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.HTML:
+                            case ConstValue.PatternType.HTML:
                                 str2 += "<tr><td>@(P.HTMLSUB(a.__c" + listP[j].patternId + ",250)) </td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.Date:
+                            case ConstValue.PatternType.Date:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.SD(a.__c" + listP[j].patternId + "))</td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.Picture:
+                            case ConstValue.PatternType.Picture:
                                 str2 += " @{\r\n                                                          var a" + listP[j].eName + " = P.IMG(a.__c" + listP[j].patternId + ");                                          \r\n                                                             <tr><td>@a" + listP[j].eName + "</td></tr>\r\n                                                         }";
                                 break;
-                            case (int)ConstValue.PatternType.MultiSelect:
+                            case ConstValue.PatternType.MultiSelect:
                                 str2 += "<tr><td><span>" + listP[j].pName + ": </span>@(P.N(a.__c" + listP[j].patternId + ")) </td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.MultiSelectWord:
+                            case ConstValue.PatternType.MultiSelectWord:
                                 str2 += "<tr><td>@(P.N(a.__c" + listP[j].patternId + "))</td></tr>";
                                 break;
-                            case (int)ConstValue.PatternType.NamePlus:
+                            case ConstValue.PatternType.NamePlus:
                                 str2 += "<tr><td>@(a.__c" + listP[j].patternId + ".XingMing)</td></tr>";
                                 break;
                             case 17:

@@ -56,7 +56,7 @@ namespace CyvaVel.WcfClient
             //1.2 描述 类别下的列表信息 
             //<% #rr("my", "D_No=2") %>首先根据 关联的父元素=1  
             //获取列表相关模式
-            if (!typePages.ContainsKey((int)ConstValue.PageType.List))
+            if (!typePages.ContainsKey(ConstValue.PageType.List))
             {
                 MessageBox.Show("列表页父页面未关联");
                 this.Close();
@@ -67,7 +67,7 @@ namespace CyvaVel.WcfClient
                             from c in allPats
                             from d in eles
                             select new { c, d }
-                        where a.c.ID == a.d.patternId && a.d.pageId == typePages[(int)ConstValue.PageType.List].ID && a.d.isRelated != true
+                        where a.c.ID == a.d.patternId && a.d.pageId == typePages[ConstValue.PageType.List].ID && a.d.isRelated != true
                         select a.c
                 ).ToList();
 
@@ -78,11 +78,11 @@ namespace CyvaVel.WcfClient
                        from c in allPats
                        from d in eles
                        select new { c, d }
-                   where a.c.ID == a.d.patternId && a.d.pageId == typePages[(int)ConstValue.PageType.List].ID && a.d.isRelated == true
+                   where a.c.ID == a.d.patternId && a.d.pageId == typePages[ConstValue.PageType.List].ID && a.d.isRelated == true
                    select a.c
            ).ToList();
             var cids = allRelatePats.Select(x => x.categoryId.Value).Distinct().ToList();
-            var childPage = allPagesx.Where(x => x.parentId == typePages[(int)ConstValue.PageType.List].ID).ToList();
+            var childPage = allPagesx.Where(x => x.parentId == typePages[ConstValue.PageType.List].ID).ToList();
 
             foreach (var cp in childPage)
             {
@@ -160,7 +160,7 @@ namespace CyvaVel.WcfClient
             ac = 0;
             // The search header cells come only from the CommonRequire child page. Without that
             // page, the header holds just the sort and button cells.
-            if ((typePages.Keys.Contains((int)ConstValue.PageType.CommonRequire)))
+            if ((typePages.Keys.Contains(ConstValue.PageType.CommonRequire)))
             {
                 #region 列表类型模式
                 var eleOns = (
@@ -168,7 +168,7 @@ namespace CyvaVel.WcfClient
                             from d in eles
                             from c in allPats
                             select new { c, d }
-                        where a.c.ID == a.d.patternId && a.d.pageId == typePages[(int)ConstValue.PageType.CommonRequire].ID
+                        where a.c.ID == a.d.patternId && a.d.pageId == typePages[ConstValue.PageType.CommonRequire].ID
                         select a.c
                ).ToList();
                 foreach (var ele in eleOns)
@@ -177,38 +177,38 @@ namespace CyvaVel.WcfClient
                     switch (ele.pTypeId)
                     {
                         //文本类
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.CheckBox:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.PublicPermission:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.CheckBox:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.PublicPermission:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:checkbox __c" + ele.ID + "}</td>";
                             break;
 
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelect:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.NamePlus:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelectWord:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiUser:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiStatus:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelect:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.NamePlus:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelectWord:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiUser:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiStatus:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:multiSelect __c" + ele.ID + "}</td>";
                             break;
 
 
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.SmallText:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Number:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.SmallText:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Number:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:stext __c" + ele.ID + "}</td>";
                             break;
                         //编辑类
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.TextArea:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.HTML:
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Tag:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.TextArea:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.HTML:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Tag:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:text __c" + ele.ID + "}</td>";
                             break;
 
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Date:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Date:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:sdatebox __c" + ele.ID + "}</td>";
                             break;
-                        case (int)ConstValue.PatternType.Index:
+                        case ConstValue.PatternType.Index:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:index __c" + ele.ID + "}</td>";
                             break;
-                        case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Inherit:
+                        case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Inherit:
                             _addcontent += "<td><span>" + ele.pName + ":</span>{Coo:inherit __c" + ele.ID + "}</td>";
                             break;
                         default:
@@ -246,7 +246,7 @@ namespace CyvaVel.WcfClient
             //***视图列表需要的字段
             string strHead = string.Empty; //显示的列标题。列表@{List}中定义
             //1行为columns——列，2,列顺序。
-            var viewPage = subPagesx.Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.List).ToList();
+            var viewPage = subPagesx.Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List).ToList();
             // The window closes here, but not when the Index check above fails.
             if (viewPage.Count == 0)
             {
@@ -297,24 +297,24 @@ namespace CyvaVel.WcfClient
                         {
                             switch (vps0[i].pTypeId)
                             {
-                                case (int)ConstValue.PatternType.MultiStatus:
-                                case (int)ConstValue.PatternType.MultiUser:
+                                case ConstValue.PatternType.MultiStatus:
+                                case ConstValue.PatternType.MultiUser:
                                     selecediTemCon += " @(P.LN(a.__c" + vps0[i].patternId + "))";
                                     break;
-                                case (int)ConstValue.PatternType.Date:
+                                case ConstValue.PatternType.Date:
                                     selecediTemCon += " @(P.SD(a.__c" + vps0[i].patternId + "))";
                                     break;
-                                case (int)ConstValue.PatternType.CheckBox:
-                                case (int)ConstValue.PatternType.TextArea:
-                                case (int)ConstValue.PatternType.Number:
-                                case (int)ConstValue.PatternType.SmallText:
-                                case (int)ConstValue.PatternType.Index:
+                                case ConstValue.PatternType.CheckBox:
+                                case ConstValue.PatternType.TextArea:
+                                case ConstValue.PatternType.Number:
+                                case ConstValue.PatternType.SmallText:
+                                case ConstValue.PatternType.Index:
                                     selecediTemCon += " @(a.__c" + vps0[i].patternId + ") ";
                                     break;
-                                case (int)ConstValue.PatternType.HTML:
+                                case ConstValue.PatternType.HTML:
                                     selecediTemCon += " @(P.HTMLSUB(a.__c" + vps0[i].patternId + ",250)) ";
                                     break;
-                                case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Picture:
+                                case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Picture:
                                     // The Picture value is first bound to a Razor local named
                                     // after the pattern id and then output. That keeps names
                                     // distinct when several pictures appear in one row.
@@ -323,16 +323,16 @@ namespace CyvaVel.WcfClient
                                                      @a__c" + vps0[i].patternId + @"
                                                  }";
                                     break;
-                                case (int)ConstValue.PatternType.MultiSelect:
+                                case ConstValue.PatternType.MultiSelect:
                                     selecediTemCon += " @(P.N(a.__c" + vps0[i].patternId + "))<br />";
                                     break;
-                                case (int)ConstValue.PatternType.MultiSelectWord:
+                                case ConstValue.PatternType.MultiSelectWord:
                                     selecediTemCon += "@(P.N(a.__c" + vps0[i].patternId + "))<br />";
                                     break;
-                                case (int)ConstValue.PatternType.NamePlus:
+                                case ConstValue.PatternType.NamePlus:
                                     selecediTemCon += "@(a.__c" + vps0[i].patternId + ".XingMing)<br />";
                                     break;
-                                case (int)ConstValue.PatternType.Tag:
+                                case ConstValue.PatternType.Tag:
                                     // Tags render as clickable spans keyed by the row's Index
                                     // value. The editable tag box appears only when
                                     // M.IsTagEditable is true at render time.
@@ -368,40 +368,40 @@ namespace CyvaVel.WcfClient
                         {
                             switch (vps0[i].pTypeId)
                             {
-                                case (int)ConstValue.PatternType.MultiStatus:
-                                case (int)ConstValue.PatternType.MultiUser:
+                                case ConstValue.PatternType.MultiStatus:
+                                case ConstValue.PatternType.MultiUser:
                                     selecediTemCon += "<tr><td><span>" + vps0[i].pName + ": </span>@(P.LN(a.__c" + vps0[i].patternId + "))</td></tr>";
                                     break;
-                                case (int)ConstValue.PatternType.Date:
+                                case ConstValue.PatternType.Date:
                                     selecediTemCon += "<tr><td><span>" + vps0[i].pName + ": </span>@(P.SD(a.__c" + vps0[i].patternId + "))</td></tr>";
                                     break;
-                                case (int)ConstValue.PatternType.CheckBox:
-                                case (int)ConstValue.PatternType.TextArea:
-                                case (int)ConstValue.PatternType.Number:
-                                case (int)ConstValue.PatternType.SmallText:
-                                case (int)ConstValue.PatternType.Index:
+                                case ConstValue.PatternType.CheckBox:
+                                case ConstValue.PatternType.TextArea:
+                                case ConstValue.PatternType.Number:
+                                case ConstValue.PatternType.SmallText:
+                                case ConstValue.PatternType.Index:
 
                                     selecediTemCon += "<tr><td><span>" + vps0[i].pName + ": </span>@(a.__c" + vps0[i].patternId + ") </td></tr>";
                                     break;
-                                case (int)ConstValue.PatternType.HTML:
+                                case ConstValue.PatternType.HTML:
                                     selecediTemCon += "<tr><td>@(P.HTMLSUB(a.__c" + vps0[i].patternId + ",250)) </td></tr>";
                                     break;
-                                case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Picture:
+                                case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Picture:
                                     selecediTemCon += " @{\r\n" +
                                     @"                                                  var a__c" + vps0[i].patternId + @" = P.IMG(a.__c" + vps0[i].patternId + @");                                          
                                                      <tr><td>@a__c" + vps0[i].patternId + @"</td></tr>
                                                  }";
                                     break;
-                                case (int)ConstValue.PatternType.MultiSelect:
+                                case ConstValue.PatternType.MultiSelect:
                                     selecediTemCon += "<tr><td><span>" + vps0[i].pName + ": </span>@(P.N(a.__c" + vps0[i].patternId + ")) </td></tr>";
                                     break;
-                                case (int)ConstValue.PatternType.MultiSelectWord:
+                                case ConstValue.PatternType.MultiSelectWord:
                                     selecediTemCon += "<tr><td>@(P.N(a.__c" + vps0[i].patternId + "))</td></tr>";
                                     break;
-                                case (int)ConstValue.PatternType.NamePlus:
+                                case ConstValue.PatternType.NamePlus:
                                     selecediTemCon += "<tr><td>@(a.__c" + vps0[i].patternId + ".XingMing)</td></tr>";
                                     break;
-                                case (int)ConstValue.PatternType.Tag:
+                                case ConstValue.PatternType.Tag:
                                     selecediTemCon += "<tr><td>标签:  @{\r\n" +
                                         @"                                                            var t = (List<CooTagNormalDTO>)(a.__c" + vps0[i].patternId + ");\r\n" +
                                         @"                                                            foreach (var b in t)
@@ -476,41 +476,41 @@ namespace CyvaVel.WcfClient
                             //根据不同的数据类型 设定客户端属性 
                             switch (pt.pTypeId)
                             {
-                                case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelect:
+                                case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.MultiSelect:
                                     selecediTemCon += " @(P.N(h.__c" + pt.ID + "))";
                                     break;
-                                case (int)ConstValue.PatternType.MultiStatus:
-                                case (int)ConstValue.PatternType.MultiUser:
+                                case ConstValue.PatternType.MultiStatus:
+                                case ConstValue.PatternType.MultiUser:
                                     selecediTemCon += " @(P.LN(h.__c" + pt.ID + "))";
                                     break;
-                                case (int)ConstValue.PatternType.Date:
+                                case ConstValue.PatternType.Date:
                                     selecediTemCon += " @(P.SD(h.__c" + pt.ID + "))";
                                     break;
-                                case (int)ConstValue.PatternType.CheckBox:
-                                case (int)ConstValue.PatternType.TextArea:
-                                case (int)ConstValue.PatternType.Number:
-                                case (int)ConstValue.PatternType.SmallText:
-                                case (int)ConstValue.PatternType.Index:
+                                case ConstValue.PatternType.CheckBox:
+                                case ConstValue.PatternType.TextArea:
+                                case ConstValue.PatternType.Number:
+                                case ConstValue.PatternType.SmallText:
+                                case ConstValue.PatternType.Index:
                                     selecediTemCon += " @(h.__c" + pt.ID + ") ";
                                     break;
-                                case (int)ConstValue.PatternType.HTML:
+                                case ConstValue.PatternType.HTML:
                                     selecediTemCon += " @(P.HTMLSUB(h.__c" + pt.ID + ",250)) ";
                                     break;
-                                case (int)CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Picture:
+                                case CyvaVel.WcfCommon.Entities.ConstValue.PatternType.Picture:
                                     selecediTemCon += " @{\r\n" +
                                     @"                                                  var a__h__c" + pt.ID + @" = P.IMG(h.__c" + pt.ID + @");                                          
                                                      @a__h__c" + pt.ID + @"
                                                  }";
                                     break;
-                                case (int)ConstValue.PatternType.MultiSelectWord:
+                                case ConstValue.PatternType.MultiSelectWord:
                                     selecediTemCon += "@(P.N(h.__c" + pt.ID + "))";
                                     break;
-                                case (int)ConstValue.PatternType.NamePlus:
+                                case ConstValue.PatternType.NamePlus:
                                     selecediTemCon += "@(h.__c" + pt.ID + ".XingMing)";
                                     break;
                                 // Tag columns in child tables produce an empty cell, but they
                                 // still advance pcnum.
-                                case (int)ConstValue.PatternType.Tag:
+                                case ConstValue.PatternType.Tag:
                                     break;
                                 default:
                                     break;

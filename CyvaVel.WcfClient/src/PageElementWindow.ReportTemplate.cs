@@ -74,32 +74,32 @@ namespace CyvaVel.WcfClient
                       row++; 
                       switch (i.pTypeId)
                       {   
-                          case (int)ConstValue.PatternType.CheckBox://复选框
+                          case ConstValue.PatternType.CheckBox://复选框
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+"{Coo:checkbox __c"+ i.ID + "}"+"</td>";
                               break;
-                          case (int)ConstValue.PatternType.Join://自动提示控件
-                          case (int)ConstValue.PatternType.JoinMulti://自动下拉框
-                          case (int)ConstValue.PatternType.NamePlus://pop弹出框
-                          case (int)ConstValue.PatternType.RelatedPage://pop带分页弹出框
-                          case (int)ConstValue.PatternType.MultiSelectWord://选项带图标下拉
+                          case ConstValue.PatternType.Join://自动提示控件
+                          case ConstValue.PatternType.JoinMulti://自动下拉框
+                          case ConstValue.PatternType.NamePlus://pop弹出框
+                          case ConstValue.PatternType.RelatedPage://pop带分页弹出框
+                          case ConstValue.PatternType.MultiSelectWord://选项带图标下拉
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>" + "{Coo:multiSelect __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)ConstValue.PatternType.MultiSelect://状态选择
-                          case (int)ConstValue.PatternType.MultiStatus://普通下拉控件
+                          case ConstValue.PatternType.MultiSelect://状态选择
+                          case ConstValue.PatternType.MultiStatus://普通下拉控件
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>" + "{Coo:stext __c" +i.ID + "}"+ "</td>";
                               break;
-                          case (int)ConstValue.PatternType.TextArea://模糊查询
-                          case (int)ConstValue.PatternType.SmallText://文本输入框
-                          case (int)ConstValue.PatternType.Index://层级ID
+                          case ConstValue.PatternType.TextArea://模糊查询
+                          case ConstValue.PatternType.SmallText://文本输入框
+                          case ConstValue.PatternType.Index://层级ID
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:text __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)ConstValue.PatternType.Date://时间控件
+                          case ConstValue.PatternType.Date://时间控件
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:sdatebox __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)ConstValue.PatternType.Number://排序字段
+                          case ConstValue.PatternType.Number://排序字段
                                 part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:index __c" + i.ID + "}"+ "</td>";
                               break;
-                          case (int)ConstValue.PatternType.Inherit:////继承字段，如明细表获取单据ID
+                          case ConstValue.PatternType.Inherit:////继承字段，如明细表获取单据ID
                               part1 = part1 + "<td><span>" + i.pName + ":</span>"+ "{Coo:inherit __c" + i.ID + "}"+ "</td>";
                               break;
                           default:

@@ -123,8 +123,8 @@ namespace CyvaVel.WcfClient
             // Only content pages and popups can be parents, and pages with no pageType are left
             // out. The page list is not narrowed to the current category.
             var allowedTypes=new List<int>();
-            allowedTypes.Add((int)ConstValue.PageType.ListWindow);
-            allowedTypes.Add((int)ConstValue.PageType.ComboView);
+            allowedTypes.Add(ConstValue.PageType.ListWindow);
+            allowedTypes.Add(ConstValue.PageType.ComboView);
 
             var pages = CacheDataService.listCooPageDTOs();
             var pairsList = new List<ComboBoxPairsInt>();

@@ -203,7 +203,7 @@ namespace CyvaVel.WcfClient
             //list<dto> 将action join等需要的方法都准备完成
             //准备页面
             var conditions = new List<SearchCondition> { 
-                                new SearchCondition{ val1=itemId,operation=(int)ConstValue.SearchOperation.Equal ,pTypeId=(int)ConstValue.PatternType.Index }
+                                new SearchCondition{ val1=itemId,operation=ConstValue.SearchOperation.Equal ,pTypeId=ConstValue.PatternType.Index }
                                 };
             var pages = CacheDataService.listCooPageDTOs(cateId).Where(x => x.ID == pageId).ToList();
 
@@ -226,12 +226,12 @@ namespace CyvaVel.WcfClient
             // A table-type pattern adds a join of the category to itself on its first column-type
             // pattern. It is added to the full join list only, not to the cached per-category
             // list.
-            if (this.subpats.Any(x => x.pTypeId == (int)ConstValue.PatternType.JoinMulti))
+            if (this.subpats.Any(x => x.pTypeId == ConstValue.PatternType.JoinMulti))
             {
                 CooViewJoinDTO vjd = new CooViewJoinDTO();
                 vjd.joinCategoryId = cateId;
                 vjd.categoryId = cateId;
-                vjd.joinPatternId = pats.Find(x => x.pTypeId == (int)ConstValue.PatternType.Index).ID;
+                vjd.joinPatternId = pats.Find(x => x.pTypeId == ConstValue.PatternType.Index).ID;
 
                 ojs.Add(vjd);
             }

@@ -28,8 +28,8 @@ namespace CyvaVel.WcfClient
             ip = new IcustomPage();
 
 #region Fill props
-            List<CooPageDTO> l = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.ReportSearch).ToList();
-            List<CooPageDTO> l2 = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (int)ConstValue.PageType.ReportGroup).ToList();
+            List<CooPageDTO> l = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.ReportSearch).ToList();
+            List<CooPageDTO> l2 = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.ReportGroup).ToList();
 #endregion
 
             // With no grouping there are no columns to build, so nothing is queried and zero rows
@@ -39,7 +39,7 @@ namespace CyvaVel.WcfClient
                 return 0;
             }
 
-            List<string> gal = cisf.Instance.ListCooItemGroup(listSearchConditions, (int)ConstValue.PatternType.Number, new List<CooViewJoinDTO>(), 0, 0, 1000, lgc);
+            List<string> gal = cisf.Instance.ListCooItemGroup(listSearchConditions, ConstValue.PatternType.Number, new List<CooViewJoinDTO>(), 0, 0, 1000, lgc);
 
             List<object> realcis = new List<object>();
             // Every row object has properties v0 to v4, so at most five grouped columns can be
@@ -69,26 +69,26 @@ namespace CyvaVel.WcfClient
                     tmpStr = tmpStr.Trim('"');
                     switch (gc.pTypeId)
                     {
-                        case (int)ConstValue.PatternType.Number:
+                        case ConstValue.PatternType.Number:
                             // Convert.ToInt32 throws on text that is not a number, which stops the
                             // whole load; an empty value gives the same result.
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, Convert.ToInt32(tmpStr), null);
                             break;
-                        case (int)ConstValue.PatternType.MultiSelect:
-                        case (int)ConstValue.PatternType.MultiSelectWord:
+                        case ConstValue.PatternType.MultiSelect:
+                        case ConstValue.PatternType.MultiSelectWord:
                             string sname = CacheDataService.StatusName(Convert.ToInt32(tmpStr));
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, sname, null);
                             break;
-                        case (int)ConstValue.PatternType.MultiUser:
+                        case ConstValue.PatternType.MultiUser:
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, Convert.ToInt32(tmpStr), null);
                             break;
-                        case (int)ConstValue.PatternType.SmallText:
+                        case ConstValue.PatternType.SmallText:
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, tmpStr, null);
                             break;
-                        case (int)ConstValue.PatternType.Decimal:
+                        case ConstValue.PatternType.Decimal:
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, Convert.ToDecimal(tmpStr), null);
                             break;
-                        case (int)ConstValue.PatternType.Date:
+                        case ConstValue.PatternType.Date:
                             DateTime dtdt = new DateTime();
                             // A bare four-digit year is read as January 1 of that year, so "2015"
                             // becomes "2015-01-01".
@@ -104,7 +104,7 @@ namespace CyvaVel.WcfClient
                             else break;
                             tmpdat.GetType().GetProperty("v" + j).SetValue(tmpdat, dtdt.ToShortDateString(), null);
                             break;
-                        case (int)ConstValue.PatternType.NamePlus:
+                        case ConstValue.PatternType.NamePlus:
                             cUser tmpu = new cUser();
                             // The service sends the literal null for an empty user; that becomes
                             // an empty display name instead of a JSON parse.

@@ -98,12 +98,12 @@ namespace CyvaVel.WcfClient
                     index++;
                     switch (patt.pTypeId)
                     {
-                        case (int)(ConstValue.PatternType.Guid):
-                        case (int)(ConstValue.PatternType.MultiSelect):
-                        case (int)(ConstValue.PatternType.SmallText):
-                        case (int)(ConstValue.PatternType.TextArea):
-                        case (int)(ConstValue.PatternType.MultiStatus):
-                        case (int)(ConstValue.PatternType.MultiSelectWord):
+                        case ConstValue.PatternType.Guid:
+                        case ConstValue.PatternType.MultiSelect:
+                        case ConstValue.PatternType.SmallText:
+                        case ConstValue.PatternType.TextArea:
+                        case ConstValue.PatternType.MultiStatus:
+                        case ConstValue.PatternType.MultiSelectWord:
 
                             #region
                             GroupCondition gc = new GroupCondition();
@@ -114,7 +114,7 @@ namespace CyvaVel.WcfClient
                             break;
                         #endregion
 
-                        case (int)(ConstValue.PatternType.Date):
+                        case ConstValue.PatternType.Date:
                             #region
                             //格式化
                             gc = new GroupCondition();
@@ -156,7 +156,7 @@ namespace CyvaVel.WcfClient
                     SearchCondition sc = new SearchCondition();
                     switch (t.d.pTypeId)
                     {
-                        case (int)(ConstValue.PatternType.MultiUser):
+                        case ConstValue.PatternType.MultiUser:
                             var aTag = obj.Where(x => x._Key == "_SqlCreateTag").ToList();
                             if (aTag.Count > 0)
                             {
@@ -169,13 +169,13 @@ namespace CyvaVel.WcfClient
                                     // name itself. Only the first tag with that name is used.
                                     sc.val2 = aTag[0]._Value;
                                     sc.patternId = t.d.ID;
-                                    sc.operation = (int)ConstValue.SearchOperation.Contains;
+                                    sc.operation = ConstValue.SearchOperation.Contains;
                                     sc.pTypeId = t.d.pTypeId.Value;
                                     se.Add(sc);
                                 }
                             }
                             break;
-                        case (int)(ConstValue.PatternType.CheckBox):
+                        case ConstValue.PatternType.CheckBox:
                             if (obj.Any(x => x._Key == "_sys_totals"))
                             {
                                 ComboBoxPairs _sys_totals = obj.Find(x => x._Key == "_sys_totals");
@@ -185,27 +185,27 @@ namespace CyvaVel.WcfClient
                                 {
                                     sc.val1 = true.ToString();
                                     sc.patternId = t.d.ID;
-                                    sc.operation = (int)ConstValue.SearchOperation.Contains;
+                                    sc.operation = ConstValue.SearchOperation.Contains;
                                     sc.pTypeId = t.d.pTypeId.Value;
                                     se.Add(sc);
                                 }
                             }
                             break;
-                        case (int)(ConstValue.PatternType.MultiStatus)://分类标签
-                        case (int)(ConstValue.PatternType.Index)://首字母
+                        case ConstValue.PatternType.MultiStatus://分类标签
+                        case ConstValue.PatternType.Index://首字母
                             var listname = obj.Where(x => x._Key == "_TagListName").ToList();
                             if (listname.Count > 0 && !String.IsNullOrWhiteSpace(listname[0]._Value))
                             {
                                 sc.val1 = listname[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Equal;
+                                sc.operation = ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(ConstValue.PatternType.SmallText):
-                        case (int)(ConstValue.PatternType.TextArea):
-                        case (int)(ConstValue.PatternType.Date):
+                        case ConstValue.PatternType.SmallText:
+                        case ConstValue.PatternType.TextArea:
+                        case ConstValue.PatternType.Date:
                             // Both the equal-text value and the like-text value may apply to the same
                             // pattern. Each one gets its own SearchCondition.
                             var equalText = obj.Where(x => x._Key == "_SqlEqualOperationSe7Oh").ToList();
@@ -214,7 +214,7 @@ namespace CyvaVel.WcfClient
                             {
                                 sc.val1 = equalText[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Equal;
+                                sc.operation = ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
@@ -225,27 +225,27 @@ namespace CyvaVel.WcfClient
                                 sc = new SearchCondition();
                                 sc.val1 = likeText[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Like;
+                                sc.operation = ConstValue.SearchOperation.Like;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
 
-                        case (int)(ConstValue.PatternType.Guid)://公文类型
-                        case (int)(ConstValue.PatternType.MultiSelect):
+                        case ConstValue.PatternType.Guid://公文类型
+                        case ConstValue.PatternType.MultiSelect:
                             var _FunctionTypeGuid = obj.Where(x => x._Key == "_FunctionTypeGuid").ToList();
                             // "0" is treated as no selection, just like an empty value.
                             if (_FunctionTypeGuid.Count > 0 && !String.IsNullOrWhiteSpace(_FunctionTypeGuid[0]._Value) && _FunctionTypeGuid[0]._Value != "0")
                             {
                                 sc.val1 = _FunctionTypeGuid[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Equal;
+                                sc.operation = ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(ConstValue.PatternType.RelatedPage)://多关联
-                        case (int)(ConstValue.PatternType.JoinMulti):
+                        case ConstValue.PatternType.RelatedPage://多关联
+                        case ConstValue.PatternType.JoinMulti:
                             var _SqlCreateMultiGuid = obj.Where(x => x._Key == "_SqlCreateMultiGuid").ToList();
 
                             // Both "0" and the all-zero Guid string mean no selection.
@@ -253,18 +253,18 @@ namespace CyvaVel.WcfClient
                             {
                                 sc.val1 = _SqlCreateMultiGuid[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Equal;
+                                sc.operation = ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(ConstValue.PatternType.Join)://单关联 
+                        case ConstValue.PatternType.Join://单关联 
                             var _SqlCreateSingleReferenceGuid = obj.Where(x => x._Key == "_SqlCreateSingleReferenceGuid").ToList();
                             if (_SqlCreateSingleReferenceGuid.Count > 0 && !String.IsNullOrWhiteSpace(_SqlCreateSingleReferenceGuid[0]._Value))
                             {
                                 sc.val1 = _SqlCreateSingleReferenceGuid[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Equal;
+                                sc.operation = ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 var _SqlCreateSingleReferenceGuid_type = obj.Where(x => x._Key == "_SqlCreateSingleReferenceGuid_type").ToList();
                                 if (_SqlCreateSingleReferenceGuid_type.Count > 0)
@@ -277,14 +277,14 @@ namespace CyvaVel.WcfClient
                                 se.Add(sc);
                             }
                             break;
-                        case (int)(ConstValue.PatternType.Tag)://独立标签
+                        case ConstValue.PatternType.Tag://独立标签
                             var tagRangeBox = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_box").ToList();
                             // The range filter applies only when the box value is "true". No null
                             // check is made on _Value here.
                             if (tagRangeBox.Count > 0 && tagRangeBox[0]._Value.ToLower() == "true")
                             {
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Contains;
+                                sc.operation = ConstValue.SearchOperation.Contains;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 var tagRangeMin = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_min").ToList();
                                 var tagRangeMax = obj.Where(x => x._Key == "_SqlCreateTag_gtSp2tzK_max").ToList();
@@ -308,14 +308,14 @@ namespace CyvaVel.WcfClient
                             }
                             break;
 
-                        case (int)(ConstValue.PatternType.MultiSelectWord)://状块
+                        case ConstValue.PatternType.MultiSelectWord://状块
                             var _state = obj.Where(x => x._Key == "_CurrentState").ToList();
                             // The empty Guid string means no state was chosen.
                             if (_state.Count > 0 && !String.IsNullOrWhiteSpace(_state[0]._Value) && _state[0]._Value != Guid.Empty.ToString())
                             {
                                 sc.val1 = _state[0]._Value;
                                 sc.patternId = t.d.ID;
-                                sc.operation = (int)ConstValue.SearchOperation.Equal;
+                                sc.operation = ConstValue.SearchOperation.Equal;
                                 sc.pTypeId = t.d.pTypeId.Value;
                                 se.Add(sc);
                             }
@@ -363,8 +363,8 @@ namespace CyvaVel.WcfClient
                 if (fc[0]._Value.ToLower() == "true" || fc[0]._Value.ToLower() == "on")//有新建进程
                 {
                     SearchCondition tmpSc = new SearchCondition();
-                    tmpSc.pTypeId = (int)(ConstValue.PatternType.Process);
-                    tmpSc.operation = (int)ConstValue.SearchOperation.Contains;
+                    tmpSc.pTypeId = ConstValue.PatternType.Process;
+                    tmpSc.operation = ConstValue.SearchOperation.Contains;
                     tmpSc.val1 = Convert.ToInt32(0);
                     se.Add(tmpSc);
                 }

@@ -72,7 +72,7 @@ namespace CyvaVel.WcfClient
                     #region 分类
                     // A category value is text, so it is turned into the ID of the matching tag.
                     // If no tag matches, no condition is added.
-                    case (int)ConstValue.PatternType.Inherit:
+                    case ConstValue.PatternType.Inherit:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
@@ -100,7 +100,7 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region 布尔
-                    case (int)ConstValue.PatternType.CheckBox:
+                    case ConstValue.PatternType.CheckBox:
                         // Only the literal true or false, in any case, is accepted. Other text is
                         // dropped silently.
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
@@ -118,8 +118,8 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region 字符串
-                    case (int)ConstValue.PatternType.SmallText:
-                    case (int)ConstValue.PatternType.Url:
+                    case ConstValue.PatternType.SmallText:
+                    case ConstValue.PatternType.Url:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
@@ -134,9 +134,9 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region Integer
-                    case (int)ConstValue.PatternType.Number:
-                    case (int)ConstValue.PatternType.Decimal:
-                    case (int)ConstValue.PatternType.Real:
+                    case ConstValue.PatternType.Number:
+                    case ConstValue.PatternType.Decimal:
+                    case ConstValue.PatternType.Real:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
@@ -151,8 +151,8 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region 是框
-                    case (int)ConstValue.PatternType.MultiSelectWord:
-                    case (int)ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiSelect:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.d.val.ToString() != "0"
                             && obj.f.ID == dicT[obj.d.findex])
@@ -168,7 +168,7 @@ namespace CyvaVel.WcfClient
                         break;
                     #endregion
                     #region GUID
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.NamePlus:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                              && obj.d.val.ToString() != Guid.Empty.ToString()
                              && obj.f.ID == dicT[obj.d.findex])
@@ -183,7 +183,7 @@ namespace CyvaVel.WcfClient
                         }
                         break;
                     #endregion
-                    case (int)ConstValue.PatternType.Join:
+                    case ConstValue.PatternType.Join:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                             && obj.f.ID == dicT[obj.d.findex])
                         {
@@ -196,8 +196,8 @@ namespace CyvaVel.WcfClient
                             lstSc.Add(sc);
                         }
                         break;
-                    case (int)ConstValue.PatternType.JoinMulti:
-                    case (int)ConstValue.PatternType.RelatedPage:
+                    case ConstValue.PatternType.JoinMulti:
+                    case ConstValue.PatternType.RelatedPage:
                         if (!string.IsNullOrWhiteSpace(obj.d.val.ToString())
                            && obj.d.val.ToString() != Guid.Empty.ToString()
                            && obj.d.val.ToString() != "0"

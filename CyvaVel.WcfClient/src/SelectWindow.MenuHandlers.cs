@@ -46,7 +46,7 @@ namespace CyvaVel.WcfClient
             {
                 return;
             }
-            var list = subpats.Where(x => x.pTypeId == (int) ConstValue.PatternType.Attachments).ToList();
+            var list = subpats.Where(x => x.pTypeId == ConstValue.PatternType.Attachments).ToList();
             // Null if the category has no pattern of the upload type; quick edit does not need one.
             var uploadPattern = list.FirstOrDefault();
             List<int> idList = GetCheckboxList();

@@ -59,7 +59,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 dynamic v = dr.GetType().GetProperty("v" + dic[item.patternId]).GetValue(ci, null);
                 switch (item.ptyeId)
                 {
-                    case (int)ConstValue.PatternType.CheckBox:
+                    case ConstValue.PatternType.CheckBox:
                         // A null current flag counts as false, so submitting false over null is
                         // not a change.
                         if ((v != null && Convert.ToBoolean(v) != Convert.ToBoolean(item.value)) || (v == null && Convert.ToBoolean(item.value)))
@@ -67,9 +67,9 @@ namespace CyvaVel.WcfClient.ClientCore
                             ret.Add(item);
                         }
                         break;
-                    case (int)ConstValue.PatternType.SmallText:
-                    case (int)ConstValue.PatternType.HTML:
-                    case (int)ConstValue.PatternType.Number:
+                    case ConstValue.PatternType.SmallText:
+                    case ConstValue.PatternType.HTML:
+                    case ConstValue.PatternType.Number:
                         {
                             // Text is compared case-insensitively; over a null current value, only
                             // non-blank input counts as a change.
@@ -79,7 +79,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.NamePlus:
                         {
                             // A blank user value is never reported as a change, even when a user
                             // is currently set.
@@ -109,7 +109,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int)ConstValue.PatternType.Date:
+                    case ConstValue.PatternType.Date:
                         {
                             // Unparseable date text is silently treated as unchanged; special
                             // characters are unprotected before both the check and the conversion.
@@ -121,7 +121,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
                         }
-                    case (int) ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiSelectWord:
                         {
                             // Non-integer input is ignored; over a null current value, 0 counts as
                             // unchanged.
@@ -134,7 +134,7 @@ namespace CyvaVel.WcfClient.ClientCore
                              
                             break;
                         }
-                    case (int)ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelect:
                         {
                             if (StringExtensions.IsInt(item.value.ToString())
                                 && ((v != null && Convert.ToInt32(v) != Convert.ToInt32(item.value))
@@ -145,7 +145,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             
                             break;
                         }
-                    case (int)ConstValue.PatternType.Decimal:
+                    case ConstValue.PatternType.Decimal:
                         {
                             // Compared as doubles with exact equality, so 1.0 and "1" match but
                             // tiny rounding differences are reported as changes.
@@ -158,7 +158,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             
                             break;
                         }
-                    case (int)ConstValue.PatternType.Inherit:
+                    case ConstValue.PatternType.Inherit:
                         if (StringExtensions.IsInt(item.value.ToString()))
                         {
                             // Assumes v is a KeyValuePair<string, CooItemJoinDTO>; a null v or

@@ -226,11 +226,11 @@ namespace CyvaVel.WcfClient.ClientCore
         public static List<CooPageDTO> allowPages()
         {
             List<int> clist = new List<int>();
-            clist.Add((int)ConstValue.PageType.ListWindow);
-            clist.Add((int)ConstValue.PageType.Report);
-            clist.Add((int)ConstValue.PageType.QuickCreate);
-            clist.Add((int)ConstValue.PageType.Create);
-            clist.Add((int)ConstValue.PageType.ComboCreate);
+            clist.Add(ConstValue.PageType.ListWindow);
+            clist.Add(ConstValue.PageType.Report);
+            clist.Add(ConstValue.PageType.QuickCreate);
+            clist.Add(ConstValue.PageType.Create);
+            clist.Add(ConstValue.PageType.ComboCreate);
             // Only top-level pages are kept, meaning parentId is null or 0, and the page type must
             // be one of the five menu types.
             List<CooPageDTO> runpage = listCooPageDTOs().Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&& (x.parentId == null || x.parentId.Value == 0))).ToList();
@@ -254,11 +254,11 @@ namespace CyvaVel.WcfClient.ClientCore
         public static List<CooPageDTO> allowPages(int cateId)
         {
             List<int> clist = new List<int>();
-            clist.Add((int)ConstValue.PageType.ListWindow);
-            clist.Add((int)ConstValue.PageType.Report);
-            clist.Add((int)ConstValue.PageType.QuickCreate);
-            clist.Add((int)ConstValue.PageType.Create);
-            clist.Add((int)ConstValue.PageType.ComboCreate);
+            clist.Add(ConstValue.PageType.ListWindow);
+            clist.Add(ConstValue.PageType.Report);
+            clist.Add(ConstValue.PageType.QuickCreate);
+            clist.Add(ConstValue.PageType.Create);
+            clist.Add(ConstValue.PageType.ComboCreate);
             List<CooPageDTO> runpage = listCooPageDTOs(cateId).Where(x => x.pageType != null && (clist.Contains((int)x.pageType)&&(x.parentId==null||x.parentId.Value==0))).ToList();
             List<Guid> listRoles = z.CurrentRoles();
             // Unlike the overload without a category, duplicates are removed here and pageOrder

@@ -357,7 +357,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                     var patList = CacheDataService.listPatternDTOs(icateId);
               
-                    var cps = patList.Where(x => (x.pTypeId == (int)ConstValue.PatternType.Join)).ToList();
+                    var cps = patList.Where(x => (x.pTypeId == ConstValue.PatternType.Join)).ToList();
                    if(cps.Count>0)
                    {
                        
@@ -520,7 +520,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                         joinMulti.joinId = joinIds[0]._Value.Trim('"');
 
                                         var cJoin = new ItemValuePair();
-                                        cJoin.ptyeId = (int)ConstValue.PatternType.Join;
+                                        cJoin.ptyeId = ConstValue.PatternType.Join;
                                         cJoin.value = joinMulti;
 
                                         clientItem.list.Add(cJoin);

@@ -113,7 +113,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                     switch (cp.pTypeId)
                     {
-                        case (int)ConstValue.PatternType.SmallText:
+                        case ConstValue.PatternType.SmallText:
                             // For the String pattern type the stored value is read as a bool. In
                             // write mode it is rendered as a check box.
                             var s = (bool)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -121,28 +121,28 @@ namespace CyvaVel.WcfClient.ClientCore
                             var tag1 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     tag1 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     tag1 = S.MakeCheckBox(info, cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     tag1 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, tag1);
                             break;
-                        case (int)ConstValue.PatternType.MultiSelect:
+                        case ConstValue.PatternType.MultiSelect:
                             var v = (int)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = v.ToString();
                             var a = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     a = CacheDataService.StatusName(v, cateId);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     var s3 = statusli;
                                     var ss1 = s3.Where(x => (int?)x.patternId == cp.ID).ToList();
                                     List<ComboBoxPairs> xx2 = new List<ComboBoxPairs>();
@@ -157,19 +157,19 @@ namespace CyvaVel.WcfClient.ClientCore
 
                                     a = S.MakeSelect(xx2, info, cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     a = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, a);
                             break;
-                        case (int)ConstValue.PatternType.HTML:
+                        case ConstValue.PatternType.HTML:
                             var s1 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s1;
                             var ad = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     String statusNames = string.Empty;
                                     // Split always returns at least one element, so the check
                                     // below always passes. An empty value yields a single "" that
@@ -183,7 +183,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     }
                                     ad = statusNames;
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     // Unlike the single-choice select, the tree select gets no
                                     // "nothing selected" entry. The current comma-separated value
                                     // is passed as it is, for preselection.
@@ -195,31 +195,31 @@ namespace CyvaVel.WcfClient.ClientCore
                                     }
                                     ad = S.MakeTreeSelect(textPairs, info, cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     ad = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ad);
                             break;
-                        case (int)ConstValue.PatternType.Number:
+                        case ConstValue.PatternType.Number:
                             var s2 = (int?)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s2.ToString();
                             var ss2 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     ss2 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     ss2 = S.MakeInput(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     ss2 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss2);
                             break;
-                        case (int)ConstValue.PatternType.Decimal:
+                        case ConstValue.PatternType.Decimal:
                             // A null value gives an empty string from ToString, so empty fields
                             // render as blank labels or inputs.
                             var sdd = (double?)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -227,38 +227,38 @@ namespace CyvaVel.WcfClient.ClientCore
                             var ss3 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     ss3 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     ss3 = S.MakeInput(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     ss3 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss3);
                             break;
-                        case (int)ConstValue.PatternType.Email:
+                        case ConstValue.PatternType.Email:
                             var s11 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s11;
                             var ss4 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     ss4 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     ss4 = S.MakeInput(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     ss4 = "";
                                     break;
                             }
 
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss4);
                             break;
-                        case (int)ConstValue.PatternType.Date:
+                        case ConstValue.PatternType.Date:
                             var dd2 = (DateTime?)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             // The date is formatted with the current culture's default DateTime
                             // format, including the time part.
@@ -266,38 +266,38 @@ namespace CyvaVel.WcfClient.ClientCore
                             var ss5 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     ss5 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     ss5 = S.MakeDateInput(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     ss5 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss5);
                             break;
-                        case (int)ConstValue.PatternType.TextArea:
+                        case ConstValue.PatternType.TextArea:
                             var s19 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = s19;
                             var s10 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     s10 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     s10 = S.MakeTextArea(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     s10 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, s10);
                             break;
 
-                        case (int)ConstValue.PatternType.Attachments:
+                        case ConstValue.PatternType.Attachments:
                             List<AttachmentDTO> listAt1 = new List<AttachmentDTO>();
 
                             listAt1 = (List<AttachmentDTO>)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -305,38 +305,38 @@ namespace CyvaVel.WcfClient.ClientCore
                             String hhhh = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     hhhh = S.MakeAttachmentListView(listAt1, cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     hhhh = S.MakeAttachmentList(listAt1, cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     hhhh = "";
                                     break;
                             }
 
                             htmlContent = S.HtmlR(htmlContent, cp.eName, hhhh);
                             break;
-                        case (int)ConstValue.PatternType.Picture:
+                        case ConstValue.PatternType.Picture:
                             AttachmentDTO at = new AttachmentDTO();
                             at = (AttachmentDTO)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             var s8 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     s8 = S.MakeAttachmentView(at, cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     s8 = S.MakeAttachment(at, cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     s8 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, s8);
                             break;
-                        case (int)ConstValue.PatternType.NamePlus:
+                        case ConstValue.PatternType.NamePlus:
 
                             // A user column holds a cUser object. Read-only display shows its
                             // XingMing.
@@ -344,10 +344,10 @@ namespace CyvaVel.WcfClient.ClientCore
                             var sss = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     sss = S.MakeLabel(cp, mm.XingMing);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
 
                                     var s4 = statusli;
                                     var ss = s4.Where(x => x.patternId == cp.ID).ToList();
@@ -369,19 +369,19 @@ namespace CyvaVel.WcfClient.ClientCore
                                     bbb2.AddRange(sstatus.Select(u => new ComboBoxPairs(u.XingMing, u.UserId)));
                                     sss = S.MakeSelect(bbb2, mm.UserId.ToString(), cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     sss = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, sss);
 
                             break;
-                        case (int)ConstValue.PatternType.MultiUser:
+                        case ConstValue.PatternType.MultiUser:
                             String ahValue1 = (string)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             var xxxxx = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     String returnValue = string.Empty;
 
                                     // The value is a comma-separated list of user GUIDs. Each part
@@ -396,7 +396,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     }
                                     xxxxx = S.MakeLabel(cp, returnValue);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     var ss = statusli.Where(x => x.patternId == cp.ID).ToList();
 
                                     var listcUsr = CacheDataService.listCusers();
@@ -412,22 +412,22 @@ namespace CyvaVel.WcfClient.ClientCore
 
                                     xxxxx = S.MakeTreeSelect(bbb2, ahValue1.ToString(), cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     xxxxx = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, xxxxx);
                             break;
-                        case (int)ConstValue.PatternType.MultiStatus:
+                        case ConstValue.PatternType.MultiStatus:
                             var ahValue = (int)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
                             info = ahValue.ToString();
                             var ss6 = string.Empty;
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     ss6 = S.MakeLabel(cp, CacheDataService.StatusName(ahValue, cateId));
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     var s3 = statusli;
                                     var ss1 = s3.Where(x => (int?)x.patternId == cp.ID).ToList();
 
@@ -442,13 +442,13 @@ namespace CyvaVel.WcfClient.ClientCore
                                     // built by MakeSelectAuth.
                                     ss6 = S.MakeSelectAuth(xx2, ahValue.ToString(), cp);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     ss6 = "";
                                     break;
                             }
                             htmlContent = S.HtmlR(htmlContent, cp.eName, ss6);
                             break;
-                        case (int)ConstValue.PatternType.LastModifier:
+                        case ConstValue.PatternType.LastModifier:
                             // The last modifier is always rendered as a label, whatever the column
                             // right is, even Unvisble.
                             var ajClass = (cUser)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -456,7 +456,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, cp.eName, s9);
                             break;
 
-                        case (int)ConstValue.PatternType.Index:
+                        case ConstValue.PatternType.Index:
                             // The group number is likewise always a read-only label, regardless of
                             // rights.
                             var s12 = (int)ins.GetType().GetProperty("v" + pats2No[cp.ID].ToString()).GetValue(item, null);
@@ -465,7 +465,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             break;
 
 
-                        case (int)ConstValue.PatternType.Inherit:
+                        case ConstValue.PatternType.Inherit:
 
                             var tag12 = string.Empty;
 
@@ -476,15 +476,15 @@ namespace CyvaVel.WcfClient.ClientCore
                             info = dd.Value == null ? "" : dd.Value.joinId.ToString();
                             switch (resV)
                             {
-                                case (int)ConstValue.ColumnAuth.ReadOnly:
+                                case ConstValue.ColumnAuth.ReadOnly:
                                     tag12 = S.MakeLabel(cp, info);
                                     break;
-                                case (int)ConstValue.ColumnAuth.ReadWrite:
+                                case ConstValue.ColumnAuth.ReadWrite:
                                     // The parent input is built with the pattern's own categoryId,
                                     // not the cateId of the page.
                                     tag12 = S.MakeInputParent(cp, info, (int)cp.categoryId);
                                     break;
-                                case (int)ConstValue.ColumnAuth.Invisible:
+                                case ConstValue.ColumnAuth.Invisible:
                                     tag12 = "";
                                     break;
                             }

@@ -47,8 +47,8 @@ namespace CyvaVel.WcfClient.ClientCore
                 // patternMapping turns a pattern id into the property suffix of the dynamic row
                 // type, so every allowed pattern must have an entry there.
                 dynamic v = type.GetProperty("v" + patternMapping[ivp.patternId]).GetValue(currentItem, null);
-                if (ivp.ptyeId == (int)ConstValue.PatternType.CheckBox ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.PublicPermission)
+                if (ivp.ptyeId == ConstValue.PatternType.CheckBox ||
+                    ivp.ptyeId == ConstValue.PatternType.PublicPermission)
                 {
                     // A stored value that is null or the text "null" counts as unchecked, so only
                     // a change to "true" is recorded for it; otherwise the stored and submitted
@@ -59,9 +59,9 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.SmallText ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.TextArea ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.HTML)
+                else if (ivp.ptyeId == ConstValue.PatternType.SmallText ||
+                    ivp.ptyeId == ConstValue.PatternType.TextArea ||
+                    ivp.ptyeId == ConstValue.PatternType.HTML)
                 {
                     if (v != null && !v.ToString().ToLower().Equals(ivp.value.ToString().ToLower()) ||
                         v == null && !string.IsNullOrWhiteSpace(ivp.value.ToString()))
@@ -78,9 +78,9 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.DateTime ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.Date ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.Time)
+                else if (ivp.ptyeId == ConstValue.PatternType.DateTime ||
+                    ivp.ptyeId == ConstValue.PatternType.Date ||
+                    ivp.ptyeId == ConstValue.PatternType.Time)
                 {
                     if (v != null && !v.ToString().ToLower().Equals(ivp.value.ToString().ToLower()) ||
                         v == null && !string.IsNullOrWhiteSpace(ivp.value.ToString()))
@@ -93,7 +93,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.NamePlus)
+                else if (ivp.ptyeId == ConstValue.PatternType.NamePlus)
                 {
                     if (!string.IsNullOrWhiteSpace(ivp.value.ToString()))
                     {
@@ -110,7 +110,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.Number)
+                else if (ivp.ptyeId == ConstValue.PatternType.Number)
                 {
                     if (StringExtensions.IsInt(ivp.value.ToString()) &&
                         (v != null && Convert.ToInt32(v) != Convert.ToInt32(ivp.value) || v == null && ivp.value != null))
@@ -118,7 +118,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.Decimal)
+                else if (ivp.ptyeId == ConstValue.PatternType.Decimal)
                 {
                     if (StringExtensions.IsDouble(ivp.value.ToString()) &&
                         (v != null && Convert.ToDouble(v) != Convert.ToDouble(ivp.value) || v == null && ivp.value != null))
@@ -126,7 +126,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.IntRange)
+                else if (ivp.ptyeId == ConstValue.PatternType.IntRange)
                 {
                     if (StringExtensions.IsDateTIme(StringExtensions.UnProtectSpecChar(ivp.value.ToString())) &&
                         (v != null && Convert.ToDateTime(v) != Convert.ToDateTime(StringExtensions.UnProtectSpecChar(ivp.value.ToString())) ||
@@ -135,8 +135,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.MultiSelectWord ||
-                    ivp.ptyeId == (int)ConstValue.PatternType.MultiSelect)
+                else if (ivp.ptyeId == ConstValue.PatternType.MultiSelectWord ||
+                    ivp.ptyeId == ConstValue.PatternType.MultiSelect)
                 {
                     // An organisation id of 0 over an empty stored value means nothing was chosen
                     // and is skipped.
@@ -146,7 +146,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         listIVP.Add(ivp);
                     }
                 }
-                else if (ivp.ptyeId == (int)ConstValue.PatternType.JoinMulti)
+                else if (ivp.ptyeId == ConstValue.PatternType.JoinMulti)
                 {
                     if (StringExtensions.IsInt(ivp.value.ToString()) || string.IsNullOrWhiteSpace(ivp.value.ToString()))
                     {
@@ -172,7 +172,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 {
                     ItemValuePair ivp = new ItemValuePair();
                     ivp.patternId = kv.Key;
-                    ivp.ptyeId = (int)ConstValue.PatternType.Picture;
+                    ivp.ptyeId = ConstValue.PatternType.Picture;
                     ivp.value = kv.Value.ID;
                     listIVP.Add(ivp);
                 }
@@ -191,7 +191,7 @@ namespace CyvaVel.WcfClient.ClientCore
                     itemJoinMultiDTO.baseId = itemId;
 
                     ItemValuePair ivp = new ItemValuePair();
-                    ivp.ptyeId = (int)ConstValue.PatternType.MultiUser;
+                    ivp.ptyeId = ConstValue.PatternType.MultiUser;
                     ivp.value = itemJoinMultiDTO;
                     listIVP.Add(ivp);
                 }
@@ -235,12 +235,12 @@ namespace CyvaVel.WcfClient.ClientCore
                 {
                     foreach (var vs in fss.list)
                     {
-                        if (vs.ptyeId == (int)ConstValue.PatternType.MultiUser)
+                        if (vs.ptyeId == ConstValue.PatternType.MultiUser)
                         {
                             string vs1 = vs.value.ToString();
                             vs.value = JsonConvert.DeserializeObject<CooItemJoinMultiDTO>(vs1);
                         }
-                        if (vs.ptyeId == (int)ConstValue.PatternType.Tag)
+                        if (vs.ptyeId == ConstValue.PatternType.Tag)
                         {
                             string vs1 = vs.value.ToString();
                             vs.value = JsonConvert.DeserializeObject<CooTagNormalDTO>(vs1);

@@ -50,7 +50,7 @@ namespace CyvaVel.WcfClient.ClientCore
         //s中每个checkbox格式为 checkbox_itemId
        public void GetCheckList(string s)
        {
-           var filedList =  mExternalWPF.subpats.Where(x => x.pTypeId == (int)ConstValue.PatternType.Index).ToList();
+           var filedList =  mExternalWPF.subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
            Type type;
            // The type name is built from the pattern count plus 3, so the set of columns decides
            // which class is loaded. Passing true makes a missing type throw here instead of

@@ -346,9 +346,9 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.MultiStatus:
-                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiStatus:
+                    case ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
 
@@ -361,8 +361,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add(s.eName, p2);
                         break;
-                    case (int)ConstValue.PatternType.MultiUser:
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.MultiUser:
+                    case ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
 
@@ -426,9 +426,9 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.MultiStatus:
-                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiStatus:
+                    case ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
 
@@ -441,8 +441,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add(s.eName, p2);
                         break;
-                    case (int)ConstValue.PatternType.MultiUser:
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.MultiUser:
+                    case ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
 
@@ -507,9 +507,9 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.MultiSelect:
-                    case (int)ConstValue.PatternType.MultiStatus:
-                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiStatus:
+                    case ConstValue.PatternType.MultiSelectWord:
                         //取限制了狀態的ParrentId分類列表
                         var status = CacheDataService.listStatus(cateId);
 
@@ -522,8 +522,8 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         source.Add("__c" + s.ID, p2);
                         break;
-                    case (int)ConstValue.PatternType.MultiUser:
-                    case (int)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.MultiUser:
+                    case ConstValue.PatternType.NamePlus:
                         var statusList_a = statusList;
                         var statusList_a2 = statusList_a.Where(x => x.patternId == s.ID).ToList();
 
@@ -595,7 +595,7 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 switch (s.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelect:
                         //取限制了狀態的ParrentId分類列表
                         var statusList = CacheDataService.listStatus(cateId);
 
@@ -689,8 +689,8 @@ namespace CyvaVel.WcfClient.ClientCore
             var dd = Activator.CreateInstance(t);
             var numslist = new List<int>();
             #region 文本类型允许为空
-            numslist.Add((int)ConstValue.PatternType.SmallText);
-            numslist.Add((int)ConstValue.PatternType.HTML);
+            numslist.Add(ConstValue.PatternType.SmallText);
+            numslist.Add(ConstValue.PatternType.HTML);
             #endregion
             foreach (var p in pats)
             {
@@ -706,36 +706,36 @@ namespace CyvaVel.WcfClient.ClientCore
                 }
                 switch (p.pTypeId)
                 {
-                    case (int)ConstValue.PatternType.CheckBox:
+                    case ConstValue.PatternType.CheckBox:
                         var Checkv = (v.ToLower() == "true") ? true : false;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Checkv, null);
                         break;
-                    case (int)ConstValue.PatternType.MultiSelect:
+                    case ConstValue.PatternType.MultiSelect:
                         int Intv = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv, null);
                         break;
-                    case (int)ConstValue.PatternType.Date:
+                    case ConstValue.PatternType.Date:
                         DateTime? Datev = null;
                         if (v.IsDateTIme()) Datev = Convert.ToDateTime(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Datev, null);
                         break;
-                    case (int)ConstValue.PatternType.Number:
+                    case ConstValue.PatternType.Number:
 
                         int? IntegerN = null;
                         if (v.IsInt()) IntegerN = Convert.ToInt32(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, IntegerN, null);
                         break;
-                    case (int)ConstValue.PatternType.Decimal:
+                    case ConstValue.PatternType.Decimal:
                         double? Numericv = null;
                         if (v.IsDouble()) Numericv = Convert.ToDouble(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Numericv, null);
                         break;
-                    case (int)ConstValue.PatternType.SmallText:
+                    case ConstValue.PatternType.SmallText:
                         v = v.JsonQuote();
                         if (v == "null") v = string.Empty;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, v, null);
                         break;
-                    case (int)ConstValue.PatternType.HTML:
+                    case ConstValue.PatternType.HTML:
                         v = TidyRepair(v.JsonQuote()); //v = v.JsonQuote();   这里不是去讲字符串转义，而是把json串里面的引号转义成\" //感觉向数据库里存储之前应该讲json串转义，不然会影响express工具的解析，所以这里要反转义
                         //去除空格换行,空白内容
                         v = v.Trim();
@@ -743,30 +743,30 @@ namespace CyvaVel.WcfClient.ClientCore
                             v = string.Empty;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, v, null);
                         break;
-                    case (int)ConstValue.PatternType.Attachments:
+                    case ConstValue.PatternType.Attachments:
                         var alist = new List<AttachmentDTO>();
                         if (v.ToLower() != "null")
                             alist = JsonConvert.DeserializeObject<List<AttachmentDTO>>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, alist, null);
                         break;
-                    case (int)ConstValue.PatternType.Picture:
+                    case ConstValue.PatternType.Picture:
                         var a2 = new AttachmentDTO();
 
                         if (v.ToLower() != "null")
                             a2 = JsonConvert.DeserializeObject<AttachmentDTO>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, a2, null);
                         break;
-                    case (int)ConstValue.PatternType.NamePlus://2014-07
+                    case ConstValue.PatternType.NamePlus://2014-07
                         var u = new cUser();
                         if (v.ToLower() != "null")
                             u = JsonConvert.DeserializeObject<cUser>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, u, null);
                         break;
-                    case (int)ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiSelectWord:
                         int Intv2 = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv2, null);
                         break;
-                    case (int)ConstValue.PatternType.Inherit:
+                    case ConstValue.PatternType.Inherit:
                         var temp = new KeyValuePair<string, CooItemJoinDTO>();
                         if (v.ToLower() != "null")
                         {
@@ -774,21 +774,21 @@ namespace CyvaVel.WcfClient.ClientCore
                         }
                         dd.GetType().GetProperty("v" + i).SetValue(dd, temp, null);
                         break;
-                    case (int)ConstValue.PatternType.LastModifier:
+                    case ConstValue.PatternType.LastModifier:
                         var temp2 = JsonConvert.DeserializeObject<cUser>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, temp2, null);
                         break;
-                    case (int)ConstValue.PatternType.JoinMulti:
+                    case ConstValue.PatternType.JoinMulti:
                         int Intv3 = v.IsInt() ? Convert.ToInt32(v) : 0;
                         dd.GetType().GetProperty("v" + i).SetValue(dd, Intv3, null);
                         break;
-                    case (int)ConstValue.PatternType.Tag:
+                    case ConstValue.PatternType.Tag:
                         var tagList = new List<CooTagNormalDTO>();
                         if (v.ToLower() != "null")
                             tagList = JsonConvert.DeserializeObject<List<CooTagNormalDTO>>(v);
                         dd.GetType().GetProperty("v" + i).SetValue(dd, tagList, null);
                         break;
-                    case (int)ConstValue.PatternType.Index:
+                    case ConstValue.PatternType.Index:
                         int? weimaId = null;
                         if (v.ToLower() != "null")
                             weimaId = Convert.ToInt32(v);

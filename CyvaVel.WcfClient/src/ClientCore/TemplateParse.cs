@@ -121,7 +121,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                     switch (a.Value.pTypeId)
                     {
-                        case (int)ConstValue.PatternType.Tag:
+                        case ConstValue.PatternType.Tag:
                             // Only the first parameter with this name is used; later duplicates
                             // are ignored.
                             var kvs17 = (from x in parameters
@@ -143,13 +143,13 @@ namespace CyvaVel.WcfClient.ClientCore
                                     s.val1 = taggg[0].ID;
                                     s.val2 = kvs17[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)ConstValue.SearchOperation.Equal;
+                                    s.operation = ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
                             }
                             break;// 简单标签列表
-                        case (int)ConstValue.PatternType.CheckBox:
+                        case ConstValue.PatternType.CheckBox:
                             var kvs1 = (from x in parameters
                                         where x.Key.ToLower() == (from b in patterns
                                                                   where b.ID == a.Value.ID
@@ -166,15 +166,15 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = true.ToString();
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)ConstValue.SearchOperation.Equal;
+                                    s.operation = ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
 
                                 }
                             }
                             break;//逻辑值true false 
-                        case (int)ConstValue.PatternType.Date:
-                        case (int)ConstValue.PatternType.DateTime:
+                        case ConstValue.PatternType.Date:
+                        case ConstValue.PatternType.DateTime:
                             var kvs5 = (from x in parameters
                                         where x.Key.ToLower() == (from b in patterns
                                                                   where b.ID == a.Value.ID
@@ -188,16 +188,16 @@ namespace CyvaVel.WcfClient.ClientCore
                                     s.val1 = kvs5[0].Value;
                                     s.patternId = a.Value.ID;
                                     // A single date value means "later than", not an exact match.
-                                    s.operation = (int)ConstValue.SearchOperation.Greater;
+                                    s.operation = ConstValue.SearchOperation.Greater;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
                             }
 
                             break;//日期 或者日期时间
-                        case (int)ConstValue.PatternType.Decimal:
-                        case (int)ConstValue.PatternType.Number:
-                        case (int)ConstValue.PatternType.Byte:
+                        case ConstValue.PatternType.Decimal:
+                        case ConstValue.PatternType.Number:
+                        case ConstValue.PatternType.Byte:
                             // Numeric fields read their lower bound from "<eName>1" and their
                             // upper bound from "<eName>2". For example "age1=3&age2=9" gives age
                             // >= 3 and age <= 9. Each bound is optional and becomes its own
@@ -219,7 +219,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = kvsfrom[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)ConstValue.SearchOperation.GreaterEqual;
+                                    s.operation = ConstValue.SearchOperation.GreaterEqual;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
@@ -232,15 +232,15 @@ namespace CyvaVel.WcfClient.ClientCore
                                     SearchCondition sTo = new SearchCondition();
                                     sTo.val1 = kvsto[0].Value;
                                     sTo.patternId = a.Value.ID;
-                                    sTo.operation = (int)ConstValue.SearchOperation.LessEqual;
+                                    sTo.operation = ConstValue.SearchOperation.LessEqual;
                                     sTo.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(sTo);
                                 }
                             }
                             break;//数字
 
-                        case (int)ConstValue.PatternType.JoinMulti:
-                        case (int)ConstValue.PatternType.SmallText:
+                        case ConstValue.PatternType.JoinMulti:
+                        case ConstValue.PatternType.SmallText:
                             var kvs6 = (from x in parameters
                                         where x.Key.ToLower() == (from b in patterns
                                                                   where b.ID == a.Value.ID
@@ -256,7 +256,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     {
                                         s.val1 = kvs6[0].Value;
                                         s.patternId = a.Value.ID;
-                                        s.operation = (int)ConstValue.SearchOperation.Equal;
+                                        s.operation = ConstValue.SearchOperation.Equal;
                                         s.pTypeId = (int)a.Value.pTypeId;
                                         sc.Add(s);
                                     }
@@ -264,7 +264,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;//id list \ 字符串
 
-                        case (int)ConstValue.PatternType.Guid:
+                        case ConstValue.PatternType.Guid:
                             var kvs12 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -274,14 +274,14 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = kvs12[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)ConstValue.SearchOperation.Equal;
+                                    s.operation = ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     sc.Add(s);
                                 }
                             }
                             break;//guid
 
-                        case (int)ConstValue.PatternType.Operation:
+                        case ConstValue.PatternType.Operation:
                             var kvs16 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -291,7 +291,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 {
                                     s.val1 = kvs16[0].Value;
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)ConstValue.SearchOperation.Like;
+                                    s.operation = ConstValue.SearchOperation.Like;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     //操作方式由参数指定
                                     var kvsOp = (from x in parameters
@@ -310,7 +310,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;
 
-                        case (int)ConstValue.PatternType.IntRange:
+                        case ConstValue.PatternType.IntRange:
                             var kvs18 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -322,7 +322,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 if (kvs18[0].Value.ToLower() == "true")
                                 {
                                     s.patternId = a.Value.ID;
-                                    s.operation = (int)ConstValue.SearchOperation.Equal;
+                                    s.operation = ConstValue.SearchOperation.Equal;
                                     s.pTypeId = (int)a.Value.pTypeId;
                                     // The bounds are looked up under the lower-cased eName plus
                                     // "1" or "2", compared against the raw key. A key written with
@@ -346,8 +346,8 @@ namespace CyvaVel.WcfClient.ClientCore
                             }
                             break;//数字区间
 
-                        case (int)ConstValue.PatternType.Join:
-                        case (int)ConstValue.PatternType.RelatedPage:
+                        case ConstValue.PatternType.Join:
+                        case ConstValue.PatternType.RelatedPage:
                             var kvs19 = (from x in parameters
                                          where x.Key.ToLower() == a.Value.eName.ToLower()
                                          select x).ToList();
@@ -359,7 +359,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                     {
                                         s.val1 = kvs19[0].Value;
                                         s.patternId = a.Value.ID;
-                                        s.operation = (int)ConstValue.SearchOperation.Equal;
+                                        s.operation = ConstValue.SearchOperation.Equal;
                                         s.pTypeId = (int)a.Value.pTypeId;
                                         sc.Add(s);
                                     }
@@ -417,9 +417,9 @@ namespace CyvaVel.WcfClient.ClientCore
 
         private static bool isNumericPattern(CooItemPatternDTO p)
         {
-            return p.pTypeId == (int)ConstValue.PatternType.Decimal
-                || p.pTypeId == (int)ConstValue.PatternType.Number
-                || p.pTypeId == (int)ConstValue.PatternType.Byte;
+            return p.pTypeId == ConstValue.PatternType.Decimal
+                || p.pTypeId == ConstValue.PatternType.Number
+                || p.pTypeId == ConstValue.PatternType.Byte;
         }
     }
 }
