@@ -10,6 +10,7 @@ using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using MahApps.Metro.Controls;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -84,8 +85,8 @@ namespace CyvaVel.WcfClient
             string json = string.Empty;
             switch ((int)p.pageType)
             {
-                case 99:
-                case 15:
+                case ConstValue.PageType.ComboCreate:
+                case ConstValue.PageType.Create:
                 case 19:
                     return new CreateContext
                     {
@@ -100,7 +101,7 @@ namespace CyvaVel.WcfClient
                         rid = rid
                     };
                 case 100:
-                case 2:
+                case ConstValue.PageType.Edit:
                     if (rid > 0)
                     {
                         json = cisf.Instance.DetailCooItem(rid, p.ID, out joins, out actions) ?? json;
@@ -114,7 +115,7 @@ namespace CyvaVel.WcfClient
                     ec.indexId = rid;
                     ec.listViewJoins = CacheDataService.listViewJoins();
                     return ec;
-                case 14:
+                case ConstValue.PageType.List:
                 case 20:
                     // The child page's rows are the record's actions[page ID] from DetailCooItem of
                     // this combined page, each read with the child page's fields, as PopWindow and
@@ -134,8 +135,8 @@ namespace CyvaVel.WcfClient
                         source = rows.source,
                         statisticStr = string.Empty
                     };
-                case 101:
-                case 8:
+                case ConstValue.PageType.ComboView:
+                case ConstValue.PageType.Display:
                     if (rid > 0)
                     {
                         json = cisf.Instance.DetailCooItem(rid, p.ID, out joins, out actions) ?? json;

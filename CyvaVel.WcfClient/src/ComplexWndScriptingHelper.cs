@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using CyvaVel.Core;
 using CyvaVel.WcfClient.ClientCore;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -198,7 +199,7 @@ namespace CyvaVel.WcfClient
                             var itemValue = new ItemValuePair();
                             // Type 14 marks a join value; the same number is matched again after
                             // the script runs.
-                            itemValue.ptyeId = 14;
+                            itemValue.ptyeId = ConstValue.PatternType.Join;
                             itemValue.value = joinDTO;
                             updTmp.list.Add(itemValue);
                         }
@@ -235,7 +236,7 @@ namespace CyvaVel.WcfClient
 
             //instance pages
             var formPages = viewjoins.SelectMany(c => subpages, (c, d) => new { c, d }).Where(a => a.c.categoryId == cateId && a.c.joinCategoryId == a.d.categoryId
-            && (a.d.pageType == 2 || a.d.pageType == 15)).Select(a => a.d).ToList();
+            && (a.d.pageType == ConstValue.PageType.Edit || a.d.pageType == ConstValue.PageType.Create)).Select(a => a.d).ToList();
 
             // Related sub-pages use the join's relation kind (2 or 4) instead of the page type and
             // come from relatedSTR, where every list under the page key becomes its own record.
@@ -332,12 +333,12 @@ namespace CyvaVel.WcfClient
                             updTmp = JsonConvert.DeserializeObject<ListItemValuePair>(jremote);
                             foreach (var item in updTmp.list)
                             {
-                                if (item.ptyeId == 14)
+                                if (item.ptyeId == ConstValue.PatternType.Join)
                                 {
                                     var stritem = item.value.ToString();
                                     item.value = JsonConvert.DeserializeObject<CooItemJoinMultiDTO>(stritem);
                                 }
-                                if (item.ptyeId == 17)
+                                if (item.ptyeId == ConstValue.PatternType.Tag)
                                 {
                                     var stritem = item.value.ToString();
                                     item.value = JsonConvert.DeserializeObject<CooTagNormalDTO>(stritem);
@@ -347,12 +348,12 @@ namespace CyvaVel.WcfClient
                             {
                                 foreach (var item in itemex.list)
                                 {
-                                    if (item.ptyeId == 14)
+                                    if (item.ptyeId == ConstValue.PatternType.Join)
                                     {
                                         var stritem = item.value.ToString();
                                         item.value = JsonConvert.DeserializeObject<CooItemJoinMultiDTO>(stritem);
                                     }
-                                    if (item.ptyeId == 17)
+                                    if (item.ptyeId == ConstValue.PatternType.Tag)
                                     {
                                         var stritem = item.value.ToString();
                                         item.value = JsonConvert.DeserializeObject<CooTagNormalDTO>(stritem);
@@ -399,7 +400,7 @@ namespace CyvaVel.WcfClient
             var patterns = CacheDataService.listPatternDTOs(icateId);
             // Pattern type 16 only: clearing the value removes the first stored join for that
             // category from listJoins. The method returns true in every case that reaches here.
-            var categoryPattern = patterns.Where(x => x.pTypeId == 16).ToList();
+            var categoryPattern = patterns.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
             if (categoryPattern.Count > 0)
             {
                 var pjoin = listJoins.Where(x => x.joinCategoryId == icateId).ToList();

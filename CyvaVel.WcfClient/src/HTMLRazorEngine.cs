@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -66,7 +67,7 @@ namespace CyvaVel.WcfClient
                 widgetType = CacheDataService.checkColumnAuth(item.ID, o, cateId, subpats);
                 if (widgetType != 0)
                 {
-                    if (item.pTypeId == 4) 
+                    if (item.pTypeId == ConstValue.PatternType.Decimal) 
                     {
                         pName = "@a.v" + dict[item.ID];
                         string content = string.Empty;

@@ -47,7 +47,7 @@ namespace CyvaVel.WcfClient {
             // Status setting is offered only when the category has a pattern of type 13, and every
             // status item carries the first such pattern, so a second type-13 pattern is never
             // used here.
-            var _patterns = _cooItemPatternDTOs.Where(x => x.pTypeId == 13).ToList();
+            var _patterns = _cooItemPatternDTOs.Where(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord).ToList();
             if (_patterns.Count > 0) {
                 var muStatus = new MenuItem();
                 muStatus.Header = "设置选中行状态(_S)";
@@ -148,7 +148,7 @@ namespace CyvaVel.WcfClient {
                             switch (patterns[0].pTypeId) {
                                     // Pattern type 2 lists each status of that pattern as a
                                     // choice, with its numeric status ID in the tag.
-                                    case 2: //文字选择
+                                    case ConstValue.PatternType.MultiSelect: //文字选择
                                         foreach (var sItem in status) {
                                             var _sTextMenu = new MenuItem();
                                             _sTextMenu.Header = sItem.statusName;
@@ -162,7 +162,7 @@ namespace CyvaVel.WcfClient {
                                     // user matching several statuses appears once per match, and
                                     // here stausId holds the user id as a string, not a status ID.
                                     // Any other pattern type adds no choices.
-                                    case 12://用户
+                                    case ConstValue.PatternType.NamePlus://用户
                                         var listcUsr = CacheDataService.listCusers();
                                         var operUsers =
                                     (from c in status
@@ -192,7 +192,7 @@ namespace CyvaVel.WcfClient {
 
             // The workflow log is shown only when the category has a workflow pattern (type 13),
             // the same test that gates status setting.
-            if (_cooItemPatternDTOs.Any(x => x.pTypeId == 13))
+            if (_cooItemPatternDTOs.Any(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord))
             {
                 var _sPageLog2 = new MenuItem();
                 _sPageLog2.Header = "工作流日志";

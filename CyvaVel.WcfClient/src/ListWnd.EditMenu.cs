@@ -19,6 +19,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Data;
 using System.Runtime.InteropServices;
+using CyvaVel.WcfCommon.Entities;
 namespace CyvaVel.WcfClient
 {
   /// <summary>
@@ -79,7 +80,7 @@ namespace CyvaVel.WcfClient
       // k ends at subpats.Count when no pattern has type 16.
       int k = 0;
       while (k < subpats.Count) {
-        if (subpats[k].pTypeId == 16 && subpats[k].pTypeId != null) {
+        if (subpats[k].pTypeId == ConstValue.PatternType.Index && subpats[k].pTypeId != null) {
           break;
         }
         k++;
@@ -88,7 +89,7 @@ namespace CyvaVel.WcfClient
       // "v" + wk is named from it.
       int wk = 0;
       while (wk < subpats.Count) {
-        if (subpats[wk].pTypeId == 13 && subpats[wk].pTypeId != null) {
+        if (subpats[wk].pTypeId == ConstValue.PatternType.MultiSelectWord && subpats[wk].pTypeId != null) {
           break;
         }
         wk++;
@@ -125,10 +126,10 @@ namespace CyvaVel.WcfClient
         myvalue.list = vl;
         List<CooPageEventDTO> cooPageEvents = CacheDataService.listCooPageEvenDTOs();
         List<CooPageDTO>  cooPages = CacheDataService.listCooPageDTOs(this.cateId);
-        var page = cooPages.Find(x=>x.pageType ==9 && x.pageType!=null);
+        var page = cooPages.Find(x=>x.pageType ==ConstValue.PageType.Workflow && x.pageType!=null);
         // Pairs every page event with every page of this category and keeps the events that belong
         // to a type-9 page; only the first such event is used as the hook.
-        var codUpdates = cooPageEvents.SelectMany(x => cooPages, (c, d) => new { c, d }).Where(a =>a.c.pageId == a.d.ID && a.d.pageType==9 && a.d.pageType!=null).Select(a => a.c).ToList();     
+        var codUpdates = cooPageEvents.SelectMany(x => cooPages, (c, d) => new { c, d }).Where(a =>a.c.pageId == a.d.ID && a.d.pageType==ConstValue.PageType.Workflow && a.d.pageType!=null).Select(a => a.c).ToList();     
         if (codUpdates.Count>0){
         // The record is sent through the script as JSON and read back, so the hook can change any
         // field before saving.

@@ -13,6 +13,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using System.Windows.Interop;
 using Newtonsoft.Json.Linq;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -174,7 +175,7 @@ namespace CyvaVel.WcfClient
 			if (cateId > 0 && Context.C.Count > 0)
 			{
 				// Throws if no subpattern has pTypeId 16.
-				CooItemPatternDTO itemPat = subpats.Where(x => x.pTypeId == 16).ToList()[0];
+				CooItemPatternDTO itemPat = subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList()[0];
 				List<int> ids = GetCheckboxList();
 				var idStrs = ids.Select(b=>b.ToString()).ToList();
 				QuickEditWindow iwin = new QuickEditWindow(cateId, flowId, idStrs);

@@ -21,6 +21,7 @@ using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -109,7 +110,7 @@ namespace CyvaVel.WcfClient
             var pageeles1 =
               from x in CacheDataService.listCooPageDTOs()
               from c in CacheDataService.listCooPageElementDTOs()
-              where x.parentId == pageId && x.pageType == 11
+              where x.parentId == pageId && x.pageType == ConstValue.PageType.CommonRequire
               select new
               {
                   C1 = x,
@@ -139,7 +140,7 @@ namespace CyvaVel.WcfClient
                     SearchCondition sc = new SearchCondition();
                     switch (inp.d.pTypeId)
                     {
-                        case 17:
+                        case ConstValue.PatternType.Tag:
                             var v17 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             if (v17.Count <= 0)
                             {
@@ -161,7 +162,7 @@ namespace CyvaVel.WcfClient
                             sc.pTypeId = inp.d.pTypeId.Value;
                             listsc.Add(sc);
                             break;
-                        case 21:
+                        case ConstValue.PatternType.PublicPermission:
                             var v21 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             // Only an explicit "true" (any case) adds the condition; any other
                             // value, including "false", means no filter.
@@ -174,7 +175,7 @@ namespace CyvaVel.WcfClient
                                 listsc.Add(sc);
                             }
                             break;
-                        case 1:
+                        case ConstValue.PatternType.CheckBox:
                             var v01 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             if ((v01.Count > 0) && (v01[0]._Value.ToLower() == "true"))
                             {
@@ -185,8 +186,8 @@ namespace CyvaVel.WcfClient
                                 listsc.Add(sc);
                             }
                             break;
-                        case 5:
-                        case 7:
+                        case ConstValue.PatternType.SmallText:
+                        case ConstValue.PatternType.HTML:
                             var v15 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             // Blank text adds no condition; non-blank text becomes an operation 6
                             // condition on the raw value.
@@ -200,9 +201,9 @@ namespace CyvaVel.WcfClient
                             sc.pTypeId = inp.d.pTypeId.Value;
                             listsc.Add(sc);
                             break;
-                        case 3:
-                        case 4:
-                        case 6:
+                        case ConstValue.PatternType.Number:
+                        case ConstValue.PatternType.Decimal:
+                        case ConstValue.PatternType.Date:
                             // Range types read two keys, the pattern ID with "f" and with "t";
                             // either bound may be given alone, and each becomes its own condition
                             // (operation 7 for the lower, 8 for the upper).
@@ -228,8 +229,8 @@ namespace CyvaVel.WcfClient
                                 listsc.Add(sc);
                             }
                             break;
-                        case 2:
-                        case 13:
+                        case ConstValue.PatternType.MultiSelect:
+                        case ConstValue.PatternType.MultiSelectWord:
                             var v24 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             // Empty and "0" both mean no selection for these types.
                             if ((v24.Count > 0) && !String.IsNullOrWhiteSpace(v24[0]._Value) && (v24[0]._Value != "0"))
@@ -241,7 +242,7 @@ namespace CyvaVel.WcfClient
                                 listsc.Add(sc);
                             }
                             break;
-                        case 12:
+                        case ConstValue.PatternType.NamePlus:
                             var v28 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             if ((v28.Count > 0) && !String.IsNullOrWhiteSpace(v28[0]._Value))
                             {
@@ -256,7 +257,7 @@ namespace CyvaVel.WcfClient
                                 }
                             }
                             break;
-                        case 16:
+                        case ConstValue.PatternType.Index:
                             var v16 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             if ((v16.Count > 0) && !String.IsNullOrWhiteSpace(v16[0]._Value))
                             {
@@ -275,7 +276,7 @@ namespace CyvaVel.WcfClient
                                 listsc.Add(sc);
                             }
                             break;
-                        case 18:
+                        case ConstValue.PatternType.Inherit:
                             var v18 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             if ((v18.Count > 0) && (v18[0]._Value.ToLower() == "true"))
                             {
@@ -302,8 +303,8 @@ namespace CyvaVel.WcfClient
                                 listsc.Add(sc);
                             }
                             break;
-                        case 19:
-                        case 20:
+                        case ConstValue.PatternType.MultiUser:
+                        case ConstValue.PatternType.MultiStatus:
                             var v19 = searchPair.Where(x => x._Key == inp.d.ID.ToString()).ToList();
                             // These types treat "0" and the all-zero GUID as no selection.
                             if ((v19.Count > 0) && !String.IsNullOrWhiteSpace(v19[0]._Value) && (v19[0]._Value != "0"))
@@ -367,7 +368,7 @@ namespace CyvaVel.WcfClient
             {
                 SearchCondition sc = new SearchCondition();
                 // This condition has no pattern ID; it is keyed only by type 15 with the value 0.
-                sc.pTypeId = 15;
+                sc.pTypeId = ConstValue.PatternType.SystemStatus;
                 sc.operation = 1;
                 sc.val1 = (Object)0;
                 listsc.Add(sc);

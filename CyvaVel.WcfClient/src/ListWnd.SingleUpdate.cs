@@ -12,6 +12,7 @@ using System.Windows.Threading;
 using CyvaVel.WcfClient.ClientCore;
 using System.Windows.Controls;
 using Newtonsoft.Json;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -72,7 +73,7 @@ namespace CyvaVel.WcfClient
                 cisf.Instance.UpdateCooItem(dpavp, pid);
 
                 //grid更新
-                var selectPatt = subpats.Where(x => x.pTypeId == 16).ToList();
+                var selectPatt = subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
 
                 // Finds the grid row whose "v"+column holds this item id, using the column mapped
                 // from the first subpattern with pTypeId 16; throws if no such subpattern exists
@@ -82,7 +83,7 @@ namespace CyvaVel.WcfClient
                 if(o.Count > 0){
                     // Type 12 values hold a user id, so the cell gets a cUser with a looked-up
                     // name instead of the raw value; a null value becomes Guid.Empty.
-                    if (itemvaluepair.ptyeId != 12)
+                    if (itemvaluepair.ptyeId != ConstValue.PatternType.NamePlus)
                     {
                         ((dynamic)o[0]).GetType().GetProperty("v" + patternMapping[itemvaluepair.patternId]).SetValue(o[0], itemvaluepair.value, null);
                     }

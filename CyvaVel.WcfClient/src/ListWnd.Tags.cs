@@ -30,7 +30,7 @@ namespace CyvaVel.WcfClient
                 return;
             }
 
-            CooItemPatternDTO tp = subpats.Find(x => x.pTypeId == 17);
+            CooItemPatternDTO tp = subpats.Find(x => x.pTypeId == ConstValue.PatternType.Tag);
             // A column permission level below 2 ends the call without saving.
             if (CacheDataService.checkColumnAuth(tp.ID, cateId) < 2)
             {
@@ -49,8 +49,8 @@ namespace CyvaVel.WcfClient
             pair.itemId = itemId;
 
 
-            CooItemPatternDTO pat = subpats.Where(x => x.pTypeId == 17).ToList()[0];
-            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == 16).ToList()[0];
+            CooItemPatternDTO pat = subpats.Where(x => x.pTypeId == ConstValue.PatternType.Tag).ToList()[0];
+            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList()[0];
 
             // The runtime row type is picked by column count: with 5 patterns it loads
             // StupidDynamic_8 from CyvaVel.Core, and throws if that type is absent.

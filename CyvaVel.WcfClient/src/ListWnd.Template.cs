@@ -22,6 +22,7 @@ using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.Core;
 using Newtonsoft.Json;
 using MahApps.Metro.Controls;
+using CyvaVel.WcfCommon.Entities;
 
 
 
@@ -83,7 +84,7 @@ namespace CyvaVel.WcfClient
                 }
                 // Empty Date and DateTime conditions must be removed before display, or they would
                 // act as filters with no value. A sort-only condition has no val1 and stays.
-                this.listSearchConditions.RemoveAll(x => x.val1 != null && x.val1.ToString() == string.Empty && (x.pTypeId == 5 || x.pTypeId == 7));//Date与DateTime类型条件为空时，jsonSearchCondition.val1==new Hashtable(),故删掉
+                this.listSearchConditions.RemoveAll(x => x.val1 != null && x.val1.ToString() == string.Empty && (x.pTypeId == ConstValue.PatternType.SmallText || x.pTypeId == ConstValue.PatternType.HTML));//Date与DateTime类型条件为空时，jsonSearchCondition.val1==new Hashtable(),故删掉
             }
 
             ListWndScriptingHelper listWndScriptingHelper = new ListWndScriptingHelper(this);
@@ -130,14 +131,14 @@ namespace CyvaVel.WcfClient
             // related, ordered by ID. patternMapping below maps each pattern ID to its index in
             // this list.
             this.subpats = itemPatterns.SelectMany(c => elements, (c, d) => new { c = c, d = d }).Where
-                (a => (a.c.ID == a.d.patternId)&&(a.d.pageId == typePages[14].ID) && (a.d.isRelated.HasValue ? (!a.d.isRelated.Value) : true)).
+                (a => (a.c.ID == a.d.patternId)&&(a.d.pageId == typePages[ConstValue.PageType.List].ID) && (a.d.isRelated.HasValue ? (!a.d.isRelated.Value) : true)).
                 Select(a => a.c).OrderBy(x => x.ID).ToList();
             this.relatedPatterns = new Dictionary<int, List<CooItemPatternDTO>>();
             List<CooItemPatternDTO> items = itemPatterns.SelectMany(c => elements, (c, d) => new { c = c, d = d }).
-                Where(a => ((a.c.ID == a.d.patternId)&&(a.d.pageId == typePages[14].ID) && (a.d.isRelated == true))).Select(a => a.c).ToList();
+                Where(a => ((a.c.ID == a.d.patternId)&&(a.d.pageId == typePages[ConstValue.PageType.List].ID) && (a.d.isRelated == true))).Select(a => a.c).ToList();
 
             List<int> cateIds = items.Select(x => x.categoryId.Value).Distinct().ToList();
-            List<CooPageDTO> relatedPages = allPages.Where(x => x.parentId == typePages[14].ID).ToList();
+            List<CooPageDTO> relatedPages = allPages.Where(x => x.parentId == typePages[ConstValue.PageType.List].ID).ToList();
             foreach (CooPageDTO one in relatedPages)
             {
                 List<CooItemPatternDTO> relatedItems = itemPatterns.SelectMany(c => elements, (c, d) => new { c = c, d = d }).

@@ -31,7 +31,7 @@ namespace CyvaVel.WcfClient {
         public void SearchDfn(string searchStr) {
             // Joins child pages of type 14 under pageId with their event records. Only the first
             // record's eventSource is used. With no record the method returns and no search runs.
-            var listSEP = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == 14).SelectMany(
+            var listSEP = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.List).SelectMany(
                                             c => { return CacheDataService.listCooPageEvenDTOs(); },
                                             (c, d) => new { c, d }
                                         ).Where(a => a.c.ID == a.d.pageId).Select(a => a.d).ToList();
@@ -74,7 +74,7 @@ namespace CyvaVel.WcfClient {
                 SearchCondition sc = new SearchCondition();
 
                 switch (s.cip.pTypeId) {
-                    case (short)ConstValue.PatternType.Tag:
+                    case ConstValue.PatternType.Tag:
                         // The dictPM lookup runs only after the value check passes because of &&.
                         // A findex with no entry in the event source then throws. The same holds
                         // for every case below.
@@ -96,7 +96,7 @@ namespace CyvaVel.WcfClient {
                             }
                         }
                         break;
-                    case (short)ConstValue.PatternType.CheckBox:
+                    case ConstValue.PatternType.CheckBox:
                         // Only "true" or "false" in any letter case is accepted. Any other text
                         // adds no condition.
                         if (Regex.IsMatch(s.sv.val.ToString(), @"^(true|false)$", RegexOptions.IgnoreCase) && s.cip.ID == dictPM[s.sv.findex]) {
@@ -110,8 +110,8 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)ConstValue.PatternType.Date:
-                    case (short)ConstValue.PatternType.DateTime:
+                    case ConstValue.PatternType.Date:
+                    case ConstValue.PatternType.DateTime:
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString()) && s.cip.ID == dictPM[s.sv.findex]) {
                             sc.val1 = s.sv.val;
                             sc.patternId = s.cip.ID;
@@ -122,9 +122,9 @@ namespace CyvaVel.WcfClient {
                             listSConditions.Add(sc);
                         }
                         break;
-                    case (short)ConstValue.PatternType.Number:
-                    case (short)ConstValue.PatternType.Decimal:
-                    case (short)ConstValue.PatternType.Real:
+                    case ConstValue.PatternType.Number:
+                    case ConstValue.PatternType.Decimal:
+                    case ConstValue.PatternType.Real:
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString()) && s.cip.ID == dictPM[s.sv.findex]
                             ) {
                             sc.val1 = s.sv.val;
@@ -137,8 +137,8 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)ConstValue.PatternType.MultiSelect://注意枚举的下拉
-                    case (short)ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.MultiSelect://注意枚举的下拉
+                    case ConstValue.PatternType.NamePlus:
                         // "0" counts as no selection here. It matches the "0" value of the
                         // placeholder entries built in logDataPrepare.
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString())
@@ -153,7 +153,7 @@ namespace CyvaVel.WcfClient {
                             listSConditions.Add(sc);
                         }
                         break;
-                    case (short)ConstValue.PatternType.SmallText://string类的相关操作符
+                    case ConstValue.PatternType.SmallText://string类的相关操作符
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString())
                             && s.cip.ID == dictPM[s.sv.findex]
                             ) {
@@ -167,8 +167,8 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)ConstValue.PatternType.Join://根据类别显示相关选项，也需要有有2层的选择结果
-                    case (short)ConstValue.PatternType.RelatedPage://根据页面显示相关选项，也需要有有2层的选择结果
+                    case ConstValue.PatternType.Join://根据类别显示相关选项，也需要有有2层的选择结果
+                    case ConstValue.PatternType.RelatedPage://根据页面显示相关选项，也需要有有2层的选择结果
 
                         // Both Guid.Empty and "0" mean no selection. These are the placeholder
                         // values used for the "请选择" entries.
@@ -187,7 +187,7 @@ namespace CyvaVel.WcfClient {
                         }
                         break;
 
-                    case (short)ConstValue.PatternType.Guid://guid类型string类的相关操作符
+                    case ConstValue.PatternType.Guid://guid类型string类的相关操作符
                         if (!string.IsNullOrWhiteSpace(s.sv.val.ToString())
                             && s.sv.val.ToString() != Guid.Empty.ToString()
                             && s.cip.ID == dictPM[s.sv.findex]

@@ -14,6 +14,7 @@ using System.ComponentModel;
 using System.Threading;
 using System.Windows.Controls.Primitives;
 using System.Linq;
+using CyvaVel.WcfCommon.Entities;
 
 
 namespace CyvaVel.WcfClient
@@ -227,7 +228,7 @@ namespace CyvaVel.WcfClient
             List<SearchCondition> findlist = new List<SearchCondition>();
 
 
-            List<CooItemPatternDTO> cipdList = CacheDataService.listPatternDTOs(cateId).Where(x => x.pTypeId == 16).ToList();
+            List<CooItemPatternDTO> cipdList = CacheDataService.listPatternDTOs(cateId).Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
             Dictionary<string, string> initialList = new Dictionary<string, string>();
             int count = cisf.Instance.ListCount(cateId);
 
@@ -239,19 +240,19 @@ namespace CyvaVel.WcfClient
             }
             // These checks only warn and do not stop the submit. Checked rows beyond the free
             // slots get -1 from make2int.
-            if (patternList.Where(x => (x.pTypeId == 2 || x.pTypeId == 3) && x.isSortStatistic == true).Count() > 10)
+            if (patternList.Where(x => (x.pTypeId == ConstValue.PatternType.MultiSelect || x.pTypeId == ConstValue.PatternType.Number) && x.isSortStatistic == true).Count() > 10)
             {
                 MessageBox.Show("计算统计索引列数超出目前限制。");
             }
-            if (patternList.Where(x => (x.pTypeId == 4) && x.isSortStatistic == true).Count() > 10)
+            if (patternList.Where(x => (x.pTypeId == ConstValue.PatternType.Decimal) && x.isSortStatistic == true).Count() > 10)
             {
                 MessageBox.Show("计算统计索引列数超出目前限制。");
             }
-            if (patternList.Where(x => (x.pTypeId == 6) && x.isSortStatistic == true).Count() > 10)
+            if (patternList.Where(x => (x.pTypeId == ConstValue.PatternType.Date) && x.isSortStatistic == true).Count() > 10)
             {
                 MessageBox.Show("计算统计索引列数超出目前限制。");
             }
-            if (patternList.Where(x => (x.pTypeId == 12) && x.isSortStatistic == true).Count() > 10)
+            if (patternList.Where(x => (x.pTypeId == ConstValue.PatternType.NamePlus) && x.isSortStatistic == true).Count() > 10)
             {
                 MessageBox.Show("计算统计索引列数超出目前限制。");
             }
@@ -260,7 +261,7 @@ namespace CyvaVel.WcfClient
 
             // New rows are those whose ID is not among the loaded ones. Rows with a blank pName
             // and ID-type (16) rows are never inserted.
-            List<CooItemPatternView2> addList = patternList.Where(x => !existIds.Contains(x.ID) && !string.IsNullOrWhiteSpace(x.pName) && x.pTypeId != 16).OrderBy(y => y.eName).ToList();
+            List<CooItemPatternView2> addList = patternList.Where(x => !existIds.Contains(x.ID) && !string.IsNullOrWhiteSpace(x.pName) && x.pTypeId != ConstValue.PatternType.Index).OrderBy(y => y.eName).ToList();
 
             // Original rows that already hold a slot (0 or more) and are still checked in the
             // grid. Their slots are marked as used below so they are not handed out again. A null
@@ -272,22 +273,22 @@ namespace CyvaVel.WcfClient
                 .ToList();
 
             List<int> used23Ints = editList
-                .Where((x => x.pTypeId == 2 || x.pTypeId == 3))
+                .Where((x => x.pTypeId == ConstValue.PatternType.MultiSelect || x.pTypeId == ConstValue.PatternType.Number))
                 .Select(a => a.isSortStatistic.Value)
                 .OrderBy(y => y)
                 .ToList();
             List<int> used4Ints = editList
-                .Where((x => x.pTypeId == 4))
+                .Where((x => x.pTypeId == ConstValue.PatternType.Decimal))
                 .Select(a => a.isSortStatistic.Value)
                 .OrderBy(y => y)
                 .ToList();
             List<int> used6Ints = editList
-                .Where((x => x.pTypeId == 6))
+                .Where((x => x.pTypeId == ConstValue.PatternType.Date))
                 .Select(a => a.isSortStatistic.Value)
                 .OrderBy(y => y)
                 .ToList();
             List<int> used12Ints = editList
-                .Where((x => x.pTypeId == 12))
+                .Where((x => x.pTypeId == ConstValue.PatternType.NamePlus))
                 .Select(a => a.isSortStatistic.Value)
                 .OrderBy(y => y)
                 .ToList();
@@ -321,7 +322,7 @@ namespace CyvaVel.WcfClient
 
             List<CooItemPatternView2> curList = patternList.Where(x => existIds.Contains(x.ID)).ToList();
             List<CooItemPatternView> updataList = new List<CooItemPatternView>();
-            List<int> idlist16 = originalList.Where(x => x.pTypeId == 16).Select(x => x.ID).ToList();
+            List<int> idlist16 = originalList.Where(x => x.pTypeId == ConstValue.PatternType.Index).Select(x => x.ID).ToList();
             foreach (CooItemPatternView2 c in curList)
             {
                 // A row counts as changed when no original row matches it on every field. The

@@ -18,6 +18,7 @@ using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using Newtonsoft.Json;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -326,7 +327,7 @@ namespace CyvaVel.WcfClient
                             foreach (var page2 in list2)
                             {
                                 // 0 = 报表 ,1=克隆，5 =简单窗口,10=高级窗口,13 =统计，15=创建，99=复杂查询 20 事件 30 分组
-                                if (page2.pageType == 10)
+                                if (page2.pageType == ConstValue.PageType.ListWindow)
                                 {
                                     cnt++;
                                     var tvii4 = new TreeViewItem();
@@ -388,7 +389,7 @@ namespace CyvaVel.WcfClient
 
             switch (pageType)
             {
-                case 5: //简单窗口
+                case ConstValue.PageType.QuickCreate: //简单窗口
                     QuickIWindow qw = new QuickIWindow(cateId, pageId);
                     qw.Show();
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -397,7 +398,7 @@ namespace CyvaVel.WcfClient
                     }), System.Windows.Threading.DispatcherPriority.ContextIdle);
                     break;
 
-                case 15:
+                case ConstValue.PageType.Create:
                     CreateWindow cw = new CreateWindow(pageId, cateId, null);
                     cw.Show();
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -406,7 +407,7 @@ namespace CyvaVel.WcfClient
                     }), System.Windows.Threading.DispatcherPriority.ContextIdle);
                     break;
 
-                case 99: //复杂查询
+                case ConstValue.PageType.ComboCreate: //复杂查询
                     ComplexWnd ccw = new ComplexWnd(cateId, pageId, string.Empty, string.Empty);
                     ccw.Show();
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -415,7 +416,7 @@ namespace CyvaVel.WcfClient
                     }), System.Windows.Threading.DispatcherPriority.ContextIdle);
                     break;
 
-                case 16:
+                case ConstValue.PageType.Report:
                     ReportWnd rw2 = new ReportWnd(cateId, new CooViewJoinDTO(), pageId, string.Empty);
                     rw2.Show();
                     this.Dispatcher.BeginInvoke(new Action(() =>
@@ -424,7 +425,7 @@ namespace CyvaVel.WcfClient
                     }), System.Windows.Threading.DispatcherPriority.ContextIdle);
                     break;
 
-                case 10:
+                case ConstValue.PageType.ListWindow:
                     ListWnd rw = new ListWnd(cateId, new CooViewJoinDTO(), pageId, string.Empty, "");
                     rw.Show();
                     this.Dispatcher.BeginInvoke(new Action(() =>

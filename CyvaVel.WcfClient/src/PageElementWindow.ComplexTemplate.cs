@@ -12,6 +12,7 @@ using System.Windows.Documents;
 
 using CyvaVel.WcfClient.ClientCore;
 using MahApps.Metro.Controls;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -183,13 +184,13 @@ namespace CyvaVel.WcfClient
             // and Part2D empty and builds from the child pages alone.
             switch (targetPage[0].pageType)
             {
-                case 99:
+                case ConstValue.PageType.ComboCreate:
                     Part1D = ComplexCreateTemplateSingle(targetPage[0], eles, pats, out Part2D, out jsSelect);
                     break;
                 case 100:
                     Part1D = ComplexEditTemplateSingle(targetPage[0], eles, pats, out Part2D, out jsSelect);
                     break;
-                case 101:
+                case ConstValue.PageType.ComboView:
                     Part1D = ComplexViewTemplateSingle(targetPage[0], eles, pats, out Part2D);
                     break;
                 default:
@@ -227,20 +228,20 @@ namespace CyvaVel.WcfClient
             {
                 switch (childPages[i].pageType)
                 {
-                    case 16:
-                    case 17:
-                    case 18:
+                    case ConstValue.PageType.Report:
+                    case ConstValue.PageType.ReportSearch:
+                    case ConstValue.PageType.ReportGroup:
                         break;
-                    case 8:
+                    case ConstValue.PageType.Display:
                         Part1D = Part1D + ComplexViewTemplateSingle(childPages[i], eles, pats, out part1TEMP);
                         Part2D = Part2D + part1TEMP;
                         break;
-                    case 14:
+                    case ConstValue.PageType.List:
                         Part1D = Part1D + ComplexViewTemplateList(childPages[i], eles, pats, out part1TEMP);
                         Part2D = Part2D + part1TEMP;
 
                         break;
-                    case 2:
+                    case ConstValue.PageType.Edit:
                         Part1D = Part1D + ComplexEditTemplateSingle(childPages[i], eles, pats, out part1TEMP, out part2TEMP);
                         Part2D = Part2D + part1TEMP;
                         // Among child pages, only types 2 and 15 add script to the page's JS file.
@@ -254,7 +255,7 @@ namespace CyvaVel.WcfClient
                         Part1D = Part1D + ComplexEditTemplateList(childPages[i], eles, pats, out part1TEMP);
                         Part2D = Part2D + part1TEMP;
                         break;
-                    case 15:
+                    case ConstValue.PageType.Create:
                         Part1D = Part1D + ComplexCreateTemplateSingle(childPages[i], eles, pats, out part1TEMP, out part2TEMP);
                         Part2D = Part2D + part1TEMP;
                         lastJS = lastJS + part2TEMP;

@@ -136,14 +136,14 @@ namespace CyvaVel.WcfClient
                             // Type ids 17, 14 and 18 are matched as plain numbers, not enum
                             // members; 17 is cast to List<CooTagNormalDTO> when rendered, so
                             // the field must hold that type.
-                            case 17:
+                            case ConstValue.PatternType.Tag:
                                 // The variable name is built from eName, so two tag fields in
                                 // different columns get distinct names inside the shared row
                                 // block.
                                 str2 += "标签:  @{\r\n                                                                    var _t_" + listP[j].eName + " = (List<CooTagNormalDTO>)(a.__c" + listP[j].patternId + ");\r\n                                                                    foreach (var b in _t_" + listP[j].eName + ")\r\n                                                                    {                            \r\n                                                                        <span  class=\"vtag\" >  @b.tagName</span>                          \r\n                                                                    }\r\n                                                              }\r\n                                                              ";
                                 break;
-                            case 14:
-                            case 18:
+                            case ConstValue.PatternType.Join:
+                            case ConstValue.PatternType.Inherit:
                                 str2 += "@(a.__c" + listP[j].patternId + ")<br />";
                                 break;
                             default:
@@ -191,13 +191,13 @@ namespace CyvaVel.WcfClient
                             case ConstValue.PatternType.NamePlus:
                                 str2 += "<tr><td>@(a.__c" + listP[j].patternId + ".XingMing)</td></tr>";
                                 break;
-                            case 17:
+                            case ConstValue.PatternType.Tag:
                                 // The tag list variable here is always named t, so two tag fields
                                 // in one column declare t twice inside the same row block.
                                 str2 += "<tr><td>标签:  @{\r\n                                                                    var t = (List<CooTagNormalDTO>)(a.__c" + listP[j].patternId + ");\r\n                                                                    foreach (var b in t)\r\n                                                                    {                            \r\n                                                                        <span   class=\"vtag\" >  @b.tagName</span>                          \r\n                                                                    }\r\n                                                              }\r\n                                                               </td></tr>";
                                 break;
-                            case 14:
-                            case 18:
+                            case ConstValue.PatternType.Join:
+                            case ConstValue.PatternType.Inherit:
                                 str2 += "<tr><td>@(a.__c" + listP[j].patternId + ")</td></tr>";
                                 break;
                             default:

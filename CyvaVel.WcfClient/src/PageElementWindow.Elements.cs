@@ -11,6 +11,7 @@ using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
 using System.Windows.Data;
 using System.Collections;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -219,7 +220,7 @@ namespace CyvaVel.WcfClient
                 {
                     // For this page type, the category filter is replaced rather than narrowed, so
                     // patterns from any category with these type IDs are listed.
-                    if (pageList[0].pageType == 18)
+                    if (pageList[0].pageType == ConstValue.PageType.ReportGroup)
                     {
                         filters = " (pTypeId = 2 or  pTypeId = 3  or  pTypeId = 4  or  pTypeId = 5  or  pTypeId = 6 or  pTypeId = 12 or  pTypeId = 13)";
                     }

@@ -68,7 +68,7 @@ namespace CyvaVel.WcfClient
                 if (typePages.Keys.Contains(17))
                 { 
                   //根据详情页面获取该页面下字段ID  
-                  List<CooItemPatternDTO> pats = (from c in allPageDTOs from d in allPats  where c.patternId == d.ID&& c.pageId == typePages[17].ID select d).ToList();
+                  List<CooItemPatternDTO> pats = (from c in allPageDTOs from d in allPats  where c.patternId == d.ID&& c.pageId == typePages[ConstValue.PageType.ReportSearch].ID select d).ToList();
                   foreach (CooItemPatternDTO i in pats)
                   {
                       row++; 

@@ -7,6 +7,7 @@ using CyvaVel.Core;
 using CyvaVel.WcfCommon.DTO;
 using System.Linq.Expressions;
 using MahApps.Metro.Controls;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -34,32 +35,32 @@ namespace CyvaVel.WcfClient
             foreach (var itempattern in list)
             {
                 i = i + 1;
-                if (itempattern.pTypeId == 1 || itempattern.pTypeId == 21) //多选框
+                if (itempattern.pTypeId == ConstValue.PatternType.CheckBox || itempattern.pTypeId == ConstValue.PatternType.PublicPermission) //多选框
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:rccheckbox __c" + itempattern.ID + "} </td>";                    
                 }
-                else if (itempattern.pTypeId == 2) //下拉框
+                else if (itempattern.pTypeId == ConstValue.PatternType.MultiSelect) //下拉框
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:rcselect __c" + itempattern.ID + "} </td>";
                 }
-                else if (itempattern.pTypeId == 16) //index
+                else if (itempattern.pTypeId == ConstValue.PatternType.Index) //index
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td><div class=\"index\" ></div> </td>";
                 }
-                else if (itempattern.pTypeId == 12) //用户选择器
+                else if (itempattern.pTypeId == ConstValue.PatternType.NamePlus) //用户选择器
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:rcselect __c" + itempattern.ID + "} <a href=\"javascript:void(0);\" onclick=\"selectSingleUser('__c" + itempattern.ID + "')\" >选择</a></td>";
                 }
-                else if (itempattern.pTypeId == 3 || itempattern.pTypeId == 4) //文本
+                else if (itempattern.pTypeId == ConstValue.PatternType.Number || itempattern.pTypeId == ConstValue.PatternType.Decimal) //文本
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:rctext __c" + itempattern.ID + "} </td>";
                 }                
-                else if (itempattern.pTypeId == 5) //文本框_多关联
+                else if (itempattern.pTypeId == ConstValue.PatternType.SmallText) //文本框_多关联
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     var filter = listJoin.Where(x => x.d.ID == itempattern.ID).ToList();
@@ -97,12 +98,12 @@ namespace CyvaVel.WcfClient
                         partTr = partTr + "<td>{Coo:rctext __c" + itempattern.ID + "} " + uniqueMark + requiredMark + "</td>";
                     }
                 }
-                else if (itempattern.pTypeId == 6) //文本日期
+                else if (itempattern.pTypeId == ConstValue.PatternType.Date) //文本日期
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:rcdatebox __c" + itempattern.ID + "} </td>";
                 } 
-                else if (itempattern.pTypeId == 7) //富文本编辑器
+                else if (itempattern.pTypeId == ConstValue.PatternType.HTML) //富文本编辑器
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     // Closes the current row and opens a new one so the editor gets a full-width
@@ -111,29 +112,29 @@ namespace CyvaVel.WcfClient
                     // reopens a row for the fields that follow.
                     partTr = partTr + "</tr><tr><td  colspan=\"2\">{Coo:rceditor __c" + itempattern.ID + "} </td></tr><tr>";
                 }
-                else if (itempattern.pTypeId == 10) //多附件
+                else if (itempattern.pTypeId == ConstValue.PatternType.Attachments) //多附件
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     // Multiple attachments take a row of their own, the same way as the rich text
                     // editor.
                     partTr = partTr + "</tr><tr><td  colspan=\"2\">{Coo:cmattachment __c" + itempattern.ID + "} </td></tr><tr>";
                 }
-                else if (itempattern.pTypeId == 11) //附件
+                else if (itempattern.pTypeId == ConstValue.PatternType.Picture) //附件
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:cattachment __c" + itempattern.ID + "} </td>";
                 }
-                else if (itempattern.pTypeId == 18)  //单文本：父级   
+                else if (itempattern.pTypeId == ConstValue.PatternType.Inherit)  //单文本：父级   
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:ctextParent __j" + itempattern.ID + ",__cc" + itempattern.categoryId + "} </td>";
                 }
-                else if (itempattern.pTypeId == 19)  //复选用户选择器
+                else if (itempattern.pTypeId == ConstValue.PatternType.MultiUser)  //复选用户选择器
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:cmultiSelect __c" + itempattern.ID + "}  <a href=\"javascript:void(0);\" onclick=\"selectUsers('__c" + itempattern.ID + "')\" >选择</a></td>";
                 }
-                else if (itempattern.pTypeId == 20) // area
+                else if (itempattern.pTypeId == ConstValue.PatternType.MultiStatus) // area
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:cmultiSelect __c" + itempattern.ID + "} </td>";
@@ -162,17 +163,17 @@ namespace CyvaVel.WcfClient
             foreach (var itempattern in list)
             {
                 i = i + 1;
-                if (itempattern.pTypeId == 1 || itempattern.pTypeId == 21) //多选框
+                if (itempattern.pTypeId == ConstValue.PatternType.CheckBox || itempattern.pTypeId == ConstValue.PatternType.PublicPermission) //多选框
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:recheckbox __c" + itempattern.ID + "} </td>";                    
                 }
-                else if (itempattern.pTypeId == 2) //下拉框
+                else if (itempattern.pTypeId == ConstValue.PatternType.MultiSelect) //下拉框
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:reselect __c" + itempattern.ID + "} </td>";
                 }
-                else if (itempattern.pTypeId == 16) //index
+                else if (itempattern.pTypeId == ConstValue.PatternType.Index) //index
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     // In edit mode the index cell shows the stored value and carries it in a
@@ -183,17 +184,17 @@ namespace CyvaVel.WcfClient
                     // last one wins, and with none the tag stays empty.
                     partTreEdit = "@(a.__c" + itempattern.ID + ")";
                 }
-                else if (itempattern.pTypeId == 12) //用户选择器
+                else if (itempattern.pTypeId == ConstValue.PatternType.NamePlus) //用户选择器
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:reselect __c" + itempattern.ID + "} <a href=\"javascript:void(0);\" onclick=\"selectSingleUser('__c" + itempattern.ID + "')\" >选择</a></td>";
                 }
-                else if (itempattern.pTypeId == 3 || itempattern.pTypeId == 4) //文本
+                else if (itempattern.pTypeId == ConstValue.PatternType.Number || itempattern.pTypeId == ConstValue.PatternType.Decimal) //文本
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:retext __c" + itempattern.ID + "} </td>";
                 }                
-                else if (itempattern.pTypeId == 5) //文本框_多关联
+                else if (itempattern.pTypeId == ConstValue.PatternType.SmallText) //文本框_多关联
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     var filter = listJoin.Where(x => x.d.ID == itempattern.ID).ToList();
@@ -225,41 +226,41 @@ namespace CyvaVel.WcfClient
                         partTr = partTr + "<td>{Coo:retext __c" + itempattern.ID + "} " + uniqueMark + requiredMark + "</td>";
                     }
                 }
-                else if (itempattern.pTypeId == 6) //文本日期
+                else if (itempattern.pTypeId == ConstValue.PatternType.Date) //文本日期
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:redatebox __c" + itempattern.ID + "} </td>";
                 } 
-                else if (itempattern.pTypeId == 7) //富文本编辑器
+                else if (itempattern.pTypeId == ConstValue.PatternType.HTML) //富文本编辑器
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "</tr><tr><td  colspan=\"2\">{Coo:reeditor __c" + itempattern.ID + "} </td></tr><tr>";
                 }
-                else if (itempattern.pTypeId == 10) //多附件
+                else if (itempattern.pTypeId == ConstValue.PatternType.Attachments) //多附件
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     // Attachment, parent-text and user-select placeholders are the same as in the
                     // add variant; only the types listed above change to "re" forms.
                     partTr = partTr + "</tr><tr><td  colspan=\"2\">{Coo:cmattachment __c" + itempattern.ID + "} </td></tr><tr>";
                 }
-                else if (itempattern.pTypeId == 11) //附件
+                else if (itempattern.pTypeId == ConstValue.PatternType.Picture) //附件
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:cattachment __c" + itempattern.ID + "} </td>";
                 }
-                else if (itempattern.pTypeId == 18)   //单文本：父级   
+                else if (itempattern.pTypeId == ConstValue.PatternType.Inherit)   //单文本：父级   
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     // Parent text still takes the field's own categoryId, unlike the join text
                     // fields above, which use cateid.
                     partTr = partTr + "<td>{Coo:ctextParent __j" + itempattern.ID + ",__cc" + itempattern.categoryId + "} </td>";
                 }
-                else if (itempattern.pTypeId == 19)  //复选用户选择器
+                else if (itempattern.pTypeId == ConstValue.PatternType.MultiUser)  //复选用户选择器
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:cmultiSelect __c" + itempattern.ID + "}  <a href=\"javascript:void(0);\" onclick=\"selectUsers('__c" + itempattern.ID + "')\" >选择</a></td>";
                 }
-                else if (itempattern.pTypeId == 20) // area
+                else if (itempattern.pTypeId == ConstValue.PatternType.MultiStatus) // area
                 {
                     partHeader = partHeader + "<th><span>" + itempattern.pName + ":</span></th>";
                     partTr = partTr + "<td>{Coo:cmultiSelect __c" + itempattern.ID + "} </td>";

@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.IO;
 using System.Xml.Serialization;
 using MahApps.Metro.Controls;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -141,28 +142,28 @@ namespace CyvaVel.WcfClient
             CooPageDTO cp = pageList.Find(x => x.ID == this.pageId);
             switch (cp.pageType)
             {
-                case 10:
+                case ConstValue.PageType.ListWindow:
                     makeListTemplate();
                     break;
-                case 16:
+                case ConstValue.PageType.Report:
                     makeReportTemplate();
                     break;
-                case 99:
+                case ConstValue.PageType.ComboCreate:
                 case 100:
-                case 101:
+                case ConstValue.PageType.ComboView:
                     makeComplexTemplate();
                     break;
                 case 102:
                     makeSysTemplate();
                     break;
-                case 15:
+                case ConstValue.PageType.Create:
                 case 19:
                     copyBaseTemplate(cp, "CreateWindow");
                     break;
-                case 2:
+                case ConstValue.PageType.Edit:
                     copyBaseTemplate(cp, "PopWindow");
                     break;
-                case 8:
+                case ConstValue.PageType.Display:
                     makeViewTemplate();
                     break;
             }

@@ -7,6 +7,7 @@ using CyvaVel.WcfClient.ClientCore;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Controls.Primitives;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -41,7 +42,7 @@ namespace CyvaVel.WcfClient
             // leading to status 5 give one entry.
             statuses = statuses.Distinct().ToList();
 
-            List<CooItemPatternDTO> workFlows = patterns.Where(x => x.pTypeId == 13).ToList();
+            List<CooItemPatternDTO> workFlows = patterns.Where(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord).ToList();
 
             // The header is added whenever a type-13 pattern exists, even if the user's roles
             // allow no status, so it can appear with no children.
@@ -164,7 +165,7 @@ namespace CyvaVel.WcfClient
                             // children, and the page item itself has no Click handler.
                             switch (pattern[0].pTypeId)
                             {
-                                case 2:
+                                case ConstValue.PatternType.MultiSelect:
                                     foreach (var cui in statuses1) // 权限,系统,workflow
                                     {
                                         MenuItem subItem2 = new MenuItem();
@@ -174,7 +175,7 @@ namespace CyvaVel.WcfClient
                                         subItem2.Click += new RoutedEventHandler(MenuSingle_click);
                                     }
                                     break;
-                                case 12:
+                                case ConstValue.PatternType.NamePlus:
                                     var listcUsr = WcfClient.ClientCore.CacheDataService.listCusers();
                                     // Every status is paired with every user. A user is kept when
                                     // their RoleIds text contains the status name, ignoring case,
@@ -214,7 +215,7 @@ namespace CyvaVel.WcfClient
 
             // The workflow log is offered on the same condition as the status menu, namely the
             // category having a type-13 pattern.
-            if (patterns.Any(x => x.pTypeId == 13))
+            if (patterns.Any(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord))
             {
                 MenuItem mitemWLog = new MenuItem();
                 mitemWLog.Header = "工作流日志";

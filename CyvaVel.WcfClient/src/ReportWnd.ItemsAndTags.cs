@@ -141,9 +141,9 @@ namespace CyvaVel.WcfClient
             // Tags are editable only when the category has a pattern of type 17 and the column
             // permission check returns 2. With no such pattern, IsTagEditable keeps its earlier
             // value.
-            if (subpats.Any(x => x.pTypeId == 17))
+            if (subpats.Any(x => x.pTypeId == ConstValue.PatternType.Tag))
             {
-                CooItemPatternDTO tagp = subpats.Find(x => x.pTypeId == 17);
+                CooItemPatternDTO tagp = subpats.Find(x => x.pTypeId == ConstValue.PatternType.Tag);
                 if (CacheDataService.checkColumnAuth(tagp.ID, cateId) == 2)
                 {
                     Context.IsTagEditable = true;

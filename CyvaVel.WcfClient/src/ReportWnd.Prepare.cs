@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfCommon.DTO;
+using CyvaVel.WcfCommon.Entities;
 
 
 namespace CyvaVel.WcfClient
@@ -38,7 +39,7 @@ namespace CyvaVel.WcfClient
             Context.lsc = this.listSearchConditions;
             Context.queryString = String.Empty;
             //查询状态
-            var elements = (from c in CacheDataService.listCooPageDTOs().Where(x => x.parentId == pageId && x.pageType == 17)
+            var elements = (from c in CacheDataService.listCooPageDTOs().Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.ReportSearch)
                             from d in CacheDataService.listCooPageElementDTOs()
                             where c.ID == d.pageId
                             select d).ToList();
@@ -50,9 +51,9 @@ namespace CyvaVel.WcfClient
             {
                 switch (ele.pTypeId)
                 {
-                    case 2://时间选择框
-                    case 13:
-                    case 20:
+                    case ConstValue.PatternType.MultiSelect://时间选择框
+                    case ConstValue.PatternType.MultiSelectWord:
+                    case ConstValue.PatternType.MultiStatus:
 
                         var status1 = status.Where(x => x.statusType == "Date").ToList();
                         var cbds1 = new List<ComboBoxPairs>();
@@ -63,8 +64,8 @@ namespace CyvaVel.WcfClient
                         // elements on the query pages share a pattern.
                         Context.source.Add("__c" + ele.ID, cbds1);
                         break;
-                    case 12:
-                    case 19:
+                    case ConstValue.PatternType.NamePlus:
+                    case ConstValue.PatternType.MultiUser:
                         var status2 = status.Where(x => x.statusType == "User").ToList();
                         var status3 = status2;
                         var empUser = from c in status3
@@ -89,7 +90,7 @@ namespace CyvaVel.WcfClient
             }
             // Page type 18 children supply the statistics fields, just as type 17 children supply
             // the query fields above.
-            var cElement = (from c in CacheDataService.listCooPageDTOs().Where(x => x.parentId == pageId && x.pageType == 18)
+            var cElement = (from c in CacheDataService.listCooPageDTOs().Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.ReportGroup)
                             from d in CacheDataService.listCooPageElementDTOs()
                             where c.ID == d.pageId
                             select d).ToList();
@@ -103,11 +104,11 @@ namespace CyvaVel.WcfClient
             {
                 // Pattern types 2, 5, 12 and 13 become one grouping choice each, keyed by the
                 // pattern id alone.
-                if (s.d.pTypeId == 2 || s.d.pTypeId == 5 || s.d.pTypeId == 12 || s.d.pTypeId == 13)
+                if (s.d.pTypeId == ConstValue.PatternType.MultiSelect || s.d.pTypeId == ConstValue.PatternType.SmallText || s.d.pTypeId == ConstValue.PatternType.NamePlus || s.d.pTypeId == ConstValue.PatternType.MultiSelectWord)
                 {
                     statisitc1.Add(new ComboBoxPairs(s.d.pName, s.c.patternId.ToString()));
                 }
-                if (s.d.pTypeId == 6)
+                if (s.d.pTypeId == ConstValue.PatternType.Date)
                 {
                     // Type 6 yields four grouping choices whose values end in _1 to _4 for year,
                     // quarter, month and day, so the same field can be grouped at any of these
@@ -119,7 +120,7 @@ namespace CyvaVel.WcfClient
                 }
                 // Only types 3 and 4 are offered as sum targets; a pattern of any other type
                 // appears in neither list.
-                if (s.d.pTypeId == 3 || s.d.pTypeId == 4)
+                if (s.d.pTypeId == ConstValue.PatternType.Number || s.d.pTypeId == ConstValue.PatternType.Decimal)
                 {
                     statisitc2.Add(new ComboBoxPairs(s.d.pName, s.c.patternId.ToString()));
                 }

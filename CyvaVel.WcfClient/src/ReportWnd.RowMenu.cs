@@ -10,6 +10,7 @@ using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using System.Data;
 using MahApps.Metro.Controls;
+using CyvaVel.WcfCommon.Entities;
 namespace CyvaVel.WcfClient
 {
     public partial class ReportWnd : MetroWindow
@@ -182,7 +183,7 @@ namespace CyvaVel.WcfClient
             var pid = Convert.ToInt32(mu.Tag);
             if (this.cateId > 0 && Context.C.Count > 0)
             {
-                var sbp = this.subpats.Where(x => x.pTypeId != null && x.pTypeId == 16).FirstOrDefault();
+                var sbp = this.subpats.Where(x => x.pTypeId != null && x.pTypeId == ConstValue.PatternType.Index).FirstOrDefault();
                 var sel = this.GetCheckboxList();
                 var ssel = sel.Select(b => b.ToString()).ToList();
                 var wnd = new QuickEditWindow(this.cateId, pid, ssel);

@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 using Xceed.Wpf.Toolkit;
 using System.Data;
 using System.Windows.Markup;
+using CyvaVel.WcfCommon.Entities;
 using MessageBox = System.Windows.MessageBox;
 namespace CyvaVel.WcfClient
 {
@@ -65,7 +66,7 @@ namespace CyvaVel.WcfClient
             // stays as two.
             listdis = listdis.Distinct().ToList();//示例不同statusId不一样
 
-            var listP13 = listCooItemPatternDTOs.Where(x => x.pTypeId == 13).ToList();
+            var listP13 = listCooItemPatternDTOs.Where(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord).ToList();
             // The status submenu appears only when the category has a pattern of type 13. Every
             // child carries the first such pattern, so any further type 13 patterns are not used
             // here.
@@ -189,7 +190,7 @@ namespace CyvaVel.WcfClient
             dataLog.Click += new RoutedEventHandler(itemLog_Click);
             // Same type 13 test as the status submenu, so the workflow log is offered exactly when
             // the status submenu is.
-            if (listCooItemPatternDTOs.Any(x => x.pTypeId == 13))
+            if (listCooItemPatternDTOs.Any(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord))
             {
                 var mItem12 = new MenuItem();
                 mItem12.Header = "工作流日志";

@@ -2,6 +2,7 @@
 
 using System.Linq;
 using System.Windows;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient {
     
@@ -65,8 +66,8 @@ namespace CyvaVel.WcfClient {
             Context.R = related;
             // IsTagEditable is set only when a pattern with pTypeId 17 exists. Otherwise it keeps
             // its previous value.
-            if (System.Linq.Enumerable.Any<CyvaVel.WcfCommon.DTO.CooItemPatternDTO>(subpats, (CyvaVel.WcfCommon.DTO.CooItemPatternDTO x) => { return (x.pTypeId == 17); })) {
-                CyvaVel.WcfCommon.DTO.CooItemPatternDTO tagPattern = subpats.Find((CyvaVel.WcfCommon.DTO.CooItemPatternDTO x) => { return (x.pTypeId == 17); });
+            if (System.Linq.Enumerable.Any<CyvaVel.WcfCommon.DTO.CooItemPatternDTO>(subpats, (CyvaVel.WcfCommon.DTO.CooItemPatternDTO x) => { return (x.pTypeId == ConstValue.PatternType.Tag); })) {
+                CyvaVel.WcfCommon.DTO.CooItemPatternDTO tagPattern = subpats.Find((CyvaVel.WcfCommon.DTO.CooItemPatternDTO x) => { return (x.pTypeId == ConstValue.PatternType.Tag); });
                 // Only an auth level of exactly 2 makes tags editable. Every other value turns
                 // editing off.
                 if ((CyvaVel.WcfClient.ClientCore.CacheDataService.checkColumnAuth(tagPattern.ID, cateId) == 2)) {

@@ -4,6 +4,7 @@ using System.Linq;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -154,7 +155,7 @@ namespace CyvaVel.WcfClient
                 // Keeps only fields whose type id is 12, the same id the field-type list gives for
                 // its user-permission column. Such fields are listed after roles and users with a
                 // "(**)" suffix, so the three kinds can be told apart in one list.
-                patterns = patterns.Where(x => x.pTypeId == 12).ToList();
+                patterns = patterns.Where(x => x.pTypeId == ConstValue.PatternType.NamePlus).ToList();
                 foreach (var item in patterns)
                 {
                     ComboBoxPairs p = new ComboBoxPairs(item.pName + "(**)", item.ID.ToString());
@@ -223,7 +224,7 @@ namespace CyvaVel.WcfClient
                 // Type id 13 is the workflow-state column in the field-type list. Only the first
                 // such field is used, which relies on an app having a single state axis. States
                 // tied to any further field of that type are never offered.
-                patterns = patterns.Where(x => x.pTypeId == 13).ToList();
+                patterns = patterns.Where(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord).ToList();
 
                 //默认一个应用只有一个状态轴
                 if (patterns.Count > 0)
@@ -254,10 +255,10 @@ namespace CyvaVel.WcfClient
                 // Offers every field that can hold a state or a holder: 2 for enums, 13 for
                 // workflow states, 12 for permission columns and 19 for multi-user columns, all as
                 // given in the field-type list. The shown order follows the cache, not these ids.
-                patterns = patterns.Where(x => x.pTypeId == 2
-                                   || x.pTypeId == 13
-                                   || x.pTypeId == 12
-                                   || x.pTypeId == 19).ToList();
+                patterns = patterns.Where(x => x.pTypeId == ConstValue.PatternType.MultiSelect
+                                   || x.pTypeId == ConstValue.PatternType.MultiSelectWord
+                                   || x.pTypeId == ConstValue.PatternType.NamePlus
+                                   || x.pTypeId == ConstValue.PatternType.MultiUser).ToList();
 
                 foreach (var item in patterns)
                 {
@@ -397,7 +398,7 @@ namespace CyvaVel.WcfClient
             {
                 var pages = CacheDataService.listCooPageDTOs(cateId);
                 // Type 14 is the list-search page, as in the page-type list.
-                pages = pages.Where(x => x.pageType == 14).ToList();
+                pages = pages.Where(x => x.pageType == ConstValue.PageType.List).ToList();
                 foreach (var item in pages)
                 {
                     ComboBoxPairsInt p = new ComboBoxPairsInt(item.UIname, item.ID);

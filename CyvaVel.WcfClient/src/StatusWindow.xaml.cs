@@ -10,6 +10,7 @@ using MahApps.Metro.Controls;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore.Caching;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient {
     /// <summary>
@@ -73,7 +74,7 @@ namespace CyvaVel.WcfClient {
         {
             List<CooItemPatternDTO> patterns=CacheDataService.listPatternDTOs(cateId);
             // Only patterns with these type IDs are offered as status columns.
-            patterns=patterns.Where(x => x.pTypeId == 2 || x.pTypeId == 13 || x.pTypeId == 12 || x.pTypeId == 19 || x.pTypeId == 20).ToList();
+            patterns=patterns.Where(x => x.pTypeId == ConstValue.PatternType.MultiSelect || x.pTypeId == ConstValue.PatternType.MultiSelectWord || x.pTypeId == ConstValue.PatternType.NamePlus || x.pTypeId == ConstValue.PatternType.MultiUser || x.pTypeId == ConstValue.PatternType.MultiStatus).ToList();
             List<ComboBoxPairsInt> originList = new List<ComboBoxPairsInt>();
             originList.Add(new ComboBoxPairsInt("请选择状态列", 0));
             foreach (var single in patterns)

@@ -8,6 +8,7 @@ using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfCommon;
 using CyvaVel.Core;
 using CyvaVel.WcfClient.ClientCore;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -198,7 +199,7 @@ namespace CyvaVel.WcfClient
                 if (cc.Count > 0)
                 {
                     // 2.3.1 foregin Key
-                    if (cc[0].pTypeId == 18 &&
+                    if (cc[0].pTypeId == ConstValue.PatternType.Inherit &&
                         cc[0].pTypeId != null)
                     {
                         rootIdExist = true;
@@ -296,7 +297,7 @@ namespace CyvaVel.WcfClient
                             match.Groups[1].Value).ToList();
                     if (s.Count > 0)
                     {
-                        if (s[0].pTypeId == 18 && s[0].pTypeId != null)
+                        if (s[0].pTypeId == ConstValue.PatternType.Inherit && s[0].pTypeId != null)
                         {
                             return v[cateid + "_" + match.Groups[2].Value];
                         }

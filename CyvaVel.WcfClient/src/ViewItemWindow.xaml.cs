@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore;
 using CyvaVel.WcfClient.ClientCore.Service;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient
 {
@@ -88,7 +89,7 @@ namespace CyvaVel.WcfClient
             // With no category the page list stays empty, without even the placeholder.
             if (cateId > 0)
             {
-                List<CooPageDTO> pages = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == 14).ToList();
+                List<CooPageDTO> pages = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == ConstValue.PageType.List).ToList();
                 pages = pages.Where(x => x.categoryId == cateId).ToList();
                 pagesSources.Add(new ComboBoxPairsInt("请选择应用页面", 0));
                 foreach (var item in pages)
@@ -107,7 +108,7 @@ namespace CyvaVel.WcfClient
         {
             List<CooViewItemDTO> alist = bsf.Instance.listViewItem(string.Empty);//获得所有API接口;
             //获得分类下页面的api关联
-            List<int> pages = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == 14).Select(y => y.ID).ToList();
+            List<int> pages = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == ConstValue.PageType.List).Select(y => y.ID).ToList();
             // Keep only items whose view sits on one of the category's type-14 pages.
             alist = vlist.SelectMany(c => alist, (c, d) => new { c, d }).Where(a => a.c.pageId != null && pages.Contains((int)a.c.pageId) && a.c.ID == a.d.viewId).Select(a => a.d).ToList();
             // A chosen page narrows the category-wide list to that page's views.

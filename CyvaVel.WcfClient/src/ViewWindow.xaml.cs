@@ -10,6 +10,7 @@ using System.Windows.Data;
 namespace CyvaVel.WcfClient
 {
     using WcfCommon.DTO;
+using CyvaVel.WcfCommon.Entities;
 
     /// <summary>
     /// ViewWindow.xaml 的交互逻辑
@@ -137,7 +138,7 @@ namespace CyvaVel.WcfClient
             List<ComboBoxPairsInt> lct = new List<ComboBoxPairsInt>();
             if (cateId > 0)
             {
-                var lst0 = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == 14).ToList();
+                var lst0 = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == ConstValue.PageType.List).ToList();
                 lct.Add(new ComboBoxPairsInt("请选择应用页面", 0));
                 foreach (var item in lst0)
                 {
@@ -192,7 +193,7 @@ namespace CyvaVel.WcfClient
             var lst0 = bsf.Instance.listViewList(string.Empty);
             // Only pages of type 14 are listed, and rows with no pageId are dropped. With pageId
             // 0, rows from all such pages in the category are shown.
-            List<int> pages = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == 14).Select(y => y.ID).ToList();
+            List<int> pages = CacheDataService.listCooPageDTOs(cateId).Where(x => x.pageType == ConstValue.PageType.List).Select(y => y.ID).ToList();
             lst0 = lst0.Where(x => x.categoryId == cateId && x.pageId.HasValue && pages.Contains(x.pageId.Value)).ToList();
             if (this.pageId > 0)
             {

@@ -13,6 +13,7 @@ using CyvaVel.WcfClient.ClientCore.Caching;
 using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.WcfClient.ClientCore;
+using CyvaVel.WcfCommon.Entities;
 
 #endregion
 
@@ -75,7 +76,7 @@ namespace CyvaVel.WcfClient
             List<CooItemPatternDTO> listPats = CacheDataService.listPatternDTOs(cateId);
             // Only the first pattern with pTypeId 13 selects the statuses offered. If there is
             // none, taglist1 and taglist2 keep their previous items.
-            listPats = listPats.Where(x=>x.pTypeId==13).ToList();
+            listPats = listPats.Where(x=>x.pTypeId==ConstValue.PatternType.MultiSelectWord).ToList();
             if (listPats.Count > 0)
             {
                 liststa = liststa.Where(x => x.patternId==listPats[0].ID).ToList();

@@ -24,6 +24,7 @@ using System.ServiceModel;
 using CyvaVel.WcfClient.ClientCore.Service;
 using System.Threading;
 using System.Windows.Threading;
+using CyvaVel.WcfCommon.Entities;
 
 
 namespace CyvaVel.WcfClient
@@ -152,7 +153,7 @@ namespace CyvaVel.WcfClient
                 switch (currentPatterns[i].pTypeId)
                 {
 
-                    case 1:  /* Bool */
+                    case ConstValue.PatternType.CheckBox:  /* Bool */
                         Microsoft.Windows.Controls.DataGridCheckBoxColumn col_0 = new Microsoft.Windows.Controls.DataGridCheckBoxColumn();
                         var co_0 = new Binding { Path = new PropertyPath("v" + (i).ToString()), Converter = new CheckBoxFormatter() };
                         co_0.Mode = BindingMode.TwoWay;
@@ -162,9 +163,9 @@ namespace CyvaVel.WcfClient
                         break;
 
 
-                    case 2:  /* 下拉元素 */
+                    case ConstValue.PatternType.MultiSelect:  /* 下拉元素 */
                     // Cascade fields get the same flat status list as plain dropdowns.
-                    case 13: /* 级联 */
+                    case ConstValue.PatternType.MultiSelectWord: /* 级联 */
                         var col_1 = new Microsoft.Windows.Controls.DataGridComboBoxColumn();
                         List<ComboBoxPairs> dd = new List<ComboBoxPairs>();
                         // Entry "0" is the unselected choice, ahead of this field's statuses.
@@ -184,7 +185,7 @@ namespace CyvaVel.WcfClient
                         break;
 
 
-                    case 12: /* 角色通道 */
+                    case ConstValue.PatternType.NamePlus: /* 角色通道 */
 
                         var col12 = new Microsoft.Windows.Controls.DataGridComboBoxColumn();
                         var listcUsr = CacheDataService.listCusers();
@@ -209,7 +210,7 @@ namespace CyvaVel.WcfClient
                         break;
 
 
-                    case 5:  /* 单行文本 */
+                    case ConstValue.PatternType.SmallText:  /* 单行文本 */
                         Microsoft.Windows.Controls.DataGridTextColumn col_2 = new Microsoft.Windows.Controls.DataGridTextColumn();
                         var co_2 = new Binding { Path = new PropertyPath("v" + (i).ToString()), Converter = new StringFormatter() };
                         co_2.Mode = BindingMode.TwoWay;
@@ -219,7 +220,7 @@ namespace CyvaVel.WcfClient
                         break;
 
 
-                    case 7:  /* 多行文本 */
+                    case ConstValue.PatternType.HTML:  /* 多行文本 */
                         Microsoft.Windows.Controls.DataGridTextColumn col_7 = new Microsoft.Windows.Controls.DataGridTextColumn();
                         var co_7 = new Binding { Path = new PropertyPath("v" + (i).ToString()), Converter = new StringFormatter() };
                         co_7.Mode = BindingMode.TwoWay;
@@ -228,7 +229,7 @@ namespace CyvaVel.WcfClient
                         this.mainDataGrid.Columns.Add(col_7);
                         break;
 
-                    case 3:  /* 整数 */
+                    case ConstValue.PatternType.Number:  /* 整数 */
                         Microsoft.Windows.Controls.DataGridTextColumn col_3 = new Microsoft.Windows.Controls.DataGridTextColumn();
                         var co_3 = new Binding { Path = new PropertyPath("v" + (i).ToString()), Converter = new IntFormatter() };
                         co_3.Mode = BindingMode.TwoWay;
@@ -237,7 +238,7 @@ namespace CyvaVel.WcfClient
                         this.mainDataGrid.Columns.Add(col_3);
                         break;
 
-                    case 4:  /* 实数 */
+                    case ConstValue.PatternType.Decimal:  /* 实数 */
                         Microsoft.Windows.Controls.DataGridTextColumn col_4 = new Microsoft.Windows.Controls.DataGridTextColumn();
                         var co_4 = new Binding { Path = new PropertyPath("v" + (i).ToString()), Converter = new FloatFormatter() };
                         co_4.Mode = BindingMode.TwoWay;
@@ -247,7 +248,7 @@ namespace CyvaVel.WcfClient
                         break;
 
                     // Object fields bind with no converter, so values pass through unchanged.
-                    case 6:  /* 对象 */
+                    case ConstValue.PatternType.Date:  /* 对象 */
                         Microsoft.Windows.Controls.DataGridTextColumn col_6 = new Microsoft.Windows.Controls.DataGridTextColumn();
                         var co_6 = new Binding { Path = new PropertyPath("v" + (i).ToString()) };
                         co_6.Mode = BindingMode.TwoWay;
@@ -400,10 +401,10 @@ namespace CyvaVel.WcfClient
                                 // field types are left at their defaults.
                                 switch (currentPatterns[i].pTypeId)
                                 {
-                                    case 2:
+                                    case ConstValue.PatternType.MultiSelect:
                                         line.GetType().GetProperty("v" + (i).ToString()).SetValue(line, (int)row[currentPatterns[i].pName], null);
                                         break;
-                                    case 5:
+                                    case ConstValue.PatternType.SmallText:
                                         line.GetType().GetProperty("v" + (i).ToString()).SetValue(line, (string)row[currentPatterns[i].pName], null);
                                         break;
 

@@ -12,6 +12,7 @@ namespace CyvaVel.WcfClient
     using System.Text.RegularExpressions;
     using System.Windows;
     using System.Xml.Linq;
+using CyvaVel.WcfCommon.Entities;
 
     /// <summary>
     /// 縮寫
@@ -482,7 +483,7 @@ namespace CyvaVel.WcfClient
                             {
                                 // pTypeId 5 fills stringSET, 7 wikiSET, 2 statSET, 12 userSET, 1
                                 // boolSET and 11 attachmentSET, matching the keys that D reads.
-                                List<CooItemPatternDTO> tdel = ltp.Where(x => x.categoryId == id && x.pTypeId == 5).ToList();
+                                List<CooItemPatternDTO> tdel = ltp.Where(x => x.categoryId == id && x.pTypeId == ConstValue.PatternType.SmallText).ToList();
                                 Dictionary<int, string> dstr = new Dictionary<int, string>();
 
                                 foreach (var d2 in tdel)
@@ -499,7 +500,7 @@ namespace CyvaVel.WcfClient
 
                                 cm.SetP(ckey + id + ":stringSET", dstr);
 
-                                List<CooItemPatternDTO> tdw = ltp.Where(x => x.categoryId == id && x.pTypeId == 7).ToList();
+                                List<CooItemPatternDTO> tdw = ltp.Where(x => x.categoryId == id && x.pTypeId == ConstValue.PatternType.HTML).ToList();
                                 Dictionary<int, string> dwiki = new Dictionary<int, string>();
 
                                 foreach (var d3 in tdw)
@@ -514,7 +515,7 @@ namespace CyvaVel.WcfClient
 
                                 cm.SetP(ckey + id + ":wikiSET", dwiki);
 
-                                List<CooItemPatternDTO> tsp = ltp.Where(x => x.categoryId == id && x.pTypeId == 2).ToList();
+                                List<CooItemPatternDTO> tsp = ltp.Where(x => x.categoryId == id && x.pTypeId == ConstValue.PatternType.MultiSelect).ToList();
                                 Dictionary<int, int> dstat = new Dictionary<int, int>();
 
                                 foreach (var d5 in tsp)
@@ -530,7 +531,7 @@ namespace CyvaVel.WcfClient
                                 cm.SetP(ckey + id + ":statSET", dstat);
 
                                 //create userSET dic
-                                List<CooItemPatternDTO> tus = ltp.Where(x => x.categoryId == id && x.pTypeId == 12).ToList();
+                                List<CooItemPatternDTO> tus = ltp.Where(x => x.categoryId == id && x.pTypeId == ConstValue.PatternType.NamePlus).ToList();
                                 Dictionary<int, string> dus = new Dictionary<int, string>();
 
                                 foreach (var du in tus)
@@ -546,7 +547,7 @@ namespace CyvaVel.WcfClient
                                 cm.SetP(ckey + id + ":userSET", dus);
 
                                 //create boolSET
-                                List<CooItemPatternDTO> tbool = ltp.Where(x => x.categoryId == id && x.pTypeId == 1).ToList();
+                                List<CooItemPatternDTO> tbool = ltp.Where(x => x.categoryId == id && x.pTypeId == ConstValue.PatternType.CheckBox).ToList();
                                 Dictionary<int, bool> dbool = new Dictionary<int, bool>();
 
                                 foreach (var db in tbool)
@@ -562,7 +563,7 @@ namespace CyvaVel.WcfClient
                                 cm.SetP(ckey + id + ":boolSET", dbool);
 
                                 //create attachmentSET dic
-                                List<CooItemPatternDTO> tda = ltp.Where(x => x.categoryId == id && x.pTypeId == 11).ToList();
+                                List<CooItemPatternDTO> tda = ltp.Where(x => x.categoryId == id && x.pTypeId == ConstValue.PatternType.Picture).ToList();
                                 Dictionary<int, int> dda = new Dictionary<int, int>();
 
                                 foreach (var da in tda)

@@ -627,13 +627,13 @@ namespace CyvaVel.WcfClient.ClientCore
 
                                            foreach (var j in li.list)
                                            {
-                                               if (j.ptyeId == 14)
+                                               if (j.ptyeId == ConstValue.PatternType.Join)
                                                {
                                                    var cs = j.value.ToString();
                                                    j.value = Newtonsoft.Json.JsonConvert.DeserializeObject<CooItemJoinMultiDTO>(cs);
                                                }
 
-                                               if (j.ptyeId == 17)
+                                               if (j.ptyeId == ConstValue.PatternType.Tag)
                                                {
                                                    var cs = j.value.ToString();
                                                    j.value = Newtonsoft.Json.JsonConvert.DeserializeObject<CooTagNormalDTO>(cs);
@@ -643,13 +643,13 @@ namespace CyvaVel.WcfClient.ClientCore
                                            {
                                                foreach (var j in k.list)
                                                {
-                                                   if (j.ptyeId == 14)
+                                                   if (j.ptyeId == ConstValue.PatternType.Join)
                                                    {
                                                        var cs = j.value.ToString();
                                                        j.value = Newtonsoft.Json.JsonConvert.DeserializeObject<CooItemJoinMultiDTO>(cs);
                                                    }
 
-                                                   if (j.ptyeId == 17)
+                                                   if (j.ptyeId == ConstValue.PatternType.Tag)
                                                    {
                                                        var cs = j.value.ToString();
                                                        j.value = Newtonsoft.Json.JsonConvert.DeserializeObject<CooTagNormalDTO>(cs);

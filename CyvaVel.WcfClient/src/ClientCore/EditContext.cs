@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using CyvaVel.WcfCommon.DTO;
 using System.Text;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -96,7 +97,7 @@ namespace CyvaVel.WcfClient.ClientCore
             // Requires pid to exist in some relatedPatterns list. Otherwise curp stays a blank DTO
             // and reading categoryId.Value on a null categoryId throws InvalidOperationException.
             List<CooItemPatternDTO> pl = relatedPatterns[curp.categoryId.Value];
-            if (!pl.Any(x => x.pTypeId == 16))
+            if (!pl.Any(x => x.pTypeId == ConstValue.PatternType.Index))
                 return string.Empty;
             else
             {
@@ -106,7 +107,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 string prop2 = string.Empty;
                 for (int i = 0; i < pl.Count; i++)
                 {
-                    if (pl[i].pTypeId == 16)
+                    if (pl[i].pTypeId == ConstValue.PatternType.Index)
                     {
                         prop2 = "v" + i;
                         break;
@@ -168,7 +169,7 @@ namespace CyvaVel.WcfClient.ClientCore
                     // With no unique pattern, it falls back to joins whose joinPatternId is a
                     // type-5 pattern of the joined category, taking the lowest joinPatternId.
                     var fp = CacheDataService.listPatternDTOs(name.joinCategoryId.Value)
-                        .Where(x => x.pTypeId == 5).ToList();
+                        .Where(x => x.pTypeId == ConstValue.PatternType.SmallText).ToList();
                     var JOIN4 = fp.SelectMany(a => joins2, (a, b) => new { a = a, b = b })
                         .Where(a => a.a.ID == a.b.joinPatternId).Select(a => a.b).OrderBy(x => x.joinPatternId).ToList();
                     if (JOIN4.Count > 0)

@@ -13,6 +13,7 @@ using System.Runtime.InteropServices;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.ServiceModel;
+using CyvaVel.WcfCommon.Entities;
 namespace CyvaVel.WcfClient.ClientCore
 {
     public partial class HTMLPageControl
@@ -112,7 +113,7 @@ namespace CyvaVel.WcfClient.ClientCore
                   
                         switch (cp.y1.pTypeId)
                         {
-                            case 1://复选框
+                            case ConstValue.PatternType.CheckBox://复选框
                                 lHtmlR = S.MakeCheckBox(defaultValue, cp.y1);
                                 if (istemCateAuth == 0)
                                 {
@@ -121,7 +122,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 2://单选框
+                            case ConstValue.PatternType.MultiSelect://单选框
                                 // Options are the statuses owned by this control, headed by a
                                 // prompt item with value "0".
                                 List<CooStatusDTO> listStatusIn2 = (from c in listStatus where c.flowControlId == cp.y1.ID select c).ToList();
@@ -140,7 +141,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 3://文本框
+                            case ConstValue.PatternType.Number://文本框
                                 lHtmlR = S.MakeInput(cp.y1, defaultValue);
                                 if (istemCateAuth == 0)
                                 {
@@ -149,7 +150,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 4://密码
+                            case ConstValue.PatternType.Decimal://密码
                                 lHtmlR = S.MakeInput(cp.y1, defaultValue);
                                 if (istemCateAuth == 0)
                                 {
@@ -158,7 +159,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 5://整数
+                            case ConstValue.PatternType.SmallText://整数
                                 lHtmlR = S.MakeInput(cp.y1, defaultValue);
                                 if (istemCateAuth == 0)
                                 {
@@ -167,7 +168,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 7://文本域
+                            case ConstValue.PatternType.HTML://文本域
                                 lHtmlR = S.MakeTextArea(cp.y1, defaultValue);
                                 if (istemCateAuth == 0)
                                 {
@@ -176,7 +177,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 6://日期
+                            case ConstValue.PatternType.Date://日期
                                 lHtmlR = S.MakeDateInput(cp.y1, defaultValue);
                                 if (istemCateAuth == 0)
                                 {
@@ -188,7 +189,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 break;
                     
                             // Attachment list.
-                            case 10:
+                            case ConstValue.PatternType.Attachments:
                                 List<AttachmentDTO> lAttachmentDTOs = new List<AttachmentDTO>();
                                 lHtmlR=S.MakeAttachmentList(lAttachmentDTOs, cp.y1);
                                 if (istemCateAuth == 0)
@@ -199,7 +200,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;//附件
                             // Single attachment.
-                            case 11:
+                            case ConstValue.PatternType.Picture:
                                 AttachmentDTO lAttachmentDTO = new AttachmentDTO();
                                 lHtmlR=S.MakeAttachment(lAttachmentDTO, cp.y1);
                                 if (istemCateAuth == 0)
@@ -209,7 +210,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;//单个附件
-                            case 20://树型下拉
+                            case ConstValue.PatternType.MultiStatus://树型下拉
                                 //先取状态
                                 List<CooStatusDTO> listStatusIn20 = (from c in listStatus where c.flowControlId == cp.y1.ID select c).ToList();
                                 List<ComboBoxPairs> lComboBoxPairs20 = new List<ComboBoxPairs>();
@@ -225,7 +226,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 19://树型下拉2
+                            case ConstValue.PatternType.MultiUser://树型下拉2
                                 //先取状态
                                 List<CooStatusDTO> listStatusIn19 = (from c in listStatus where c.flowControlId == cp.y1.ID select c).ToList();
                                 // The options are users, not statuses. A user is listed once for
@@ -252,7 +253,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 12://下拉框流转
+                            case ConstValue.PatternType.NamePlus://下拉框流转
                                 //先取状态
                                 List<CooStatusDTO> listStatusIn12 = (from c in listStatus where c.flowControlId == cp.y1.ID select c).ToList();
                                 List<cUser> listcUsr = CacheDataService.listCusers();
@@ -278,7 +279,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 13://状态选择
+                            case ConstValue.PatternType.MultiSelectWord://状态选择
                                 List<CooStatusDTO> listStatusIn13 = (from c in listStatus where c.flowControlId == cp.y1.ID select c).ToList();
 
                                 List<ComboBoxPairs> lComboBoxPairs13 = new List<ComboBoxPairs>();
@@ -297,7 +298,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 }
                                 sContent = S.HtmlR(sContent, cp.y1.eName, lHtmlR);
                                 break;
-                            case 18://带搜索父
+                            case ConstValue.PatternType.Inherit://带搜索父
                                  
                                 // categoryId.Value throws when the pattern has no category.
                                 lHtmlR = S.MakeInputParent(cp.y1, defaultValue,cp.y1.categoryId.Value);

@@ -25,7 +25,7 @@ namespace CyvaVel.WcfClient.ClientCore
         public void showEditData(System.Windows.Controls.WebBrowser wb, int cateId, int itemId, ref object ci, List<CooItemPatternDTO> subpats, List<CooViewJoinDTO> outViewJoins, string htmlContent, int pageId)
         {
             List<SearchCondition> conditions = new List<SearchCondition>();
-            conditions.Add(new SearchCondition { val1 = itemId, operation = ConstValue.SearchOperation.Equal, pTypeId = 16 });
+            conditions.Add(new SearchCondition { val1 = itemId, operation = ConstValue.SearchOperation.Equal, pTypeId = ConstValue.PatternType.Index });
             var oit = CacheDataService.listCooPageDTOs(cateId).Where(x => x.ID == pageId).ToList();
             var idlist = CacheDataService.listCooPageElementDTOs(cateId);
             var patdto = CacheDataService.listPatternDTOs(cateId);

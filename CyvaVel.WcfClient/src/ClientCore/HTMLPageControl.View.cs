@@ -12,6 +12,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
 using System.Windows.Ink;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -31,7 +32,7 @@ namespace CyvaVel.WcfClient.ClientCore
             }
 
             var scs = new List<SearchCondition>();
-            scs.Add(new SearchCondition() { val1 = itemId, operation = 1, pTypeId = 16 });
+            scs.Add(new SearchCondition() { val1 = itemId, operation = 1, pTypeId = ConstValue.PatternType.Index });
             var pages = CacheDataService.listCooPageDTOs(cateId);
             pages = pages.Where(x => x.pageName == controlName).ToList();
             var allviewjpin = CacheDataService.listViewJoins(cateId);
@@ -145,7 +146,7 @@ namespace CyvaVel.WcfClient.ClientCore
                     switch (pat.pTypeId)
                     {
                         //bool
-                        case 1:
+                        case ConstValue.PatternType.CheckBox:
                             // Property lookup uses dciShow's type but reads the value from dci, so
                             // both objects must expose the same "v" + index properties; the index
                             // comes from idmap, the position of the pattern after sorting by ID.
@@ -163,7 +164,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                             break;
                         //int
-                        case 2:
+                        case ConstValue.PatternType.MultiSelect:
                             // Type 2 is shown as a status name rather than the raw number.
                             var dstatus = (int)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             regVal = dstatus.ToString();
@@ -174,7 +175,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, dh);
                             break;
                         //tag
-                        case 17:
+                        case ConstValue.PatternType.Tag:
                             // Tag names are joined with commas; Trim drops only the trailing
                             // comma, so an empty list gives an empty string.
                             var tags = (List<CooTagNormalDTO>)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
@@ -188,7 +189,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, WebUtility.HtmlEncode(regVal));
                             break;
                         //int?
-                        case 3:
+                        case ConstValue.PatternType.Number:
                             var us = (int?)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             // A null int? prints as an empty string; the same holds for the
                             // double? and DateTime? cases below.
@@ -199,7 +200,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, ush);
                             break;
                         //double?
-                        case 4:
+                        case ConstValue.PatternType.Decimal:
 
                             var dps = (double?)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             regVal = dps.ToString();
@@ -209,7 +210,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, dph);
                             break;
                         //string
-                        case 5:
+                        case ConstValue.PatternType.SmallText:
                             var dca = (string)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             regVal = dca;
 
@@ -218,7 +219,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, dch);
                             break;
                         //DateTime
-                        case 6:
+                        case ConstValue.PatternType.Date:
                             var dda = (DateTime?)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             // The date is formatted with the current culture's default pattern.
                             regVal = dda.ToString();
@@ -228,7 +229,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, ddh);
                             break;
                         //Text
-                        case 7:
+                        case ConstValue.PatternType.HTML:
                             var dte = (string)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             regVal = dte;
 
@@ -238,7 +239,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             break;
 
                         //attachment list
-                        case 10:
+                        case ConstValue.PatternType.Attachments:
                             List<AttachmentDTO> atts = new List<AttachmentDTO>();
 
                             atts = (List<AttachmentDTO>)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
@@ -249,7 +250,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                             break;
                         //attachment
-                        case 11:
+                        case ConstValue.PatternType.Picture:
                             var att = new AttachmentDTO();
 
                             att = (AttachmentDTO)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
@@ -282,7 +283,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 });
                             break;
 
-                        case 12:
+                        case ConstValue.PatternType.NamePlus:
                             var usr = new cUser();
 
                             usr = (cUser)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
@@ -292,7 +293,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             utmh = WebUtility.HtmlEncode(usr.XingMing ?? "");
                             htmlContent = S.HtmlR(htmlContent, pat.eName, utmh);
                             break;
-                        case 15:
+                        case ConstValue.PatternType.SystemStatus:
                             //userdto
                             var usr25 = new cUser();
 
@@ -301,7 +302,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, WebUtility.HtmlEncode(usr25.XingMing));
                             break;
                         //status
-                        case 13:
+                        case ConstValue.PatternType.MultiSelectWord:
                             var st = 0;
 
                             st = (int)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
@@ -311,7 +312,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             htmlContent = S.HtmlR(htmlContent, pat.eName, sth);
                             break;
                         //16 for interger
-                        case 16:
+                        case ConstValue.PatternType.Index:
                             var num = 0;
 
                             num = (int)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
@@ -320,7 +321,7 @@ namespace CyvaVel.WcfClient.ClientCore
                             break;
 
                         ///ref item
-                        case 18:
+                        case ConstValue.PatternType.Inherit:
                             var ri = new KeyValuePair<string, CooItemJoinDTO>();
 
                             ri = (KeyValuePair<string, CooItemJoinDTO>)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
@@ -337,7 +338,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
 
                         //userarr
-                        case 19:
+                        case ConstValue.PatternType.MultiUser:
                             var str = (string)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             var mh = string.Empty;
                             var tmp = string.Empty;
@@ -360,7 +361,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                             break;
                         //status list
-                        case 20:
+                        case ConstValue.PatternType.MultiStatus:
 
                             var staa = (string)dciShow.GetType().GetProperty("v" + idmap[pat.ID]).GetValue(dci, null);
                             var mah = string.Empty;

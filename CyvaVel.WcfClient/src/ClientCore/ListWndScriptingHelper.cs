@@ -15,6 +15,7 @@ using System.Security.Permissions;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Xml.Serialization;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -54,7 +55,7 @@ namespace CyvaVel.WcfClient.ClientCore
          public void GetCheckList(string s)
          {
              // Sub-patterns with pTypeId 16 hold the row key; only the first one is used below.
-             List<CooItemPatternDTO> pl = this.mExternalWPF.subpats.Where(x => x.pTypeId == 16).ToList();
+             List<CooItemPatternDTO> pl = this.mExternalWPF.subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
              // The property type is looked up by name as StupidDynamic_ plus (number of
              // sub-patterns + 3), so 5 sub-patterns need StupidDynamic_8 in CyvaVel.Core;
              // throwOnError true makes a missing type throw instead of returning null.
@@ -411,7 +412,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
                  ids.Add(Convert.ToInt32(Regex.Match(id, @"checkbox_(\d+)").Groups[1].Value));
              }
-             List<CooItemPatternDTO> pl = this.mExternalWPF.subpats.Where(x => x.pTypeId == 16).ToList();
+             List<CooItemPatternDTO> pl = this.mExternalWPF.subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
              Type type = Type.GetType("CyvaVel.Core.StupidDynamic_" + (mExternalWPF.subpats.Count + 3).ToString() + ",CyvaVel.Core", true);
              object dynObj = Activator.CreateInstance(type);
              // Rows are returned only when a join pattern is set; otherwise, or when no row

@@ -4,6 +4,7 @@ using System.Linq;
 using CyvaVel.WcfCommon.DTO;
 using CyvaVel.Core;
 using System.Text.RegularExpressions;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -106,7 +107,7 @@ namespace CyvaVel.WcfClient.ClientCore
                     // With no unique pattern, the joins are limited to those whose joinPatternId
                     // is a pTypeId 5 pattern of the joined category. The lowest joinPatternId
                     // wins, so for joins to patterns 12 and 7 the one to 7 is returned.
-                    var jlist = CacheDataService.listPatternDTOs(jpattern[0].joinCategoryId.Value).Where(x => x.pTypeId == 5).ToList();
+                    var jlist = CacheDataService.listPatternDTOs(jpattern[0].joinCategoryId.Value).Where(x => x.pTypeId == ConstValue.PatternType.SmallText).ToList();
                     var olist = jlist.SelectMany(a => jpattern, (a, b) => new { a, b }).Where(a => a.a.ID == a.b.joinPatternId).Select(a => a.b).OrderBy(x => x.joinPatternId).ToList();
                     if (olist.Count > 0)
                     {

@@ -8,6 +8,7 @@ using CyvaVel.Core;
 using System.Collections.Generic;
 using System.Windows.Documents;
 using System.Linq;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore 
 {
@@ -279,7 +280,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 // Pattern type 14 reads its value from the first condition whose patternId is a
                 // join pattern of this category, not from the pattern's own condition; when no
                 // such join exists, it falls through to the normal lookup below.
-                if (lspat[0].pTypeId == 14 && lspat[0].pTypeId != null) //表内取值特殊处理 
+                if (lspat[0].pTypeId == ConstValue.PatternType.Join && lspat[0].pTypeId != null) //表内取值特殊处理 
                 {
                     var lscJo = (from c in CacheDataService.listViewJoins()
                                  from d in lsc
@@ -299,12 +300,12 @@ namespace CyvaVel.WcfClient.ClientCore
                 // Type 17 returns val2 and type 18 returns "true" only when operation is 1,
                 // otherwise an empty string; both return before the val1 fallback, so val1 is
                 // never used for these types.
-                if (ssc[0].pTypeId == 17 && ssc[0].pTypeId != null) 
+                if (ssc[0].pTypeId == ConstValue.PatternType.Tag && ssc[0].pTypeId != null) 
                 {
                     // A type 17 condition with no val2 gives an empty string.
                     return ssc[0].d.val2 == null ? string.Empty : ssc[0].d.val2.ToString() ;
                 }
-                else if (ssc[0].pTypeId == 18 && ssc[0].pTypeId != null)
+                else if (ssc[0].pTypeId == ConstValue.PatternType.Inherit && ssc[0].pTypeId != null)
                 {
                     if (ssc[0].d.operation == 1)
                     {
@@ -347,7 +348,7 @@ namespace CyvaVel.WcfClient.ClientCore
             }
 
             //多值为逗号分隔 
-            if (ssc[0].pTypeId == 18 && ssc[0].pTypeId != null && ssc[0].d.val2 != null)
+            if (ssc[0].pTypeId == ConstValue.PatternType.Inherit && ssc[0].pTypeId != null && ssc[0].d.val2 != null)
             {
                 if (ssc[0].d.val2.ToString().Split(',').Count() > 1)
                 {

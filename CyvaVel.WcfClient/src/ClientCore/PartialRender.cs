@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Threading;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -50,7 +51,7 @@ namespace CyvaVel.WcfClient.ClientCore
             var page = cpage;
             switch (page.pageType)
             {
-                case 10:
+                case ConstValue.PageType.ListWindow:
                     html = renderListPage();
                     break;
                 case 102:
@@ -70,7 +71,7 @@ namespace CyvaVel.WcfClient.ClientCore
             var childPages = CacheDataService.listCooPageDTOs().Where(x => x.parentId == pageId).ToList();
             Dictionary<int, CooPageDTO> typePages = new Dictionary<int, CooPageDTO>();
             // The first child page of each pageType wins, and later duplicates are ignored. The
-            // lookups below need a child of type 14, or typePages[14] throws KeyNotFoundException.
+            // lookups below need a child of type 14, or typePages[ConstValue.PageType.List] throws KeyNotFoundException.
             foreach (var item in childPages)
             {
                 if (!typePages.Keys.Contains(item.pageType.Value))
@@ -80,10 +81,10 @@ namespace CyvaVel.WcfClient.ClientCore
             }
 
             /*   子模块    */
-            List<CooItemPatternDTO> subpats = patterns.SelectMany(c => elements, (c, d) => new { c, d }).Where(a => a.c.ID == a.d.patternId && a.d.pageId == typePages[14].ID && (a.d.isRelated.HasValue ? !a.d.isRelated.Value : true)).Select(a => a.c).OrderBy(x => x.ID).ToList();
+            List<CooItemPatternDTO> subpats = patterns.SelectMany(c => elements, (c, d) => new { c, d }).Where(a => a.c.ID == a.d.patternId && a.d.pageId == typePages[ConstValue.PageType.List].ID && (a.d.isRelated.HasValue ? !a.d.isRelated.Value : true)).Select(a => a.c).OrderBy(x => x.ID).ToList();
             Dictionary<int, List<CooItemPatternDTO>> relatedPatterns = new Dictionary<int, List<CooItemPatternDTO>>();
             /*   相关模块   */
-            var realtedpats = patterns.SelectMany(c => elements, (c, d) => new { c, d }).Where(a => a.c.ID == a.d.patternId && a.d.pageId == typePages[14].ID && (a.d.isRelated.HasValue ? a.d.isRelated.Value : false)).Select(a => a.c).ToList();
+            var realtedpats = patterns.SelectMany(c => elements, (c, d) => new { c, d }).Where(a => a.c.ID == a.d.patternId && a.d.pageId == typePages[ConstValue.PageType.List].ID && (a.d.isRelated.HasValue ? a.d.isRelated.Value : false)).Select(a => a.c).ToList();
             // Related patterns are grouped by categoryId, so each nestedPage block can pick its
             // own set. A pattern with a null categoryId throws at .Value.
             var ids = realtedpats.Select(x => x.categoryId.Value).Distinct().ToList();

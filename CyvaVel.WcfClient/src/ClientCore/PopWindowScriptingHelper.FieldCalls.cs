@@ -15,6 +15,7 @@ using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using System.ServiceModel.Dispatcher;
 using System.Net.Configuration;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -59,7 +60,7 @@ namespace CyvaVel.WcfClient.ClientCore
 
             var icateId = Convert.ToInt32(cateId);
             var patterns = CacheDataService.listPatternDTOs(icateId);
-            var tagPatternIds = patterns.Where(x => x.pTypeId == 16).ToList();
+            var tagPatternIds = patterns.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
             if (tagPatternIds.Count > 0)
             {
                 // With no id the item is new, so the first join for this category is dropped as
@@ -82,7 +83,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 return false;
             }
             //获取状态--比对 
-            var statusNames = subpats.Where(x => x.pTypeId == 13).ToList();
+            var statusNames = subpats.Where(x => x.pTypeId == ConstValue.PatternType.MultiSelectWord).ToList();
 
             // The dynamic row type is chosen by field count: a category with 5 sub-patterns
             // resolves StupidDynamic_8 in CyvaVel.Core; the true flag throws if no such type

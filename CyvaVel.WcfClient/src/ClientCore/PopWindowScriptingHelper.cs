@@ -13,6 +13,7 @@ using CyvaVel.WcfClient.ClientCore.Service;
 using CyvaVel.WcfCommon;
 using CyvaVel.Core;
 using CyvaVel.WcfClient.ClientCore.Caching;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore
 {
@@ -52,7 +53,7 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 // Only patterns of type 11 hold a single attachment; each one is read from
                 // currentItem into listAttD keyed by pattern ID.
-                if (this.subpats[i].pTypeId == 11 && this.subpats[i].pTypeId != null)
+                if (this.subpats[i].pTypeId == ConstValue.PatternType.Picture && this.subpats[i].pTypeId != null)
                 {
                     // The dynamic type name depends on the pattern count plus three, for example 7
                     // patterns give "CyvaVel.Core.StupidDynamic_10". Passing true makes a missing

@@ -7,6 +7,7 @@ using System.Windows;
 using CyvaVel.WcfCommon.DTO;
 using System.Text.RegularExpressions;
 using System.Reflection;
+using CyvaVel.WcfCommon.Entities;
 
 namespace CyvaVel.WcfClient.ClientCore {
 	/// <summary>
@@ -31,7 +32,7 @@ namespace CyvaVel.WcfClient.ClientCore {
         public void GetCheckList(String s)
         {
             
-            List<CooItemPatternDTO> clist = mExternalWPF.subpats.Where(x=>x.pTypeId==16).ToList();
+            List<CooItemPatternDTO> clist = mExternalWPF.subpats.Where(x=>x.pTypeId==ConstValue.PatternType.Index).ToList();
             // The type name depends on the subpats count plus three, so 5 subpats load
             // StupidDynamic_8. A missing type throws.
             Type dynamicClass = Type.GetType("CyvaVel.Core.StupidDynamic_" + (mExternalWPF.subpats.Count+3) +",CyvaVel.Core" ,true);
@@ -75,7 +76,7 @@ namespace CyvaVel.WcfClient.ClientCore {
         public void selectIndex(string selectRow)
         {
             int itag = Convert.ToInt32(selectRow);
-            List<CooItemPatternDTO> clist = mExternalWPF.subpats.Where(x => x.pTypeId == 16).ToList();
+            List<CooItemPatternDTO> clist = mExternalWPF.subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList();
             Type dynamicClass = Type.GetType("CyvaVel.Core.StupidDynamic_" + (mExternalWPF.subpats.Count+3) +",CyvaVel.Core" ,true);
             object _externalobj = Activator.CreateInstance(dynamicClass);
             if (mExternalWPF._cp != null && mExternalWPF._cp.ID > 0)
