@@ -387,7 +387,6 @@ namespace CyvaVel.WcfClient
                 template.Response.Dispose();
             }
             string result = template.Response.ToString();
-            string error = Host.ErrorMessage;
             if (result == null)
             {
                 MessageBox.Show(Host.ErrorMessage);

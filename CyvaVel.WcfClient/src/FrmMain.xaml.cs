@@ -175,7 +175,6 @@ namespace CyvaVel.WcfClient
             }
 
             string result = page.Response.ToString();
-            string errMsg = this.Host.ErrorMessage;
             if (result == null)
             {
                 MessageBox.Show(Host.ErrorMessage);

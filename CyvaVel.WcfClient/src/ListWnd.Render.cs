@@ -88,7 +88,6 @@ namespace CyvaVel.WcfClient
 
             string result = instance.Response.ToString();
 
-            string error = Host.ErrorMessage;
             if (result == null)
             {
                 System.Windows.MessageBox.Show(Host.ErrorMessage);

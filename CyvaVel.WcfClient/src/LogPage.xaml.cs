@@ -492,7 +492,6 @@ namespace CyvaVel.WcfClient
             }
 
             string parsedResult = page.Response.ToString();
-            string parsedError = Host.ErrorMessage;
 
             if (parsedResult == null)
             {

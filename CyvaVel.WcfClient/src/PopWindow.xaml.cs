@@ -455,7 +455,6 @@ namespace CyvaVel.WcfClient
 
             var result = instance.Response.ToString();
 
-            var error = this.Host.ErrorMessage;
             if (result == null)
             {
                 MessageBox.Show(this.Host.ErrorMessage);

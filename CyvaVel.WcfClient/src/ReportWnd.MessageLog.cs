@@ -103,7 +103,6 @@ namespace CyvaVel.WcfClient
                 template.Response.Dispose();
             }
             string s = template.Response.ToString();
-            var error = Host.ErrorMessage;
 
             if (s == null)
             {
