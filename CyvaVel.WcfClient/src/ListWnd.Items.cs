@@ -82,9 +82,9 @@ namespace CyvaVel.WcfClient
 
             // IsTagEditable is only assigned when a tag pattern exists; otherwise it keeps its
             // earlier value.
-            if (subpats.Any(x => x.pTypeId == (short)ConstValue.PatternType.Tag))
+            if (subpats.Any(x => x.pTypeId == ConstValue.PatternType.Tag))
             {
-                CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
+                CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == ConstValue.PatternType.Tag);
                 // Tags are editable only when the column auth equals ReadWrite exactly, while
                 // removal below accepts any level at or above it.
                 if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) == ConstValue.ColumnAuth.ReadWrite)
@@ -134,7 +134,7 @@ namespace CyvaVel.WcfClient
 
             // Assumes a tag pattern exists; without one tpatternDTO is null and the next line
             // throws.
-            CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == (short)ConstValue.PatternType.Tag);
+            CooItemPatternDTO tpatternDTO = subpats.Find(x => x.pTypeId == ConstValue.PatternType.Tag);
             if (CacheDataService.checkColumnAuth(tpatternDTO.ID, cateId) < ConstValue.ColumnAuth.ReadWrite)
             {
                 return;
@@ -146,9 +146,9 @@ namespace CyvaVel.WcfClient
             ListItemValuePair lpair = new ListItemValuePair();
             lpair.categoryId = cateId;
             lpair.itemId = itemId;
-            CooItemPatternDTO gencips = subpats.Where(x => x.pTypeId == (short)ConstValue.PatternType.Tag).ToList()[0];
+            CooItemPatternDTO gencips = subpats.Where(x => x.pTypeId == ConstValue.PatternType.Tag).ToList()[0];
             // The number pattern holds the item id that matches rows in Context.C to itemId.
-            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == (short)ConstValue.PatternType.Index).ToList()[0];
+            CooItemPatternDTO indexpat = subpats.Where(x => x.pTypeId == ConstValue.PatternType.Index).ToList()[0];
             // Row objects are StupidDynamic_N types where N is the pattern count plus 3; the type
             // is only used to reach the v-properties by reflection.
             Type type = Type.GetType("CyvaVel.Core.StupidDynamic_" + (subpats.Count + 3).ToString() + ",CyvaVel.Core", true);

@@ -234,7 +234,7 @@ namespace CyvaVel.WcfClient
             #endregion
 
             //获得IndexID的值以便作为关联项
-            List<CooItemPatternDTO> relatePats = listPatterns.Where(x => x.pTypeId == (short)ConstValue.PatternType.Index && x.categoryId == cateId).ToList();
+            List<CooItemPatternDTO> relatePats = listPatterns.Where(x => x.pTypeId == ConstValue.PatternType.Index && x.categoryId == cateId).ToList();
             // relatePats[0].ID is the row key. It is used for the row checkbox, the tag handlers
             // and the child-row lookup, so the list page must carry an Index pattern of this
             // category.

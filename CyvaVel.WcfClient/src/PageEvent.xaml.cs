@@ -67,7 +67,7 @@ namespace CyvaVel.WcfClient {
 
             // Only the first row's script is test-run: a statistics script with no search
             // conditions, a search script with the conditions its {n} marks name.
-            if (tempPage.pageType == (short)ConstValue.PageType.ListStatistics && pageEventList.Count > 0) {
+            if (tempPage.pageType == ConstValue.PageType.ListStatistics && pageEventList.Count > 0) {
                 bool isok = cisf.Instance.TestListCooItem(new List<SearchCondition>(), cateId, ClientCore.CacheDataService.listPatternDTOs(cateId), new List<CooViewJoinDTO> { }, pageId, pageEventList[0].eventSource);
                 if (!isok) {
                     MessageBox.Show("统计代码未通过测试！");
@@ -75,7 +75,7 @@ namespace CyvaVel.WcfClient {
                 }
             }
 
-            if (tempPage.pageType == (short)ConstValue.PageType.CommonRequire && pageEventList.Count > 0) {
+            if (tempPage.pageType == ConstValue.PageType.CommonRequire && pageEventList.Count > 0) {
                 // Matches fragments like "[12] = {0}": group 1 is the pattern id (12), group 3 the
                 // condition index (0).
                 MatchCollection res = Regex.Matches(pageEventList[0].eventSource, @"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
@@ -95,29 +95,29 @@ namespace CyvaVel.WcfClient {
                     scon.patternId = pid.c.ID;
                     scon.pTypeId = pid.c.pTypeId.Value;
                     switch (scon.pTypeId) {
-                        case (short)ConstValue.PatternType.CheckBox: scon.val1 = "false";
+                        case ConstValue.PatternType.CheckBox: scon.val1 = "false";
                             break;
-                        case (short)ConstValue.PatternType.Number: scon.val1 = 0;
+                        case ConstValue.PatternType.Number: scon.val1 = 0;
                             break;
-                        case (short)ConstValue.PatternType.Decimal: scon.val1 = 0;
+                        case ConstValue.PatternType.Decimal: scon.val1 = 0;
                             break;
-                        case (short)ConstValue.PatternType.SmallText: scon.val1 = "0";
+                        case ConstValue.PatternType.SmallText: scon.val1 = "0";
                             break;
-                        case (short)ConstValue.PatternType.HTML: scon.val1 = "";
+                        case ConstValue.PatternType.HTML: scon.val1 = "";
                             break;
-                        case (short)ConstValue.PatternType.NamePlus: scon.val1 = "0";
+                        case ConstValue.PatternType.NamePlus: scon.val1 = "0";
                             break;
-                        case (short)ConstValue.PatternType.Date: scon.val1 = DateTime.Now.AddYears(-30);
+                        case ConstValue.PatternType.Date: scon.val1 = DateTime.Now.AddYears(-30);
                             break;
-                        case (short)ConstValue.PatternType.Join: scon.val1 = Guid.Empty.ToString();
+                        case ConstValue.PatternType.Join: scon.val1 = Guid.Empty.ToString();
                             break;
-                        case (short)ConstValue.PatternType.Inherit: scon.val1 = Guid.Empty.ToString();
+                        case ConstValue.PatternType.Inherit: scon.val1 = Guid.Empty.ToString();
                             break;
-                        case (short)ConstValue.PatternType.MultiSelectWord: scon.val1 = "0";
+                        case ConstValue.PatternType.MultiSelectWord: scon.val1 = "0";
                             break;
-                        case (short)ConstValue.PatternType.MultiSelect: scon.val1 = "0";
+                        case ConstValue.PatternType.MultiSelect: scon.val1 = "0";
                             break;
-                        case (short)ConstValue.PatternType.Attachments: scon.val1 = "";
+                        case ConstValue.PatternType.Attachments: scon.val1 = "";
                             break;
                     }
                     list.Add(scon);

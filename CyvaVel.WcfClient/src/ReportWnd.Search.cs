@@ -25,7 +25,7 @@ namespace CyvaVel.WcfClient
         public void Search(string searchStr)
         {
             var els = (from c in ClientCore.CacheDataService.listCooPageDTOs(cateId)
-                       where c.parentId == pageId && c.pageType == (short)ConstValue.PageType.ReportSearch
+                       where c.parentId == pageId && c.pageType == ConstValue.PageType.ReportSearch
                        from d in ClientCore.CacheDataService.listCooPageElementDTOs(cateId)
                        where c.ID == d.pageId
                        select d).ToList();

@@ -27,7 +27,7 @@ namespace CyvaVel.WcfClient
         {
             // This keeps only the events of div pages directly under this page, pairing each page
             // with the page events whose pageId matches it.
-            var listCooPEs = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (short)ConstValue.PageType.ReportSearch)
+            var listCooPEs = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.ReportSearch)
                 .SelectMany(c => CacheDataService.listCooPageEvenDTOs(), (c, d) => new {c=c,d=d}).Where(a => a.c.ID == a.d.pageId)
                 .Select(a => a.d).ToList();
             // With no div event there is nothing to map fields to. The current conditions and page

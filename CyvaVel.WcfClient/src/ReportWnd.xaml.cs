@@ -98,7 +98,7 @@ namespace CyvaVel.WcfClient
             ids.Add(2);  //Text       (4, '多行文本');
             // Only page[0] is used; if pageId has no nonfixed sub-page, nothing is added and
             // "_order" stays unset.
-            var page = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == (short)ConstValue.PageType.ReportGroup).ToList();
+            var page = CacheDataService.listCooPageDTOs(cateId).Where(x => x.parentId == pageId && x.pageType == ConstValue.PageType.ReportGroup).ToList();
             if (page.Count > 0)
             {
                 var elements = CacheDataService.listCooPageElementDTOs(cateId).Where(x => x.pageId == page[0].ID).ToList();
