@@ -186,8 +186,14 @@ namespace CyvaVel.WcfClient
      base.Dispatcher.BeginInvoke(new Action(() =>
      {
      }));          
-     z.checkCacheTime(cisf.Instance.startCache());
-     dataPrepare();
+     if (!SysLog.Run(() =>
+     {
+       z.checkCacheTime(cisf.Instance.startCache());
+       dataPrepare();
+     }, base.Dispatcher))
+     {
+       return;
+     }
      base.Dispatcher.BeginInvoke(new Action(() =>
      {                
        companyId = idCM.Get<int>("company");

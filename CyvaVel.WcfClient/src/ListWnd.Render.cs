@@ -138,14 +138,8 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                try
+                if (!SysLog.Run(dataChange, this.Dispatcher))
                 {
-                    dataChange();
-                }
-                catch (Exception ex)
-                {
-                    SysLog.LogTxt(ex.ToString());
-                    this.Dispatcher.BeginInvoke(new Action(() => System.Windows.MessageBox.Show("页面存在错误,请查看错误日志")));
                     return;
                 }
 
@@ -165,14 +159,8 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                try
+                if (!SysLog.Run(dataChange, this.Dispatcher))
                 {
-                    dataChange();
-                }
-                catch (Exception ex)
-                {
-                    SysLog.LogTxt(ex.ToString());
-                    this.Dispatcher.BeginInvoke(new Action(() => System.Windows.MessageBox.Show("页面存在错误,请查看错误日志")));
                     return;
                 }
 

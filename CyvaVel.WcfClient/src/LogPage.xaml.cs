@@ -448,7 +448,8 @@ namespace CyvaVel.WcfClient
                     return;
 
 
-                logDataPrepare();
+                if (!SysLog.Run(logDataPrepare, Dispatcher))
+                    return;
 
                 // This is queued after logDataPrepare has finished on this thread, so logContext
                 // and ip are already filled when the render runs.

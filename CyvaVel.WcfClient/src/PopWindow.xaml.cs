@@ -177,14 +177,8 @@ namespace CyvaVel.WcfClient
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                try
+                if (!SysLog.Run(dataPrepare, Dispatcher))
                 {
-                    dataPrepare();
-                }
-                catch (System.Exception ex)
-                {
-                    SysLog.LogTxt(ex.ToString());
-                    Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("页面存在错误,请查看错误日志")));
                     return;
                 }
                 Dispatcher.BeginInvoke(new Action(() =>

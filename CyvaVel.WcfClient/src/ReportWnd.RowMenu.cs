@@ -281,15 +281,12 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                try
+                if (!SysLog.Run(() =>
                 {
                     z.checkCacheTime(this.cisf.Instance.startCache());
                     this.dataPrepare();
-                }
-                catch (Exception ex)
+                }, this.Dispatcher))
                 {
-                    SysLog.LogTxt(ex.ToString());
-                    this.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("页面存在错误,请查看错误日志")));
                     return;
                 }
 

@@ -293,7 +293,10 @@ namespace CyvaVel.WcfClient
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                 }));
-                dataChange();
+                if (!SysLog.Run(dataChange, this.Dispatcher))
+                {
+                    return;
+                }
                 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {

@@ -28,5 +28,25 @@ namespace CyvaVel.WcfClient
             }
 
         }
+
+        /// <summary>
+        /// Runs a window's data loading on the calling pool thread. A failure is logged and the
+        /// page-error message is shown through the window's dispatcher; false tells the caller to
+        /// stop before rendering.
+        /// </summary>
+        public static bool Run(Action work, System.Windows.Threading.Dispatcher dispatcher)
+        {
+            try
+            {
+                work();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                LogTxt(ex.ToString());
+                dispatcher.BeginInvoke(new Action(() => System.Windows.MessageBox.Show("页面存在错误,请查看错误日志")));
+                return false;
+            }
+        }
     }
 }
