@@ -456,11 +456,13 @@ namespace CyvaVel.WcfClient
                     // folder>\js\Sales\b.js. This relies on FullName starting with srcPath exactly as
                     // built above.
                     var des = desPath + file.FullName.Replace(srcPath, "\\");
+                    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(des));
                     file.CopyTo(des, true);
                 }
                 foreach (FileInfo file in jsInfo.Exists ? jsInfo.GetFiles("*.*", SearchOption.AllDirectories) : new FileInfo[0])
                 {
                     var des = desPath + file.FullName.Replace(srcPath, "\\");
+                    Directory.CreateDirectory(System.IO.Path.GetDirectoryName(des));
                     file.CopyTo(des, true);
                 }
             }

@@ -253,7 +253,8 @@ namespace CyvaVel.WcfClient
 
 
             }, RegexOptions.IgnoreCase);
-            content = Regex.Replace(content, @"(?<=__s)(\d+)", match =>
+            // An id that the __s pass above already named ("__s12[Name]") is left as it is.
+            content = Regex.Replace(content, @"(?<=__s)(\d+)(?![\d\[])", match =>
             {
                 int i = 0;
                 if (Int32.TryParse(match.Value, out i))
@@ -437,6 +438,7 @@ namespace CyvaVel.WcfClient
 
                             content = appMetaReplace(content, dicc, dicpatterns, dicpage, dicstatus);
 
+                            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tfname));
                             using (StreamWriter file = new StreamWriter(new FileStream(tfname, FileMode.Create, FileAccess.ReadWrite), Encoding.UTF8))
                             {
                                 file.Write(content);
@@ -459,6 +461,7 @@ namespace CyvaVel.WcfClient
 
                             content = appMetaReplace(content, dicc, dicpatterns, dicpage, dicstatus);
 
+                            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tfname));
                             using (StreamWriter file = new StreamWriter(new FileStream(tfname, FileMode.Create, FileAccess.ReadWrite), Encoding.UTF8))
                             {
                                 file.Write(content);
@@ -471,6 +474,7 @@ namespace CyvaVel.WcfClient
                     foreach (FileInfo NextFile in udcdir.Exists ? udcdir.GetFiles("*.*", SearchOption.AllDirectories) : new FileInfo[0])
                     {
                         var tfname = tardir + NextFile.FullName.Replace(templatedir, @"\");
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tfname));
                         NextFile.CopyTo(tfname, true);
                     }
                 }
