@@ -98,8 +98,8 @@ namespace CyvaVel.WcfClient
                 return "  <script type=\"text/javascript\" >" + js + "</script>";
             });
 
-            // Content arrives with every single quote turned into a double quote.
-            html = html.Replace("##content##", this.content.Replace("'", "\""));//此处不要换成”
+            // The content goes into the page's textarea HTML-encoded, so it reads back unchanged.
+            html = html.Replace("##content##", System.Net.WebUtility.HtmlEncode(this.content));
             this.HtmlEditor.NavigateToString(html);
         }
 
