@@ -12,11 +12,7 @@ namespace CyvaVel.WcfClient
         public BusinessServiceFactory bsf;
 
 
-        /// <summary>
-        /// The constructor is private, so this class cannot be instantiated or derived from outside
-        /// itself.
-        /// </summary>
-        private CustomWindow()
+        public CustomWindow()
         {
             this.idCM = new IsolatedCacheManager();
             this.bsf = new BusinessServiceFactory();
