@@ -28,6 +28,8 @@ namespace CyvaVel.WcfClient
         private List<CooPageAuthView> originalList2;
         private List<CooItemPatternDTO> listPatterns;
         private int cateId;
+        // The role tab's category; cateId is the page tab's.
+        private int cateId2;
         private string userauthStr;
         private int parentId;
 
@@ -74,7 +76,7 @@ namespace CyvaVel.WcfClient
         protected void ComboInit2()
         {
             z.checkCacheTime(cisf.Instance.startCache());
-            cateId = 0;
+            cateId2 = 0;
             var cate = CacheDataService.listRawCategory();//获取所有的企业分类
             var pairsList = new List<ComboBoxPairs>();
             var pair = new ComboBoxPairs("请选择分类", "0");
@@ -90,7 +92,7 @@ namespace CyvaVel.WcfClient
             if (cate.Count > 0)
             {
                 Cb_category2.SelectedValue = cate[0].ID.ToString();
-                cateId = cate[0].ID;
+                cateId2 = cate[0].ID;
             }
             // The role list and the page column source must follow the new category before bind2
             // runs.
@@ -175,7 +177,7 @@ namespace CyvaVel.WcfClient
         protected void bind2()
         {
             var bos2 = bsf.Instance.listPageAuth(string.Empty);
-            bos2 = bos2.Where(x => x.categoryId == this.cateId).ToList();
+            bos2 = bos2.Where(x => x.categoryId == this.cateId2).ToList();
             var list2 = bos2.Select(c => new CooPageAuthView
             {
                 categoryId = c.categoryId,
@@ -239,7 +241,7 @@ namespace CyvaVel.WcfClient
             var insertList = pageList2.Where(x => !existIds.Contains(x.ID) && x.pageId.HasValue).ToList();
             insertList = insertList.Select(a => new CooPageAuthView
             {
-                categoryId = this.cateId,
+                categoryId = this.cateId2,
                 authStr = this.userauthStr,
                 isReadable = a.isReadable,
                 isEditable = a.isEditable,
@@ -367,7 +369,7 @@ namespace CyvaVel.WcfClient
         {
             if (Cb_category2.SelectedIndex>0)
             {
-                cateId = Convert.ToInt32(Cb_category2.SelectedValue);
+                cateId2 = Convert.ToInt32(Cb_category2.SelectedValue);
                 InitAuth();
                 // Changing the category returns to the role placeholder and clears the role
                 // filter, so bind2 lists rows for every role in the category.
@@ -380,7 +382,7 @@ namespace CyvaVel.WcfClient
         private void Cb_userAuth_SelectionChanged2(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // Picking the placeholder leaves the last role filter in place.
-            if (Cb_userAuth2.SelectedIndex > 0 && cateId>0)
+            if (Cb_userAuth2.SelectedIndex > 0 && cateId2>0)
             {
                 userauthStr = Cb_userAuth2.SelectedValue.ToString();
                 RunAsync(bind2);
@@ -393,7 +395,7 @@ namespace CyvaVel.WcfClient
             // listCooPageDTOs again.
             var provider = (System.Windows.Data.ObjectDataProvider)this.mainGrid.FindResource("pagesDataProvider");
             provider.MethodParameters.Clear();
-            provider.MethodParameters.Add(cateId);
+            provider.MethodParameters.Add(cateId2);
             provider.Refresh();
         }
         /// <summary>
