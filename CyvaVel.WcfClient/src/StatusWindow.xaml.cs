@@ -121,11 +121,6 @@ namespace CyvaVel.WcfClient {
                 if (parentId > 0) {
                     allList = allList.Where(x => x.parentId == parentId).ToList();
                 }
-                foreach (var tempList in allList) {
-                    // Names are lowercased before the snapshot is taken, so a row whose only
-                    // difference is letter case is not sent as an update.
-                    tempList.statusName = tempList.statusName.ToLower();
-                }
                 //下面这句话必须保存
                 originalList = allList.DeepClone();
                 statusList = new ObservableCollection<CooStatusDTO>(allList);
