@@ -207,10 +207,10 @@ namespace CyvaVel.WcfClient
             {
                 cateId = Convert.ToInt32(Cb_category.SelectedValue);
                 vlist = CacheDataService.ListViews(cateId);
-                ChangeStaticSource();
-                // Cleared before bind() so the grid shows the whole category until a page is
-                // picked.
+                // Cleared before the providers and bind() read it, so they show the whole
+                // category until a page is picked.
                 pageId = 0;
+                ChangeStaticSource();
                 InitPageCombo();
                 bind();
             }
