@@ -414,10 +414,12 @@ namespace CyvaVel.WcfClient
                         l_result.Add(line);
                     }
                 }
+                // The grid's rows are replaced, not appended to, in Bind's collection of the row
+                // type, so rows added afterwards are saved too. A cancelled dialog changes nothing.
+                var rows = (System.Collections.IList)cids;
+                rows.Clear();
+                l_result.ForEach(x => rows.Add(x));
             }
-            // The grid's rows are replaced, not appended to. If the dialog is cancelled, the list
-            // is empty and the grid is cleared.
-            this.mainDataGrid.ItemsSource = l_result.ToObservableCollection();
         }
     }
 }
