@@ -211,7 +211,7 @@ namespace CyvaVel.WcfClient
             var page = CacheDataService.listCooPageDTOs();
             var viewjoins = CacheDataService.listViewJoins(cateId);
             var subpages = page.Where(x => x.parentId == pageId).ToList();
-            var delPageList = new Dictionary<int, int>();
+            var delPageList = new List<KeyValuePair<int, int>>();
             foreach (var del in delpages)
             {
                 if (!string.IsNullOrWhiteSpace(del._Value))
@@ -220,18 +220,17 @@ namespace CyvaVel.WcfClient
                     for (int i = 0; i < tmpList.Count; i++)
                     {
                         // Each digit run in the value becomes one entry keyed by the first digit
-                        // run of the key, so a key with two numbers in its value, or a key
-                        // repeated across entries, adds a duplicate key and Dictionary.Add throws
-                        // ArgumentException.
-                        delPageList.Add(Convert.ToInt32(Regex.Match(del._Key, @"\d+").Value), Convert.ToInt32(tmpList[i].Value));
+                        // run of the key, e.g. "del_35" with "61,62" gives (35, 61) and (35, 62).
+                        delPageList.Add(new KeyValuePair<int, int>(Convert.ToInt32(Regex.Match(del._Key, @"\d+").Value), Convert.ToInt32(tmpList[i].Value)));
                     }
                 }
             }
             var delPageDic = new Dictionary<int, int>();
             // Only deletions whose key matches the ID of a direct child page of this page survive,
-            // re-keyed by that page's category. Two such pages sharing a category make
-            // ToDictionary throw on the duplicate key.
-            delPageDic = subpages.SelectMany(c => delPageList, (c, d) => new { c, d }).Where(a => a.c.ID == a.d.Key).Select(a => new { categoryId = a.c.categoryId, Value = a.d.Value }).ToDictionary(x => x.categoryId.Value, x => x.Value);
+            // re-keyed by that page's category. The service takes one deleted row per category;
+            // the other rows are deleted one by one after it.
+            var delRows = subpages.SelectMany(c => delPageList, (c, d) => new { c, d }).Where(a => a.c.ID == a.d.Key).Select(a => new { categoryId = a.c.categoryId, Value = a.d.Value }).ToList();
+            delPageDic = delRows.GroupBy(x => x.categoryId.Value).ToDictionary(g => g.Key, g => g.First().Value);
 
 
             //instance pages
@@ -364,6 +363,10 @@ namespace CyvaVel.WcfClient
                         // The service is called whether or not a script ran, and the window closes
                         // only when this call returns without throwing.
                         cisf.Instance.UpdateComplexItem(pageId, updTmp, delPageDic);
+                        foreach (var d in delRows.Where(x => delPageDic[x.categoryId.Value] != x.Value))
+                        {
+                            cisf.Instance.DeleteItemByID(d.Value, d.categoryId.Value);
+                        }
 
                         System.Windows.MessageBox.Show("已提交!");
                         mExternalWPF.Close();
