@@ -81,8 +81,8 @@ namespace CyvaVel.WcfClient {
                 MatchCollection res = Regex.Matches(pageEventList[0].eventSource, @"\[(\d+)\]\s+(=|<|>|in|like)?\s*?\{(\d+)\}");
                 Dictionary<int, int> did = new Dictionary<int, int>();
                 for (int i = 0; i < res.Count; i++) {
-                    // Keyed by index, so each {n} may appear only once; a repeat makes Add throw.
-                    did.Add(Convert.ToInt32(res[i].Groups[3].Value), Convert.ToInt32(res[i].Groups[1].Value));
+                    // Keyed by index: a {n} used again keeps one condition, its last field.
+                    did[Convert.ToInt32(res[i].Groups[3].Value)] = Convert.ToInt32(res[i].Groups[1].Value);
                 }
                 // Pairs every cached pattern whose ID equals a pattern id taken from the script
                 // with its index.
