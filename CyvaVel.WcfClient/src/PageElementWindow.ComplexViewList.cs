@@ -192,9 +192,9 @@ namespace CyvaVel.WcfClient
                                 str2 += "<tr><td>@(a.__c" + listP[j].patternId + ".XingMing)</td></tr>";
                                 break;
                             case ConstValue.PatternType.Tag:
-                                // The tag list variable here is always named t, so two tag fields
-                                // in one column declare t twice inside the same row block.
-                                str2 += "<tr><td>标签:  @{\r\n                                                                    var t = (List<CooTagNormalDTO>)(a.__c" + listP[j].patternId + ");\r\n                                                                    foreach (var b in t)\r\n                                                                    {                            \r\n                                                                        <span   class=\"vtag\" >  @b.tagName</span>                          \r\n                                                                    }\r\n                                                              }\r\n                                                               </td></tr>";
+                                // As in the single-field branch, the variable is named from eName,
+                                // so each tag field in the row block gets its own.
+                                str2 += "<tr><td>标签:  @{\r\n                                                                    var _t_" + listP[j].eName + " = (List<CooTagNormalDTO>)(a.__c" + listP[j].patternId + ");\r\n                                                                    foreach (var b in _t_" + listP[j].eName + ")\r\n                                                                    {                            \r\n                                                                        <span   class=\"vtag\" >  @b.tagName</span>                          \r\n                                                                    }\r\n                                                              }\r\n                                                               </td></tr>";
                                 break;
                             case ConstValue.PatternType.Join:
                             case ConstValue.PatternType.Inherit:

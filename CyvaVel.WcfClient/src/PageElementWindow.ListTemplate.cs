@@ -337,8 +337,8 @@ namespace CyvaVel.WcfClient
                                     // value. The editable tag box appears only when
                                     // M.IsTagEditable is true at render time.
                                     selecediTemCon += "标签:  @{\r\n" +
-                                        @"                                                            var t = (List<CooTagNormalDTO>)(a.__c" + vps0[i].patternId + ");\r\n" +
-                                        @"                                                            foreach (var b in t)
+                                        @"                                                            var t" + vps0[i].patternId + @" = (List<CooTagNormalDTO>)(a.__c" + vps0[i].patternId + ");\r\n" +
+                                        @"                                                            foreach (var b in t" + vps0[i].patternId + @")
                                                             {                            
                                                                 <span onclick=""tagRemoveExternal('@b.tagName','@a.__c" + relatePats[0].ID + @"')"" class=""vtag"" >  @b.tagName</span>                          
                                                             }
@@ -403,8 +403,8 @@ namespace CyvaVel.WcfClient
                                     break;
                                 case ConstValue.PatternType.Tag:
                                     selecediTemCon += "<tr><td>标签:  @{\r\n" +
-                                        @"                                                            var t = (List<CooTagNormalDTO>)(a.__c" + vps0[i].patternId + ");\r\n" +
-                                        @"                                                            foreach (var b in t)
+                                        @"                                                            var t" + vps0[i].patternId + @" = (List<CooTagNormalDTO>)(a.__c" + vps0[i].patternId + ");\r\n" +
+                                        @"                                                            foreach (var b in t" + vps0[i].patternId + @")
                                                             {                            
                                                                 <span onclick=""tagRemoveExternal('@b.tagName','@a.__c" + relatePats[0].ID + @"')"" class=""vtag"" >  @b.tagName</span>                          
                                                             }
