@@ -159,22 +159,22 @@ namespace CyvaVel.WcfClient
             BackgroundWorker bw = new BackgroundWorker();
             bw.DoWork += delegate(object o, DoWorkEventArgs ea)
             {
-                // The work is marshalled back to the UI thread, so assembly creation and data
-                // preparation run there, not on the worker thread.
-                Dispatcher.BeginInvoke((Action)(() =>
+                // Assembly creation and data preparation run on the worker thread, so the window
+                // stays responsive.
+                ea.Result = SysLog.Run(() =>
                 {
                     if (logAsb == null )
                         logCreateAssembly();
 
                     logDataPrepare();
-                }));
+                }, Dispatcher);
             };
 
-            // Rendering runs on completion, which can fire before the queued UI-thread work has
-            // finished, so the page may be rendered from the previous context.
+            // Rendering runs on completion, after the worker has filled the context.
             bw.RunWorkerCompleted +=  delegate(object o, RunWorkerCompletedEventArgs ea)
             {
-                logRenderHtml();
+                if ((bool)ea.Result)
+                    logRenderHtml();
             };
 
             bw.RunWorkerAsync();

@@ -132,20 +132,21 @@ namespace CyvaVel.WcfClient
             BackgroundWorker m = new BackgroundWorker();
             m.DoWork += new DoWorkEventHandler(delegate(object o, DoWorkEventArgs ea)
             {
-                // This work is marshalled back onto the UI thread and only queued there, so DoWork
-                // can return before the data is loaded.
-                this.Dispatcher.BeginInvoke(new Action(() =>
+                // Compiling and the server query run on this pool thread, so the window stays
+                // responsive; the render waits for them.
+                ea.Result = SysLog.Run(() =>
                 {
                     // The template assembly is compiled only on the first load and reused
                     // afterwards.
                     if (logAsb == null)
                         logCreateAssembly();
                     logDataPrepare();
-                }));
+                }, this.Dispatcher);
             });
             m.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs ea)
             {
-                logRenderHtml();
+                if ((bool)ea.Result)
+                    logRenderHtml();
             };
             m.RunWorkerAsync();
         }
