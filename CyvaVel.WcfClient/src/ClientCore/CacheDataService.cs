@@ -106,7 +106,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         ID = fs[0].ID;
                     }
                     size++;
-                    using (Stream stream = new FileStream(fileSelected, FileMode.Open))
+                    using (Stream stream = new FileStream(fileSelected, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
                         cfilef.Instance.PutTemplateFile(new FileUploadTemplateMessage()
                         {

@@ -316,7 +316,7 @@ namespace CyvaVel.WcfClient.ClientCore
                 s = s.Split(',')[0];
             }
         
-            mExternalWPF.mainBrowser.InvokeScript("setVal", e.Users,string.Format("__c{0}",e.Pat.ID));
+            mExternalWPF.mainBrowser.InvokeScript("setVal", s,string.Format("__c{0}",e.Pat.ID));
         }
 
         void uss_userEvent(object sender, UserEventArgs e)
@@ -329,7 +329,7 @@ namespace CyvaVel.WcfClient.ClientCore
             }
 
 
-            mExternalWPF.mainBrowser.InvokeScript("setUsers", e.Users, string.Format("__c{0}", e.Pat.ID));
+            mExternalWPF.mainBrowser.InvokeScript("setUsers", s, string.Format("__c{0}", e.Pat.ID));
         }
 
 
@@ -414,7 +414,7 @@ namespace CyvaVel.WcfClient.ClientCore
                               var originalFileName = Regex.Match(attPath, @"[^\/\\]+$", RegexOptions.IgnoreCase).Value;
                             var isImg=cs.CheckImg(attPath);
 
-                            using (Stream fileStream = new FileStream(attPath, FileMode.Open))
+                            using (Stream fileStream = new FileStream(attPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                             {
 
                          // The limit is 200,000,000 bytes. A larger file only shows a message and
@@ -697,7 +697,7 @@ namespace CyvaVel.WcfClient.ClientCore
                                 var originalFileName = Regex.Match(ofd.FileName, @"[^\/\\]+$", RegexOptions.IgnoreCase).Value;
                                isImg = cs.CheckImg(ofd.FileName);
                                // The stream stays open until PutFile has finished reading it.
-                               using (Stream fileStream = new FileStream(ofd.FileName, FileMode.Open))
+                               using (Stream fileStream = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                                {
 
 

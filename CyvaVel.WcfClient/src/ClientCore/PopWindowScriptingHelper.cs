@@ -163,7 +163,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         // example "C:\docs\a.pdf" gives "a.pdf".
                         string path = System.Text.RegularExpressions.Regex.Match(file, @"[^\/\\]+$", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Value;
                         bool img = cs.CheckImg(file);
-                        using (Stream fileStream = new FileStream(file, FileMode.Open))
+                        using (Stream fileStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             // Files over 200,000,000 bytes are skipped with a message, and the
                             // remaining files are still uploaded.
@@ -287,9 +287,7 @@ namespace CyvaVel.WcfClient.ClientCore
             {
                 str_userIDs = (Guid.Empty).ToString();
             }
-            // e.Users is passed as it came in, so the empty Guid substitution above has no effect
-            // on what the page gets.
-            mExternalWPF.mainBrowser.InvokeScript("setUsers", new Object[] { e.Users, "__c" + e.Pat.ID });
+            mExternalWPF.mainBrowser.InvokeScript("setUsers", new Object[] { str_userIDs, "__c" + e.Pat.ID });
         }
 
         public void OpenTextarea(string value, string patternId)
@@ -347,7 +345,7 @@ namespace CyvaVel.WcfClient.ClientCore
                         img = cs.CheckImg(openFileDialog.FileName);
                         // The same size limit as OpenDlg applies, and html stays empty when the
                         // file is too large.
-                        using (Stream fileStream = new FileStream(openFileDialog.FileName, FileMode.Open))
+                        using (Stream fileStream = new FileStream(openFileDialog.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                         
                         if (fileStream.Length > 200000000)
