@@ -265,11 +265,12 @@ namespace CyvaVel.WcfClient.ClientCore
             MatchCollection mc = System.Text.RegularExpressions.Regex.Matches(o, @"([^&\?=]+)=([^&\?=]+)", RegexOptions.IgnoreCase);
             for (int i = 0; i < mc.Count; i++)
             {
-                // Replaces the first existing key=value for this key in qstring, or appends
+                // Replaces the existing "&key=value" for this key in qstring, or appends
                 // "&key=value" at the end when the key is absent. The lookbehind stops the
-                // end-of-string branch from matching once the key already occurs. For example,
-                // "&a=1" with o = "a=2&b=3" becomes "&a=2&b=3".
-                mExternalWPF.qstring = System.Text.RegularExpressions.Regex.Replace(mExternalWPF.qstring, @"(?<!" + mc[i].Groups[1].Value.toRegex() + @"[\s\S]*)((&?" + mc[i].Groups[1].Value.toRegex() + @"=([^&\?=]+))|$)"
+                // end-of-string branch from matching once "&key=" already occurs; a key that is
+                // only part of another key or of a value doesn't count. For example, "&a=1&ba=5"
+                // with o = "a=2&b=3" becomes "&a=2&ba=5&b=3".
+                mExternalWPF.qstring = System.Text.RegularExpressions.Regex.Replace(mExternalWPF.qstring, @"(?<!&" + mc[i].Groups[1].Value.toRegex() + @"=[\s\S]*)((&" + mc[i].Groups[1].Value.toRegex() + @"=([^&\?=]+))|$)"
                     , "&" + mc[i].Groups[1].Value + "=" + mc[i].Groups[2].Value, RegexOptions.IgnoreCase);
             }
             mExternalWPF.pageSearch();
