@@ -184,9 +184,10 @@ namespace CyvaVel.WcfClient
             // Only the 20 tags with the highest tagCount go into the page's taglist variable.
             listTags = listTags.OrderByDescending(x => x.tagCount).Take(20).ToList();
 
-            // The tag list is embedded inside single quotes, so the page reads it as a string and
-            // has to parse it itself.
-            template = Regex.Replace(template, @"var\s+taglist\s*?=\s*?[^;]+;", "var taglist='" + JsonConvert.SerializeObject(listTags) + "';");
+            // The tag list is embedded as a script string literal, so the page reads it as a string
+            // and has to parse it itself.
+            string taglistLiteral = JsonConvert.SerializeObject(JsonConvert.SerializeObject(listTags), new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml });
+            template = Regex.Replace(template, @"var\s+taglist\s*?=\s*?[^;]+;", match => "var taglist=" + taglistLiteral + ";");
             Regex sRegex = new Regex(@"<body\s+rel=""coo""[^>]*?>[\s\S]+<\/body>", RegexOptions.IgnoreCase);
             string needReplacePart = sRegex.Match(template).Value;
             // Only the body marked rel="coo" is compiled; the rest of the page is kept with a
